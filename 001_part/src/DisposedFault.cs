@@ -1,0 +1,20 @@
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// Fault with no data.
+/// </summary>
+internal sealed class DisposedFault : ProgramFault {
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal DisposedFault() : base() {
+    }
+
+    /// <summary>
+    /// Calls are compiled only in builds with DEBUG.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    [Conditional("DEBUG")]
+    internal static void ValidateDisposed() {
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// An empty class.
+/// </summary>
+internal sealed class MatrixSupport
+{
+}

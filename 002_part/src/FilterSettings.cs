@@ -1,0 +1,6 @@
+/// <summary>
+/// No members are declared in this class.
+/// </summary>
+internal sealed class FilterSettings
+{
+}

@@ -1,0 +1,19 @@
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// An error type with no data.
+/// </summary>
+internal sealed class AbortException : SilentException {
+  [MethodImpl(MethodImplOptions.NoInlining)]
+  internal AbortException() {
+  }
+
+  /// <summary>
+  /// Calls compile only when DEBUG is defined.
+  /// </summary>
+  [MethodImpl(MethodImplOptions.NoInlining)]
+  [Conditional("DEBUG")]
+  internal static void TraceRetry() { }
+
+}

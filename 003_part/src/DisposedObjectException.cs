@@ -1,0 +1,19 @@
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// An error type with no data.
+/// </summary>
+internal sealed class DisposedObjectException : SilentException {
+  [MethodImpl(MethodImplOptions.NoInlining)]
+  internal DisposedObjectException() {
+  }
+
+  /// <summary>
+  /// Calls compile only when DEBUG is defined.
+  /// </summary>
+  [MethodImpl(MethodImplOptions.NoInlining)]
+  [Conditional("DEBUG")]
+  internal static void TraceCancel() { }
+
+}

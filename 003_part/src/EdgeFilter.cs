@@ -1,0 +1,7 @@
+internal sealed partial class EdgeFilter{internal static unsafe void DispatchOperation(int width, int height, int stride, uint* source, uint* destination, bool flag, uint operation){if (operation >= 11u){
+// Operation numbers 0 through 10 select a filter; 11 or more is rejected here, before any pixel is
+// read or written, so the destination buffer is left untouched.
+throw new InvalidArgumentException();}
+// Every case returns after its filter runs, so none falls through. The default throw cannot be
+// reached once the range check above has passed.
+uint index=operation;switch (index){case 0:FilterByChannels(width, height, stride, source, destination, flag);return;case 1:DispatchFilter6(width, height, stride, source, destination, flag);return;case 2:ApplyEdgeFilter(width, height, stride, source, destination, flag);return;case 3:DispatchFilter(width, height, stride, source, destination, flag);return;case 4:DispatchFilter2(width, height, stride, source, destination, flag);return;case 5:DispatchEdgeFilter(width, height, stride, source, destination, flag);return;case 6:DispatchFilter3(width, height, stride, source, destination, flag);return;case 7:DispatchFilter4(width, height, stride, source, destination, flag);return;case 8:DispatchEdgeKernel(width, height, stride, source, destination, flag);return;case 9:DispatchFilter5(width, height, stride, source, destination, flag);return;case 10:SelectEdgeKernel(width, height, stride, source, destination, flag);return;default:throw new InvalidStateException();}}}
