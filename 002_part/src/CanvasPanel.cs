@@ -7,8 +7,8 @@ using System;
 /// routing. It keeps nested suspend and cursor-lock counters in step with every child, and sizes
 /// its own scroll bars to the content.
 /// </summary>
-internal sealed class CanvasPanel :
-System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, ControlHost, IHostContainer, IAutoSizable, IResizable
+internal sealed class ScrollCanvasPanel :
+System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler, IClickable, IControlElement, IMenuHost, IDockHost
 {
   /// <summary>
   /// The Win32 WM_SETCURSOR message.
@@ -19,27 +19,27 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// All the factory methods route to CreateFull. Unless a caller says otherwise, the panel is
   /// active, shown, and has the first option set.
   /// </summary>
-  internal static CanvasPanel Create(IHostContainer host, System.Drawing.Point location, System.Drawing.Size size)
+  internal static ScrollCanvasPanel Create(IControlElement host, System.Drawing.Point location, System.Drawing.Size size)
   {
     return CreateFull(host, location, size, 0, 0, true, true, true, false);
   }
 
-  internal static CanvasPanel CreateOffset(IHostContainer host, System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight)
+  internal static ScrollCanvasPanel CreateOffset(IControlElement host, System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight)
   {
     return CreateFull(host, location, size, extraWidth, extraHeight, true, true, true, false);
   }
 
-  internal static CanvasPanel CreateScrollable(IHostContainer host, System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight, bool active)
+  internal static ScrollCanvasPanel CreateScrollable(IControlElement host, System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight, bool active)
   {
     return CreateFull(host, location, size, extraWidth, extraHeight, active, true, true, false);
   }
 
-  internal static CanvasPanel CreateWithLayout(IHostContainer host, System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight, bool active, bool shown)
+  internal static ScrollCanvasPanel CreateWithLayout(IControlElement host, System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight, bool active, bool shown)
   {
     return CreateFull(host, location, size, extraWidth, extraHeight, active, shown, true, false);
   }
 
-  internal static CanvasPanel CreateWithOptions(IHostContainer host, System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight, bool active, bool shown, bool firstOption)
+  internal static ScrollCanvasPanel CreateWithOptions(IControlElement host, System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight, bool active, bool shown, bool firstOption)
   {
     return CreateFull(host, location, size, extraWidth, extraHeight, active, shown, firstOption, false);
   }
@@ -47,17 +47,17 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// <summary>
   /// A null host throws. The new panel is handed to the host straight after construction.
   /// </summary>
-  internal static CanvasPanel CreateFull(IHostContainer host, System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight, bool active, bool shown, bool firstOption, bool secondOption)
+  internal static ScrollCanvasPanel CreateFull(IControlElement host, System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight, bool active, bool shown, bool firstOption, bool secondOption)
   {
-    CanvasPanel panel = null;
+    ScrollCanvasPanel panel = null;
 
     if (host == null)
     {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
 
-    panel = new CanvasPanel(location, size, extraWidth, extraHeight, active, shown, firstOption, secondOption);
-    host.AddChild(panel);
+    panel = new ScrollCanvasPanel(location, size, extraWidth, extraHeight, active, shown, firstOption, secondOption);
+    host.SetParent(panel);
 
     return panel;
   }
@@ -81,16 +81,16 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// <summary>
   /// Negative extra margins are rejected. Zero means content may reach the edge.
   /// </summary>
-  private CanvasPanel(System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight, bool active, bool shown, bool firstOption, bool secondOption)
+  private ScrollCanvasPanel(System.Drawing.Point location, System.Drawing.Size size, int extraWidth, int extraHeight, bool active, bool shown, bool firstOption, bool secondOption)
   {
     if (extraWidth < 0)
     {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
 
     if (extraHeight < 0)
     {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
 
     // This batch stays open until EndInit. Scroll bars are not arranged while children are being
@@ -113,7 +113,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     this.BackColor = System.Drawing.Color.White;
 
-    this.backgroundTile = TileCache.GetSolidTile(
+    this.backgroundTile = StripCache.GetColorBar(
         System.Drawing.Color.White);
 
     this.Margin = new System.Windows.Forms.Padding(0);
@@ -127,32 +127,32 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     this.ClientSize = new Size(1, 1);
 
-    this.SetActive(active);
+    this.SetVisible(active);
 
-    this.SetShown(shown);
+    this.SetEnabled(shown);
 
     this.firstOption = firstOption;
 
     this.secondOption = secondOption;
 
-    this.verticalBar = SyncScrollBar.Create(this);
+    this.verticalBar = CachedScrollBar.Create(this);
 
     this.verticalBar.Scroll += new System.Windows.Forms.ScrollEventHandler(this.OnVerticalScroll);
 
-    this.horizontalBar = SyncedScrollBar.Create(this);
+    this.horizontalBar = SyncScrollBar.Create(this);
 
     this.horizontalBar.Scroll += new System.Windows.Forms.ScrollEventHandler(this.OnHorizontalScroll);
 
     // The corner panel starts at negative coordinates, outside the view, until both bars are
     // shown.
-    this.cornerPanel = PanelContainer.CreateWithEnabledState(this, new System.Drawing.Point(
-        - ProgramHost.ScrollBarWidth, - ProgramHost.ScrollBarHeight),
+    this.cornerPanel = CanvasPanel.Create(this, new System.Drawing.Point(
+        - AppEnvironment.VerticalScrollWidth, - AppEnvironment.HorizontalScrollHeight),
         new System.Drawing.Size(
-        ProgramHost.ScrollBarWidth,
-        ProgramHost.ScrollBarHeight),
+        AppEnvironment.VerticalScrollWidth,
+        AppEnvironment.HorizontalScrollHeight),
       true, true);
 
-    this.cornerPanel.CompleteBuild();
+    this.cornerPanel.Render();
 
     // Places the corner panel at the vertical bar's z-order position in the control collection.
     this.Controls.SetChildIndex(
@@ -170,21 +170,21 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// Adds the panel to a static table under a spin lock. The lock is retried until it hands out a
   /// non-zero token.
   /// </summary>
-  private static void Register(CanvasPanel panel)
+  private static void Register(ScrollCanvasPanel panel)
   {
     int token = 0;
-    CanvasPanel[] previous = null;
+    ScrollCanvasPanel[] previous = null;
 
     if (panel == null)
     {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
 
     try
     {
       do
       {
-        registryLock.TryAcquire(ref token);
+        registryLock.TryEnter(ref token);
       } while (token == 0);
 
       // A panel already in the table raises an exception. The catch below only releases the lock,
@@ -194,7 +194,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       {
         if (registry[index] == panel)
         {
-          throw new LimitFault();
+          throw new InvalidStateException();
         }
       }
 
@@ -205,7 +205,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
         {
           registry[index] = panel;
 
-          registryLock.Release(token);
+          registryLock.Exit(token);
 
           return;
         }
@@ -215,7 +215,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       // first new slot.
       previous = registry;
 
-      registry = new CanvasPanel[previous.Length + 1024];
+      registry = new ScrollCanvasPanel[previous.Length + 1024];
 
       for (int index = 0;
         index < previous.Length; index++)
@@ -235,7 +235,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
       previous = null;
 
-      registryLock.Release(token);
+      registryLock.Exit(token);
     }
     catch (System.Exception)
     {
@@ -243,24 +243,24 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       // release a lock this call never held.
       if (token != 0)
       {
-        registryLock.Release(token);
+        registryLock.Exit(token);
       }
     }
   }
 
-  public System.Drawing.Point GetLocation()
+  public System.Drawing.Point Location()
   {
-    return this.Location;
+    return base.Location;
   }
 
-  public System.Drawing.Size GetSize()
+  public System.Drawing.Size ElementSize()
   {
     return this.Size;
   }
 
   public void SetLocation(System.Drawing.Point location)
   {
-    this.Location = location;
+    base.Location = location;
   }
 
   /// <summary>
@@ -269,55 +269,55 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// </summary>
   public void SetSize(System.Drawing.Size size)
   {
-    if (size.Width != this.GetWidth() ||
-      size.Height != this.GetHeight())
+    if (size.Width != this.Width() ||
+      size.Height != this.Height())
     {
-      this.SuspendAll();
+      this.Show();
 
-      this.SetWidth(size.Width);
+      this.SetLeft(size.Width);
 
-      this.SetHeight(size.Height);
+      this.SetTop(size.Height);
 
-      this.ResumeAll();
+      this.Arrange();
     }
   }
 
-  public void SetWidth(int width)
+  public void SetLeft(int width)
   {
     if (width < 1)
     {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
 
-    this.Width = width;
+    base.Width = width;
   }
 
-  public void SetHeight(int height)
+  public void SetTop(int height)
   {
     if (height < 1)
     {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
 
-    this.Height = height;
+    base.Height = height;
   }
 
-  public int GetWidth()
+  public int Width()
   {
-    return this.Width;
+    return base.Width;
   }
 
-  public int GetHeight()
+  public int Height()
   {
-    return this.Height;
+    return base.Height;
   }
 
-  public bool IsShown()
+  public bool IsPressed()
   {
     return this.shown;
   }
 
-  public void Show()
+  public void Deactivate()
   {
     if (!this.shown)
     {
@@ -327,7 +327,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     }
   }
 
-  public void Hide()
+  public void Reset()
   {
     if (this.shown)
     {
@@ -337,46 +337,46 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     }
   }
 
-  public void ToggleShown()
+  public void Activate()
   {
     if (!this.shown)
     {
-      this.Show();
+      this.Deactivate();
     }
     else
     {
-      this.Hide();
+      this.Reset();
     }
   }
 
-  public void SetShown(bool value)
+  public void SetEnabled(bool value)
   {
     if (value)
     {
-      this.Show();
+      this.Deactivate();
     }
     else
     {
-      this.Hide();
+      this.Reset();
     }
   }
 
-  public bool IsControlEnabled()
+  public bool IsEnabled()
   {
     return this.Enabled;
   }
 
-  public bool IsControlVisible()
+  public bool IsActive()
   {
     return this.Visible;
   }
 
-  public bool IsActive()
+  public bool IsDragging()
   {
     return this.active;
   }
 
-  public void Activate()
+  public void BeginDrag()
   {
     if (!this.active)
     {
@@ -386,7 +386,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     }
   }
 
-  public void Deactivate()
+  public void EndDrag()
   {
     if (this.active)
     {
@@ -396,27 +396,27 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     }
   }
 
-  public void ToggleActive()
+  public void Collapse()
   {
     if (!this.active)
     {
-      this.Activate();
+      this.BeginDrag();
     }
     else
     {
-      this.Deactivate();
+      this.EndDrag();
     }
   }
 
-  public void SetActive(bool value)
+  public void SetVisible(bool value)
   {
     if (value)
     {
-      this.Activate();
+      this.BeginDrag();
     }
     else
     {
-      this.Deactivate();
+      this.EndDrag();
     }
   }
 
@@ -440,7 +440,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
         this.arranging = true;
 
-        this.SuspendAll();
+        this.Show();
       }
 
       if (this.children.Length > 3)
@@ -454,13 +454,13 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
           {
             // Children already at the target position are left alone, so an unchanged scroll does
             // not trigger a rearrange.
-            if (this.children[index].GetLocation() != new Point(
-              this.children[index].GetLocation().X + e.OldValue - e.NewValue,
-              this.children[index].GetLocation().Y))
+            if (this.children[index].Location() != new Point(
+              this.children[index].Location().X + e.OldValue - e.NewValue,
+              this.children[index].Location().Y))
             {
               this.children[index].SetLocation(new Point(
-                this.children[index].GetLocation().X + e.OldValue - e.NewValue,
-                this.children[index].GetLocation().Y));
+                this.children[index].Location().X + e.OldValue - e.NewValue,
+                this.children[index].Location().Y));
 
               moved = true;
             }
@@ -478,7 +478,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
           this.ArrangeScrollBars();
         }
 
-        this.ResumeAll();
+        this.Arrange();
       }
     }
   }
@@ -501,7 +501,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
         this.arranging = true;
 
-        this.SuspendAll();
+        this.Show();
       }
 
       if (this.children.Length > 3)
@@ -513,13 +513,13 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
             this.children[index] != this.verticalBar &&
             this.children[index] != this.cornerPanel)
           {
-            if (this.children[index].GetLocation() != new Point(
-              this.children[index].GetLocation().X,
-              this.children[index].GetLocation().Y + e.OldValue - e.NewValue))
+            if (this.children[index].Location() != new Point(
+              this.children[index].Location().X,
+              this.children[index].Location().Y + e.OldValue - e.NewValue))
             {
               this.children[index].SetLocation(new Point(
-                this.children[index].GetLocation().X,
-                this.children[index].GetLocation().Y + e.OldValue - e.NewValue));
+                this.children[index].Location().X,
+                this.children[index].Location().Y + e.OldValue - e.NewValue));
 
               moved = true;
             }
@@ -536,7 +536,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
           this.ArrangeScrollBars();
         }
 
-        this.ResumeAll();
+        this.Arrange();
       }
     }
   }
@@ -560,13 +560,13 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     if (this.Parent != null &&
       this.updateDepth == 0 &&
-      this.IsShown() &&
-      this.IsControlVisible() &&
+      this.IsPressed() &&
+      this.IsActive() &&
       !this.arranging)
     {
       this.arranging = true;
 
-      this.SuspendAll();
+      this.Show();
 
       // Moving or resizing a bar can change the space left for content, so the pass repeats. It
       // stops only after two passes in a row change nothing, which means at least two passes
@@ -586,9 +586,9 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
           // The scroll offsets are added back so the extent is measured in unscrolled content
           // coordinates. For example, a child drawn at X 50 with width 100 while scrolled 200 to
           // the right gives a right edge of 350.
-          horizontalOffset = this.horizontalBar.GetLogicalValue();
+          horizontalOffset = this.horizontalBar.GetCurrentValue();
 
-          verticalOffset = this.verticalBar.GetPendingValue();
+          verticalOffset = this.verticalBar.GetLogicalValue();
 
           for (int index = 0;
             index < this.children.Length; index++)
@@ -596,17 +596,17 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
             if (this.children[index] != this.horizontalBar &&
               this.children[index] != this.verticalBar &&
               this.children[index] != this.cornerPanel &&
-              this.children[index].IsShown())
+              this.children[index].IsPressed())
             {
-              if (this.children[index].GetLocation().X + horizontalOffset + this.children[index].GetWidth() >
+              if (this.children[index].Location().X + horizontalOffset + this.children[index].Width() >
                 maxRight)
               {
-                maxRight = this.children[index].GetLocation().X + horizontalOffset + this.children[index].GetWidth();
+                maxRight = this.children[index].Location().X + horizontalOffset + this.children[index].Width();
               }
 
-              if (this.children[index].GetLocation().Y + verticalOffset + this.children[index].GetHeight() > maxBottom)
+              if (this.children[index].Location().Y + verticalOffset + this.children[index].Height() > maxBottom)
               {
-                maxBottom = this.children[index].GetLocation().Y + verticalOffset + this.children[index].GetHeight();
+                maxBottom = this.children[index].Location().Y + verticalOffset + this.children[index].Height();
               }
             }
           }
@@ -639,81 +639,81 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
         // Both bars are needed here, so each bar's range is reduced by the space the other bar
         // takes. For example, height 300, a horizontal bar 17 high and needed height 900 give a
         // vertical range of 900 - 283 = 617.
-        if (this.GetWidth() < requiredWidth && this.GetHeight() < requiredHeight)
+        if (this.Width() < requiredWidth && this.Height() < requiredHeight)
         {
-          verticalRange = requiredHeight - (this.GetHeight() - this.horizontalBar.GetHeight());
+          verticalRange = requiredHeight - (this.Height() - this.horizontalBar.Height());
 
-          horizontalRange = requiredWidth - (this.GetWidth() - this.verticalBar.GetWidth());
+          horizontalRange = requiredWidth - (this.Width() - this.verticalBar.Width());
 
 
-          if (this.verticalBar.GetLocation() != new Point(this.GetWidth() - this.verticalBar.GetWidth(), 0))
+          if (this.verticalBar.Location() != new Point(this.Width() - this.verticalBar.Width(), 0))
           {
-            this.verticalBar.SetLocation(new Point(this.GetWidth() - this.verticalBar.GetWidth(), 0));
+            this.verticalBar.SetLocation(new Point(this.Width() - this.verticalBar.Width(), 0));
 
             changed = true;
           }
 
-          if (this.GetHeight() - this.horizontalBar.GetHeight() > 0 &&
-            this.verticalBar.GetHeight() != this.GetHeight() - this.horizontalBar.GetHeight())
+          if (this.Height() - this.horizontalBar.Height() > 0 &&
+            this.verticalBar.Height() != this.Height() - this.horizontalBar.Height())
           {
-            this.verticalBar.SetHeight(this.GetHeight() - this.horizontalBar.GetHeight());
+            this.verticalBar.SetTop(this.Height() - this.horizontalBar.Height());
 
             changed = true;
           }
 
-          if (this.verticalBar.GetMaximumChecked() != verticalRange)
+          if (this.verticalBar.GetMaximum() != verticalRange)
           {
-            this.verticalBar.SetRange(verticalRange, true);
+            this.verticalBar.SetMaximum(verticalRange, true);
 
             // The small step is one sixteenth of the range, and never less than 1. A range of 617
             // gives a step of 38, and a range of 10 gives 1.
-            this.verticalBar.SetSmallStep(verticalRange >> 4 > 1 ?
+            this.verticalBar.SetMinorStep(verticalRange >> 4 > 1 ?
               verticalRange >> 4 : 1);
 
             // The large step is one page: the bar's own length, or the whole range when that is
             // shorter.
-            if (verticalRange > this.verticalBar.GetHeight())
+            if (verticalRange > this.verticalBar.Height())
             {
-              this.verticalBar.SetLargeStep(this.verticalBar.GetHeight());
+              this.verticalBar.SetMajorStep(this.verticalBar.Height());
             }
             else
             {
-              this.verticalBar.SetLargeStep(verticalRange);
+              this.verticalBar.SetMajorStep(verticalRange);
             }
 
             changed = true;
           }
 
 
-          if (this.horizontalBar.GetLocation() != new Point(0, this.GetHeight() - this.horizontalBar.GetHeight()))
+          if (this.horizontalBar.Location() != new Point(0, this.Height() - this.horizontalBar.Height()))
           {
-            this.horizontalBar.SetLocation(new Point(0, this.GetHeight() - this.horizontalBar.GetHeight()));
+            this.horizontalBar.SetLocation(new Point(0, this.Height() - this.horizontalBar.Height()));
 
             changed = true;
           }
 
-          if (this.GetWidth() - this.verticalBar.GetWidth() > 0 &&
-            this.horizontalBar.GetWidth() != this.GetWidth() - this.verticalBar.GetWidth())
+          if (this.Width() - this.verticalBar.Width() > 0 &&
+            this.horizontalBar.Width() != this.Width() - this.verticalBar.Width())
           {
-            this.horizontalBar.SetWidth(this.GetWidth() - this.verticalBar.GetWidth());
+            this.horizontalBar.SetLeft(this.Width() - this.verticalBar.Width());
 
             changed = true;
           }
 
-          if (this.horizontalBar.GetCheckedMaximum() != horizontalRange)
+          if (this.horizontalBar.GetMaximumValue() != horizontalRange)
           {
             this.horizontalBar.SetMaximum(horizontalRange, true);
 
-            this.horizontalBar.SetSmallStep(horizontalRange >> 4 > 1 ?
+            this.horizontalBar.SetLineStep(horizontalRange >> 4 > 1 ?
               horizontalRange >> 4 : 1);
 
-            if (horizontalRange > this.horizontalBar.GetWidth())
+            if (horizontalRange > this.horizontalBar.Width())
             {
-              this.horizontalBar.SetLargeStep(this.horizontalBar.GetWidth());
+              this.horizontalBar.SetTrackStep(this.horizontalBar.Width());
             }
             else
             {
-              this.horizontalBar.SetLargeStep(horizontalRange);
+              this.horizontalBar.SetTrackStep(horizontalRange);
             }
 
             changed = true;
@@ -721,58 +721,58 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
           // The corner panel fills the square where the two bars meet. It moves in only when both
           // bars show.
-          if (this.cornerPanel.GetLocation() != new System.Drawing.Point(
-            this.GetWidth() - ProgramHost.ScrollBarWidth,
-            this.GetHeight() - ProgramHost.ScrollBarHeight))
+          if (this.cornerPanel.Location() != new System.Drawing.Point(
+            this.Width() - AppEnvironment.VerticalScrollWidth,
+            this.Height() - AppEnvironment.HorizontalScrollHeight))
           {
             this.cornerPanel.SetLocation(new System.Drawing.Point(
-              this.GetWidth() - ProgramHost.ScrollBarWidth,
-              this.GetHeight() - ProgramHost.ScrollBarHeight));
+              this.Width() - AppEnvironment.VerticalScrollWidth,
+              this.Height() - AppEnvironment.HorizontalScrollHeight));
           }
         }
-        else if (this.GetWidth() < requiredWidth)
+        else if (this.Width() < requiredWidth)
         {
           // Only width overflows. If the horizontal bar fits below the content without hiding it,
           // the vertical bar is dropped and the horizontal bar spans the full width.
-          if (this.GetHeight() >= requiredHeight + this.horizontalBar.GetHeight())
+          if (this.Height() >= requiredHeight + this.horizontalBar.Height())
           {
-            horizontalRange = requiredWidth - this.GetWidth();
+            horizontalRange = requiredWidth - this.Width();
 
-            if (this.horizontalBar.GetLocation() != new Point(0, this.GetHeight() - this.horizontalBar.GetHeight()))
+            if (this.horizontalBar.Location() != new Point(0, this.Height() - this.horizontalBar.Height()))
             {
-              this.horizontalBar.SetLocation(new Point(0, this.GetHeight() - this.horizontalBar.GetHeight()));
+              this.horizontalBar.SetLocation(new Point(0, this.Height() - this.horizontalBar.Height()));
 
               changed = true;
             }
 
-            if (this.horizontalBar.GetWidth() != this.GetWidth())
+            if (this.horizontalBar.Width() != this.Width())
             {
-              this.horizontalBar.SetWidth(this.GetWidth());
+              this.horizontalBar.SetLeft(this.Width());
 
               changed = true;
             }
 
-            if (this.verticalBar.GetMaximumChecked() != 0)
+            if (this.verticalBar.GetMaximum() != 0)
             {
-              this.verticalBar.SetRange(0, true);
+              this.verticalBar.SetMaximum(0, true);
 
               changed = true;
             }
 
-            if (this.horizontalBar.GetCheckedMaximum() != horizontalRange)
+            if (this.horizontalBar.GetMaximumValue() != horizontalRange)
             {
               this.horizontalBar.SetMaximum(horizontalRange, true);
 
-              this.horizontalBar.SetSmallStep(horizontalRange >> 4 > 1 ?
+              this.horizontalBar.SetLineStep(horizontalRange >> 4 > 1 ?
                 horizontalRange >> 4 : 1);
 
-              if (horizontalRange > this.horizontalBar.GetWidth())
+              if (horizontalRange > this.horizontalBar.Width())
               {
-                this.horizontalBar.SetLargeStep(this.horizontalBar.GetWidth());
+                this.horizontalBar.SetTrackStep(this.horizontalBar.Width());
               }
               else
               {
-                this.horizontalBar.SetLargeStep(horizontalRange);
+                this.horizontalBar.SetTrackStep(horizontalRange);
               }
 
               changed = true;
@@ -780,272 +780,272 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
             // A negative position parks the corner panel just outside the client area, so it is
             // hidden without a visibility change.
-            if (this.cornerPanel.GetLocation() != new System.Drawing.Point(
-              -ProgramHost.ScrollBarWidth,
-              -ProgramHost.ScrollBarHeight))
+            if (this.cornerPanel.Location() != new System.Drawing.Point(
+              -AppEnvironment.VerticalScrollWidth,
+              -AppEnvironment.HorizontalScrollHeight))
             {
               this.cornerPanel.SetLocation(new System.Drawing.Point(
-                -ProgramHost.ScrollBarWidth,
-                -ProgramHost.ScrollBarHeight));
+                -AppEnvironment.VerticalScrollWidth,
+                -AppEnvironment.HorizontalScrollHeight));
             }
           }
           else
           {
-            verticalRange = requiredHeight - (this.GetHeight() - this.horizontalBar.GetHeight());
+            verticalRange = requiredHeight - (this.Height() - this.horizontalBar.Height());
 
-            horizontalRange = requiredWidth - (this.GetWidth() - this.verticalBar.GetWidth());
+            horizontalRange = requiredWidth - (this.Width() - this.verticalBar.Width());
 
 
-            if (this.verticalBar.GetLocation() != new Point(this.GetWidth() - this.verticalBar.GetWidth(), 0))
+            if (this.verticalBar.Location() != new Point(this.Width() - this.verticalBar.Width(), 0))
             {
-              this.verticalBar.SetLocation(new Point(this.GetWidth() - this.verticalBar.GetWidth(), 0));
+              this.verticalBar.SetLocation(new Point(this.Width() - this.verticalBar.Width(), 0));
 
               changed = true;
             }
 
-            if (this.GetHeight() - this.horizontalBar.GetHeight() > 0 &&
-              this.verticalBar.GetHeight() != this.GetHeight() - this.horizontalBar.GetHeight())
+            if (this.Height() - this.horizontalBar.Height() > 0 &&
+              this.verticalBar.Height() != this.Height() - this.horizontalBar.Height())
             {
-              this.verticalBar.SetHeight(this.GetHeight() - this.horizontalBar.GetHeight());
+              this.verticalBar.SetTop(this.Height() - this.horizontalBar.Height());
 
               changed = true;
             }
 
-            if (this.verticalBar.GetMaximumChecked() != verticalRange)
+            if (this.verticalBar.GetMaximum() != verticalRange)
             {
-              this.verticalBar.SetRange(verticalRange, true);
+              this.verticalBar.SetMaximum(verticalRange, true);
 
-              this.verticalBar.SetSmallStep(verticalRange >> 4 > 1 ?
+              this.verticalBar.SetMinorStep(verticalRange >> 4 > 1 ?
                 verticalRange >> 4 : 1);
 
-              if (verticalRange > this.verticalBar.GetHeight())
+              if (verticalRange > this.verticalBar.Height())
               {
-                this.verticalBar.SetLargeStep(this.verticalBar.GetHeight());
+                this.verticalBar.SetMajorStep(this.verticalBar.Height());
               }
               else
               {
-                this.verticalBar.SetLargeStep(verticalRange);
+                this.verticalBar.SetMajorStep(verticalRange);
               }
 
               changed = true;
             }
 
 
-            if (this.horizontalBar.GetLocation() != new Point(0, this.GetHeight() - this.horizontalBar.GetHeight()))
+            if (this.horizontalBar.Location() != new Point(0, this.Height() - this.horizontalBar.Height()))
             {
-              this.horizontalBar.SetLocation(new Point(0, this.GetHeight() - this.horizontalBar.GetHeight()));
+              this.horizontalBar.SetLocation(new Point(0, this.Height() - this.horizontalBar.Height()));
 
               changed = true;
             }
 
-            if (this.GetWidth() - this.verticalBar.GetWidth() > 0 &&
-              this.horizontalBar.GetWidth() != this.GetWidth() - this.verticalBar.GetWidth())
+            if (this.Width() - this.verticalBar.Width() > 0 &&
+              this.horizontalBar.Width() != this.Width() - this.verticalBar.Width())
             {
-              this.horizontalBar.SetWidth(this.GetWidth() - this.verticalBar.GetWidth());
+              this.horizontalBar.SetLeft(this.Width() - this.verticalBar.Width());
 
               changed = true;
             }
 
-            if (this.horizontalBar.GetCheckedMaximum() != horizontalRange)
+            if (this.horizontalBar.GetMaximumValue() != horizontalRange)
             {
               this.horizontalBar.SetMaximum(horizontalRange, true);
 
-              this.horizontalBar.SetSmallStep(horizontalRange >> 4 > 1 ?
+              this.horizontalBar.SetLineStep(horizontalRange >> 4 > 1 ?
                 horizontalRange >> 4 : 1);
 
-              if (horizontalRange > this.horizontalBar.GetWidth())
+              if (horizontalRange > this.horizontalBar.Width())
               {
-                this.horizontalBar.SetLargeStep(this.horizontalBar.GetWidth());
+                this.horizontalBar.SetTrackStep(this.horizontalBar.Width());
               }
               else
               {
-                this.horizontalBar.SetLargeStep(horizontalRange);
+                this.horizontalBar.SetTrackStep(horizontalRange);
               }
 
               changed = true;
             }
 
-            if (this.cornerPanel.GetLocation() != new System.Drawing.Point(
-              this.GetWidth() - ProgramHost.ScrollBarWidth,
-              this.GetHeight() - ProgramHost.ScrollBarHeight))
+            if (this.cornerPanel.Location() != new System.Drawing.Point(
+              this.Width() - AppEnvironment.VerticalScrollWidth,
+              this.Height() - AppEnvironment.HorizontalScrollHeight))
             {
               this.cornerPanel.SetLocation(new System.Drawing.Point(
-                this.GetWidth() - ProgramHost.ScrollBarWidth,
-                this.GetHeight() - ProgramHost.ScrollBarHeight));
+                this.Width() - AppEnvironment.VerticalScrollWidth,
+                this.Height() - AppEnvironment.HorizontalScrollHeight));
             }
           }
         }
-        else if (this.GetHeight() < requiredHeight)
+        else if (this.Height() < requiredHeight)
         {
           // Only height overflows. This mirrors the width case, with the vertical bar spanning the
           // full height and the horizontal range set to zero.
-          if (this.GetWidth() >= requiredWidth + this.verticalBar.GetWidth())
+          if (this.Width() >= requiredWidth + this.verticalBar.Width())
           {
-            verticalRange = requiredHeight - this.GetHeight();
+            verticalRange = requiredHeight - this.Height();
 
-            if (this.verticalBar.GetLocation() != new Point(this.GetWidth() - this.verticalBar.GetWidth(), 0))
+            if (this.verticalBar.Location() != new Point(this.Width() - this.verticalBar.Width(), 0))
             {
-              this.verticalBar.SetLocation(new Point(this.GetWidth() - this.verticalBar.GetWidth(), 0));
+              this.verticalBar.SetLocation(new Point(this.Width() - this.verticalBar.Width(), 0));
 
               changed = true;
             }
 
-            if (this.verticalBar.GetHeight() != this.GetHeight())
+            if (this.verticalBar.Height() != this.Height())
             {
-              this.verticalBar.SetHeight(this.GetHeight());
+              this.verticalBar.SetTop(this.Height());
 
               changed = true;
             }
 
-            if (this.verticalBar.GetMaximumChecked() != verticalRange)
+            if (this.verticalBar.GetMaximum() != verticalRange)
             {
-              this.verticalBar.SetRange(verticalRange, true);
+              this.verticalBar.SetMaximum(verticalRange, true);
 
-              this.verticalBar.SetSmallStep(verticalRange >> 4 > 1 ?
+              this.verticalBar.SetMinorStep(verticalRange >> 4 > 1 ?
                 verticalRange >> 4 : 1);
 
-              if (verticalRange > this.verticalBar.GetHeight())
+              if (verticalRange > this.verticalBar.Height())
               {
-                this.verticalBar.SetLargeStep(this.verticalBar.GetHeight());
+                this.verticalBar.SetMajorStep(this.verticalBar.Height());
               }
               else
               {
-                this.verticalBar.SetLargeStep(verticalRange);
+                this.verticalBar.SetMajorStep(verticalRange);
               }
 
               changed = true;
             }
 
 
-            if (this.horizontalBar.GetCheckedMaximum() != 0)
+            if (this.horizontalBar.GetMaximumValue() != 0)
             {
               this.horizontalBar.SetMaximum(0, true);
 
               changed = true;
             }
 
-            if (this.cornerPanel.GetLocation() != new System.Drawing.Point(
-              -ProgramHost.ScrollBarWidth,
-              -ProgramHost.ScrollBarHeight))
+            if (this.cornerPanel.Location() != new System.Drawing.Point(
+              -AppEnvironment.VerticalScrollWidth,
+              -AppEnvironment.HorizontalScrollHeight))
             {
               this.cornerPanel.SetLocation(new System.Drawing.Point(
-                -ProgramHost.ScrollBarWidth,
-                -ProgramHost.ScrollBarHeight));
+                -AppEnvironment.VerticalScrollWidth,
+                -AppEnvironment.HorizontalScrollHeight));
             }
           }
           else
           {
-            verticalRange = requiredHeight - (this.GetHeight() - this.horizontalBar.GetHeight());
+            verticalRange = requiredHeight - (this.Height() - this.horizontalBar.Height());
 
-            horizontalRange = requiredWidth - (this.GetWidth() - this.verticalBar.GetWidth());
+            horizontalRange = requiredWidth - (this.Width() - this.verticalBar.Width());
 
 
-            if (this.verticalBar.GetLocation() != new Point(this.GetWidth() - this.verticalBar.GetWidth(), 0))
+            if (this.verticalBar.Location() != new Point(this.Width() - this.verticalBar.Width(), 0))
             {
-              this.verticalBar.SetLocation(new Point(this.GetWidth() - this.verticalBar.GetWidth(), 0));
+              this.verticalBar.SetLocation(new Point(this.Width() - this.verticalBar.Width(), 0));
 
               changed = true;
             }
 
-            if (this.GetHeight() - this.horizontalBar.GetHeight() > 0 &&
-              this.verticalBar.GetHeight() != this.GetHeight() - this.horizontalBar.GetHeight())
+            if (this.Height() - this.horizontalBar.Height() > 0 &&
+              this.verticalBar.Height() != this.Height() - this.horizontalBar.Height())
             {
-              this.verticalBar.SetHeight(this.GetHeight() - this.horizontalBar.GetHeight());
+              this.verticalBar.SetTop(this.Height() - this.horizontalBar.Height());
 
               changed = true;
             }
 
-            if (this.verticalBar.GetMaximumChecked() != verticalRange)
+            if (this.verticalBar.GetMaximum() != verticalRange)
             {
-              this.verticalBar.SetRange(verticalRange, true);
+              this.verticalBar.SetMaximum(verticalRange, true);
 
-              this.verticalBar.SetSmallStep(verticalRange >> 4 > 1 ?
+              this.verticalBar.SetMinorStep(verticalRange >> 4 > 1 ?
                 verticalRange >> 4 : 1);
 
               // The large step set here is overwritten just below by the page-length rule.
-              this.verticalBar.SetLargeStep(verticalRange >> 3 > 2 ?
+              this.verticalBar.SetMajorStep(verticalRange >> 3 > 2 ?
                 verticalRange >> 3 : 2);
 
-              if (verticalRange > this.verticalBar.GetHeight())
+              if (verticalRange > this.verticalBar.Height())
               {
-                this.verticalBar.SetLargeStep(this.verticalBar.GetHeight());
+                this.verticalBar.SetMajorStep(this.verticalBar.Height());
               }
               else
               {
-                this.verticalBar.SetLargeStep(verticalRange);
+                this.verticalBar.SetMajorStep(verticalRange);
               }
 
               changed = true;
             }
 
 
-            if (this.horizontalBar.GetLocation() != new Point(0, this.GetHeight() - this.horizontalBar.GetHeight()))
+            if (this.horizontalBar.Location() != new Point(0, this.Height() - this.horizontalBar.Height()))
             {
-              this.horizontalBar.SetLocation(new Point(0, this.GetHeight() - this.horizontalBar.GetHeight()));
+              this.horizontalBar.SetLocation(new Point(0, this.Height() - this.horizontalBar.Height()));
 
               changed = true;
             }
 
-            if (this.GetWidth() - this.verticalBar.GetWidth() > 0 &&
-              this.horizontalBar.GetWidth() != this.GetWidth() - this.verticalBar.GetWidth())
+            if (this.Width() - this.verticalBar.Width() > 0 &&
+              this.horizontalBar.Width() != this.Width() - this.verticalBar.Width())
             {
-              this.horizontalBar.SetWidth(this.GetWidth() - this.verticalBar.GetWidth());
+              this.horizontalBar.SetLeft(this.Width() - this.verticalBar.Width());
 
               changed = true;
             }
 
-            if (this.horizontalBar.GetCheckedMaximum() != horizontalRange)
+            if (this.horizontalBar.GetMaximumValue() != horizontalRange)
             {
               this.horizontalBar.SetMaximum(horizontalRange, true);
 
-              this.horizontalBar.SetSmallStep(horizontalRange >> 4 > 1 ?
+              this.horizontalBar.SetLineStep(horizontalRange >> 4 > 1 ?
                 horizontalRange >> 4 : 1);
 
-              if (horizontalRange > this.horizontalBar.GetWidth())
+              if (horizontalRange > this.horizontalBar.Width())
               {
-                this.horizontalBar.SetLargeStep(this.horizontalBar.GetWidth());
+                this.horizontalBar.SetTrackStep(this.horizontalBar.Width());
               }
               else
               {
-                this.horizontalBar.SetLargeStep(horizontalRange);
+                this.horizontalBar.SetTrackStep(horizontalRange);
               }
 
               changed = true;
             }
 
-            if (this.cornerPanel.GetLocation() != new System.Drawing.Point(
-              this.GetWidth() - ProgramHost.ScrollBarWidth,
-              this.GetHeight() - ProgramHost.ScrollBarHeight))
+            if (this.cornerPanel.Location() != new System.Drawing.Point(
+              this.Width() - AppEnvironment.VerticalScrollWidth,
+              this.Height() - AppEnvironment.HorizontalScrollHeight))
             {
               this.cornerPanel.SetLocation(new System.Drawing.Point(
-                this.GetWidth() - ProgramHost.ScrollBarWidth,
-                this.GetHeight() - ProgramHost.ScrollBarHeight));
+                this.Width() - AppEnvironment.VerticalScrollWidth,
+                this.Height() - AppEnvironment.HorizontalScrollHeight));
             }
           }
         }
         else
         {
-          if (this.verticalBar.GetMaximumChecked() != 0)
+          if (this.verticalBar.GetMaximum() != 0)
           {
-            this.verticalBar.SetRange(0, true);
+            this.verticalBar.SetMaximum(0, true);
 
             changed = true;
           }
 
-          if (this.horizontalBar.GetCheckedMaximum() != 0)
+          if (this.horizontalBar.GetMaximumValue() != 0)
           {
             this.horizontalBar.SetMaximum(0, true);
 
             changed = true;
           }
 
-          if (this.cornerPanel.GetLocation() != new System.Drawing.Point(
-            -ProgramHost.ScrollBarWidth,
-            -ProgramHost.ScrollBarHeight))
+          if (this.cornerPanel.Location() != new System.Drawing.Point(
+            -AppEnvironment.VerticalScrollWidth,
+            -AppEnvironment.HorizontalScrollHeight))
           {
             this.cornerPanel.SetLocation(new System.Drawing.Point(
-              -ProgramHost.ScrollBarWidth,
-              -ProgramHost.ScrollBarHeight));
+              -AppEnvironment.VerticalScrollWidth,
+              -AppEnvironment.HorizontalScrollHeight));
           }
         }
 
@@ -1066,7 +1066,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
       // The resume runs while the arranging flag is still set, so its own call to arrange is
       // skipped.
-      this.ResumeAll();
+      this.Arrange();
 
       this.arranging = false;
     }
@@ -1076,7 +1076,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// Closes the batch opened in the constructor. The guard makes repeated calls harmless, and after
   /// this point AddChild and control additions are refused.
   /// </summary>
-  public void EndInit()
+  public void Render()
   {
     if (this.initializing)
     {
@@ -1086,7 +1086,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     }
   }
 
-  public bool IsInitializing()
+  public bool CanRender()
   {
     return this.initializing;
   }
@@ -1101,7 +1101,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     if (this.updateDepth == 1)
     {
-      this.SuspendAll();
+      this.Show();
     }
   }
 
@@ -1115,25 +1115,25 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     if (this.updateDepth < 0)
     {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
 
     if (this.updateDepth == 0)
     {
       this.ArrangeScrollBars();
 
-      this.ResumeAll();
+      this.Arrange();
     }
   }
 
   internal int GetHorizontalOffset()
   {
-    return this.horizontalBar.GetLogicalValue();
+    return this.horizontalBar.GetCurrentValue();
   }
 
   internal int GetVerticalOffset()
   {
-    return this.verticalBar.GetPendingValue();
+    return this.verticalBar.GetLogicalValue();
   }
 
   /// <summary>
@@ -1142,7 +1142,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// </summary>
   protected sealed override void OnControlAdded(ControlEventArgs e)
   {
-    IHostContainer child = null;
+    IControlElement child = null;
 
     bool registered = false;
 
@@ -1150,7 +1150,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     if (e.Control != null)
     {
-      if (e.Control is IHostContainer)
+      if (e.Control is IControlElement)
       {
         if (!this.constructing)
         {
@@ -1160,30 +1160,30 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
           {
             if (!this.initializing)
             {
-              throw new LimitFault();
+              throw new InvalidStateException();
             }
 
             // A joining child's suspend count must match this panel's. An initializing pinnable
             // child must be exactly one higher, because its own open initialization holds one
             // extra suspend.
-            if (this.suspendCount != (e.Control as IHostContainer).GetSuspendCount() &&
-              !(e.Control is IPinnable))
+            if (this.suspendCount != (e.Control as IControlElement).GetKind() &&
+              !(e.Control is IDisplayable))
             {
-              throw new LimitFault();
+              throw new InvalidStateException();
             }
 
-            if (this.suspendCount != (e.Control as IHostContainer).GetSuspendCount() - 1 &&
-              e.Control is IPinnable &&
-              (e.Control as IPinnable).IsInitializing())
+            if (this.suspendCount != (e.Control as IControlElement).GetKind() - 1 &&
+              e.Control is IDisplayable &&
+              (e.Control as IDisplayable).CanRender())
             {
-              throw new LimitFault();
+              throw new InvalidStateException();
             }
 
-            if (this.suspendCount != (e.Control as IHostContainer).GetSuspendCount() &&
-              e.Control is IPinnable &&
-              !(e.Control as IPinnable).IsInitializing())
+            if (this.suspendCount != (e.Control as IControlElement).GetKind() &&
+              e.Control is IDisplayable &&
+              !(e.Control as IDisplayable).CanRender())
             {
-              throw new LimitFault();
+              throw new InvalidStateException();
             }
 
             // Event hooks and the scroll offset apply only to children already recorded by
@@ -1211,24 +1211,24 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
               e.Control.VisibleChanged +=
                   new System.EventHandler(this.OnChildVisibleChanged);
 
-              child = e.Control as IHostContainer;
+              child = e.Control as IControlElement;
 
               // Converts the child's content position to the current scrolled view. With the view
               // scrolled 40 down, a child placed at Y 100 lands at Y 60.
               child.SetLocation(new System.Drawing.Point(
-                child.GetLocation().X - this.horizontalBar.GetLogicalValue(),
-                child.GetLocation().Y - this.verticalBar.GetPendingValue()));
+                child.Location().X - this.horizontalBar.GetCurrentValue(),
+                child.Location().Y - this.verticalBar.GetLogicalValue()));
             }
           }
           else
           {
-            throw new LimitFault();
+            throw new InvalidStateException();
           }
         }
       }
       else
       {
-        throw new LimitFault();
+        throw new InvalidStateException();
       }
     }
   }
@@ -1238,7 +1238,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// </summary>
   protected sealed override void OnControlRemoved(ControlEventArgs e)
   {
-    throw new LimitFault();
+    throw new InvalidStateException();
   }
 
   /// <summary>
@@ -1265,12 +1265,12 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       }
       else
       {
-        throw new LimitFault();
+        throw new InvalidStateException();
       }
     }
     else
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
   }
 
@@ -1298,12 +1298,12 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       }
       else
       {
-        throw new LimitFault();
+        throw new InvalidStateException();
       }
     }
     else
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
   }
 
@@ -1331,12 +1331,12 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       }
       else
       {
-        throw new LimitFault();
+        throw new InvalidStateException();
       }
     }
     else
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
   }
 
@@ -1355,7 +1355,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   {
     base.OnVisibleChanged(e);
 
-    if (this.IsShown() && !this.arranging)
+    if (this.IsPressed() && !this.arranging)
     {
       this.ArrangeScrollBars();
     }
@@ -1415,7 +1415,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       if (mouseArgs.Button ==
         System.Windows.Forms.MouseButtons.Right)
       {
-        ClickDispatcher.NotifyClick(this, ref handled);
+        CollapsiblePanel.RouteActivation(this, ref handled);
 
         return;
       }
@@ -1430,17 +1430,17 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       if (this.lastMouseDown.Button ==
         System.Windows.Forms.MouseButtons.Right)
       {
-        ClickDispatcher.NotifyClick(this, ref handled);
+        CollapsiblePanel.RouteActivation(this, ref handled);
 
         return;
       }
     }
     else
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
-    ClickDispatcher.NotifyClick(this, ref handled);
+    CollapsiblePanel.RouteActivation(this, ref handled);
 
 
 
@@ -1451,7 +1451,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.buttons.Length; index++)
       {
-        hit = this.buttons[index].HandleMouseClick(point);
+        hit = this.buttons[index].TryClick(point);
 
         if (hit)
         {
@@ -1471,7 +1471,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.renderables.Length; index++)
       {
-        hit = this.renderables[index].HandleClick(point);
+        hit = this.renderables[index].IsHit(point);
 
         if (hit)
         {
@@ -1491,7 +1491,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.shapes.Length; index++)
       {
-        hit = this.shapes[index].HandleClick(point);
+        hit = this.shapes[index].HitTest(point);
 
         if (hit)
         {
@@ -1511,7 +1511,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.images.Length; index++)
       {
-        hit = this.images[index].HandleClick(point);
+        hit = this.images[index].AcceptsPoint(point);
 
         if (hit)
         {
@@ -1531,7 +1531,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.icons.Length; index++)
       {
-        hit = this.icons[index].HandleClick(point);
+        hit = this.icons[index].AcceptsPointer(point);
 
         if (hit)
         {
@@ -1588,7 +1588,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     }
     else
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
 
@@ -1600,7 +1600,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.buttons.Length; index++)
       {
-        hit = this.buttons[index].HandleMouseClick(point);
+        hit = this.buttons[index].TryClick(point);
 
         if (hit)
         {
@@ -1622,11 +1622,11 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       {
         if (this.lastClicked == this.renderables[index])
         {
-          hit = this.renderables[index].HandleDoubleClick(point);
+          hit = this.renderables[index].IsOver(point);
         }
         else
         {
-          hit = this.renderables[index].HandleClick(point);
+          hit = this.renderables[index].IsHit(point);
         }
 
         if (hit)
@@ -1647,7 +1647,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.shapes.Length; index++)
       {
-        hit = this.shapes[index].HandleClick(point);
+        hit = this.shapes[index].HitTest(point);
 
         if (hit)
         {
@@ -1666,7 +1666,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.images.Length; index++)
       {
-        hit = this.images[index].HandleClick(point);
+        hit = this.images[index].AcceptsPoint(point);
 
         if (hit)
         {
@@ -1686,7 +1686,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.icons.Length; index++)
       {
-        hit = this.icons[index].HandleClick(point);
+        hit = this.icons[index].AcceptsPointer(point);
 
         if (hit)
         {
@@ -1712,7 +1712,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     }
     else
     {
-      return this.verticalBar.GetWidth();
+      return this.verticalBar.Width();
     }
   }
 
@@ -1724,25 +1724,25 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     }
     else
     {
-      return this.horizontalBar.GetHeight();
+      return this.horizontalBar.Height();
     }
   }
 
   internal void ResetScrolls()
   {
-    this.verticalBar.ScrollToMinimum();
+    this.verticalBar.ScrollToStart();
 
     this.horizontalBar.ScrollToMinimum();
   }
 
   internal void ScrollVerticalToMin()
   {
-    this.verticalBar.ScrollToMaximum();
+    this.verticalBar.ScrollToEnd();
   }
 
   internal void ResetVerticalScroll()
   {
-    this.verticalBar.ScrollToMinimum();
+    this.verticalBar.ScrollToStart();
   }
 
   internal void ScrollHorizontalToMin()
@@ -1760,14 +1760,14 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// bars. Otherwise only the item's own area is repainted, and nothing is drawn while this panel
   /// or its parent is suspended.
   /// </summary>
-  public void InvalidateFrame(CanvasIcon item, bool fullRefresh)
+  public void AttachMenu(IStyledElement item, bool fullRefresh)
   {
     bool found = false;
 
     if (this.icons == null ||
       this.icons.Length == 0)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     for (int index = 0;
@@ -1783,7 +1783,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     if (!found)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     if (this.suspendCount == 0)
@@ -1797,17 +1797,17 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       }
 
       if (this.shown &&
-        this.IsControlVisible() &&
+        this.IsActive() &&
         this.Parent != null &&
-        (this.Parent as IHostContainer).GetSuspendCount() == 0)
+        (this.Parent as IControlElement).GetKind() == 0)
         {
           // Only the horizontal span is tested against the view. An item partly off the left or
           // right edge still repaints.
-          if (item.GetLocation().X +
-          item.GetWidth() > 0)
+          if (item.Location().X +
+          item.Width() > 0)
           {
-            if (item.GetLocation().X <
-            this.GetWidth())
+            if (item.Location().X <
+            this.Width())
             {
               if (fullRefresh)
               {
@@ -1816,8 +1816,8 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
               else
               {
                 this.Invalidate(new System.Drawing.Rectangle(
-                item.GetLocation().X, item.GetLocation().Y,
-                item.GetWidth(), item.GetHeight()));
+                item.Location().X, item.Location().Y,
+                item.Width(), item.Height()));
               }
             }
           }
@@ -1828,14 +1828,14 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// <summary>
   /// Same rules as InvalidateFrame, applied to images.
   /// </summary>
-  public void InvalidatePlate(CanvasImage item, bool fullRefresh)
+  public void Dock(IPointProbe item, bool fullRefresh)
   {
     bool found = false;
 
     if (this.images == null ||
       this.images.Length == 0)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     for (int index = 0;
@@ -1851,7 +1851,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     if (!found)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     if (this.suspendCount == 0)
@@ -1865,15 +1865,15 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       }
 
       if (this.shown &&
-        this.IsControlVisible() &&
+        this.IsActive() &&
         this.Parent != null &&
-        (this.Parent as IHostContainer).GetSuspendCount() == 0)
+        (this.Parent as IControlElement).GetKind() == 0)
         {
-          if (item.GetLocation().X +
-          item.GetWidth() > 0)
+          if (item.Location().X +
+          item.Width() > 0)
           {
-            if (item.GetLocation().X <
-            this.GetWidth())
+            if (item.Location().X <
+            this.Width())
             {
               if (fullRefresh)
               {
@@ -1882,8 +1882,8 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
               else
               {
                 this.Invalidate(new System.Drawing.Rectangle(
-                item.GetLocation().X, item.GetLocation().Y,
-                item.GetWidth(), item.GetHeight()));
+                item.Location().X, item.Location().Y,
+                item.Width(), item.Height()));
               }
             }
           }
@@ -1894,14 +1894,14 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// <summary>
   /// Same rules as InvalidateFrame, applied to shapes.
   /// </summary>
-  public void InvalidateStrip(CanvasShape item, bool fullRefresh)
+  public void Anchor(TextLabel item, bool fullRefresh)
   {
     bool found = false;
 
     if (this.shapes == null ||
       this.shapes.Length == 0)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     for (int index = 0;
@@ -1917,7 +1917,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     if (!found)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     if (this.suspendCount == 0)
@@ -1931,15 +1931,15 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       }
 
       if (this.shown &&
-        this.IsControlVisible() &&
+        this.IsActive() &&
         this.Parent != null &&
-        (this.Parent as IHostContainer).GetSuspendCount() == 0)
+        (this.Parent as IControlElement).GetKind() == 0)
         {
-          if (item.GetLocation().X +
-          item.GetWidth() > 0)
+          if (item.Location().X +
+          item.Width() > 0)
           {
-            if (item.GetLocation().X <
-            this.GetWidth())
+            if (item.Location().X <
+            this.Width())
             {
               if (fullRefresh)
               {
@@ -1948,8 +1948,8 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
               else
               {
                 this.Invalidate(new System.Drawing.Rectangle(
-                item.GetLocation().X, item.GetLocation().Y,
-                item.GetWidth(), item.GetHeight()));
+                item.Location().X, item.Location().Y,
+                item.Width(), item.Height()));
               }
             }
           }
@@ -1960,14 +1960,14 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// <summary>
   /// Same rules as InvalidateFrame, applied to renderables.
   /// </summary>
-  public void InvalidateHandle(IRenderable item, bool fullRefresh)
+  public void SetHitTarget(IPointerTarget item, bool fullRefresh)
   {
     bool found = false;
 
     if (this.renderables == null ||
       this.renderables.Length == 0)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     for (int index = 0;
@@ -1983,7 +1983,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     if (!found)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     if (this.suspendCount == 0)
@@ -1997,15 +1997,15 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       }
 
       if (this.shown &&
-        this.IsControlVisible() &&
+        this.IsActive() &&
         this.Parent != null &&
-        (this.Parent as IHostContainer).GetSuspendCount() == 0)
+        (this.Parent as IControlElement).GetKind() == 0)
         {
-          if (item.GetLocation().X +
-          item.GetWidth() > 0)
+          if (item.Location().X +
+          item.Width() > 0)
           {
-            if (item.GetLocation().X <
-            this.GetWidth())
+            if (item.Location().X <
+            this.Width())
             {
               if (fullRefresh)
               {
@@ -2014,8 +2014,8 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
               else
               {
                 this.Invalidate(new System.Drawing.Rectangle(
-                item.GetLocation().X, item.GetLocation().Y,
-                item.GetWidth(), item.GetHeight()));
+                item.Location().X, item.Location().Y,
+                item.Width(), item.Height()));
               }
             }
           }
@@ -2026,14 +2026,14 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// <summary>
   /// Same rules as InvalidateFrame, applied to buttons.
   /// </summary>
-  public void InvalidateButton(TextButton item, bool fullRefresh)
+  public void ProcessKeyState(TextButton item, bool fullRefresh)
   {
     bool found = false;
 
     if (this.buttons == null ||
       this.buttons.Length == 0)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     for (int index = 0;
@@ -2049,7 +2049,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     if (!found)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     if (this.suspendCount == 0)
@@ -2063,15 +2063,15 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       }
 
       if (this.shown &&
-        this.IsControlVisible() &&
+        this.IsActive() &&
         this.Parent != null &&
-        (this.Parent as IHostContainer).GetSuspendCount() == 0)
+        (this.Parent as IControlElement).GetKind() == 0)
         {
-          if (item.GetLocation().X +
-          item.GetWidth() > 0)
+          if (item.Location().X +
+          item.Width() > 0)
           {
-            if (item.GetLocation().X <
-            this.GetWidth())
+            if (item.Location().X <
+            this.Width())
             {
               if (fullRefresh)
               {
@@ -2080,8 +2080,8 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
               else
               {
                 this.Invalidate(new System.Drawing.Rectangle(
-                item.GetLocation().X, item.GetLocation().Y,
-                item.GetWidth(), item.GetHeight()));
+                item.Location().X, item.Location().Y,
+                item.Width(), item.Height()));
               }
             }
           }
@@ -2093,7 +2093,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// Suspends are nested. Only the first one suspends Windows Forms layout, but every call is
   /// passed on to each child, so the counts stay equal across the tree.
   /// </summary>
-  public void SuspendAll()
+  public void Show()
   {
     this.suspendCount++;
 
@@ -2107,7 +2107,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.children.Length; index++)
       {
-        this.children[index].SuspendAll();
+        this.children[index].Show();
       }
     }
   }
@@ -2116,13 +2116,13 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// Unwinds one suspend. A count below zero throws. At zero, bars are arranged before layout
   /// resumes, and the panel repaints only if its parent is not suspended as well.
   /// </summary>
-  public void ResumeAll()
+  public void Arrange()
   {
     this.suspendCount--;
 
     if (this.suspendCount < 0)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     if (this.suspendCount == 0 && !this.arranging)
@@ -2135,9 +2135,9 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       this.ResumeLayout(true);
 
       if (this.shown &&
-      this.IsControlVisible() &&
+      this.IsActive() &&
         this.Parent != null &&
-        (this.Parent as IHostContainer).GetSuspendCount() == 0)
+        (this.Parent as IControlElement).GetKind() == 0)
       {
         this.Invalidate();
       }
@@ -2148,12 +2148,12 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.children.Length; index++)
       {
-        this.children[index].ResumeAll();
+        this.children[index].Arrange();
       }
     }
   }
 
-  public void PaintContent(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip)
+  public void Draw(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip)
   {
   }
 
@@ -2161,21 +2161,21 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// Records a child in the general list, in the key-handler list when it handles keys, and in
   /// exactly one typed list. Only a plain control that matches no typed list joins Controls.
   /// </summary>
-  public void AddChild(IHostContainer child)
+  public void SetParent(IControlElement child)
   {
-    CanvasShape[] previousShapes = null;
+    TextLabel[] previousShapes = null;
 
     TextButton[] previousButtons = null;
 
-    IHostContainer[] previousChildren = null;
+    IControlElement[] previousChildren = null;
 
     IKeyHandler[] previousKeyHandlers = null;
 
-    IRenderable[] previousRenderables = null;
+    IPointerTarget[] previousRenderables = null;
 
-    CanvasIcon[] previousIcons = null;
+    IStyledElement[] previousIcons = null;
 
-    CanvasImage[] previousImages = null;
+    IPointProbe[] previousImages = null;
 
     int difference = 0;
 
@@ -2183,20 +2183,20 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     if (child == null)
     {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
 
     // Children may be added only between construction and EndInit.
     if (!this.initializing)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     // Each array grows by one copy per add. Order of addition is the order of hit-testing and
     // painting.
     if (this.children == null)
     {
-      this.children = new IHostContainer[1];
+      this.children = new IControlElement[1];
 
       this.children[0] = child;
     }
@@ -2204,7 +2204,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     {
       previousChildren = this.children;
 
-      this.children = new IHostContainer[previousChildren.Length + 1];
+      this.children = new IControlElement[previousChildren.Length + 1];
 
       for (int index = 0;
         index < previousChildren.Length; index++)
@@ -2249,7 +2249,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     // An initializing pinnable child holds one suspend of its own, so it is expected one level
     // above this panel.
-    if (child is IPinnable && (child as IPinnable).IsInitializing())
+    if (child is IDisplayable && (child as IDisplayable).CanRender())
     {
       pinnedOffset = 1;
     }
@@ -2258,59 +2258,59 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
     // A child behind on suspends is raised to match, so later ResumeAll calls that walk the
     // children stay balanced. A child ahead of this panel is rejected.
-    if (this.suspendCount + pinnedOffset != child.GetSuspendCount())
+    if (this.suspendCount + pinnedOffset != child.GetKind())
     {
       difference =
-        this.suspendCount + pinnedOffset - child.GetSuspendCount();
+        this.suspendCount + pinnedOffset - child.GetKind();
 
       if (difference > 0)
       {
         for (int index = 0;
           index < difference; index++)
         {
-          child.SuspendAll();
+          child.Show();
         }
       }
       else
       {
-        throw new LimitFault();
+        throw new InvalidStateException();
       }
     }
 
     // The cursor lock is matched the same way, so a child added while a wait cursor is active also
     // shows it.
-    if (this.cursorLockDepth != child.GetCursorLockDepth())
+    if (this.cursorLockDepth != child.GetLayer())
     {
-      difference = this.cursorLockDepth - child.GetCursorLockDepth();
+      difference = this.cursorLockDepth - child.GetLayer();
 
       if (difference > 0)
       {
         for (int index = 0;
           index < difference; index++)
         {
-          child.LockCursor();
+          child.Update();
         }
       }
       else
       {
-        throw new LimitFault();
+        throw new InvalidStateException();
       }
     }
 
 
-    if (child is CanvasShape)
+    if (child is TextLabel)
     {
       if (this.shapes == null)
       {
-        this.shapes = new CanvasShape[1];
+        this.shapes = new TextLabel[1];
 
-        this.shapes[0] = child as CanvasShape;
+        this.shapes[0] = child as TextLabel;
       }
       else
       {
         previousShapes = this.shapes;
 
-        this.shapes = new CanvasShape[
+        this.shapes = new TextLabel[
           previousShapes.Length + 1];
 
         for (int index = 0;
@@ -2322,7 +2322,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
         previousShapes = null;
 
         this.shapes[this.shapes.Length - 1] =
-          child as CanvasShape;
+          child as TextLabel;
       }
     }
     else if (child is TextButton)
@@ -2352,19 +2352,19 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
           child as TextButton;
       }
     }
-    else if (child is IRenderable)
+    else if (child is IPointerTarget)
     {
       if (this.renderables == null)
       {
-        this.renderables = new IRenderable[1];
+        this.renderables = new IPointerTarget[1];
 
-        this.renderables[0] = child as IRenderable;
+        this.renderables[0] = child as IPointerTarget;
       }
       else
       {
         previousRenderables = this.renderables;
 
-        this.renderables = new IRenderable[
+        this.renderables = new IPointerTarget[
           previousRenderables.Length + 1];
 
         for (int index = 0;
@@ -2376,22 +2376,22 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
         previousRenderables = null;
 
         this.renderables[this.renderables.Length - 1] =
-          child as IRenderable;
+          child as IPointerTarget;
       }
     }
-    else if (child is CanvasIcon)
+    else if (child is IStyledElement)
     {
       if (this.icons == null)
       {
-        this.icons = new CanvasIcon[1];
+        this.icons = new IStyledElement[1];
 
-        this.icons[0] = child as CanvasIcon;
+        this.icons[0] = child as IStyledElement;
       }
       else
       {
         previousIcons = this.icons;
 
-        this.icons = new CanvasIcon[
+        this.icons = new IStyledElement[
           previousIcons.Length + 1];
 
         for (int index = 0;
@@ -2403,22 +2403,22 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
         previousIcons = null;
 
         this.icons[this.icons.Length - 1] =
-          child as CanvasIcon;
+          child as IStyledElement;
       }
     }
-    else if (child is CanvasImage)
+    else if (child is IPointProbe)
     {
       if (this.images == null)
       {
-        this.images = new CanvasImage[1];
+        this.images = new IPointProbe[1];
 
-        this.images[0] = child as CanvasImage;
+        this.images[0] = child as IPointProbe;
       }
       else
       {
         previousImages = this.images;
 
-        this.images = new CanvasImage[
+        this.images = new IPointProbe[
           previousImages.Length + 1];
 
         for (int index = 0;
@@ -2430,7 +2430,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
         previousImages = null;
 
         this.images[this.images.Length - 1] =
-          child as CanvasImage;
+          child as IPointProbe;
       }
     }
     else if (child is System.Windows.Forms.Control)
@@ -2439,7 +2439,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     }
     else
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
   }
 
@@ -2452,15 +2452,15 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   {
     if (this.suspendCount == 0 &&
       this.shown &&
-      this.IsControlVisible())
+      this.IsActive())
     {
       if (this.backgroundTile != null)
       {
-        TileCache.TileRectangle(
+        StripCache.DrawTiled(
             e.Graphics,
             e.ClipRectangle,
             this.backgroundTile ,
-       0, 0, this.GetWidth(), this.GetHeight());
+       0, 0, this.Width(), this.Height());
       }
 
 
@@ -2469,7 +2469,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
         for (int index = 0;
           index < this.renderables.Length; index++)
         {
-          this.renderables[index].PaintContent(e.Graphics, e.ClipRectangle);
+          this.renderables[index].Draw(e.Graphics, e.ClipRectangle);
         }
       }
 
@@ -2480,7 +2480,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
         for (int index = 0;
           index < this.shapes.Length; index++)
         {
-          this.shapes[index].PaintContent(e.Graphics, e.ClipRectangle);
+          this.shapes[index].Draw(e.Graphics, e.ClipRectangle);
         }
       }
 
@@ -2491,7 +2491,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
         for (int index = 0;
           index < this.buttons.Length; index++)
         {
-          this.buttons[index].Paint(e.Graphics, e.ClipRectangle);
+          this.buttons[index].Draw(e.Graphics, e.ClipRectangle);
         }
       }
 
@@ -2502,7 +2502,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
         for (int index = 0;
           index < this.icons.Length; index++)
         {
-          this.icons[index].PaintContent(e.Graphics, e.ClipRectangle);
+          this.icons[index].Draw(e.Graphics, e.ClipRectangle);
         }
       }
 
@@ -2513,7 +2513,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
         for (int index = 0;
           index < this.images.Length; index++)
         {
-          this.images[index].PaintContent(e.Graphics, e.ClipRectangle);
+          this.images[index].Draw(e.Graphics, e.ClipRectangle);
         }
       }
     }
@@ -2532,36 +2532,36 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// The old tile goes back to the cache before a new one is taken, so each colour change keeps
   /// exactly one tile.
   /// </summary>
-  public void SetBackgroundColor(System.Drawing.Color color)
+  public void SetBackColor(System.Drawing.Color color)
   {
     if (this.BackColor != color)
     {
       this.BackColor = color;
 
-      TileCache.ReleaseSolidTile(this.backgroundTile);
+      StripCache.ReleaseColorBar(this.backgroundTile);
 
-      this.backgroundTile = TileCache.GetSolidTile(color);
+      this.backgroundTile = StripCache.GetColorBar(color);
 
       if (this.suspendCount == 0 &&
         this.shown &&
-        this.IsControlVisible())
+        this.IsActive())
       {
         this.Invalidate();
       }
     }
   }
 
-  public int GetSuspendCount()
+  public int GetKind()
   {
     return this.suspendCount;
   }
 
-  public bool IsSelectable()
+  public bool IsLocked()
   {
     return true;
   }
 
-  public bool IsHoverable()
+  public bool IsReadOnly()
   {
     return true;
   }
@@ -2570,14 +2570,14 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// Button shortcuts take priority over other key handlers. The first handler that returns true
   /// stops the search.
   /// </summary>
-  public bool HandleKey(System.Windows.Forms.Keys key)
+  public bool IsKeyHandled(System.Windows.Forms.Keys key)
   {
     if (this.buttons != null)
     {
       for (int index = 0;
         index < this.buttons.Length; index++)
       {
-        if (this.buttons[index].ProcessShortcut(key))
+        if (this.buttons[index].HandleKeyShortcut(key))
         {
           return true;
         }
@@ -2589,7 +2589,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < keyHandlers.Length; index++)
       {
-        if (this.keyHandlers[index].HandleKey(key))
+        if (this.keyHandlers[index].IsKeyHandled(key))
         {
           return true;
         }
@@ -2603,7 +2603,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// Cursor locks nest. The first lock saves the cursor in use and swaps in the blank cursor, and
   /// every lock is passed on to the children.
   /// </summary>
-  public void LockCursor()
+  public void Update()
   {
     this.cursorLockDepth++;
 
@@ -2611,7 +2611,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     {
       this.savedCursor = this.currentCursor;
 
-      this.currentCursor = ProgramHost.BlankCursor;
+      this.currentCursor = AppEnvironment.WaitCursor;
 
       // Sends WM_SETCURSOR to itself so WndProc applies the new cursor straight away rather than
       // on the next mouse move.
@@ -2627,7 +2627,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.children.Length; index++)
       {
-        this.children[index].LockCursor();
+        this.children[index].Update();
       }
     }
   }
@@ -2635,13 +2635,13 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// <summary>
   /// Children are unlocked before this panel restores its own cursor. A count below zero throws.
   /// </summary>
-  public void UnlockCursor()
+  public void Repaint()
   {
     this.cursorLockDepth--;
 
     if (this.cursorLockDepth < 0)
     {
-      throw new LimitFault();
+      throw new InvalidStateException();
     }
 
     if (this.children != null)
@@ -2649,7 +2649,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
       for (int index = 0;
         index < this.children.Length; index++)
       {
-        this.children[index].UnlockCursor();
+        this.children[index].Repaint();
       }
     }
 
@@ -2670,7 +2670,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   /// </summary>
   public System.Windows.Forms.Cursor GetCursor()
   {
-    if (this.currentCursor == ProgramHost.BlankCursor)
+    if (this.currentCursor == AppEnvironment.WaitCursor)
     {
       return this.savedCursor;
     }
@@ -2688,15 +2688,15 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
   {
     if (cursor == null)
     {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
 
-    if (cursor == ProgramHost.BlankCursor)
+    if (cursor == AppEnvironment.WaitCursor)
     {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
 
-    if (this.currentCursor == ProgramHost.BlankCursor)
+    if (this.currentCursor == AppEnvironment.WaitCursor)
     {
       this.savedCursor = cursor;
 
@@ -2712,7 +2712,7 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     }
   }
 
-  public int GetCursorLockDepth()
+  public int GetLayer()
   {
     return this.cursorLockDepth;
   }
@@ -2740,23 +2740,23 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
     }
   }
 
-  private IHostContainer lastClicked;
+  private IControlElement lastClicked;
 
   private int cursorLockDepth;
 
-  private CanvasIcon[] icons;
+  private IStyledElement[] icons;
 
-  private CanvasShape[] shapes;
+  private TextLabel[] shapes;
 
   private TextButton[] buttons;
 
-  private IRenderable[] renderables;
+  private IPointerTarget[] renderables;
 
-  private IHostContainer[] children;
+  private IControlElement[] children;
 
   private IKeyHandler[] keyHandlers;
 
-  private CanvasImage[] images;
+  private IPointProbe[] images;
 
   private bool secondOption;
 
@@ -2774,31 +2774,31 @@ System.Windows.Forms.Panel, IPinnable, IDisplayable, IBordered, IKeyHandler, Con
 
   private int extraHeight;
 
-  private SyncScrollBar verticalBar;
+  private CachedScrollBar verticalBar;
 
-  private SyncedScrollBar horizontalBar;
+  private SyncScrollBar horizontalBar;
 
-  private PanelContainer cornerPanel;
+  private CanvasPanel cornerPanel;
 
-  private Surface backgroundTile;
+  private PooledBitmap backgroundTile;
 
-  private static SpinLock registryLock;
+  private static CriticalLock registryLock;
 
-  private static CanvasPanel[] registry;
+  private static ScrollCanvasPanel[] registry;
 
   /// <summary>
   /// The static table starts with 1024 empty slots and grows by 1024 at a time in Register.
   /// </summary>
-  static CanvasPanel()
+  static ScrollCanvasPanel()
   {
-    registryLock = new SpinLock();
+    registryLock = new CriticalLock();
 
-    registry = new CanvasPanel[1024];
+    registry = new ScrollCanvasPanel[1024];
 
     for (int index = 0;
-      index < CanvasPanel.registry.Length; index++)
+      index < ScrollCanvasPanel.registry.Length; index++)
     {
-      CanvasPanel.registry[index] = null;
+      ScrollCanvasPanel.registry[index] = null;
     }
   }
 }
