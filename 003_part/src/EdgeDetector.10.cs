@@ -1,6 +1,6 @@
 using System;
 
-internal sealed class EdgeDetector
+internal sealed unsafe partial class EdgeDetector
 {
     unsafe static void ProcessEdges(int width, int height, uint *src, uint *dst)
     {

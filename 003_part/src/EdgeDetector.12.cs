@@ -1,4 +1,4 @@
-internal sealed class EdgeDetector
+internal sealed unsafe partial class EdgeDetector
 {
 	/// <summary>
 	/// Every output pixel gets only byte offset 3 set. Byte offset 3 is also the channel read from
@@ -348,12 +348,12 @@ internal sealed class EdgeDetector
 		// This is the first gradient pair, with rows and columns aligned to the image axes.
 		int gx = -(tl * 3) - t * 26 - tr * 3 + bl * 3 + b * 26 + br * 3;
 		int gy = tl * 3 - tr * 3 + l * 26 - r * 26 + bl * 3 - br * 3;
-		byte first = Magnitude(gx, gy);
+		byte first = Magnitude12(gx, gy);
 		// This is the second gradient pair, on the two diagonals. The larger of the two magnitudes
 		// is returned.
 		gx = -(tl * 26) - t * 3 - l * 3 + r * 3 + b * 3 + br * 26;
 		gy = -(t * 3) - tr * 26 + l * 3 - r * 3 + bl * 26 + b * 3;
-		byte second = Magnitude(gx, gy);
+		byte second = Magnitude12(gx, gy);
 		return first < second ? second : first;
 	}
 
@@ -361,7 +361,7 @@ internal sealed class EdgeDetector
 	/// This is a table-based magnitude. Negative gradients are folded first, so SquareTable is
 	/// indexed 0..8160.
 	/// </summary>
-	private static byte Magnitude(int gx, int gy) {
+	private static byte Magnitude12(int gx, int gy) {
 		if(gx < 0) {
 			gx = -gx;
 		}

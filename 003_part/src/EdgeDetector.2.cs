@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using System.Drawing.Imaging;
 
-internal sealed class EdgeDetector
+internal sealed partial class EdgeDetector
 {
 	/// <summary>
 	/// Writes an edge strength for every pixel of a width x height image. Both buffers must hold

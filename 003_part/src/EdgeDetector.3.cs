@@ -1,4 +1,4 @@
-internal sealed class EdgeDetector
+internal sealed partial class EdgeDetector
 {
 	private unsafe static void ApplySobel(int width, int height, uint* source, uint* destination)
 	{

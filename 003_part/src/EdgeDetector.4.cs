@@ -1,4 +1,4 @@
-internal sealed class EdgeDetector {
+internal sealed partial class EdgeDetector {
     /// <summary>
     /// Applies the filter to a width x height image of 32-bit pixels stored row by row. Both
     /// buffers must hold width * height pixels. The interior, the edges and the corners are handled
@@ -49,7 +49,7 @@ internal sealed class EdgeDetector {
             bottomRight = bottomCenter + 4;
             for (int y = 0; y < height - 2; y++) {
                 for (int x = 0; x < width - 2; x++) {
-                    *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+                    *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
                     dst++;
                     middleLeft += 4;
                     topLeft += 4;
@@ -93,7 +93,7 @@ internal sealed class EdgeDetector {
                 middleRight = center + 4;
                 bottomRight = bottomCenter + 4;
                 for (int row = 0; row < height - 2; row++) {
-                    *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+                    *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
                     dst += width;
                     topLeft += width << 2;
                     middleLeft += width << 2;
@@ -120,7 +120,7 @@ internal sealed class EdgeDetector {
                 middleLeft = center - 4;
                 bottomLeft = bottomCenter - 4;
                 for (int row = 0; row < height - 2; row++) {
-                    *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+                    *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
                     dst += width;
                     topRight += width << 2;
                     middleRight += width << 2;
@@ -148,7 +148,7 @@ internal sealed class EdgeDetector {
                 middleRight = center;
                 bottomRight = bottomCenter;
                 for (int row = 0; row < height - 2; row++) {
-                    *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+                    *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
                     dst++;
                     topLeft += 4;
                     middleLeft += 4;
@@ -177,7 +177,7 @@ internal sealed class EdgeDetector {
                 middleRight = topRight;
                 bottomRight = bottomCenter + 4;
                 for (int column = 0; column < width - 2; column++) {
-                    *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+                    *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
                     dst++;
                     topLeft += 4;
                     middleLeft = topLeft;
@@ -203,7 +203,7 @@ internal sealed class EdgeDetector {
                 middleRight = center + 4;
                 bottomRight = middleRight;
                 for (int column = 0; column < width - 2; column++) {
-                    *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+                    *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
                     dst++;
                     topLeft += 4;
                     middleLeft += 4;
@@ -230,7 +230,7 @@ internal sealed class EdgeDetector {
                 middleRight = topRight;
                 bottomRight = middleRight;
                 for (int column = 0; column < width - 2; column++) {
-                    *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+                    *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
                     dst++;
                     topLeft += 4;
                     middleLeft = topLeft;
@@ -259,7 +259,7 @@ internal sealed class EdgeDetector {
             topRight = topCenter + 4;
             middleRight = topRight;
             bottomRight = bottomCenter + 4;
-            *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+            *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
             dst = destination + width - 1;
             topRight = (byte*)(source + width) - 4;
             middleRight = topRight;
@@ -270,7 +270,7 @@ internal sealed class EdgeDetector {
             topLeft = topCenter - 4;
             middleLeft = topLeft;
             bottomLeft = bottomCenter - 4;
-            *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+            *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
             dst = destination + width * height - width;
             topLeft = (byte*)(source + width * height - (width << 1));
             middleLeft = topLeft + (width << 2);
@@ -281,7 +281,7 @@ internal sealed class EdgeDetector {
             topRight = topCenter + 4;
             middleRight = center + 4;
             bottomRight = middleRight;
-            *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+            *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
             dst = destination + width * height - 1;
             // Last pixel of the second-to-last row. middleRight one row down is then the final
             // pixel of the image.
@@ -294,7 +294,7 @@ internal sealed class EdgeDetector {
             topLeft = topCenter - 4;
             middleLeft = center - 4;
             bottomLeft = middleLeft;
-            *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+            *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
             return;
         }
 
@@ -311,7 +311,7 @@ internal sealed class EdgeDetector {
             topRight = topCenter;
             middleRight = topRight;
             bottomRight = middleRight;
-            *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+            *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
             return;
         }
 
@@ -328,7 +328,7 @@ internal sealed class EdgeDetector {
             topRight = topCenter;
             middleRight = topRight;
             bottomRight = bottomCenter;
-            *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+            *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
             dst = destination + width * height - width;
             // With width 1, width << 1 pixels back from the end is the second-to-last pixel, and
             // the row below is the last pixel repeated.
@@ -341,7 +341,7 @@ internal sealed class EdgeDetector {
             topRight = topCenter;
             middleRight = center;
             bottomRight = middleRight;
-            *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+            *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
             return;
         }
 
@@ -357,7 +357,7 @@ internal sealed class EdgeDetector {
         topRight = topCenter + 4;
         middleRight = topRight;
         bottomRight = middleRight;
-        *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+        *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
         dst = destination + width - 1;
         topRight = (byte*)(source + width) - 4;
         middleRight = topRight;
@@ -368,7 +368,7 @@ internal sealed class EdgeDetector {
         topLeft = topCenter - 4;
         middleLeft = topLeft;
         bottomLeft = middleLeft;
-        *dst = ComputeEdgePixel(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
+        *dst = ComputeEdgePixel4(topLeft, topCenter, topRight, middleLeft, middleRight, bottomLeft, bottomCenter, bottomRight);
     }
 
     /// <summary>
@@ -376,7 +376,7 @@ internal sealed class EdgeDetector {
     /// no weight. Only byte 3 of each 32-bit source pixel is read, and only byte 3 of the result is
     /// set, so the other three bytes of every output pixel are always zero.
     /// </summary>
-    private static unsafe uint ComputeEdgePixel(byte* topLeft, byte* topCenter, byte* topRight, byte* middleLeft, byte* middleRight, byte* bottomLeft, byte* bottomCenter, byte* bottomRight) {
+    private static unsafe uint ComputeEdgePixel4(byte* topLeft, byte* topCenter, byte* topRight, byte* middleLeft, byte* middleRight, byte* bottomLeft, byte* bottomCenter, byte* bottomRight) {
         int tl = topLeft[3];
         int tc = topCenter[3];
         int tr = topRight[3];

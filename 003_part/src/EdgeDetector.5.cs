@@ -1,11 +1,11 @@
-internal sealed class EdgeDetector
+internal sealed partial class EdgeDetector
 {
     /// <summary>
     /// Computes one output pixel from the byte at offset 3 of each of the eight neighbours. Callers
     /// pass the same pointer more than once to repeat a neighbour at an image border. Only byte 3
     /// of the result is set; the other three bytes are always zero.
     /// </summary>
-    private static unsafe uint ComputeEdgePixel(byte* topLeft, byte* topCenter, byte* topRight,
+    private static unsafe uint ComputeEdgePixel5(byte* topLeft, byte* topCenter, byte* topRight,
                                                 byte* midLeft, byte* midRight,
                                                 byte* bottomLeft, byte* bottomCenter, byte* bottomRight)
     {
@@ -70,7 +70,7 @@ internal sealed class EdgeDetector
             {
                 for (var x = 0; x < width - 2; x++)
                 {
-                    *output = ComputeEdgePixel(top, top + 4, top + 8, row, row + 8, bottom, bottom + 4, bottom + 8);
+                    *output = ComputeEdgePixel5(top, top + 4, top + 8, row, row + 8, bottom, bottom + 4, bottom + 8);
                     output++;
                     top += 4;
                     row += 4;
@@ -97,7 +97,7 @@ internal sealed class EdgeDetector
                 bottom = row + stride;
                 for (var y = 0; y < height - 2; y++)
                 {
-                    *output = ComputeEdgePixel(top, top, top + 4, row, row + 4, bottom, bottom, bottom + 4);
+                    *output = ComputeEdgePixel5(top, top, top + 4, row, row + 4, bottom, bottom, bottom + 4);
                     output += width;
                     top += stride;
                     row += stride;
@@ -110,7 +110,7 @@ internal sealed class EdgeDetector
                 bottom = row + stride;
                 for (var y = 0; y < height - 2; y++)
                 {
-                    *output = ComputeEdgePixel(top - 4, top, top, row - 4, row, bottom - 4, bottom, bottom);
+                    *output = ComputeEdgePixel5(top - 4, top, top, row - 4, row, bottom - 4, bottom, bottom);
                     output += width;
                     top += stride;
                     row += stride;
@@ -127,7 +127,7 @@ internal sealed class EdgeDetector
                 bottom = row + 4;
                 for (var y = 0; y < height - 2; y++)
                 {
-                    *output = ComputeEdgePixel(top, top, top, row, row, bottom, bottom, bottom);
+                    *output = ComputeEdgePixel5(top, top, top, row, row, bottom, bottom, bottom);
                     output++;
                     top += 4;
                     row += 4;
@@ -147,7 +147,7 @@ internal sealed class EdgeDetector
                 bottom = row + stride;
                 for (var x = 0; x < width - 2; x++)
                 {
-                    *output = ComputeEdgePixel(row, row + 4, row + 8, row, row + 8, bottom, bottom + 4, bottom + 8);
+                    *output = ComputeEdgePixel5(row, row + 4, row + 8, row, row + 8, bottom, bottom + 4, bottom + 8);
                     output++;
                     row += 4;
                     bottom += 4;
@@ -159,7 +159,7 @@ internal sealed class EdgeDetector
                 row = top + stride;
                 for (var x = 0; x < width - 2; x++)
                 {
-                    *output = ComputeEdgePixel(top, top + 4, top + 8, row, row + 8, row, row + 4, row + 8);
+                    *output = ComputeEdgePixel5(top, top + 4, top + 8, row, row + 8, row, row + 4, row + 8);
                     output++;
                     top += 4;
                     row += 4;
@@ -171,7 +171,7 @@ internal sealed class EdgeDetector
                 row = (byte*) source;
                 for (var x = 0; x < width - 2; x++)
                 {
-                    *output = ComputeEdgePixel(row, row + 4, row + 8, row, row + 8, row, row + 4, row + 8);
+                    *output = ComputeEdgePixel5(row, row + 4, row + 8, row, row + 8, row, row + 4, row + 8);
                     output++;
                     row += 4;
                 }
@@ -185,22 +185,22 @@ internal sealed class EdgeDetector
             output = target;
             row = (byte*) source;
             bottom = row + stride;
-            *output = ComputeEdgePixel(row, row, row + 4, row, row + 4, bottom, bottom, bottom + 4);
+            *output = ComputeEdgePixel5(row, row, row + 4, row, row + 4, bottom, bottom, bottom + 4);
 
             output = target + width - 1;
             row = (byte*) (source + width) - 4;
             bottom = row + stride;
-            *output = ComputeEdgePixel(row - 4, row, row, row - 4, row, bottom - 4, bottom, bottom);
+            *output = ComputeEdgePixel5(row - 4, row, row, row - 4, row, bottom - 4, bottom, bottom);
 
             output = target + width*height - width;
             top = (byte*) (source + width*height - (width << 1));
             row = top + stride;
-            *output = ComputeEdgePixel(top, top, top + 4, row, row + 4, row, row, row + 4);
+            *output = ComputeEdgePixel5(top, top, top + 4, row, row + 4, row, row, row + 4);
 
             output = target + width*height - 1;
             top = (byte*) (source + width*height - width) - 4;
             row = top + stride;
-            *output = ComputeEdgePixel(top - 4, top, top, row - 4, row, row - 4, row, row);
+            *output = ComputeEdgePixel5(top - 4, top, top, row - 4, row, row - 4, row, row);
             return;
         }
 
@@ -208,7 +208,7 @@ internal sealed class EdgeDetector
         if (width == 1 && height == 1)
         {
             row = (byte*) source;
-            *target = ComputeEdgePixel(row, row, row, row, row, row, row, row);
+            *target = ComputeEdgePixel5(row, row, row, row, row, row, row, row);
             return;
         }
 
@@ -219,22 +219,22 @@ internal sealed class EdgeDetector
             output = target;
             row = (byte*) source;
             bottom = row + 4;
-            *output = ComputeEdgePixel(row, row, row, row, row, bottom, bottom, bottom);
+            *output = ComputeEdgePixel5(row, row, row, row, row, bottom, bottom, bottom);
 
             output = target + width*height - width;
             top = (byte*) (source + width*height - (width << 1));
             row = top + 4;
-            *output = ComputeEdgePixel(top, top, top, row, row, row, row, row);
+            *output = ComputeEdgePixel5(top, top, top, row, row, row, row, row);
             return;
         }
 
         // Reached only with one row and width 2 or more. The two end pixels are written here.
         output = target;
         row = (byte*) source;
-        *output = ComputeEdgePixel(row, row, row + 4, row, row + 4, row, row, row + 4);
+        *output = ComputeEdgePixel5(row, row, row + 4, row, row + 4, row, row, row + 4);
 
         output = target + width - 1;
         row = (byte*) (source + width) - 4;
-        *output = ComputeEdgePixel(row - 4, row, row, row - 4, row, row - 4, row, row);
+        *output = ComputeEdgePixel5(row - 4, row, row, row - 4, row, row - 4, row, row);
     }
 }

@@ -1,4 +1,4 @@
-internal sealed class EdgeDetector {
+internal sealed partial class EdgeDetector {
 	/// <summary>
 	/// Weights 3-26-3 across the three rows give a vertical gradient, and the same weights across
 	/// the three columns give a horizontal one. Only byte 3, alpha, of each neighbour is read, so

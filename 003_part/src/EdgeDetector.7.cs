@@ -6,7 +6,7 @@
 /// the top and bottom rows, then the corners, so every output pixel is written exactly once. Where
 /// a neighbour falls outside the image, the nearest pixel inside it is used instead.
 /// </summary>
-internal sealed unsafe class EdgeDetector
+internal sealed unsafe partial class EdgeDetector
 {
     /// <summary>
     /// Both buffers must hold width*height contiguous uint pixels with no row padding, because rows

@@ -4,7 +4,7 @@
 /// tightly packed rows of width pixels each, four bytes per pixel, with no padding between rows, so
 /// each must hold width * height pixels.
 /// </summary>
-internal sealed unsafe class EdgeDetector {
+internal sealed unsafe partial class EdgeDetector {
     // Writes into the fourth byte of each output pixel the stronger of two edge responses measured on the fourth byte of the source pixels; pixels outside the image are replaced by the nearest edge pixels.
     private static void Apply(int width, int height, uint* source, uint* destination) {
         // outputPixel starts at zero and only its fourth byte is ever changed, so the other three

@@ -1,4 +1,4 @@
-internal sealed partial class EdgeDetector
+internal sealed unsafe partial class EdgeDetector
 {
 	private static unsafe void ConvolveImage(int width, int height, uint* source, uint* destination)
 	{
@@ -217,17 +217,17 @@ internal sealed partial class EdgeDetector
 		// Weights 3, 21, 3 per side, so each gradient lies in −6885..6885 (27 × 255).
 		int vertical = -(tl * 3 + t * 21 + tr * 3) + (bl * 3 + b * 21 + br * 3);
 		int horizontal = tl * 3 - tr * 3 + l * 21 - r * 21 + bl * 3 - br * 3;
-		byte straight = Magnitude(vertical, horizontal);
+		byte straight = Magnitude9(vertical, horizontal);
 		int diagonal = -(tl * 21) - t * 3 - l * 3 + r * 3 + b * 3 + br * 21;
 		int antiDiagonal = -(t * 3) - tr * 21 + l * 3 - r * 3 + bl * 21 + b * 3;
-		byte slanted = Magnitude(diagonal, antiDiagonal);
+		byte slanted = Magnitude9(diagonal, antiDiagonal);
 		// mask is −1 when straight < slanted and 0 otherwise, so the return picks the larger value
 		// without a branch.
 		int mask = straight - slanted >> 31;
 		return (byte)(~mask & straight | mask & slanted);
 	}
 
-	private static byte Magnitude(int first, int second)
+	private static byte Magnitude9(int first, int second)
 	{
 		// Branchless absolute value, which keeps the SquareTable index in 0..6885.
 		int mask = first >> 31;

@@ -1,6 +1,6 @@
 using System;
 
-internal sealed partial class EdgeFilter2 {
+internal sealed unsafe partial class EdgeFilter2 {
     /// <summary>
     /// Writes every pixel of a width*height image into target. Border pixels reuse the outermost
     /// row or column as their missing neighbour, so a 1x1 image compares the pixel with itself.

@@ -1,4 +1,4 @@
-internal sealed partial class EdgeFilter2 {
+internal sealed unsafe partial class EdgeFilter2 {
   private unsafe static void ApplyEdgeFilter5(int width, int height, uint* source, uint* target) {
     int x, y;
     if(width<1) throw new InvalidArgumentException();

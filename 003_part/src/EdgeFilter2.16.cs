@@ -1,6 +1,6 @@
 using System;
 
-internal sealed partial class EdgeFilter2
+internal sealed unsafe partial class EdgeFilter2
 {
 	/// <summary>
 	/// Writes every destination pixel: interior first, then left/right columns, top/bottom rows,

@@ -1,6 +1,6 @@
 using System;
 
-internal sealed partial class EdgeFilter2
+internal sealed unsafe partial class EdgeFilter2
 {
     private static unsafe void ApplyEdgeFilter7(int width, int height, uint* source, uint* destination)
     {

@@ -1,4 +1,4 @@
-internal sealed partial class EdgeFilter2
+internal sealed unsafe partial class EdgeFilter2
 {
   private static unsafe void ApplySobelEdges4(int width, int height, uint* source, uint* destination)
   {

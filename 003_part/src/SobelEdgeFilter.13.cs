@@ -1,4 +1,4 @@
-internal sealed class SobelEdgeFilter
+internal sealed partial class SobelEdgeFilter
 {
     /// <summary>
     /// Filters a width x height image of packed 32-bit pixels from source into destination; both

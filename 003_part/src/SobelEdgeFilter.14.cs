@@ -1,4 +1,4 @@
-internal sealed class SobelEdgeFilter
+internal sealed partial class SobelEdgeFilter
 {
 	/// <summary>
 	/// Fills every destination pixel: interior first, then the edge rows and columns, then the

@@ -1,4 +1,4 @@
-internal sealed class SobelEdgeFilter
+internal sealed partial class SobelEdgeFilter
 {
 	/// <summary>
 	/// Writes one output pixel per input pixel; both buffers hold width*height packed pixels.

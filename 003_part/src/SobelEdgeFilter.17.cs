@@ -1,4 +1,4 @@
-internal sealed class SobelEdgeFilter
+internal sealed unsafe partial class SobelEdgeFilter
 {
 	private static unsafe void ApplyEdgeFilter5(int width, int height, uint* source, uint* destination)
 	{

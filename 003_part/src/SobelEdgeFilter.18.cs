@@ -1,4 +1,4 @@
-internal sealed partial class SobelEdgeFilter
+internal sealed unsafe partial class SobelEdgeFilter
 {
 	/// <summary>
 	/// Fills every destination pixel: interior first, then left and right columns, then top and

@@ -1,6 +1,6 @@
 using System;
 
-internal sealed partial class SobelEdgeFilter
+internal sealed unsafe partial class SobelEdgeFilter
 {
    /// <summary>
    /// Writes every pixel of destination once. Borders repeat the nearest row or column in place of

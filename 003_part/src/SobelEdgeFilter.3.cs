@@ -1,6 +1,6 @@
 using System;
 
-internal sealed partial class SobelEdgeFilter {
+internal sealed unsafe partial class SobelEdgeFilter {
   /// <summary>
   /// Writes every destination pixel from source with a 3x3 window; indices past an edge are clamped
   /// to that edge, so every image of at least 1x1 is covered and nothing reads outside the buffer.

@@ -1,4 +1,4 @@
-internal sealed partial class SobelEdgeFilter
+internal sealed unsafe partial class SobelEdgeFilter
 {
 	/// <summary>
 	/// Writes one edge value per pixel into destination, which must hold width × height pixels in
@@ -381,8 +381,8 @@ internal sealed partial class SobelEdgeFilter
 			int bl = bottomLeft[channel];
 			int b = bottom[channel];
 			int br = bottomRight[channel];
-			byte straight = GradientMagnitude(-tl - ((t << 1) + t) - tr + bl + ((b << 1) + b) + br, tl - tr + ((l << 1) + l) - ((r << 1) + r) + bl - br);
-			byte diagonal = GradientMagnitude(-((tl << 1) + tl) - t - l + r + b + ((br << 1) + br), -t - ((tr << 1) + tr) + l - r + ((bl << 1) + bl) + b);
+			byte straight = GradientMagnitude5(-tl - ((t << 1) + t) - tr + bl + ((b << 1) + b) + br, tl - tr + ((l << 1) + l) - ((r << 1) + r) + bl - br);
+			byte diagonal = GradientMagnitude5(-((tl << 1) + tl) - t - l + r + b + ((br << 1) + br), -t - ((tr << 1) + tr) + l - r + ((bl << 1) + bl) + b);
 			// Two directional gradients per channel: vertical/horizontal with 1-3-1 weights, then
 			// the two diagonals with 3-1-1 weights. The larger magnitude is kept.
 			int mask = straight - diagonal >> 31;
@@ -391,7 +391,7 @@ internal sealed partial class SobelEdgeFilter
 		return result;
 	}
 
-	private static byte GradientMagnitude(int gradientX, int gradientY)
+	private static byte GradientMagnitude5(int gradientX, int gradientY)
 	{
 		// Branchless absolute value: sign is -1 for negatives and 0 otherwise. Each gradient is at
 		// most 5 × 255 = 1275 in magnitude, so SquareTable must cover indices 0..1275.

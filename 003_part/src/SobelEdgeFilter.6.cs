@@ -1,4 +1,4 @@
-internal sealed class SobelEdgeFilter {
+internal sealed partial class SobelEdgeFilter {
     private static unsafe void DetectEdges(int width, int height, uint* source, uint* destination) {
         if (width < 1) {
             throw new InvalidArgumentException();
@@ -21,7 +21,7 @@ internal sealed class SobelEdgeFilter {
                 uint* bottom = middle + width;
                 uint* output = destination + row * width;
                 for (int column = 1; column < width - 1; column++) {
-                    output[column] = FilterPixel(top, middle, bottom, column - 1, column, column + 1);
+                    output[column] = FilterPixel6(top, middle, bottom, column - 1, column, column + 1);
                 }
             }
         }
@@ -33,13 +33,13 @@ internal sealed class SobelEdgeFilter {
                     uint* bottom = middle + width;
                     // Left column: passing 0 as both left and centre repeats the edge pixel in
                     // place of the missing neighbour.
-                    destination[row * width] = FilterPixel(top, middle, bottom, 0, 0, 1);
+                    destination[row * width] = FilterPixel6(top, middle, bottom, 0, 0, 1);
                 }
                 for (int row = 1; row < height - 1; row++) {
                     uint* top = source + (row - 1) * width;
                     uint* middle = top + width;
                     uint* bottom = middle + width;
-                    destination[row * width + width - 1] = FilterPixel(top, middle, bottom, width - 2, width - 1, width - 1);
+                    destination[row * width + width - 1] = FilterPixel6(top, middle, bottom, width - 2, width - 1, width - 1);
                 }
             }
             else {
@@ -48,7 +48,7 @@ internal sealed class SobelEdgeFilter {
                     uint* top = source + (row - 1) * width;
                     uint* middle = top + width;
                     uint* bottom = middle + width;
-                    destination[row * width] = FilterPixel(top, middle, bottom, 0, 0, 0);
+                    destination[row * width] = FilterPixel6(top, middle, bottom, 0, 0, 0);
                 }
             }
         }
@@ -59,19 +59,19 @@ internal sealed class SobelEdgeFilter {
                 for (int column = 1; column < width - 1; column++) {
                     // Top row: the first row stands in for the missing row above it. The bottom
                     // row below repeats the last row the same way.
-                    destination[column] = FilterPixel(first, first, second, column - 1, column, column + 1);
+                    destination[column] = FilterPixel6(first, first, second, column - 1, column, column + 1);
                 }
                 uint* beforeLast = source + (height - 2) * width;
                 uint* last = beforeLast + width;
                 uint* output = destination + (height - 1) * width;
                 for (int column = 1; column < width - 1; column++) {
-                    output[column] = FilterPixel(beforeLast, last, last, column - 1, column, column + 1);
+                    output[column] = FilterPixel6(beforeLast, last, last, column - 1, column, column + 1);
                 }
             }
             else {
                 // With height 1, that single row serves as top, middle and bottom.
                 for (int column = 1; column < width - 1; column++) {
-                    destination[column] = FilterPixel(source, source, source, column - 1, column, column + 1);
+                    destination[column] = FilterPixel6(source, source, source, column - 1, column, column + 1);
                 }
             }
         }
@@ -79,32 +79,32 @@ internal sealed class SobelEdgeFilter {
         // has no interior or edge pixels.
         if (width >= 2 && height >= 2) {
             uint* second = source + width;
-            destination[0] = FilterPixel(source, source, second, 0, 0, 1);
-            destination[width - 1] = FilterPixel(source, source, second, width - 2, width - 1, width - 1);
+            destination[0] = FilterPixel6(source, source, second, 0, 0, 1);
+            destination[width - 1] = FilterPixel6(source, source, second, width - 2, width - 1, width - 1);
             uint* beforeLast = source + (height - 2) * width;
             uint* last = beforeLast + width;
             uint* output = destination + (height - 1) * width;
-            output[0] = FilterPixel(beforeLast, last, last, 0, 0, 1);
-            output[width - 1] = FilterPixel(beforeLast, last, last, width - 2, width - 1, width - 1);
+            output[0] = FilterPixel6(beforeLast, last, last, 0, 0, 1);
+            output[width - 1] = FilterPixel6(beforeLast, last, last, width - 2, width - 1, width - 1);
             return;
         }
         if (width == 1 && height == 1) {
-            destination[0] = FilterPixel(source, source, source, 0, 0, 0);
+            destination[0] = FilterPixel6(source, source, source, 0, 0, 0);
             return;
         }
         if (width == 1) {
             // With width 1 each row is one pixel, so source + 1 is the second row and source +
             // height - 1 is the last row.
-            destination[0] = FilterPixel(source, source, source + 1, 0, 0, 0);
-            destination[height - 1] = FilterPixel(source + height - 2, source + height - 1, source + height - 1, 0, 0, 0);
+            destination[0] = FilterPixel6(source, source, source + 1, 0, 0, 0);
+            destination[height - 1] = FilterPixel6(source + height - 2, source + height - 1, source + height - 1, 0, 0, 0);
             return;
         }
         // Only height 1 with width 2 or more reaches here.
-        destination[0] = FilterPixel(source, source, source, 0, 0, 1);
-        destination[width - 1] = FilterPixel(source, source, source, width - 2, width - 1, width - 1);
+        destination[0] = FilterPixel6(source, source, source, 0, 0, 1);
+        destination[width - 1] = FilterPixel6(source, source, source, width - 2, width - 1, width - 1);
     }
 
-    private static unsafe uint FilterPixel(uint* topRow, uint* middleRow, uint* bottomRow, int left, int center, int right) {
+    private static unsafe uint FilterPixel6(uint* topRow, uint* middleRow, uint* bottomRow, int left, int center, int right) {
         uint result = 0u;
         byte* resultBytes = (byte*)&result;
         byte* topLeft = (byte*)(topRow + left);

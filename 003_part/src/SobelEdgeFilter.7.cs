@@ -1,4 +1,4 @@
-internal sealed partial class SobelEdgeFilter {
+internal sealed unsafe partial class SobelEdgeFilter {
 	private static unsafe void ApplySobel2(int width, int height, uint* source, uint* destination) {
 		uint* output = null;
 		uint* top = null;
@@ -29,7 +29,7 @@ internal sealed partial class SobelEdgeFilter {
 			bottom = middle + width;
 			for (int y = 0; y < height - 2; y++) {
 				for (int x = 0; x < width - 2; x++) {
-					*output = ComputePixel(top, top + 1, top + 2, middle, middle + 2, bottom, bottom + 1, bottom + 2);
+					*output = ComputePixel7(top, top + 1, top + 2, middle, middle + 2, bottom, bottom + 1, bottom + 2);
 					output++;
 					top++;
 					middle++;
@@ -53,7 +53,7 @@ internal sealed partial class SobelEdgeFilter {
 				middle = top + width;
 				bottom = middle + width;
 				for (int y = 0; y < height - 2; y++) {
-					*output = ComputePixel(top, top, top + 1, middle, middle + 1, bottom, bottom, bottom + 1);
+					*output = ComputePixel7(top, top, top + 1, middle, middle + 1, bottom, bottom, bottom + 1);
 					output += width;
 					top += width;
 					middle += width;
@@ -66,7 +66,7 @@ internal sealed partial class SobelEdgeFilter {
 				middle = top + width;
 				bottom = middle + width;
 				for (int y = 0; y < height - 2; y++) {
-					*output = ComputePixel(top - 1, top, top, middle - 1, middle, bottom - 1, bottom, bottom);
+					*output = ComputePixel7(top - 1, top, top, middle - 1, middle, bottom - 1, bottom, bottom);
 					output += width;
 					top += width;
 					middle += width;
@@ -80,7 +80,7 @@ internal sealed partial class SobelEdgeFilter {
 				middle = top + 1;
 				bottom = middle + 1;
 				for (int y = 0; y < height - 2; y++) {
-					*output = ComputePixel(top, top, top, middle, middle, bottom, bottom, bottom);
+					*output = ComputePixel7(top, top, top, middle, middle, bottom, bottom, bottom);
 					output++;
 					top++;
 					middle++;
@@ -95,7 +95,7 @@ internal sealed partial class SobelEdgeFilter {
 				top = source;
 				bottom = top + width;
 				for (int x = 0; x < width - 2; x++) {
-					*output = ComputePixel(top, top + 1, top + 2, top, top + 2, bottom, bottom + 1, bottom + 2);
+					*output = ComputePixel7(top, top + 1, top + 2, top, top + 2, bottom, bottom + 1, bottom + 2);
 					output++;
 					top++;
 					bottom++;
@@ -106,7 +106,7 @@ internal sealed partial class SobelEdgeFilter {
 				top = source + width * height - (width << 1);
 				bottom = top + width;
 				for (int x = 0; x < width - 2; x++) {
-					*output = ComputePixel(top, top + 1, top + 2, bottom, bottom + 2, bottom, bottom + 1, bottom + 2);
+					*output = ComputePixel7(top, top + 1, top + 2, bottom, bottom + 2, bottom, bottom + 1, bottom + 2);
 					output++;
 					top++;
 					bottom++;
@@ -115,7 +115,7 @@ internal sealed partial class SobelEdgeFilter {
 				output = destination + 1;
 				top = source;
 				for (int x = 0; x < width - 2; x++) {
-					*output = ComputePixel(top, top + 1, top + 2, top, top + 2, top, top + 1, top + 2);
+					*output = ComputePixel7(top, top + 1, top + 2, top, top + 2, top, top + 1, top + 2);
 					output++;
 					top++;
 				}
@@ -127,45 +127,45 @@ internal sealed partial class SobelEdgeFilter {
 		if (width >= 2 && height >= 2) {
 			top = source;
 			bottom = top + width;
-			*destination = ComputePixel(top, top, top + 1, top, top + 1, bottom, bottom, bottom + 1);
+			*destination = ComputePixel7(top, top, top + 1, top, top + 1, bottom, bottom, bottom + 1);
 
 			top = source + width - 1;
 			bottom = top + width;
-			*(destination + width - 1) = ComputePixel(top - 1, top, top, top - 1, top, bottom - 1, bottom, bottom);
+			*(destination + width - 1) = ComputePixel7(top - 1, top, top, top - 1, top, bottom - 1, bottom, bottom);
 
 			top = source + width * height - (width << 1);
 			bottom = top + width;
-			*(destination + width * height - width) = ComputePixel(top, top, top + 1, bottom, bottom + 1, bottom, bottom, bottom + 1);
+			*(destination + width * height - width) = ComputePixel7(top, top, top + 1, bottom, bottom + 1, bottom, bottom, bottom + 1);
 
 			top = source + width * height - width - 1;
 			bottom = top + width;
-			*(destination + width * height - 1) = ComputePixel(top - 1, top, top, bottom - 1, bottom, bottom - 1, bottom, bottom);
+			*(destination + width * height - 1) = ComputePixel7(top - 1, top, top, bottom - 1, bottom, bottom - 1, bottom, bottom);
 			return;
 		}
 
 		if (width == 1 && height == 1) {
-			*destination = ComputePixel(source, source, source, source, source, source, source, source);
+			*destination = ComputePixel7(source, source, source, source, source, source, source, source);
 			return;
 		}
 
 		if (width == 1) {
 			top = source;
 			bottom = top + 1;
-			*destination = ComputePixel(top, top, top, top, top, bottom, bottom, bottom);
+			*destination = ComputePixel7(top, top, top, top, top, bottom, bottom, bottom);
 
 			// With width 1 this is source + height − 2, the next-to-last pixel.
 			top = source + width * height - (width << 1);
 			bottom = top + 1;
-			*(destination + width * height - width) = ComputePixel(top, top, top, bottom, bottom, bottom, bottom, bottom);
+			*(destination + width * height - width) = ComputePixel7(top, top, top, bottom, bottom, bottom, bottom, bottom);
 			return;
 		}
 
 		// Only height 1 and width 2 or more reach this point. Its two end pixels are written here.
 		top = source;
-		*destination = ComputePixel(top, top, top + 1, top, top + 1, top, top, top + 1);
+		*destination = ComputePixel7(top, top, top + 1, top, top + 1, top, top, top + 1);
 
 		top = source + width - 1;
-		*(destination + width - 1) = ComputePixel(top - 1, top, top, top - 1, top, top - 1, top, top);
+		*(destination + width - 1) = ComputePixel7(top - 1, top, top, top - 1, top, top - 1, top, top);
 	}
 
 	/// <summary>
@@ -173,7 +173,7 @@ internal sealed partial class SobelEdgeFilter {
 	/// Neighbour pointers may repeat: border callers pass the nearest existing pixel in place of
 	/// one that lies outside the image.
 	/// </summary>
-	private static unsafe uint ComputePixel(uint* topLeft, uint* topCenter, uint* topRight, uint* middleLeft, uint* middleRight, uint* bottomLeft, uint* bottomCenter, uint* bottomRight) {
+	private static unsafe uint ComputePixel7(uint* topLeft, uint* topCenter, uint* topRight, uint* middleLeft, uint* middleRight, uint* bottomLeft, uint* bottomCenter, uint* bottomRight) {
 		uint result = 0U;
 		byte* channels = (byte*)(&result);
 		byte* tl = (byte*)topLeft;
@@ -189,19 +189,19 @@ internal sealed partial class SobelEdgeFilter {
 			// absolute value the table index is at most 1020.
 			int gradientX = -tl[channel] - (tc[channel] << 1) - tr[channel] + bl[channel] + (bc[channel] << 1) + br[channel];
 			int gradientY = tl[channel] - tr[channel] + (ml[channel] << 1) - (mr[channel] << 1) + bl[channel] - br[channel];
-			byte straight = Magnitude(gradientX, gradientY);
+			byte straight = Magnitude7(gradientX, gradientY);
 			// The second kernel pair is rotated 45 degrees, so diagonal edges score as strongly as
 			// straight ones.
 			gradientX = -(tl[channel] << 1) - tc[channel] - ml[channel] + mr[channel] + bc[channel] + (br[channel] << 1);
 			gradientY = -tc[channel] - (tr[channel] << 1) + ml[channel] - mr[channel] + (bl[channel] << 1) + bc[channel];
-			byte diagonal = Magnitude(gradientX, gradientY);
+			byte diagonal = Magnitude7(gradientX, gradientY);
 			channels[channel] = straight < diagonal ? diagonal : straight;
 		}
 
 		return result;
 	}
 
-	private static byte Magnitude(int gradientX, int gradientY) {
+	private static byte Magnitude7(int gradientX, int gradientY) {
 		if (gradientX < 0) {
 			gradientX = -gradientX;
 		}

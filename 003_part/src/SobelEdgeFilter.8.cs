@@ -28,7 +28,7 @@ internal sealed partial class SobelEdgeFilter
             {
                 for (int x = 0; x < width - 2; x++)
                 {
-                    *output = ComputeEdgePixel(top, top + 1, top + 2, middle, middle + 2, bottom, bottom + 1, bottom + 2);
+                    *output = ComputeEdgePixel8(top, top + 1, top + 2, middle, middle + 2, bottom, bottom + 1, bottom + 2);
                     output++;
                     top++;
                     middle++;
@@ -57,7 +57,7 @@ internal sealed partial class SobelEdgeFilter
 
                 for (int y = 0; y < height - 2; y++)
                 {
-                    *output = ComputeEdgePixel(top, top, top + 1, middle, middle + 1, bottom, bottom, bottom + 1);
+                    *output = ComputeEdgePixel8(top, top, top + 1, middle, middle + 1, bottom, bottom, bottom + 1);
                     output += width;
                     top += width;
                     middle += width;
@@ -72,7 +72,7 @@ internal sealed partial class SobelEdgeFilter
 
                 for (int y = 0; y < height - 2; y++)
                 {
-                    *output = ComputeEdgePixel(top - 1, top, top, middle - 1, middle, bottom - 1, bottom, bottom);
+                    *output = ComputeEdgePixel8(top - 1, top, top, middle - 1, middle, bottom - 1, bottom, bottom);
                     output += width;
                     top += width;
                     middle += width;
@@ -88,7 +88,7 @@ internal sealed partial class SobelEdgeFilter
 
                 for (int y = 0; y < height - 2; y++)
                 {
-                    *output = ComputeEdgePixel(pixel, pixel, pixel, pixel + 1, pixel + 1, pixel + 2, pixel + 2, pixel + 2);
+                    *output = ComputeEdgePixel8(pixel, pixel, pixel, pixel + 1, pixel + 1, pixel + 2, pixel + 2, pixel + 2);
                     output++;
                     pixel++;
                 }
@@ -106,7 +106,7 @@ internal sealed partial class SobelEdgeFilter
 
                 for (int x = 0; x < width - 2; x++)
                 {
-                    *output = ComputeEdgePixel(current, current + 1, current + 2, current, current + 2, below, below + 1, below + 2);
+                    *output = ComputeEdgePixel8(current, current + 1, current + 2, current, current + 2, below, below + 1, below + 2);
                     output++;
                     current++;
                     below++;
@@ -119,7 +119,7 @@ internal sealed partial class SobelEdgeFilter
 
                 for (int x = 0; x < width - 2; x++)
                 {
-                    *output = ComputeEdgePixel(above, above + 1, above + 2, current, current + 2, current, current + 1, current + 2);
+                    *output = ComputeEdgePixel8(above, above + 1, above + 2, current, current + 2, current, current + 1, current + 2);
                     output++;
                     above++;
                     current++;
@@ -133,7 +133,7 @@ internal sealed partial class SobelEdgeFilter
 
                 for (int x = 0; x < width - 2; x++)
                 {
-                    *output = ComputeEdgePixel(current, current + 1, current + 2, current, current + 2, current, current + 1, current + 2);
+                    *output = ComputeEdgePixel8(current, current + 1, current + 2, current, current + 2, current, current + 1, current + 2);
                     output++;
                     current++;
                 }
@@ -147,19 +147,19 @@ internal sealed partial class SobelEdgeFilter
             // use the cases below.
             uint* current = source;
             uint* below = current + width;
-            *destination = ComputeEdgePixel(current, current, current + 1, current, current + 1, below, below, below + 1);
+            *destination = ComputeEdgePixel8(current, current, current + 1, current, current + 1, below, below, below + 1);
 
             current = source + width - 1;
             below = current + width;
-            *(destination + width - 1) = ComputeEdgePixel(current - 1, current, current, current - 1, current, below - 1, below, below);
+            *(destination + width - 1) = ComputeEdgePixel8(current - 1, current, current, current - 1, current, below - 1, below, below);
 
             uint* above = source + width * height - (width << 1);
             current = above + width;
-            *(destination + width * height - width) = ComputeEdgePixel(above, above, above + 1, current, current + 1, current, current, current + 1);
+            *(destination + width * height - width) = ComputeEdgePixel8(above, above, above + 1, current, current + 1, current, current, current + 1);
 
             above = source + width * height - width - 1;
             current = above + width;
-            *(destination + width * height - 1) = ComputeEdgePixel(above - 1, above, above, current - 1, current, current - 1, current, current);
+            *(destination + width * height - 1) = ComputeEdgePixel8(above - 1, above, above, current - 1, current, current - 1, current, current);
             // Returns here so the one-row and one-column cases below never run for larger images.
             return;
         }
@@ -167,7 +167,7 @@ internal sealed partial class SobelEdgeFilter
         // A single pixel has all neighbours equal to itself, so every channel's gradient is zero.
         if (width == 1 && height == 1)
         {
-            *destination = ComputeEdgePixel(source, source, source, source, source, source, source, source);
+            *destination = ComputeEdgePixel8(source, source, source, source, source, source, source, source);
             return;
         }
 
@@ -175,28 +175,28 @@ internal sealed partial class SobelEdgeFilter
         if (width == 1)
         {
             uint* below = source + width;
-            *destination = ComputeEdgePixel(source, source, source, source, source, below, below, below);
+            *destination = ComputeEdgePixel8(source, source, source, source, source, below, below, below);
 
             uint* above = source + width * height - (width << 1);
             uint* current = above + width;
-            *(destination + width * height - width) = ComputeEdgePixel(above, above, above, current, current, current, current, current);
+            *(destination + width * height - width) = ComputeEdgePixel8(above, above, above, current, current, current, current, current);
             return;
         }
 
         // single row
         uint* next = source + 1;
-        *destination = ComputeEdgePixel(source, source, next, source, next, source, source, next);
+        *destination = ComputeEdgePixel8(source, source, next, source, next, source, source, next);
 
         // Only the two end pixels are left; width here is at least 2.
         uint* last = source + width - 1;
-        *(destination + width - 1) = ComputeEdgePixel(last - 1, last, last, last - 1, last, last - 1, last, last);
+        *(destination + width - 1) = ComputeEdgePixel8(last - 1, last, last, last - 1, last, last - 1, last, last);
     }
 
     /// <summary>
     /// Sobel operator on one pixel: each argument is a neighbour position, so passing a repeated
     /// pointer clamps the missing neighbours of border pixels to the nearest existing ones.
     /// </summary>
-    private static unsafe uint ComputeEdgePixel(uint* topLeft, uint* top, uint* topRight, uint* left, uint* right, uint* bottomLeft, uint* bottom, uint* bottomRight)
+    private static unsafe uint ComputeEdgePixel8(uint* topLeft, uint* top, uint* topRight, uint* left, uint* right, uint* bottomLeft, uint* bottom, uint* bottomRight)
     {
         byte* tl = (byte*)topLeft;
         byte* t = (byte*)top;

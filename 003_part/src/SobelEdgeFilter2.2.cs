@@ -3,7 +3,7 @@
 /// little-endian 32bpp ARGB. Both buffers hold width*height pixels. Every output pixel is written
 /// exactly once: interior, then edge columns, then edge rows, then corners or the thin-image cases.
 /// </summary>
-internal sealed class SobelEdgeFilter2
+internal sealed partial class SobelEdgeFilter2
 {
     /// <summary>
     /// srcData and dstBuffer must each point to width*height uints. Output pixels get byte 3 set to

@@ -1,6 +1,6 @@
 using System;
 
-internal sealed class SobelEdgeFilter2
+internal sealed partial class SobelEdgeFilter2
 {
   private static unsafe void ComputeEdgeMap(int width, int height, uint* source, uint* destination)
   {
@@ -180,8 +180,8 @@ internal sealed class SobelEdgeFilter2
   {
     // The weights 3, 18, 3 sum to 24, so each magnitude is at most 24 × 255 = 6120. SquareTable
     // must hold at least 6121 entries.
-    int vertical = -(Alpha(topLeft) * 3) - Alpha(top) * 18 - Alpha(topRight) * 3 + Alpha(bottomLeft) * 3 + Alpha(bottom) * 18 + Alpha(bottomRight) * 3;
-    int horizontal = Alpha(topLeft) * 3 - Alpha(topRight) * 3 + Alpha(left) * 18 - Alpha(right) * 18 + Alpha(bottomLeft) * 3 - Alpha(bottomRight) * 3;
+    int vertical = -(Alpha4(topLeft) * 3) - Alpha4(top) * 18 - Alpha4(topRight) * 3 + Alpha4(bottomLeft) * 3 + Alpha4(bottom) * 18 + Alpha4(bottomRight) * 3;
+    int horizontal = Alpha4(topLeft) * 3 - Alpha4(topRight) * 3 + Alpha4(left) * 18 - Alpha4(right) * 18 + Alpha4(bottomLeft) * 3 - Alpha4(bottomRight) * 3;
     vertical = Math.Abs(vertical);
     horizontal = Math.Abs(horizontal);
     uint sum = ImageLookupTables.SquareTable[vertical] + ImageLookupTables.SquareTable[horizontal];
@@ -193,7 +193,7 @@ internal sealed class SobelEdgeFilter2
     return pixel;
   }
 
-  private static unsafe int Alpha(uint* pixel)
+  private static unsafe int Alpha4(uint* pixel)
   {
     // This reads byte 3 of the pixel, which on little-endian x86 is the high byte of the uint, so
     // the gradient is taken over that channel only.

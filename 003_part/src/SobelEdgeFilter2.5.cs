@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using System.Drawing.Imaging;
 
-internal sealed class SobelEdgeFilter2
+internal sealed partial class SobelEdgeFilter2
 {
     /// <summary>
     /// Computes an edge-strength value for every pixel of a width-by-height image of 32-bit pixels,

@@ -1,4 +1,4 @@
-internal sealed class SobelEdgeFilter2 {
+internal sealed partial class SobelEdgeFilter2 {
     /// <summary>
     /// Writes a Sobel edge strength for every pixel of a width-by-height image, with rows stored
     /// one after another and no padding. Only byte 3 of each 32-bit source pixel (the transparency

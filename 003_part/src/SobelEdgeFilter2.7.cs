@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-internal sealed class SobelEdgeFilter2 {
+internal sealed unsafe partial class SobelEdgeFilter2 {
     static private byte GradientMagnitude(int first, int second) {
         first = first < 0 ? -first : first;
         second = second < 0 ? -second : second;

@@ -1,6 +1,6 @@
 using System;
 
-internal sealed class SobelEdgeFilter2
+internal sealed unsafe partial class SobelEdgeFilter2
 {
     /// <summary>
     /// Writes an edge value for every pixel in width by height; interior first, then edge rows and

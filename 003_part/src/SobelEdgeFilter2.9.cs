@@ -1,6 +1,6 @@
 using System;
 
-internal sealed class SobelEdgeFilter2
+internal sealed unsafe partial class SobelEdgeFilter2
 {
     /// <param name="w">bmpのWidth</param>
     /// <param name="h">bmpのheight</param>

@@ -1,4 +1,4 @@
-internal sealed partial class SobelEdgeFilter3
+internal sealed unsafe partial class SobelEdgeFilter3
 {
     private static unsafe void ApplySobel5(int width, int height, uint* source, uint* destination)
     {

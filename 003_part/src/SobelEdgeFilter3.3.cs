@@ -2,7 +2,7 @@
 /// Edge filter that reads only the alpha byte of each 32-bit source pixel and writes an edge
 /// strength into the alpha byte of the matching destination pixel.
 /// </summary>
-internal sealed class SobelEdgeFilter3 {
+internal sealed partial class SobelEdgeFilter3 {
     /// <summary>
     /// Both buffers must hold width * height pixels in row-major order. Every destination pixel is
     /// written exactly once, and only the source alpha channel is read. Out-of-range reads are

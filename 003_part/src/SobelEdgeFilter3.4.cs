@@ -1,4 +1,4 @@
-internal sealed class SobelEdgeFilter3 {
+internal sealed partial class SobelEdgeFilter3 {
   /// <summary>
   /// Fills every target pixel from a 3x3 neighbourhood of source; off-image neighbours are replaced
   /// by the nearest edge pixel. Both buffers hold width*height values in row order.

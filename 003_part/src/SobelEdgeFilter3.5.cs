@@ -6,7 +6,7 @@ using System.Drawing.Imaging;
 /// each output pixel is set. The other three bytes are always written as zero, because outputPixel
 /// starts at 0 and nothing else changes them.
 /// </summary>
-unsafe sealed class SobelEdgeFilter3
+unsafe sealed partial class SobelEdgeFilter3
 {
     /// <summary>
     /// Both buffers hold width*height pixels laid out row by row with no padding. Every output

@@ -2,7 +2,7 @@
 /// Edge filter on the byte at offset 3 of each 32-bit pixel. Every output pixel is written exactly
 /// once: first the interior, then the side columns, then the top and bottom rows, then the corners.
 /// </summary>
-internal sealed class SobelEdgeFilter3
+internal sealed partial class SobelEdgeFilter3
 {
     /// <summary>
     /// width and height are in pixels. src and dst must each hold width*height uints and must not

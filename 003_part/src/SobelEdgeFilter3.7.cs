@@ -1,6 +1,6 @@
 using System;
 
-internal sealed class SobelEdgeFilter3
+internal sealed partial class SobelEdgeFilter3
 {
     private static unsafe void ApplyEdgeDetection(int width, int height, uint* source, uint* destination)
     {

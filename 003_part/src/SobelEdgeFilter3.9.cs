@@ -1,6 +1,6 @@
 using System;
 
-internal sealed class SobelEdgeFilter3
+internal sealed unsafe partial class SobelEdgeFilter3
 {
     private static unsafe void DetectAlphaEdges(int width, int height, uint* source, uint* destination)
     {
@@ -105,13 +105,13 @@ internal sealed class SobelEdgeFilter3
         // full-alpha left column beside a transparent right column gives horizontal = 3315.
         int vertical = -(topLeft * 3) - topCenter * 7 - topRight * 3 + bottomLeft * 3 + bottomCenter * 7 + bottomRight * 3;
         int horizontal = topLeft * 3 - topRight * 3 + middleLeft * 7 - middleRight * 7 + bottomLeft * 3 - bottomRight * 3;
-        byte straightMagnitude = GradientMagnitude(vertical, horizontal);
+        byte straightMagnitude = GradientMagnitude9(vertical, horizontal);
 
         // These diagonal kernels also sum to 13 per side, so they share the same range as the
         // straight ones.
         int diagonal = -(topLeft * 7) - topCenter * 3 - middleLeft * 3 + middleRight * 3 + bottomCenter * 3 + bottomRight * 7;
         int antiDiagonal = -(topCenter * 3) - topRight * 7 + middleLeft * 3 - middleRight * 3 + bottomLeft * 7 + bottomCenter * 3;
-        byte diagonalMagnitude = GradientMagnitude(diagonal, antiDiagonal);
+        byte diagonalMagnitude = GradientMagnitude9(diagonal, antiDiagonal);
 
         uint pixel = 0U;
         ((byte*)&pixel)[3] = Math.Max(straightMagnitude, diagonalMagnitude);
@@ -124,7 +124,7 @@ internal sealed class SobelEdgeFilter3
         return ((byte*)(source + y * width + x))[3];
     }
 
-    private static byte GradientMagnitude(int first, int second)
+    private static byte GradientMagnitude9(int first, int second)
     {
         uint sum = ImageLookupTables.SquareTable[Math.Abs(first)] + ImageLookupTables.SquareTable[Math.Abs(second)];
         // The clamp keeps the table index at 65535 or below, so strong gradients saturate instead

@@ -1,4 +1,4 @@
-internal sealed partial class SobelFilter {
+internal sealed unsafe partial class SobelFilter {
     private static unsafe void ApplySobelEdges (int width, int height, uint* source, uint* destination) {
         if (width < 1) {
             throw new InvalidArgumentException();

@@ -1,4 +1,4 @@
-sealed partial class SobelFilter
+sealed unsafe partial class SobelFilter
 {
     #region 2 次元
 

@@ -1,4 +1,4 @@
-internal sealed partial class SobelFilter {
+internal sealed unsafe partial class SobelFilter {
     private static unsafe void ApplySobelEdges2(int xsize, int ysize, uint* sp, uint* dp) {
         int iScrY, iScrX;
         uint* sp0;

@@ -1,4 +1,4 @@
-internal sealed class SobelFilter
+internal sealed unsafe partial class SobelFilter
 {
     private static unsafe void ApplySobelEdges3(int pic_width, int pic_height, uint* p_source, uint* p_dest)
     {

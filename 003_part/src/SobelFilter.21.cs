@@ -1,4 +1,4 @@
-internal sealed partial class SobelFilter {
+internal sealed unsafe partial class SobelFilter {
     /// <summary>
     /// Reads neighbours from source while writing destination, so the two buffers must not overlap,
     /// or later pixels would read values already overwritten. Both must hold width × height pixels,
@@ -110,12 +110,12 @@ internal sealed partial class SobelFilter {
             // Both kernels use weights 3 and 6, so one result can reach 12 × 255 = 3060 in
             // magnitude, e.g. top row 0 and bottom row 255 give 3060 and 0. The square table must
             // cover indices up to 3060.
-            byte straight = GradientMagnitude(
+            byte straight = GradientMagnitude21(
                 -3 * tl - 6 * tc - 3 * tr + 3 * bl + 6 * bc + 3 * br,
                 3 * tl - 3 * tr + 6 * ml - 6 * mr + 3 * bl - 3 * br);
             // The diagonal pair uses the same kernel turned 45 degrees, so a slanted edge scores
             // as high as a level one.
-            byte diagonal = GradientMagnitude(
+            byte diagonal = GradientMagnitude21(
                 -6 * tl - 3 * tc - 3 * ml + 3 * mr + 3 * bc + 6 * br,
                 -3 * tc - 6 * tr + 3 * ml - 3 * mr + 6 * bl + 3 * bc);
             channels[channel] = straight < diagonal ? diagonal : straight;
@@ -123,7 +123,7 @@ internal sealed partial class SobelFilter {
         return result;
     }
 
-    private static byte GradientMagnitude(int first, int second) {
+    private static byte GradientMagnitude21(int first, int second) {
         if (first < 0) {
             first = -first;
         }

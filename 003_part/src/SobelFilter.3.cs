@@ -1,4 +1,4 @@
-internal sealed partial class SobelFilter
+internal sealed unsafe partial class SobelFilter
 {
     /// <summary>
     /// Writes every destination pixel exactly once. Neighbours outside the image are replaced by

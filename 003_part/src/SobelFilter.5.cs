@@ -30,7 +30,7 @@ internal sealed partial class SobelFilter
 					uint* top = source + row * width + column;
 					uint* middle = top + width;
 					uint* bottom = middle + width;
-					destination[(row + 1) * width + column + 1] = ComputeEdgePixel(top, top + 1, top + 2, middle, middle + 2, bottom, bottom + 1, bottom + 2);
+					destination[(row + 1) * width + column + 1] = ComputeEdgePixel5(top, top + 1, top + 2, middle, middle + 2, bottom, bottom + 1, bottom + 2);
 				}
 			}
 		}
@@ -47,14 +47,14 @@ internal sealed partial class SobelFilter
 					// Out-of-image neighbours are replaced by the nearest pixel in the same row or
 					// column, which clamps coordinates at the edge. For the left column, "left"
 					// becomes the centre pixel itself.
-					destination[(row + 1) * width] = ComputeEdgePixel(top, top, top + 1, middle, middle + 1, bottom, bottom, bottom + 1);
+					destination[(row + 1) * width] = ComputeEdgePixel5(top, top, top + 1, middle, middle + 1, bottom, bottom, bottom + 1);
 				}
 				for (int row = 0; row < height - 2; row++)
 				{
 					uint* top = source + row * width + width - 2;
 					uint* middle = top + width;
 					uint* bottom = middle + width;
-					destination[(row + 2) * width - 1] = ComputeEdgePixel(top, top + 1, top + 1, middle, middle + 1, bottom, bottom + 1, bottom + 1);
+					destination[(row + 2) * width - 1] = ComputeEdgePixel5(top, top + 1, top + 1, middle, middle + 1, bottom, bottom + 1, bottom + 1);
 				}
 			}
 			else
@@ -64,7 +64,7 @@ internal sealed partial class SobelFilter
 				for (int row = 0; row < height - 2; row++)
 				{
 					uint* top = source + row;
-					destination[row + 1] = ComputeEdgePixel(top, top, top, top + 1, top + 1, top + 2, top + 2, top + 2);
+					destination[row + 1] = ComputeEdgePixel5(top, top, top, top + 1, top + 1, top + 2, top + 2, top + 2);
 				}
 			}
 		}
@@ -77,13 +77,13 @@ internal sealed partial class SobelFilter
 				{
 					uint* top = source + column;
 					uint* below = top + width;
-					destination[column + 1] = ComputeEdgePixel(top, top + 1, top + 2, top, top + 2, below, below + 1, below + 2);
+					destination[column + 1] = ComputeEdgePixel5(top, top + 1, top + 2, top, top + 2, below, below + 1, below + 2);
 				}
 				for (int column = 0; column < width - 2; column++)
 				{
 					uint* above = source + width * height - 2 * width + column;
 					uint* last = above + width;
-					destination[width * height - width + column + 1] = ComputeEdgePixel(above, above + 1, above + 2, last, last + 2, last, last + 1, last + 2);
+					destination[width * height - width + column + 1] = ComputeEdgePixel5(above, above + 1, above + 2, last, last + 2, last, last + 1, last + 2);
 				}
 			}
 			else
@@ -93,7 +93,7 @@ internal sealed partial class SobelFilter
 				for (int column = 0; column < width - 2; column++)
 				{
 					uint* pixel = source + column;
-					destination[column + 1] = ComputeEdgePixel(pixel, pixel + 1, pixel + 2, pixel, pixel + 2, pixel, pixel + 1, pixel + 2);
+					destination[column + 1] = ComputeEdgePixel5(pixel, pixel + 1, pixel + 2, pixel, pixel + 2, pixel, pixel + 1, pixel + 2);
 				}
 			}
 		}
@@ -104,39 +104,39 @@ internal sealed partial class SobelFilter
 		{
 			uint* firstRow = source;
 			uint* secondRow = source + width;
-			destination[0] = ComputeEdgePixel(firstRow, firstRow, firstRow + 1, firstRow, firstRow + 1, secondRow, secondRow, secondRow + 1);
-			destination[width - 1] = ComputeEdgePixel(firstRow + width - 2, firstRow + width - 1, firstRow + width - 1, firstRow + width - 2, firstRow + width - 1, secondRow + width - 2, secondRow + width - 1, secondRow + width - 1);
+			destination[0] = ComputeEdgePixel5(firstRow, firstRow, firstRow + 1, firstRow, firstRow + 1, secondRow, secondRow, secondRow + 1);
+			destination[width - 1] = ComputeEdgePixel5(firstRow + width - 2, firstRow + width - 1, firstRow + width - 1, firstRow + width - 2, firstRow + width - 1, secondRow + width - 2, secondRow + width - 1, secondRow + width - 1);
 
 			uint* penultimateRow = source + width * height - 2 * width;
 			uint* lastRow = penultimateRow + width;
-			destination[width * height - width] = ComputeEdgePixel(penultimateRow, penultimateRow, penultimateRow + 1, lastRow, lastRow + 1, lastRow, lastRow, lastRow + 1);
-			destination[width * height - 1] = ComputeEdgePixel(penultimateRow + width - 2, penultimateRow + width - 1, penultimateRow + width - 1, lastRow + width - 2, lastRow + width - 1, lastRow + width - 2, lastRow + width - 1, lastRow + width - 1);
+			destination[width * height - width] = ComputeEdgePixel5(penultimateRow, penultimateRow, penultimateRow + 1, lastRow, lastRow + 1, lastRow, lastRow, lastRow + 1);
+			destination[width * height - 1] = ComputeEdgePixel5(penultimateRow + width - 2, penultimateRow + width - 1, penultimateRow + width - 1, lastRow + width - 2, lastRow + width - 1, lastRow + width - 2, lastRow + width - 1, lastRow + width - 1);
 			return;
 		}
 
 		// A lone pixel uses itself as every neighbour, so both gradients are zero.
 		if (width == 1 && height == 1)
 		{
-			destination[0] = ComputeEdgePixel(source, source, source, source, source, source, source, source);
+			destination[0] = ComputeEdgePixel5(source, source, source, source, source, source, source, source);
 			return;
 		}
 
 		if (width == 1)
 		{
-			destination[0] = ComputeEdgePixel(source, source, source, source, source, source + 1, source + 1, source + 1);
+			destination[0] = ComputeEdgePixel5(source, source, source, source, source, source + 1, source + 1, source + 1);
 
 			uint* penultimate = source + height - 2;
-			destination[height - 1] = ComputeEdgePixel(penultimate, penultimate, penultimate, penultimate + 1, penultimate + 1, penultimate + 1, penultimate + 1, penultimate + 1);
+			destination[height - 1] = ComputeEdgePixel5(penultimate, penultimate, penultimate, penultimate + 1, penultimate + 1, penultimate + 1, penultimate + 1, penultimate + 1);
 			return;
 		}
 
 		// Only a single row of two or more pixels reaches here. It has no second row, so the row
 		// is reused for the missing neighbours.
-		destination[0] = ComputeEdgePixel(source, source, source + 1, source, source + 1, source, source, source + 1);
-		destination[width - 1] = ComputeEdgePixel(source + width - 2, source + width - 1, source + width - 1, source + width - 2, source + width - 1, source + width - 2, source + width - 1, source + width - 1);
+		destination[0] = ComputeEdgePixel5(source, source, source + 1, source, source + 1, source, source, source + 1);
+		destination[width - 1] = ComputeEdgePixel5(source + width - 2, source + width - 1, source + width - 1, source + width - 2, source + width - 1, source + width - 2, source + width - 1, source + width - 1);
 	}
 
-	private static unsafe uint ComputeEdgePixel(uint* topLeft, uint* top, uint* topRight, uint* left, uint* right, uint* bottomLeft, uint* bottom, uint* bottomRight)
+	private static unsafe uint ComputeEdgePixel5(uint* topLeft, uint* top, uint* topRight, uint* left, uint* right, uint* bottomLeft, uint* bottom, uint* bottomRight)
 	{
 		byte* tl = (byte*)topLeft;
 		byte* t = (byte*)top;

@@ -1,6 +1,6 @@
 using global::System;
 
-internal sealed partial class SobelFilter
+internal sealed unsafe partial class SobelFilter
 {
     private unsafe static void ApplySobel3(int width, int height, uint* source, uint* destination)
     {
