@@ -91,7 +91,7 @@ internal sealed partial class SobelEdgeFilter3 {
 			ApplySobelEdges2(dimension1, dimension2, source_image_fragment, target_slice_of_memory_space);
 			return;
 		case 2:
-			ApplySobel7(dimension1, dimension2, source_image_fragment, target_slice_of_memory_space);
+			DetectAlphaEdges(dimension1, dimension2, source_image_fragment, target_slice_of_memory_space);
 			return;
 		default:
 			throw new InvalidStateException();

@@ -49,7 +49,7 @@ internal sealed partial class SobelFilter
 			flag = false;
 			return;
 		case 2:
-			v(width, height, source, destination);
+			ApplyCombinedSobelEdges(width, height, source, destination);
 			flag = false;
 			return;
 		// This branch is reachable only for modes 3 and 4, because the range check has already
