@@ -10,17 +10,17 @@ internal sealed partial class EdgeFilter {
   /// </summary>
   private static unsafe void ApplySharpen(int width, int height, uint* pixels, uint* target, bool writeBack) {
     // These checks run before the try block, so their faults are thrown as they are and not
-    // wrapped in FormatFault.
+    // wrapped in LookupMissException.
     if (width < 1) {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
     if (height < 1) {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
     if ((IntPtr)pixels == IntPtr.Zero) {
-      throw new IndexFault();
+      throw new InvalidArgumentException();
     }
-    NativeBuffer buffer = null;
+    PooledBlock buffer = null;
     try {
       // width*height is the pixel count used for allocation and for the copy back at the end.
       int count = width * height;
@@ -31,12 +31,12 @@ internal sealed partial class EdgeFilter {
         // Rounds the byte size (count×4) up to a multiple of 4096. Example: count=1000 gives 4000
         // bytes, rounded to 4096; count=1024 gives exactly 4096, which is kept as is.
         int size = (count << 2) >> 12 << 12 == (count << 2) ? count << 2 : ((count << 2) >> 12 << 12) + 4096;
-        buffer = BufferAllocator.dhx(size, false);
+        buffer = BlockAllocator.AllocateStandardBytes(size, false);
         if (buffer == null) {
-          // Thrown inside the try, so the caller sees it wrapped in FormatFault.
-          throw new EmptyFault();
+          // Thrown inside the try, so the caller sees it wrapped in LookupMissException.
+          throw new AbortException();
         }
-        result = (uint*)buffer.dhc;
+        result = (uint*)buffer.baseAddress;
       } else {
         result = target;
       }
@@ -760,9 +760,9 @@ internal sealed partial class EdgeFilter {
         buffer.Dispose();
         buffer = null;
       }
-      // Every failure inside the try, including EmptyFault, reaches the caller wrapped in
-      // FormatFault.
-      throw new FormatFault((object)ex);
+      // Every failure inside the try, including AbortException, reaches the caller wrapped in
+      // LookupMissException.
+      throw new LookupMissException((object)ex);
     }
   }
 }
