@@ -193,7 +193,12 @@ internal sealed class AppEnvironment
 		// names apart within this run.
 		AppEnvironment.TempFilePrefix = "~" + System.DateTime.Now.Ticks + "~";
 		AppEnvironment.TargetClrVersion = 4;
+#if MONO
+		// This build targets the Mono CLR (the symbol MONO is defined by the build).
+		AppEnvironment.IsHostMismatch = true;
+#else
 		AppEnvironment.IsHostMismatch = false;
+#endif
 		// Only the leading digit of the runtime version is used. Anything other than 1, 2 or 4
 		// maps to 0, which InitializeEnvironment reports as an unknown host.
 		if (System.Environment.Version.ToString().StartsWith("4")) AppEnvironment.HostClrVersion = 4;
@@ -2816,9 +2821,9 @@ internal sealed class AppEnvironment
 		internal ushort Type;
 		internal ushort Count;
 		internal uint Size;
-		internal int OffsetX;
-		internal int OffsetY;
-		internal uint Flags;
+		internal System.IntPtr OffsetX;
+		internal System.IntPtr OffsetY;
+		internal System.UIntPtr Flags;
 		internal uint Reserved1;
 		internal uint Reserved2;
 		internal uint Reserved3;
