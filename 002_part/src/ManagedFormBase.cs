@@ -1,4 +1,3 @@
-using Rendering;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -9,7 +8,7 @@ using System.Windows.Forms;
 /// <summary>
 /// Finestra base comune delle applicazioni
 /// </summary>
-abstract internal class ManagedFormBase :	Form,	IHostContainer,
+abstract internal class ScreenFormBase :	Form,	IControlElement,
 		System.Windows.Forms.IMessageFilter
 {
 	// Costanti codici messaggi e registrazione tasti Hot
@@ -33,15 +32,15 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	internal const int ScMinimize = 0xf020;         // SC_MINIMIZE
 	internal const int ScRestore = 0xf120;          // SC_RESTORE
 	// Tabella comandi instradati
-	MessageHandler[] handlers;
+	ValueSlot.ValueCallback[] handlers;
 	// Identificativo di sincronizzazione corrente del loop
 	int currentToken;
 	// Contatore di inattività
 	int idleTicks;
 	// Sincronizzazione del loop
-	SpinLock loopLock;
+	CriticalLock loopLock;
 	// Sincronizzazione instradamento dei comandi
-	SpinLock handlerLock;
+	CriticalLock handlerLock;
 	// Sospensione del layout durante la minimizzazione
 	bool minimizedSuspend;
 	// Contatore di occultamento del cursore
@@ -55,7 +54,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	bool f7Down;
 	bool f11Down;
 	// Motore grafico e loop principale
-	CommandDispatcher dispatcher;
+	SplitPanelHost dispatcher;
 	// Vero se l'icona è già stata applicata
 	bool iconApplied;
 	// Sincronizzazione cambio di stato della finestra
@@ -63,7 +62,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	// Dato allegato al ciclo corrente
 	protected object pendingState;
 	// Temporizzatore dei cicli
-	FrameTimerService frameTimer;
+	ConditionalTimer frameTimer;
 	// Vero se la finestra è a schermo intero
 	bool fullScreen;
 	// Livello di nidificazione del layout
@@ -72,9 +71,9 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	bool hotKeysEnabled;
 	bool closeRequested;
 	// Sincronizzazione registro statico delle finestre
-	static SpinLock registryLock;
+	static CriticalLock registryLock;
 	// Finestre contenute nel sistema, per poter passare i messaggi tra le finestre
-	static ManagedFormBase[] forms;
+	static ScreenFormBase[] forms;
 	// Handle delle finestre contenute nel sistema, per poter passare i messaggi tra le finestre
 	static System.IntPtr[] formHandles;
 	abstract protected void HandleF1();
@@ -88,14 +87,14 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	abstract protected void HandleUpdate(object state);
 	abstract protected object CreateFrameState(bool p0, int p1, bool p2, int p3, int p4, bool p5, bool p6, bool p7, bool p8, bool p9);
 	abstract protected void ProcessFrame(ref bool running);
-	abstract protected InfoPage[] GetRenderLayers();
-	abstract protected InfoPage[] GetOverlayLayers();
-	static ManagedFormBase()
+	abstract protected InfoPanel[] GetRenderLayers();
+	abstract protected InfoPanel[] GetOverlayLayers();
+	static ScreenFormBase()
 	{	// costruttore statico
 		// Both static tables start with WmUserBase (1024) empty slots, and slot 0 stays empty
 		// until the first form is constructed.
-		registryLock = new SpinLock();
-		forms = new ManagedFormBase[WmUserBase];
+		registryLock = new CriticalLock();
+		forms = new ScreenFormBase[WmUserBase];
 		formHandles = new System.IntPtr[WmUserBase];
 		for (int c = 0; c < forms.Length; c++)
 		{
@@ -127,7 +126,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	/// Il valore presentation determina se la finestra parte a schermo intero, senza titolo, senza controlli e senza
 	/// bordi; altrimenti è una finestra tradizionale ridimensionabile.
 	/// </summary>
-	public ManagedFormBase(bool presentation, bool drawOnlyWhenIdle, bool displayAlwaysOn, bool hotKeys, bool highPriority, bool timerOption, bool dispatcherOption, bool debugOverlay)
+	public ScreenFormBase(bool presentation, bool drawOnlyWhenIdle, bool displayAlwaysOn, bool hotKeys, bool highPriority, bool timerOption, bool dispatcherOption, bool debugOverlay)
 	{	// Costruttore
 		string source;
 		source = string.Empty;
@@ -144,26 +143,26 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			Thread.CurrentThread.Priority = ThreadPriority.Highest;
 		}	// chiudi blocco if (highPriority)
 		hotKeysEnabled = hotKeys;
-		loopLock = new SpinLock();
+		loopLock = new CriticalLock();
 		this.drawOnlyWhenIdle = drawOnlyWhenIdle;
 		this.displayAlwaysOn = displayAlwaysOn;
-		handlers = new MessageHandler[WmUserBase];
-		handlerLock = new SpinLock();
+		handlers = new ValueSlot.ValueCallback[WmUserBase];
+		handlerLock = new CriticalLock();
 		// Fornisco al form il disegno in proprio con doppio buffer
 		SetStyle(ControlStyles.UserPaint, true);
 		SetStyle(ControlStyles.AllPaintingInWmPaint, true);
 		// The three callbacks are the per-cycle tick, the end of cycle and the per-frame step; 50
 		// and timerOption are passed through unchanged.
-		frameTimer = new FrameTimerService(new TimerCallback(OnTimerTick), new TimerCallback(OnTimerComplete), new FrameTimerService.FrameCallback(ProcessTimerFrame), 50, timerOption);
+		frameTimer = new ConditionalTimer(new TimerCallback(OnTimerTick), new TimerCallback(OnTimerComplete), new ConditionalTimer.ConditionCallback(ProcessTimerFrame), 50, timerOption);
 		AutoScaleMode = AutoScaleMode.Font;
 		BackColor = Color.Black;
 		DoubleBuffered = true;
 		// The minimum size uses the same LayoutN and LayoutO limits that SetWidthSafe and
-		// SetHeightSafe enforce with IndexFault. The maximum is the working area of the primary
+		// SetHeightSafe enforce with InvalidArgumentException. The maximum is the working area of the primary
 		// screen.
-		MinimumSize = new System.Drawing.Size(ProgramHost.LayoutN, ProgramHost.LayoutO);
+		MinimumSize = new System.Drawing.Size(AppEnvironment.LayoutBandN, AppEnvironment.LayoutBandO);
 		MaximumSize = new System.Drawing.Size(Screen.PrimaryScreen.WorkingArea.Width, Screen.PrimaryScreen.WorkingArea.Height);
-		Text = ProgramHost.Title + "  -  v" + ProgramHost.Header + "  Lite";
+		Text = AppEnvironment.StartupArgument + "  -  v" + AppEnvironment.SecondaryArgument + "  Lite";
 		StartPosition = FormStartPosition.Manual;
 		AutoSize = false;
 		if(presentation)
@@ -173,10 +172,10 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			ControlBox = false;
 			MaximizeBox = false;
 			MinimizeBox = false;
-			if(!ProgramHost.IsMono)
-			{	// if (!ProgramHost.IsMono)
+			if(!AppEnvironment.IsMonoRuntime)
+			{	// if (!AppEnvironment.IsMonoRuntime)
 				ShowIcon = false;
-			}	// chiudi blocco if (!ProgramHost.IsMono)
+			}	// chiudi blocco if (!AppEnvironment.IsMonoRuntime)
 			// Toglie i bordi
 			FormBorderStyle = FormBorderStyle.None;
 			// Toglie la barra di ridimensionamento in basso a destra
@@ -193,10 +192,10 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			ControlBox = true;
 			MaximizeBox = true;
 			MinimizeBox = true;
-			if(!ProgramHost.IsMono)
-			{	// if (!ProgramHost.IsMono)
+			if(!AppEnvironment.IsMonoRuntime)
+			{	// if (!AppEnvironment.IsMonoRuntime)
 				ShowIcon = true;
-			}	// chiudi blocco if (!ProgramHost.IsMono)
+			}	// chiudi blocco if (!AppEnvironment.IsMonoRuntime)
 			// Ripristina i bordi ridimensionabili
 			FormBorderStyle = FormBorderStyle.Sizable;
 			// Ripristina la barra di ridimensionamento in basso a destra
@@ -216,47 +215,47 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		normalX = 0;
 		normalY = 0;
 		// Aggiungo il motore grafico e il loop principale
-		dispatcher = CommandDispatcher.B(this, new Point(0, 0), (fullScreen ? Size : ClientSize), true, true, false, dispatcherOption);
-		dispatcher.P(GetRenderLayers());
-		dispatcher.L(GetOverlayLayers());
+		dispatcher = SplitPanelHost.Create(this, new Point(0, 0), (fullScreen ? Size : ClientSize), true, true, false, dispatcherOption);
+		dispatcher.SetPrimaryItems(GetRenderLayers());
+		dispatcher.SetSecondaryItems(GetOverlayLayers());
 		if(debugOverlay)
 		{	// if (debugOverlay)
-			dispatcher.biv();
+			dispatcher.CollapseOrExpandRight();
 		}	// chiudi blocco if (debugOverlay)
 		// Creo la cartella dati locale dell'applicazione e la sua cartella temporanea
-		source = ProgramHost.Title.Replace(' ', '_');
-		source = ProgramHost.LocalAppDataFolder + source + "\\";
+		source = AppEnvironment.StartupArgument.Replace(' ', '_');
+		source = AppEnvironment.TempFolderPath + source + "\\";
 		if(source != string.Empty)
 		{	// if (source != string.Empty)
 			try
 			{	// start blocco try
-				if(!ProgramHost.DirectoryExists(source))
+				if(!AppEnvironment.DirectoryExistsSafe(source))
 				{
 					Directory.CreateDirectory(source);
 				}
-				ProgramHost.LastFolder = source + "temp\\";
-				if(!ProgramHost.DirectoryExists(ProgramHost.LastFolder))
+				AppEnvironment.PendingMessage = source + "temp\\";
+				if(!AppEnvironment.DirectoryExistsSafe(AppEnvironment.PendingMessage))
 				{
-					Directory.CreateDirectory(ProgramHost.LastFolder);
+					Directory.CreateDirectory(AppEnvironment.PendingMessage);
 				}
 			}	// chiudi blocco try
 			catch(Exception)
 			{	// start trappola catch (Exception)
 				// If either folder cannot be created, LastFolder is left empty instead of pointing
 				// to a folder that may not exist.
-				ProgramHost.LastFolder = string.Empty;
+				AppEnvironment.PendingMessage = string.Empty;
 			}	// chiudi blocco trappola catch (Exception)
 		}	// chiudi blocco if (source != string.Empty)
 	}	// chiudi blocco costruttore
-	static private void RegisterForm(ManagedFormBase form)
-	{	// static metodo void RegisterForm  (form ManagedFormBase)
+	static private void RegisterForm(ScreenFormBase form)
+	{	// static metodo void RegisterForm  (form ScreenFormBase)
 		int token;
 		token = 0;
-		ManagedFormBase[] oldForms;
+		ScreenFormBase[] oldForms;
 		oldForms = null;
 		if(form == null)
 		{	// if (form == null)
-			throw new IndexFault();
+			throw new InvalidArgumentException();
 		}	// chiudi blocco if (form == null)
 		try
 		{	// start blocco try
@@ -264,15 +263,15 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			// be non-zero before the table is touched.
 			do
 			{
-				registryLock.due(ref token);
+				registryLock.TryEnter(ref token);
 			} while(token == 0);
-			// A form already present raises LimitFault. The catch below absorbs it after releasing
+			// A form already present raises InvalidStateException. The catch below absorbs it after releasing
 			// the lock, so a duplicate registration returns without any visible error.
 			for(int c = 0; c < forms.Length; c++)
 			{
 				if((object)forms[c] == form)
 				{
-					throw new LimitFault();
+					throw new InvalidStateException();
 				}
 			}	// chiudi blocco for (int c = 0; c < forms.Length; c++)
 			for(int c = 0; c < forms.Length; c++)
@@ -285,14 +284,14 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 					// Reading Handle forces creation of the native window, so the window exists
 					// before the constructor configures it.
 					formHandles[c] = form.Handle;
-					registryLock.duf(token);
+					registryLock.Exit(token);
 					return;
 				}
 			}	// chiudi blocco for (int c = 0; c < forms.Length; c++)
 			// The table is full, so it grows by 1024 slots and the new form goes into the first
 			// new slot.
 			oldForms = forms;
-			forms = new ManagedFormBase[oldForms.Length + WmUserBase];
+			forms = new ScreenFormBase[oldForms.Length + WmUserBase];
 			for(int c = 0; c < oldForms.Length; c++)
 			{
 				forms[c] = oldForms[c];
@@ -304,16 +303,16 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 				forms[c] = null;
 			}	// chiudi blocco for (int c = oldForms.Length + 1; c < forms.Length; c++)
 			oldForms = null;
-			registryLock.duf(token);
+			registryLock.Exit(token);
 		}	// chiudi blocco try
 		catch(Exception)
 		{	// start trappola catch (Exception)
 			if(token != 0)
 			{	// if (token != 0)
-				registryLock.duf(token);
+				registryLock.Exit(token);
 			}	// chiudi blocco if (token != 0)
 		}	// chiudi blocco trappola catch (Exception)
-	}	// chiudi blocco static void RegisterForm  (form ManagedFormBase)
+	}	// chiudi blocco static void RegisterForm  (form ScreenFormBase)
 	internal void RequestClose()
 	{	// metodo void RequestClose
 		closeRequested = true;
@@ -321,35 +320,35 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	}	// chiudi blocco internal void RequestClose()
 	internal bool IsPaused()
 	{	// metodo bool IsPaused
-		return dispatcher.bit();
+		return dispatcher.IsReversedLayout();
 	}	// chiudi blocco internal bool IsPaused()
 	internal void SuspendEngine()
 	{	// metodo void SuspendEngine
-		dispatcher.biu();
+		dispatcher.CollapseOrExpandLeft();
 	}	// chiudi blocco internal void SuspendEngine()
 	internal void ResumeEngine()
 	{	// metodo void ResumeEngine
-		dispatcher.biv();
+		dispatcher.CollapseOrExpandRight();
 	}	// chiudi blocco internal void ResumeEngine()
 	internal void BeginEngine()
 	{	// metodo void BeginEngine
-		dispatcher.bis();
+		dispatcher.EnsureExpanded();
 	}	// chiudi blocco internal void BeginEngine()
 	internal void EnableEngine()
 	{	// metodo void EnableEngine
-		dispatcher.biw();
+		dispatcher.ShowLeftPane();
 	}	// chiudi blocco internal void EnableEngine()
 	internal void DisableEngine()
 	{	// metodo void DisableEngine
-		dispatcher.bix();
+		dispatcher.ShowRightPane();
 	}	// chiudi blocco internal void DisableEngine()
 	internal void ResetEngine()
 	{	// metodo void ResetEngine
-		dispatcher.biy();
+		dispatcher.MaximizeLeftPane();
 	}	// chiudi blocco internal void ResetEngine()
 	internal void PauseInput()
 	{	// metodo void PauseInput
-		dispatcher.biz();
+		dispatcher.MaximizeRightPane();
 	}	// chiudi blocco internal void PauseInput()
 	/// <summary>
 	/// Ritorna la posizione di questo oggetto
@@ -373,43 +372,43 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		Location = location;
 	}	// chiudi blocco public void SetLocation  (location Point)
 	/// <summary>
-	/// The window accepts exactly one child, a CommandDispatcher; anything else, a null control or
-	/// a second control raises LimitFault. The child's nesting count must equal layoutDepth, or
-	/// layoutDepth + 1 when it is an IPinnable whose H1 is true. Otherwise IndexFault is raised.
+	/// The window accepts exactly one child, a SplitPanelHost; anything else, a null control or
+	/// a second control raises InvalidStateException. The child's nesting count must equal layoutDepth, or
+	/// layoutDepth + 1 when it is an IDisplayable whose CanRender is true. Otherwise InvalidArgumentException is raised.
 	/// </summary>
 	protected sealed override void OnControlAdded(ControlEventArgs e)
 	{	// Override protected void OnControlAdded
 		base.OnControlAdded(e);
 		if(e.Control != null)
 		{	// if (e.Control != null)
-			if((object)e.Control is CommandDispatcher)
-			{	// if ((object)e.Control is CommandDispatcher)
+			if((object)e.Control is SplitPanelHost)
+			{	// if ((object)e.Control is SplitPanelHost)
 				if(this.Controls.Count > 1)
 				{	// if (this.Controls.Count > 1)
-					throw new LimitFault();
+					throw new InvalidStateException();
 				}	// chiudi blocco if (this.Controls.Count > 1)
-				if(layoutDepth != ((object)e.Control as IHostContainer).co() && !((object)e.Control is IPinnable))
+				if(layoutDepth != ((object)e.Control as IControlElement).GetKind() && !((object)e.Control is IDisplayable))
 				{
-					throw new IndexFault();
+					throw new InvalidArgumentException();
 				}
-				if(layoutDepth != ((object)e.Control as IHostContainer).co() - 1 && (object)e.Control is IPinnable && ((object)e.Control as IPinnable).H1())
+				if(layoutDepth != ((object)e.Control as IControlElement).GetKind() - 1 && (object)e.Control is IDisplayable && ((object)e.Control as IDisplayable).CanRender())
 				{
-					throw new IndexFault();
+					throw new InvalidArgumentException();
 				}
-				if(layoutDepth != ((object)e.Control as IHostContainer).co() && (object)e.Control is IPinnable && !((object)e.Control
-						as IPinnable).H1())
+				if(layoutDepth != ((object)e.Control as IControlElement).GetKind() && (object)e.Control is IDisplayable && !((object)e.Control
+						as IDisplayable).CanRender())
 				{
-					throw new IndexFault();
+					throw new InvalidArgumentException();
 				}
-			}	// chiudi blocco if ((object)e.Control is CommandDispatcher)
+			}	// chiudi blocco if ((object)e.Control is SplitPanelHost)
 			else
-			{	// if ((object)e.Control is CommandDispatcher)  else
-				throw new LimitFault();
-			}	// chiudi blocco if ((object)e.Control is CommandDispatcher)  else
+			{	// if ((object)e.Control is SplitPanelHost)  else
+				throw new InvalidStateException();
+			}	// chiudi blocco if ((object)e.Control is SplitPanelHost)  else
 		}	// chiudi blocco if (e.Control != null)
 		else
 		{	// if (e.Control != null)  else
-			throw new LimitFault();
+			throw new InvalidStateException();
 		}	// chiudi blocco if (e.Control != null)  else
 	}	// chiudi blocco protected sealed override void OnControlAdded  (e ControlEventArgs)
 	/// <summary>
@@ -442,11 +441,11 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	/// </summary>
 	public	void SetWidthSafe(int width)
 	{
-		// Widths below LayoutN raise IndexFault. An unchanged width does nothing.
-		if(width < ProgramHost.LayoutN)
-		{	// if (width < ProgramHost.LayoutN)
-			throw new IndexFault();
-		}	// chiudi blocco if (width < ProgramHost.LayoutN)
+		// Widths below LayoutN raise InvalidArgumentException. An unchanged width does nothing.
+		if(width < AppEnvironment.LayoutBandN)
+		{	// if (width < AppEnvironment.LayoutBandN)
+			throw new InvalidArgumentException();
+		}	// chiudi blocco if (width < AppEnvironment.LayoutBandN)
 		if(width != GetWidth())
 		{	// if (width != GetWidth())
 			BeginUpdate();
@@ -459,11 +458,11 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	/// </summary>
 	public	void SetHeightSafe(int height)
 	{
-		// Heights below LayoutO raise IndexFault. An unchanged height does nothing.
-		if(height < ProgramHost.LayoutO)
-		{	// if (height < ProgramHost.LayoutO)
-			throw new IndexFault();
-		}	// chiudi blocco if (height < ProgramHost.LayoutO)
+		// Heights below LayoutO raise InvalidArgumentException. An unchanged height does nothing.
+		if(height < AppEnvironment.LayoutBandO)
+		{	// if (height < AppEnvironment.LayoutBandO)
+			throw new InvalidArgumentException();
+		}	// chiudi blocco if (height < AppEnvironment.LayoutBandO)
 		if(height != GetHeight())
 		{	// if (height != GetHeight())
 			BeginUpdate();
@@ -647,15 +646,15 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			StartLoop(null,	token);
 		}	// chiudi blocco if (firstLoad)
 	}	// chiudi blocco protected sealed override void OnLoad  (e EventArgs)
-	protected void ApplyIcon(Bitmap bitmap)
+	protected void ApplyWindowIcon(Bitmap bitmap)
 	{	// metodo void ApplyIcon
 		System.IntPtr source;
 		source = System.IntPtr.Zero;
 		Icon icon;
 		icon = null;
 		// Cambio l'icona a quella desiderata
-		if(!ProgramHost.IsMono && bitmap != null && !iconApplied)
-		{	// start blocco if (!ProgramHost.IsMono && bitmap != null && !iconApplied)
+		if(!AppEnvironment.IsMonoRuntime && bitmap != null && !iconApplied)
+		{	// start blocco if (!AppEnvironment.IsMonoRuntime && bitmap != null && !iconApplied)
 			iconApplied = true;
 			try
 			{	// start blocco try
@@ -667,11 +666,11 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 				// Cambio l'icona sulla finestra
 				while(System.IntPtr.Zero == NativeMethods.c(Handle, 0x0080, (System.IntPtr) (0x0000), source))
 				{
-					ThreadHelper.dxj(10);
+					ThreadYielder.Wait(10);
 				}
 				while(System.IntPtr.Zero == NativeMethods.c(Handle, 0x0080, (System.IntPtr) (0x0000), source))
 				{
-					ThreadHelper.dxj(10);
+					ThreadYielder.Wait(10);
 				}
 				// The bitmap is disposed only after the icon handle has been taken from it, and
 				// any failure is ignored.
@@ -681,8 +680,8 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			catch(Exception)
 			{	// start trappola catch (Exception)
 			}	// chiudi blocco trappola catch (Exception)
-		}	// chiudi blocco if (!ProgramHost.IsMono && bitmap != null && !iconApplied)
-	}	// chiudi blocco protected void ApplyIcon(Bitmap bitmap)
+		}	// chiudi blocco if (!AppEnvironment.IsMonoRuntime && bitmap != null && !iconApplied)
+	}	// chiudi blocco protected void ApplyWindowIcon(Bitmap bitmap)
 	protected sealed override void OnKeyDown(KeyEventArgs e)
 	{	// Override protected void OnKeyDown
 		// KeyData must match exactly, so a function key combined with a modifier (for example
@@ -770,7 +769,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			return;
 		}	// chiudi blocco if (e.KeyData == Keys.F11)
 		// Trasmetto il comando per il trattamento interno
-		dispatcher.f1(e);
+		dispatcher.HandleKeyDown(e);
 	}	// chiudi blocco protected sealed override void OnKeyDown  (e KeyEventArgs)
 	protected sealed override void OnKeyUp(KeyEventArgs e)
 	{	// Override protected void OnKeyUp
@@ -825,24 +824,24 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			return;
 		}	// chiudi blocco if (e.KeyData == Keys.F11)
 		// Trasmetto il comando per il trattamento interno
-		dispatcher.g1(e);
+		dispatcher.HandleKeyUp(e);
 	}	// chiudi blocco protected sealed override void OnKeyUp  (e KeyEventArgs)
 	internal void RefreshView()
 	{	// metodo void RefreshView
-		dispatcher.U();
+		dispatcher.RefreshVisiblePane();
 	}	// chiudi blocco internal void RefreshView()
 
 	// Ritorna vero se il contenitore dell'oggetto grafico non è visibile
-	protected bool IsHiddenInParent(InfoPage page)
-	{	// metodo bool IsHiddenInParent  (page InfoPage)
-		// The page's Parent must be a ClickDispatcher; the result is the negation of cs() on that
+	protected bool IsHiddenInParent(InfoPanel page)
+	{	// metodo bool IsHiddenInParent  (page InfoPanel)
+		// The page's Parent must be a CollapsiblePanel; the result is the negation of IsPressed() on that
 		// parent.
-		return !((page.Parent as ClickDispatcher).cs());
-	}	// chiudi blocco protected bool IsHiddenInParent  (page InfoPage)
+		return !((page.Parent as CollapsiblePanel).IsPressed());
+	}	// chiudi blocco protected bool IsHiddenInParent  (page InfoPanel)
 	/// <summary>
 	/// Minimizza la finestra dell'applicazione
 	/// </summary>
-	internal	void Minimize()
+	internal	void MinimizeWindow()
 	{
 		WindowState = FormWindowState.Minimized;
 	}	// chiudi blocco internal void Minimize()
@@ -870,10 +869,10 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			{	// if (MinimizeBox)
 				MinimizeBox = false;
 			}	// chiudi blocco if (MinimizeBox)
-			if(!ProgramHost.IsMono && ShowIcon)
-			{	// if (!ProgramHost.IsMono && ShowIcon)
+			if(!AppEnvironment.IsMonoRuntime && ShowIcon)
+			{	// if (!AppEnvironment.IsMonoRuntime && ShowIcon)
 				ShowIcon = false;
-			}	// chiudi blocco if (!ProgramHost.IsMono && ShowIcon)
+			}	// chiudi blocco if (!AppEnvironment.IsMonoRuntime && ShowIcon)
 			// Toglie i bordi
 			if(FormBorderStyle != FormBorderStyle.None)
 			{	// if (FormBorderStyle != FormBorderStyle.None)
@@ -901,7 +900,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			WindowState = FormWindowState.Normal;
 			BringToFront();
 			// Ripristino il layout interno
-			dispatcher.i(Size);
+			dispatcher.SetSize(Size);
 			// Rilascio la flag di sincronizzazione
 			layoutBusy = false;
 			EndUpdate();
@@ -946,11 +945,11 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	}	// chiudi blocco protected void ToggleFullScreen()
 	internal	bool IsRenderReady()
 	{
-		return dispatcher.F();
+		return dispatcher.IsTransitioning();
 	}	// chiudi blocco internal bool IsRenderReady()
 	internal	bool IsUpdateReady()
 	{
-		return dispatcher.G();
+		return dispatcher.IsFolded();
 	}	// chiudi blocco internal bool IsUpdateReady()
 	/// <summary>
 	/// Passa la finestra allo stato di visualizzazione normale
@@ -990,10 +989,10 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			{	// if (MinimizeBox == false)
 				MinimizeBox = true;
 			}	// chiudi blocco if (MinimizeBox == false)
-			if(!ProgramHost.IsMono && ShowIcon == false)
-			{	// if (!ProgramHost.IsMono && ShowIcon == false)
+			if(!AppEnvironment.IsMonoRuntime && ShowIcon == false)
+			{	// if (!AppEnvironment.IsMonoRuntime && ShowIcon == false)
 				ShowIcon = true;
-			}	// chiudi blocco if (!ProgramHost.IsMono && ShowIcon == false)
+			}	// chiudi blocco if (!AppEnvironment.IsMonoRuntime && ShowIcon == false)
 			// Verifico la larghezza e l'altezza, carico
 			if(GetSize() != new System.Drawing.Size(normalWidth, normalHeight))
 			{	// if (GetSize() != new Size(normalWidth, normalHeight))
@@ -1078,7 +1077,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 				}	// chiudi blocco if (normalY < 0)  else
 			}	// chiudi blocco if (GetLocation() != new Point(normalX, normalY))
 			// Ripristino il layout interno
-			dispatcher.i(ClientSize);
+			dispatcher.SetSize(ClientSize);
 			// Rilascio la flag di sincronizzazione
 			layoutBusy = false;
 			EndUpdate();
@@ -1086,7 +1085,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	}	// chiudi blocco internal void ExitFullScreen()
 	internal	void ResetState()
 	{
-		dispatcher.H();
+		dispatcher.ToggleExpansion();
 	}	// chiudi blocco internal void ResetState()
 	/// <summary>
 	/// Callback del temporizzatore, invocata a ogni ciclo
@@ -1103,22 +1102,22 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			idleTicks = 0;
 			if(displayAlwaysOn)
 			{	// if (displayAlwaysOn)
-				ProgramHost.KeepDisplayOn();
+				AppEnvironment.ApplyPlatformWindowStyle();
 			}	// chiudi blocco if (displayAlwaysOn)
 			else
 			{	// if (displayAlwaysOn)  else
-				ProgramHost.KeepSystemOn();
+				AppEnvironment.ApplyPlatformWindowStyleAlt();
 			}	// chiudi blocco if (displayAlwaysOn)  else
 		}	// chiudi blocco if (idleTicks == 200*6)
 		try
 		{	// start blocco try
-			// A failure in a frame is wrapped in FormatFault and does not stop the timer loop.
+			// A failure in a frame is wrapped in LookupMissException and does not stop the timer loop.
 			ProcessFrame(ref running);
 		}	// chiudi blocco try
 		catch(Exception ex)
 		{	// start trappola catch (Exception ex)
-			// A failure in a tick is wrapped in FormatFault and does not stop the timer.
-			new FormatFault((object)ex);
+			// A failure in a tick is wrapped in LookupMissException and does not stop the timer.
+			new LookupMissException((object)ex);
 		}	// chiudi blocco trappola catch (Exception ex)
 	}	// chiudi blocco private void ProcessTimerFrame  (state object, ref running bool)
 	/// <summary>
@@ -1128,7 +1127,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	{	// metodo bool TryAcquireToken  (token ref int)
 		// A zero token means the loop lock was not obtained. A non-zero token is stored so that
 		// StartLoop and ReleaseToken can check that the caller holds it.
-		loopLock.due(ref token);
+		loopLock.TryEnter(ref token);
 		if(token != 0)
 		{	// start blocco if (token != 0)
 			currentToken = token;
@@ -1142,12 +1141,12 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	protected void ReleaseToken(int token)
 	{	// metodo void ReleaseToken  (token int)
 		// Only the holder of the current token may release the loop lock; any other value raises
-		// IndexFault.
+		// InvalidArgumentException.
 		if(token != currentToken)
 		{	// if (token != currentToken)
-			throw new IndexFault();
+			throw new InvalidArgumentException();
 		}	// chiudi blocco if (token != currentToken)
-		loopLock.duf(currentToken);
+		loopLock.Exit(currentToken);
 	}	// chiudi blocco protected void ReleaseToken  (token int)
 	/// <summary>
 	/// Avvia un ciclo del temporizzatore, riceve l'identificativo ottenuto da TryAcquireToken e il dato allegato
@@ -1158,7 +1157,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		// and the lock stays held until OnTimerComplete.
 		if(token != currentToken)
 		{	// if (token != currentToken)
-			throw new IndexFault();
+			throw new InvalidArgumentException();
 		}	// chiudi blocco if (token != currentToken)
 		if(!highPriority)
 		{	// if (!highPriority)
@@ -1169,16 +1168,16 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		idleTicks = 0;
 		if(displayAlwaysOn)
 		{	// if (displayAlwaysOn)
-			ProgramHost.KeepDisplayOn();
+			AppEnvironment.ApplyPlatformWindowStyle();
 		}	// chiudi blocco if (displayAlwaysOn)
 		else
 		{	// if (displayAlwaysOn)  else
-			ProgramHost.KeepSystemOn();
+			AppEnvironment.ApplyPlatformWindowStyleAlt();
 		}	// chiudi blocco if (displayAlwaysOn)  else
-		dispatcher.S();
+		dispatcher.BeginResize();
 		// The attached state stays available in pendingState until the cycle completes.
 		pendingState = state;
-		frameTimer.drj(state);
+		frameTimer.Start(state);
 	}	// chiudi blocco protected void StartLoop  (state object, token int)
 	/// <summary>
 	/// Chiude la finestra dell'applicazione
@@ -1221,7 +1220,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		}
 		catch(Exception ex)
 		{	// start trappola catch (Exception ex)
-			new FormatFault((object)ex);
+			new LookupMissException((object)ex);
 		}
 	}	// chiudi blocco private void OnTimerTick  (state object)
 	/// <summary>
@@ -1231,24 +1230,24 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	{	// metodo void OnTimerComplete  (state object)
 		try
 		{	// start blocco try
-			// HandleUpdate runs before the cycle ends, and its failure is wrapped in FormatFault.
+			// HandleUpdate runs before the cycle ends, and its failure is wrapped in LookupMissException.
 			// The end-of-cycle steps below still run.
 			HandleUpdate(state);
 		}
 		catch(Exception ex)
 		{	// start trappola catch (Exception ex)
-			new FormatFault((object)ex);
+			new LookupMissException((object)ex);
 		}
 		// Se non è richiesta la chiusura dell'applicazione
 		if(!closeRequested)
 		{	// if (!closeRequested)
 			if(drawOnlyWhenIdle)
 			{	// if (drawOnlyWhenIdle)
-				dispatcher.T();
+				dispatcher.EndResize();
 			}	// chiudi blocco if (drawOnlyWhenIdle)
 			else
 			{	// start blocco if (drawOnlyWhenIdle)  else
-				dispatcher.I();
+				dispatcher.ShowSplitter();
 			}	// chiudi blocco if (drawOnlyWhenIdle)  else
 			idleTicks = 0;
 			// Libero il dato allegato al ciclo
@@ -1258,14 +1257,14 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 				Thread.CurrentThread.Priority = ThreadPriority.Normal;
 			}	// chiudi blocco if (!highPriority)
 			// Rilascio la sincronizzazione del loop
-			loopLock.duf(currentToken);
+			loopLock.Exit(currentToken);
 		}	// chiudi blocco if (!closeRequested)
 	}	// chiudi blocco private void OnTimerComplete  (state object)
 	protected void OnResumeRender()
 	{	// metodo void OnResumeRender
 		if(!drawOnlyWhenIdle)
 		{	// start blocco if (!drawOnlyWhenIdle)
-			dispatcher.T();
+			dispatcher.EndResize();
 		}	// chiudi blocco if (!drawOnlyWhenIdle)
 	}	// chiudi blocco protected void OnResumeRender()
 	/// <summary>
@@ -1285,7 +1284,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		// Eseguo il codice riservato ad ogni ciclo
 		if(dispatcher != null)
 		{	// start blocco if (dispatcher != null)
-			dispatcher.n();
+			dispatcher.Show();
 		}	// chiudi blocco if (dispatcher != null)
 	}	// chiudi blocco public void BeginUpdate()
 	/// <summary>
@@ -1294,16 +1293,16 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	public void EndUpdate()
 	{	// metodo void EndUpdate
 		layoutDepth--;
-		// More EndUpdate than BeginUpdate calls raise LimitFault. The counter has already been
+		// More EndUpdate than BeginUpdate calls raise InvalidStateException. The counter has already been
 		// decremented at that point.
 		if(layoutDepth < 0)
 		{	// if (layoutDepth < 0)
-			throw new LimitFault();
+			throw new InvalidStateException();
 		}	// chiudi blocco if (layoutDepth < 0)
 		// Eseguo il codice riservato ad ogni ciclo
 		if(dispatcher != null)
 		{	// start blocco if (dispatcher != null)
-			dispatcher.o();
+			dispatcher.Arrange();
 		}	// chiudi blocco if (dispatcher != null)
 		if(layoutDepth == 0)
 		{	// start blocco if (layoutDepth == 0)
@@ -1322,8 +1321,8 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	/// <summary>
 	/// Aggiunge un controllo figlio alla finestra
 	/// </summary>
-	public void AddChildControl(IHostContainer child)
-	{	// metodo void AddChildControl  (child IHostContainer)
+	public void AddChildControl(IControlElement child)
+	{	// metodo void AddChildControl  (child IControlElement)
 		int missing;
 		missing = 0;
 		int pinned;
@@ -1331,30 +1330,30 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		// Verifico il livello di nidificazione tra contenitore e contenuto
 		if(child == null)
 		{	// start blocco if (child == null)
-			throw new IndexFault();
+			throw new InvalidArgumentException();
 		}	// chiudi blocco if (child == null)
-		if((object)child is IPinnable && ((object)child as IPinnable).H1())
-		{	// if (child is IPinnable && (child as IPinnable).H1())
+		if((object)child is IDisplayable && ((object)child as IDisplayable).CanRender())
+		{	// if (child is IDisplayable && (child as IDisplayable).CanRender())
 			pinned = 1;
-		}	// chiudi blocco if (child is IPinnable && (child as IPinnable).H1())
+		}	// chiudi blocco if (child is IDisplayable && (child as IDisplayable).CanRender())
 		// This aligns the child's nesting count with the window's before adding it. For example,
 		// with layoutDepth 2, a pinned child (adding 1) and co() returning 1, n() is called twice.
-		// A child that is already deeper raises LimitFault.
-		if(layoutDepth + pinned != child.co())
-		{	// if (layoutDepth + pinned != child.co())
-			missing = layoutDepth + pinned - child.co();
+		// A child that is already deeper raises InvalidStateException.
+		if(layoutDepth + pinned != child.GetKind())
+		{	// if (layoutDepth + pinned != child.GetKind())
+			missing = layoutDepth + pinned - child.GetKind();
 			if(missing > 0)
 			{	// if (missing > 0)
 				for(int c = 0; c < missing; c++)
 				{	// start blocco for(int c = 0; c < missing; c++)
-					child.n();
+					child.Show();
 				}	// chiudi blocco for(int c = 0; c < missing; c++)
 			}	// chiudi blocco if (missing > 0)
 			else
 			{	// if (missing > 0)  else
-				throw new LimitFault();
+				throw new InvalidStateException();
 			}	// chiudi blocco if (missing > 0)  else
-		}	// chiudi blocco if (layoutDepth + pinned != child.co())
+		}	// chiudi blocco if (layoutDepth + pinned != child.GetKind())
 		// Aggiungo il controllo alla collezione dei controlli
 		if((object)child is System.Windows.Forms.Control)
 		{	// if child is control
@@ -1363,9 +1362,9 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		}	// chiudi blocco if child is control
 		else
 		{	// if child is control else
-			throw new LimitFault();
+			throw new InvalidStateException();
 		}	// chiudi blocco if child is control else
-	}	// chiudi blocco public void AddChildControl  (child IHostContainer)
+	}	// chiudi blocco public void AddChildControl  (child IControlElement)
 	public	void SetBackdropColor(Color color)
 	{	// metodo void SetBackdropColor  (color Color)
 	}	// chiudi blocco public void SetBackdropColor  (color Color)
@@ -1420,21 +1419,21 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 					EndUpdate();
 				}	// chiudi blocco if (minimizedSuspend)
 				// Test larghezza minima
-				if(ClientSize.Width < ProgramHost.LayoutN)
-				{	// if (ClientSize.Width < ProgramHost.LayoutN)
+				if(ClientSize.Width < AppEnvironment.LayoutBandN)
+				{	// if (ClientSize.Width < AppEnvironment.LayoutBandN)
 					// Setting ClientSize raises this handler again, and that nested call does the
 					// remaining checks, so this call only undoes its own BeginUpdate and returns.
-					ClientSize = new System.Drawing.Size(ProgramHost.LayoutN, ClientSize.Height);
+					ClientSize = new System.Drawing.Size(AppEnvironment.LayoutBandN, ClientSize.Height);
 					EndUpdate();
 					return;
-				}	// chiudi blocco if (ClientSize.Width < ProgramHost.LayoutN)
+				}	// chiudi blocco if (ClientSize.Width < AppEnvironment.LayoutBandN)
 				// Test altezza minima
-				if(!fullScreen && ClientSize.Height < ProgramHost.LayoutO)
-				{	// if (!fullScreen && ClientSize.Height < ProgramHost.LayoutO)
-					ClientSize = new System.Drawing.Size(ClientSize.Width, ProgramHost.LayoutO);
+				if(!fullScreen && ClientSize.Height < AppEnvironment.LayoutBandO)
+				{	// if (!fullScreen && ClientSize.Height < AppEnvironment.LayoutBandO)
+					ClientSize = new System.Drawing.Size(ClientSize.Width, AppEnvironment.LayoutBandO);
 					EndUpdate();
 					return;
-				}	// chiudi blocco if (!fullScreen && ClientSize.Height < ProgramHost.LayoutO)
+				}	// chiudi blocco if (!fullScreen && ClientSize.Height < AppEnvironment.LayoutBandO)
 				// A schermo intero mantengo le dimensioni dello schermo
 				if(fullScreen)
 				{	// if (fullScreen)
@@ -1448,11 +1447,11 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 				{	// if (dispatcher != null)
 					if(!fullScreen)
 					{
-						dispatcher.i(ClientSize);
+						dispatcher.SetSize(ClientSize);
 					}
 					else
 					{	// if (!fullScreen)  else
-						dispatcher.i(Size);
+						dispatcher.SetSize(Size);
 					}	// chiudi blocco if (!fullScreen)  else
 				}	// chiudi blocco if (dispatcher != null)
 				// La finestra massimizzata passa a schermo intero
@@ -1529,15 +1528,15 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			}	// chiudi blocco if (WindowState != FormWindowState.Minimized)  else
 		}	// chiudi blocco if (!layoutBusy)
 	}	// chiudi blocco protected sealed override void OnSizeChanged  (e EventArgs)
-	static internal Control GetActiveControl(IHostContainer item)
-	{	// static metodo Control GetActiveControl  (item IHostContainer)
+	static internal Control GetActiveControl(IControlElement item)
+	{	// static metodo Control GetActiveControl  (item IControlElement)
 		System.Windows.Forms.IContainerControl source;
 		source = null;
 		System.Windows.Forms.Control control;
 		control = null;
 		if(item == null)
 		{	// start blocco if (item == null)
-			throw new IndexFault();
+			throw new InvalidArgumentException();
 		}	// chiudi blocco if (item == null)
 		// The known wrapper types each expose their own host control. Any other item must be a
 		// Control, or the cast throws InvalidCastException.
@@ -1545,17 +1544,17 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		{	// if (item is TextButton)
 			control = ((TextButton)(object)item).GetHostControl();
 		}
-		else if((object)item is CanvasShape)
-		{	// if (item is CanvasShape)
-			control = ((CanvasShape)(object)item).B();
+		else if((object)item is TextLabel)
+		{	// if (item is TextLabel)
+			control = ((TextLabel)(object)item).GetOwner();
 		}
-		else if((object)item is ScreenObject)
-		{	// if (item is ScreenObject)
-			control = ((ScreenObject)(object)item).GetHostControl();
+		else if((object)item is Widget2)
+		{	// if (item is Widget2)
+			control = ((Widget2)(object)item).GetHost();
 		}
-		else if((object)item is ControlHolderW1)
-		{	// if (item is ControlHolderW1)
-			control = ((ControlHolderW1)(object)item).brq();
+		else if((object)item is OutputView)
+		{	// if (item is OutputView)
+			control = ((OutputView)(object)item).GetHostControl();
 		}
 		else
 		{
@@ -1586,7 +1585,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			source = (object)control as System.Windows.Forms.IContainerControl;
 		}	// chiudi blocco while
 		return control;
-	}	// chiudi blocco static internal Control GetActiveControl  (item IHostContainer)
+	}	// chiudi blocco static internal Control GetActiveControl  (item IControlElement)
 	public int GetLayoutDepth()
 	{	// metodo int GetLayoutDepth
 		return layoutDepth;
@@ -1608,7 +1607,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		if(cursorHideCount == 1)
 		{
 			savedCursor = currentCursor;
-			currentCursor = ProgramHost.BlankCursor;
+			currentCursor = AppEnvironment.WaitCursor;
 			if(Handle != System.IntPtr.Zero)
 			{	// start blocco if (Handle != System.IntPtr.Zero)
 				// Message 32 (0x0020) is sent to this same window, so WndProc applies
@@ -1616,17 +1615,17 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 				NativeMethods.f(Handle, 32, Handle, (System.IntPtr) (0x0001));
 			}	// chiudi blocco if (Handle != System.IntPtr.Zero)
 		}
-		dispatcher.p();
+		dispatcher.Update();
 	}	// chiudi blocco public void HideCursor()
 	public void ShowCursor()
 	{	// metodo void ShowCursor
 		cursorHideCount--;
-		// More ShowCursor than HideCursor calls raise LimitFault.
+		// More ShowCursor than HideCursor calls raise InvalidStateException.
 		if(cursorHideCount < 0)
 		{	// if (cursorHideCount < 0)
-			throw new LimitFault();
+			throw new InvalidStateException();
 		}	// chiudi blocco if (cursorHideCount < 0)
-		dispatcher.q();
+		dispatcher.Repaint();
 		if(cursorHideCount == 0)
 		{	// start blocco if (cursorHideCount == 0)
 			currentCursor = savedCursor;
@@ -1642,7 +1641,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	public	Cursor GetCursor()
 	{
 		// While hidden, callers see the cursor that will come back, not the blank one.
-		if(currentCursor == ProgramHost.BlankCursor)
+		if(currentCursor == AppEnvironment.WaitCursor)
 		{
 			return savedCursor;
 		}
@@ -1655,16 +1654,16 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	{
 		if(cursor == null)
 		{	// if (cursor == null)
-			throw new IndexFault();
+			throw new InvalidArgumentException();
 		}	// chiudi blocco if (cursor == null)
 		// The blank cursor cannot be set directly; it belongs to HideCursor alone.
-		if(cursor == ProgramHost.BlankCursor)
-		{	// if (cursor == ProgramHost.BlankCursor)
-			throw new IndexFault();
-		}	// chiudi blocco if (cursor == ProgramHost.BlankCursor)
+		if(cursor == AppEnvironment.WaitCursor)
+		{	// if (cursor == AppEnvironment.WaitCursor)
+			throw new InvalidArgumentException();
+		}	// chiudi blocco if (cursor == AppEnvironment.WaitCursor)
 		// While hidden, a new cursor only replaces the one to restore, so the window stays blank
 		// until the count returns to 0.
-		if(currentCursor == ProgramHost.BlankCursor)
+		if(currentCursor == AppEnvironment.WaitCursor)
 		{
 			savedCursor = cursor;
 			return;
@@ -1706,7 +1705,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 					if(m.WParam.ToInt32() == HotKeyId0 || m.WParam.ToInt32() == HotKeyId1 || m.WParam.ToInt32() == HotKeyId2 || m.WParam.ToInt32() ==
 						HotKeyId3 || m.WParam.ToInt32() == HotKeyId4)
 					{	// start blocco if (tasto hot)
-						PixelBuffer.TrySetClipboardImage( null);
+						PixelBuffer.SetClipboardImage( null);
 					}	// chiudi blocco if (tasto hot)
 					else
 					{	// if (tasto hot)  else
@@ -1748,30 +1747,30 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 	/// <summary>
 	/// Instrada un comando sulla finestra principale e ritorna il suo identificativo di posizione
 	/// </summary>
-	static internal int RegisterHandler(MessageHandler handler)
-	{	// static metodo int RegisterHandler  (handler MessageHandler)
+	static internal int RegisterMessageHandler(ValueSlot.ValueCallback handler)
+	{	// static metodo int RegisterHandler  (handler ValueSlot.ValueCallback)
 		if(handler == null)
 		{	// if (handler == null)
-			throw new IndexFault();
+			throw new InvalidArgumentException();
 		}	// chiudi blocco if (handler == null)
 		// Verifico l'istanza della finestra principale
 		if(forms == null)
 		{	// if (forms == null)
-			throw new LimitFault();
+			throw new InvalidStateException();
 		}	// chiudi blocco if (forms == null)
-		// Slot 0 must hold the first registered form, otherwise LimitFault is raised.
+		// Slot 0 must hold the first registered form, otherwise InvalidStateException is raised.
 		if(forms[0] == null)
 		{	// if (forms[0] == null)
-			throw new LimitFault();
+			throw new InvalidStateException();
 		}	// chiudi blocco if (forms[0] == null)
 		// Handlers always go into the table of the form in slot 0, the first one registered. The
 		// returned index is what PostHandlerMessage expects, and it is -1 if registration failed.
 		return forms[0].AddHandler(handler);
-	}	// chiudi blocco static internal int RegisterHandler  (handler MessageHandler)
+	}	// chiudi blocco static internal int RegisterHandler  (handler ValueSlot.ValueCallback)
 	// Metodi di instradamento
-	internal int AddHandler(MessageHandler handler)
-	{	// metodo int AddHandler  (handler MessageHandler)
-		MessageHandler[] oldHandlers;
+	internal int AddHandler(ValueSlot.ValueCallback handler)
+	{	// metodo int AddHandler  (handler ValueSlot.ValueCallback)
+		ValueSlot.ValueCallback[] oldHandlers;
 		oldHandlers = null;
 		int token;
 		token = 0;
@@ -1779,7 +1778,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		index = -1;
 		if(handler == null)
 		{	// start blocco if (handler == null)
-			throw new IndexFault();
+			throw new InvalidArgumentException();
 		}	// chiudi blocco if (handler == null)
 		try
 		{	// start blocco try
@@ -1787,7 +1786,7 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 			// catch below releases the lock only when a token was obtained.
 			do
 			{
-				handlerLock.due(ref token);
+				handlerLock.TryEnter(ref token);
 			} while(token == 0);
 			// The first free slot is reused. When the table is full it grows by WmUserBase (1024)
 			// entries: the old entries are copied and the new one takes the first added slot, so a
@@ -1798,12 +1797,12 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 				{	// start blocco if (handlers[c] == null)
 					handlers[c] = handler;
 					index = c;
-					handlerLock.duf(token);
+					handlerLock.Exit(token);
 					return index;
 				}	// chiudi blocco if (handlers[c] == null)
 			}	// chiudi blocco for(int c = 0; c < handlers.Length; c++)
 			oldHandlers = handlers;
-			handlers = new MessageHandler[oldHandlers.Length + WmUserBase];
+			handlers = new ValueSlot.ValueCallback[oldHandlers.Length + WmUserBase];
 			for(int c = 0; c < oldHandlers.Length; c++)
 			{	// start blocco for(int c = 0; c < oldHandlers.Length; c++)
 				handlers[c] = oldHandlers[c];
@@ -1816,70 +1815,70 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 				handlers[c] = null;
 			}	// chiudi blocco for(int c = index + 1; c < handlers.Length; c++)
 			oldHandlers = null;
-			handlerLock.duf(token);
+			handlerLock.Exit(token);
 			return index;
 		}	// chiudi blocco try
 		catch(Exception)
 		{	// start blocco trappola catch (Exception)
 			if(token != 0)
 			{	// start blocco if (token != 0)
-				handlerLock.duf(token);
+				handlerLock.Exit(token);
 			}	// chiudi blocco if (token != 0)
 			// Any failure, including one inside the lock, yields -1 instead of throwing.
 			return -1;
 		}	// chiudi blocco trappola catch (Exception)
-	}	// chiudi blocco internal int AddHandler  (handler MessageHandler)
-	internal static void PostHandlerMessage(uint value, int index)
+	}	// chiudi blocco internal int AddHandler  (handler ValueSlot.ValueCallback)
+	internal static void PostToWindow(uint value, int index)
 	{	// static metodo void PostHandlerMessage  (value uint, index int)
 		// Verifico l'istanza della finestra principale
 		if(forms == null)
 		{	// if (forms == null)
-			throw new LimitFault();
+			throw new InvalidStateException();
 		}	// chiudi blocco if (forms == null)
 		if(forms[0] == null)
 		{	// if (forms[0] == null)
-			throw new LimitFault();
+			throw new InvalidStateException();
 		}	// chiudi blocco if (forms[0] == null)
-		// A negative index, such as the -1 returned by a failed registration, raises IndexFault.
+		// A negative index, such as the -1 returned by a failed registration, raises InvalidArgumentException.
 		if(index < 0)
 		{	// if (index < 0)
-			throw new IndexFault();
+			throw new InvalidArgumentException();
 		}	// chiudi blocco if (index < 0)
 		// The command goes to the handle stored in slot 0, with id 0x0800 plus the index and the
 		// value in both parameters. The send is retried every 10 ms until the call returns
 		// non-zero, so this blocks for as long as the target keeps returning zero.
 		while(System.IntPtr.Zero == NativeMethods.c(formHandles[0], 0x0800 + index, (System.IntPtr) (long) (value), (System.IntPtr) (long) (value)))
 		{	// while
-			ThreadHelper.dxj(10);
+			ThreadYielder.Wait(10);
 		}	// chiudi blocco while
 	}	// chiudi blocco static internal void PostHandlerMessage  (value uint, index int)
 	/// <summary>
 	/// Ritorna la finestra principale
 	/// </summary>
-	static internal	System.Windows.Forms.Form GetMainForm()
+	static internal	System.Windows.Forms.Form GetPrimaryForm()
 	{
 		// Verifico l'istanza della finestra principale
 		if(forms == null)
 		{	// if (forms == null)
-			throw new LimitFault();
+			throw new InvalidStateException();
 		}	// chiudi blocco if (forms == null)
 		if(forms[0] == null)
 		{	// if (forms[0] == null)
-			throw new LimitFault();
+			throw new InvalidStateException();
 		}	// chiudi blocco if (forms[0] == null)
 		return forms[0];
-	}	// chiudi blocco static internal System.Windows.Forms.Form GetMainForm()
+	}	// chiudi blocco static internal System.Windows.Forms.Form GetPrimaryForm()
 	protected bool IsRunning()
 	{
-		return dispatcher.M();
+		return dispatcher.IsParentDocked();
 	}	// chiudi blocco protected bool IsRunning()
 	protected void SuspendRun()
 	{
-		dispatcher.N();
+		dispatcher.RefreshParent();
 	}	// chiudi blocco protected void SuspendRun()
 	protected void ResumeRun()
 	{
-		dispatcher.O();
+		dispatcher.ShowParentPanel();
 	}	// chiudi blocco protected void ResumeRun()
 	/// <summary>
 	/// Codice interfaccia IMessageFilter
@@ -1890,4 +1889,35 @@ abstract internal class ManagedFormBase :	Form,	IHostContainer,
 		// constructor never consumes anything.
 		return false;
 	}	// chiudi blocco public bool PreFilterMessage  (ref m System.Windows.Forms.Message)
-}	// chiudi blocco classe abstract internal class ManagedFormBase : Form, IHostContainer, System.Windows.Forms.IMessageFilter
+	// Codice interfaccia IControlElement: the interface's names for the members above
+	int IControlElement.GetKind() { return GetLayoutDepth(); }
+	void IControlElement.SetParent(IControlElement child) { AddChildControl(child); }
+	void IControlElement.Draw(System.Drawing.Graphics graphics, System.Drawing.Rectangle area) { DrawOverlay(graphics, area); }
+	bool IControlElement.IsActive() { return IsVisible(); }
+	bool IControlElement.IsPressed() { return IsShown(); }
+	void IControlElement.Deactivate() { MakeVisible(); }
+	void IControlElement.Reset() { MakeHidden(); }
+	void IControlElement.Activate() { ToggleShown(); }
+	void IControlElement.SetEnabled(bool value) { SetShown(value); }
+	bool IControlElement.IsEnabled() { return IsEnabledState(); }
+	bool IControlElement.IsDragging() { return IsInputEnabled(); }
+	void IControlElement.BeginDrag() { EnableInput(); }
+	void IControlElement.EndDrag() { DisableInput(); }
+	void IControlElement.Collapse() { ToggleInput(); }
+	void IControlElement.SetVisible(bool value) { SetInputEnabled(value); }
+	Point IControlElement.Location() { return GetLocation(); }
+	Size IControlElement.ElementSize() { return GetSize(); }
+	void IControlElement.SetSize(Size size) { SetSizeSafe(size); }
+	void IControlElement.SetLeft(int width) { SetWidthSafe(width); }
+	void IControlElement.SetTop(int height) { SetHeightSafe(height); }
+	int IControlElement.Width() { return GetWidth(); }
+	int IControlElement.Height() { return GetHeight(); }
+	void IControlElement.Show() { BeginUpdate(); }
+	void IControlElement.Arrange() { EndUpdate(); }
+	void IControlElement.Update() { HideCursor(); }
+	void IControlElement.Repaint() { ShowCursor(); }
+	int IControlElement.GetLayer() { return GetCursorHideCount(); }
+	void IControlElement.SetBackColor(Color color) { SetBackdropColor(color); }
+	bool IControlElement.IsLocked() { return IsCustomBorder(); }
+	bool IControlElement.IsReadOnly() { return IsTransparent(); }
+}	// chiudi blocco classe abstract internal class ScreenFormBase : Form, IControlElement, System.Windows.Forms.IMessageFilter
