@@ -157,7 +157,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 		AutoScaleMode = AutoScaleMode.Font;
 		BackColor = Color.Black;
 		DoubleBuffered = true;
-		// The minimum size uses the same LayoutN and LayoutO limits that SetWidthSafe and
+		// The minimum size uses the same LayoutBandN and LayoutBandO limits that SetWidthSafe and
 		// SetHeightSafe enforce with InvalidArgumentException. The maximum is the working area of the primary
 		// screen.
 		MinimumSize = new System.Drawing.Size(AppEnvironment.LayoutBandN, AppEnvironment.LayoutBandO);
@@ -276,8 +276,8 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 			}	// chiudi blocco for (int c = 0; c < forms.Length; c++)
 			for(int c = 0; c < forms.Length; c++)
 			{
-				// Slot 0 receives the first form registered, and RegisterHandler,
-				// PostHandlerMessage and GetMainForm treat that form as the main window.
+				// Slot 0 receives the first form registered, and RegisterMessageHandler,
+				// PostToWindow and GetPrimaryForm treat that form as the main window.
 				if(forms[c] == null)
 				{
 					forms[c] = form;
@@ -441,7 +441,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 	/// </summary>
 	public	void SetWidthSafe(int width)
 	{
-		// Widths below LayoutN raise InvalidArgumentException. An unchanged width does nothing.
+		// Widths below LayoutBandN raise InvalidArgumentException. An unchanged width does nothing.
 		if(width < AppEnvironment.LayoutBandN)
 		{	// if (width < AppEnvironment.LayoutBandN)
 			throw new InvalidArgumentException();
@@ -458,7 +458,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 	/// </summary>
 	public	void SetHeightSafe(int height)
 	{
-		// Heights below LayoutO raise InvalidArgumentException. An unchanged height does nothing.
+		// Heights below LayoutBandO raise InvalidArgumentException. An unchanged height does nothing.
 		if(height < AppEnvironment.LayoutBandO)
 		{	// if (height < AppEnvironment.LayoutBandO)
 			throw new InvalidArgumentException();
@@ -647,7 +647,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 		}	// chiudi blocco if (firstLoad)
 	}	// chiudi blocco protected sealed override void OnLoad  (e EventArgs)
 	protected void ApplyWindowIcon(Bitmap bitmap)
-	{	// metodo void ApplyIcon
+	{	// metodo void ApplyWindowIcon
 		System.IntPtr source;
 		source = System.IntPtr.Zero;
 		Icon icon;
@@ -1337,7 +1337,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 			pinned = 1;
 		}	// chiudi blocco if (child is IDisplayable && (child as IDisplayable).CanRender())
 		// This aligns the child's nesting count with the window's before adding it. For example,
-		// with layoutDepth 2, a pinned child (adding 1) and co() returning 1, n() is called twice.
+		// with layoutDepth 2, a pinned child (adding 1) and GetKind() returning 1, Show() is called twice.
 		// A child that is already deeper raises InvalidStateException.
 		if(layoutDepth + pinned != child.GetKind())
 		{	// if (layoutDepth + pinned != child.GetKind())
@@ -1720,7 +1720,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 			default:
 				// Messages from 0x0800 up to 0x0800 plus the table length are routed commands; for
 				// example, message 0x0803 calls the handler at index 3. The handler runs only when
-				// WParam equals LParam, which PostHandlerMessage guarantees by putting the same
+				// WParam equals LParam, which PostToWindow guarantees by putting the same
 				// value in both. Any exception from the handler is swallowed, and the message
 				// still reaches the base procedure.
 				if(m.Msg >= 0x0800 && m.Msg < 0x0800 + handlers.Length)
@@ -1748,7 +1748,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 	/// Instrada un comando sulla finestra principale e ritorna il suo identificativo di posizione
 	/// </summary>
 	static internal int RegisterMessageHandler(ValueSlot.ValueCallback handler)
-	{	// static metodo int RegisterHandler  (handler ValueSlot.ValueCallback)
+	{	// static metodo int RegisterMessageHandler  (handler ValueSlot.ValueCallback)
 		if(handler == null)
 		{	// if (handler == null)
 			throw new InvalidArgumentException();
@@ -1764,9 +1764,9 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 			throw new InvalidStateException();
 		}	// chiudi blocco if (forms[0] == null)
 		// Handlers always go into the table of the form in slot 0, the first one registered. The
-		// returned index is what PostHandlerMessage expects, and it is -1 if registration failed.
+		// returned index is what PostToWindow expects, and it is -1 if registration failed.
 		return forms[0].AddHandler(handler);
-	}	// chiudi blocco static internal int RegisterHandler  (handler ValueSlot.ValueCallback)
+	}	// chiudi blocco static internal int RegisterMessageHandler  (handler ValueSlot.ValueCallback)
 	// Metodi di instradamento
 	internal int AddHandler(ValueSlot.ValueCallback handler)
 	{	// metodo int AddHandler  (handler ValueSlot.ValueCallback)
@@ -1829,7 +1829,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 		}	// chiudi blocco trappola catch (Exception)
 	}	// chiudi blocco internal int AddHandler  (handler ValueSlot.ValueCallback)
 	internal static void PostToWindow(uint value, int index)
-	{	// static metodo void PostHandlerMessage  (value uint, index int)
+	{	// static metodo void PostToWindow  (value uint, index int)
 		// Verifico l'istanza della finestra principale
 		if(forms == null)
 		{	// if (forms == null)
@@ -1851,7 +1851,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 		{	// while
 			ThreadYielder.Wait(10);
 		}	// chiudi blocco while
-	}	// chiudi blocco static internal void PostHandlerMessage  (value uint, index int)
+	}	// chiudi blocco static internal void PostToWindow  (value uint, index int)
 	/// <summary>
 	/// Ritorna la finestra principale
 	/// </summary>

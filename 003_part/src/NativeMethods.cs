@@ -4,9 +4,9 @@ using System.Text;
 using System.Windows.Forms;
 
 /// <summary>
-/// The user32 calls the program makes. Each one is imported from user32.dll (no other DLL exports
-/// them), and when calling it fails a failure value is returned (0, IntPtr.Zero, false, or nothing
-/// done). Under Mono there is no user32: a message sent or posted to one of the program's own
+/// The user32 calls the program makes. Each one is imported from user32.dll (there is no second DLL
+/// to try, as kernelbase is for kernel32), and when calling it fails a failure value is returned
+/// (IntPtr.Zero, or nothing done). Under Mono there is no user32: a message sent or posted to one of the program's own
 /// windows is then handed to that window's WndProc on the window's own thread through Windows Forms,
 /// so the messages that carry a worker's result or a cursor change still arrive.
 /// </summary>
