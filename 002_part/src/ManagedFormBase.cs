@@ -844,7 +844,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 	internal	void MinimizeWindow()
 	{
 		WindowState = FormWindowState.Minimized;
-	}	// chiudi blocco internal void Minimize()
+	}	// chiudi blocco internal void MinimizeWindow()
 	/// <summary>
 	/// Passa la finestra allo stato di schermo intero
 	/// </summary>
