@@ -22,32 +22,35 @@ public class NativeTests
 			{
 				Value = m.WParam.ToInt32();
 				ThreadId = Thread.CurrentThread.ManagedThreadId;
-				Close();
 			}
 			base.WndProc(ref m);
 		}
 	}
 
+	/// <summary>
+	/// The window's messages are pumped with DoEvents rather than Application.Run: under Mono the
+	/// end of a Run loop raises ApplicationExit, which would shut the program's services down for
+	/// the tests that follow.
+	/// </summary>
 	[Fact]
 	public void PostedMessageRunsOnTheWindowThread()
 	{
-		ReceivingForm form = null;
-		int windowThread = 0;
+		ReceivingForm form = new ReceivingForm();
+		IntPtr handle = form.Handle;
 		IntPtr posted = IntPtr.Zero;
-		Thread ui = new Thread(() =>
+		Thread worker = new Thread(() => posted = NativeMethods.c(handle, 0x0803, (IntPtr)7, (IntPtr)7));
+		worker.Start();
+		worker.Join();
+		DateTime end = DateTime.Now.AddSeconds(10);
+		while (form.Value < 0 && DateTime.Now < end)
 		{
-			windowThread = Thread.CurrentThread.ManagedThreadId;
-			form = new ReceivingForm();
-			IntPtr handle = form.Handle;
-			form.Load += (s, e) => new Thread(() => posted = NativeMethods.c(handle, 0x0803, (IntPtr)7, (IntPtr)7)).Start();
-			Application.Run(form);
-		});
-		ui.SetApartmentState(ApartmentState.STA);
-		ui.Start();
-		Assert.True(ui.Join(30000));
+			Application.DoEvents();
+			Thread.Sleep(10);
+		}
+		form.Dispose();
 		Assert.NotEqual(IntPtr.Zero, posted);
 		Assert.Equal(7, form.Value);
-		Assert.Equal(windowThread, form.ThreadId);
+		Assert.Equal(Thread.CurrentThread.ManagedThreadId, form.ThreadId);
 	}
 
 	[Fact]
