@@ -2627,6 +2627,87 @@ sealed class ImageLayoutCalculator
     }
 
 
+    internal static void ComputeGridLayout(int areaWidth, int areaHeight, int imageWidth, int imageHeight, ref int tileWidth, ref int tileHeight,
+        ref int x1, ref int y1, ref int x2, ref int y2, ref int x3, ref int y3, ref int x4, ref int y4, ref int x5, ref int y5,
+        ref int x6, ref int y6, ref int x7, ref int y7, ref int x8, ref int y8, ref int x9, ref int y9, ref int x10, ref int y10, ref bool squareGrid)
+    {
+        GridLayout(false, areaWidth, areaHeight, imageWidth, imageHeight, ref tileWidth, ref tileHeight, ref x1, ref y1, ref x2, ref y2, ref x3, ref y3,
+            ref x4, ref y4, ref x5, ref y5, ref x6, ref y6, ref x7, ref y7, ref x8, ref y8, ref x9, ref y9, ref x10, ref y10, ref squareGrid);
+    }
+
+    internal static void ComputeGridLayoutClamped(int areaWidth, int areaHeight, int imageWidth, int imageHeight, ref int tileWidth, ref int tileHeight,
+        ref int x1, ref int y1, ref int x2, ref int y2, ref int x3, ref int y3, ref int x4, ref int y4, ref int x5, ref int y5,
+        ref int x6, ref int y6, ref int x7, ref int y7, ref int x8, ref int y8, ref int x9, ref int y9, ref int x10, ref int y10, ref bool squareGrid)
+    {
+        GridLayout(true, areaWidth, areaHeight, imageWidth, imageHeight, ref tileWidth, ref tileHeight, ref x1, ref y1, ref x2, ref y2, ref x3, ref y3,
+            ref x4, ref y4, ref x5, ref y5, ref x6, ref y6, ref x7, ref y7, ref x8, ref y8, ref x9, ref y9, ref x10, ref y10, ref squareGrid);
+    }
+
+    /// <summary>
+    /// Ten tiles: the 3 x 3 grid of the nine-tile layout with the tenth centred in a fourth row
+    /// (squareGrid true), or two columns of five. The grid tile is kept if it is no smaller than
+    /// the two-column tile on both axes. Rows are spaced as in the nine-tile fallback: with at least
+    /// 9 free pixels the top and bottom margins take a sixth each, the gaps share the rest and the
+    /// last gap takes the rounding leftover.
+    /// </summary>
+    static void GridLayout(bool clamped, int areaWidth, int areaHeight, int imageWidth, int imageHeight, ref int tileWidth, ref int tileHeight,
+        ref int x1, ref int y1, ref int x2, ref int y2, ref int x3, ref int y3, ref int x4, ref int y4, ref int x5, ref int y5,
+        ref int x6, ref int y6, ref int x7, ref int y7, ref int x8, ref int y8, ref int x9, ref int y9, ref int x10, ref int y10, ref bool squareGrid)
+    {
+        CheckLayoutArguments(areaWidth, areaHeight, imageWidth, imageHeight, 4);
+
+        int gridWidth = 0, gridHeight = 0, tallWidth = 0, tallHeight = 0;
+        Fit(clamped, imageWidth, imageHeight, (areaWidth - 2) / 3, (areaHeight - 3) / 4, ref gridWidth, ref gridHeight);
+        Fit(clamped, imageWidth, imageHeight, areaWidth >> 1, (areaHeight - 4) / 5, ref tallWidth, ref tallHeight);
+
+        squareGrid = gridWidth >= tallWidth && gridHeight >= tallHeight;
+        tileWidth = squareGrid ? gridWidth : tallWidth;
+        tileHeight = squareGrid ? gridHeight : tallHeight;
+
+        int tw = tileWidth;
+        int th = tileHeight;
+        int rows = squareGrid ? 4 : 5;
+        int rest = areaHeight - th * rows;
+        int sixth = rest / 6;
+        int top = rest >= 9 ? sixth : 0;
+        int gap = (rest - (top << 1)) / (rows - 1);
+        int lastGap = rest - (top << 1) - gap * (rows - 2);
+        int row2 = top + th + gap;
+        int row3 = row2 + th + gap;
+        int row4 = row3 + th + (rows == 4 ? lastGap : gap);
+
+        if (squareGrid)
+        {
+            int sideX = 0, gapX1 = 0, gapX2 = 0;
+            SplitThree(areaWidth - tw * 3, 5, ref sideX, ref gapX1, ref gapX2);
+            x1 = sideX;
+            x2 = x1 + tw + gapX1;
+            x3 = x2 + tw + gapX2;
+            x4 = x1;
+            x5 = x2;
+            x6 = x3;
+            x7 = x1;
+            x8 = x2;
+            x9 = x3;
+            x10 = (areaWidth - tw) >> 1;
+            y1 = y2 = y3 = top;
+            y4 = y5 = y6 = row2;
+            y7 = y8 = y9 = row3;
+            y10 = row4;
+            return;
+        }
+
+        int side = EdgeForTwo(areaWidth, tw);
+        x1 = x3 = x5 = x7 = x9 = side;
+        x2 = x4 = x6 = x8 = x10 = areaWidth - (side + tw);
+        y1 = y2 = top;
+        y3 = y4 = row2;
+        y5 = y6 = row3;
+        y7 = y8 = row3 + th + gap;
+        y9 = y10 = y7 + th + lastGap;
+    }
+
+
     internal static void ComputeFourBandLayout(int areaWidth, int areaHeight, int imageWidth, int imageHeight, ref int tileWidth, ref int tileHeight,
         ref int column1, ref int column2, ref int column3, ref int row1, ref int row2, ref int row3)
     {

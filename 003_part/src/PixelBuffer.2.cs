@@ -1785,7 +1785,7 @@ band7.Pixels, band8.Pixels, band9.Pixels, band10.Pixels, band11.Pixels, band12.P
     /// Pure arithmetic wrapper. Any exception from the calculator becomes false, and the refs may
     /// hold partial results.
     /// </summary>
-    internal static bool TryCombineEightInts(int first, int second, ref int firstResult, ref int secondResult, int input1, int input2, int input3, int input4, int input5, ref int result1, ref int result2, ref int result3, ref int result4, ref int result5)
+    internal static bool TryInvert(int first, int second, ref int firstResult, ref int secondResult, int input1, int input2, int input3, int input4, int input5, ref int result1, ref int result2, ref int result3, ref int result4, ref int result5)
     {
         try
         {
@@ -1798,7 +1798,7 @@ band7.Pixels, band8.Pixels, band9.Pixels, band10.Pixels, band11.Pixels, band12.P
         }
     }
 
-    internal static bool TryCombineEightIntsNative(int first, int second, ref int firstResult, ref int secondResult, int input1, int input2, int input3, int input4, int input5, ref int result1, ref int result2, ref int result3, ref int result4, ref int result5)
+    internal static bool TryTint(int first, int second, ref int firstResult, ref int secondResult, int input1, int input2, int input3, int input4, int input5, ref int result1, ref int result2, ref int result3, ref int result4, ref int result5)
     {
         try
         {
@@ -1841,7 +1841,7 @@ band7.Pixels, band8.Pixels, band9.Pixels, band10.Pixels, band11.Pixels, band12.P
     /// Six inputs are passed here, where the split forms take five. resultFlag is written by the
     /// calculator along with the five result ints.
     /// </summary>
-    internal static bool TryScaleSixInts(int first, int second, ref int firstResult, ref int secondResult, int input1, int input2, int input3, int input4, int input5, int input6, ref int result1, ref int result2, ref int result3, ref int result4, ref int result5, ref bool resultFlag)
+    internal static bool TryStroke(int first, int second, ref int firstResult, ref int secondResult, int input1, int input2, int input3, int input4, int input5, int input6, ref int result1, ref int result2, ref int result3, ref int result4, ref int result5, ref bool resultFlag)
     {
         try
         {
