@@ -416,6 +416,10 @@ internal sealed class PooledBitmap : PixelBuffer
 
 	public override unsafe bool IsSolid()
 	{
+		if (this.IsDisposed)
+		{
+			return false;
+		}
 		int count = this.Width * this.Height;
 		for (int i = 1; i < count; i++)
 		{
@@ -424,11 +428,15 @@ internal sealed class PooledBitmap : PixelBuffer
 				return false;
 			}
 		}
-		return !this.IsDisposed;
+		return true;
 	}
 
 	public override unsafe bool IsEmpty()
 	{
+		if (this.IsDisposed)
+		{
+			return false;
+		}
 		int count = this.Width * this.Height;
 		for (int i = 0; i < count; i++)
 		{
@@ -437,7 +445,7 @@ internal sealed class PooledBitmap : PixelBuffer
 				return false;
 			}
 		}
-		return !this.IsDisposed;
+		return true;
 	}
 
 	public override bool ContainsPoint(int x, int y)
