@@ -182,7 +182,7 @@ internal sealed class AutoScrollTextBox : TextBox, IControlElement {
     public bool IsPressed() {
         return this.visible;
     }
-    public void MakeVisible() {
+    public void Deactivate() {
         if (false == this.visible) {
             this.visible = true;
             this.Visible = true;
@@ -196,7 +196,7 @@ internal sealed class AutoScrollTextBox : TextBox, IControlElement {
     }
     public void Activate() {
         if (false == this.visible) {
-            this.MakeVisible();
+            this.Deactivate();
         }
         else {
             this.Reset();
@@ -204,7 +204,7 @@ internal sealed class AutoScrollTextBox : TextBox, IControlElement {
     }
     public void SetEnabled(bool t) {
         if (t) {
-            this.MakeVisible();
+            this.Deactivate();
         }
         else {
             this.Reset();
@@ -213,7 +213,7 @@ internal sealed class AutoScrollTextBox : TextBox, IControlElement {
     public bool IsEnabled() {
         return this.Enabled;
     }
-    public bool IsShown() {
+    public bool IsActive() {
         return this.Visible;
     }
     public bool IsDragging() {
@@ -637,7 +637,7 @@ internal sealed class AutoScrollTextBox : TextBox, IControlElement {
     }
     public void SetBackColor(Color c) {
     }
-    public int GetBatchCount() {
+    public int GetKind() {
         return this.batchCnt;
     }
     public bool IsLocked() {

@@ -1009,7 +1009,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
       int offset = 0;
       if(suspendCount == 0)
       {
-         if(isShown && IsControlVisible())
+         if(isShown && IsActive())
          {
             if(isHovered)
             {
@@ -1083,7 +1083,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
       return isShown;
    }
 
-   public void Restore()
+   public void Deactivate()
    {
       if(!isShown)
       {
@@ -1108,7 +1108,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(!isShown)
       {
-         Restore();
+         Deactivate();
       }
       else
       {
@@ -1124,7 +1124,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(shown)
       {
-         Restore();
+         Deactivate();
       }
       else
       {
@@ -1137,7 +1137,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
       return base.Enabled;
    }
 
-   public bool IsControlVisible()
+   public bool IsActive()
    {
       return base.Visible;
    }
@@ -1202,7 +1202,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
       if(!isHovered)
       {
          isHovered = true;
-         if((suspendCount == 0) && isShown && IsControlVisible())
+         if((suspendCount == 0) && isShown && IsActive())
          {
             base.Invalidate();
          }
@@ -1214,7 +1214,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
       if(isHovered)
       {
          isHovered = false;
-         if((suspendCount == 0) && isShown && IsControlVisible())
+         if((suspendCount == 0) && isShown && IsActive())
          {
             base.Invalidate();
          }
@@ -1470,7 +1470,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(primaryButton != null)
       {
-         primaryButton.Restore();
+         primaryButton.Deactivate();
          return;
       }
 
@@ -1481,7 +1481,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(openButton != null)
       {
-         openButton.Restore();
+         openButton.Deactivate();
          return;
       }
 
@@ -1492,7 +1492,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(deleteButton != null)
       {
-         deleteButton.Restore();
+         deleteButton.Deactivate();
          return;
       }
 
@@ -1503,7 +1503,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(updateButton != null)
       {
-         updateButton.Restore();
+         updateButton.Deactivate();
          return;
       }
 
@@ -1514,7 +1514,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(unlistButton != null)
       {
-         unlistButton.Restore();
+         unlistButton.Deactivate();
          return;
       }
 
@@ -1525,7 +1525,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(applyButton != null)
       {
-         applyButton.Restore();
+         applyButton.Deactivate();
          return;
       }
 
@@ -1536,7 +1536,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(yesButton != null)
       {
-         yesButton.Restore();
+         yesButton.Deactivate();
          return;
       }
 
@@ -1547,7 +1547,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(noButton != null)
       {
-         noButton.Restore();
+         noButton.Deactivate();
          return;
       }
 
@@ -1558,7 +1558,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(okButton != null)
       {
-         okButton.Restore();
+         okButton.Deactivate();
          return;
       }
 
@@ -1569,7 +1569,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(browseButton != null)
       {
-         browseButton.Restore();
+         browseButton.Deactivate();
          return;
       }
 
@@ -1580,7 +1580,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(resetButton != null)
       {
-         resetButton.Restore();
+         resetButton.Deactivate();
          return;
       }
 
@@ -1591,7 +1591,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(saveAsButton != null)
       {
-         saveAsButton.Restore();
+         saveAsButton.Deactivate();
          return;
       }
 
@@ -1602,7 +1602,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(saveButton != null)
       {
-         saveButton.Restore();
+         saveButton.Deactivate();
          return;
       }
 
@@ -1613,7 +1613,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(startButton != null)
       {
-         startButton.Restore();
+         startButton.Deactivate();
          return;
       }
 
@@ -1624,7 +1624,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(stopButton != null)
       {
-         stopButton.Restore();
+         stopButton.Deactivate();
          return;
       }
 
@@ -1635,7 +1635,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(pauseButton != null)
       {
-         pauseButton.Restore();
+         pauseButton.Deactivate();
          return;
       }
 
@@ -1646,7 +1646,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(cancelButton != null)
       {
-         cancelButton.Restore();
+         cancelButton.Deactivate();
          return;
       }
 
@@ -1657,7 +1657,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(cleanButton != null)
       {
-         cleanButton.Restore();
+         cleanButton.Deactivate();
          return;
       }
 
@@ -1668,7 +1668,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(copyButton != null)
       {
-         copyButton.Restore();
+         copyButton.Deactivate();
          return;
       }
 
@@ -1679,7 +1679,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(editButton != null)
       {
-         editButton.Restore();
+         editButton.Deactivate();
          return;
       }
 
@@ -1693,7 +1693,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(firstPageButton != null)
       {
-         firstPageButton.Restore();
+         firstPageButton.Deactivate();
          return;
       }
 
@@ -1704,7 +1704,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(previousButton != null)
       {
-         previousButton.Restore();
+         previousButton.Deactivate();
          return;
       }
 
@@ -1715,7 +1715,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(nextPageButton != null)
       {
-         nextPageButton.Restore();
+         nextPageButton.Deactivate();
          return;
       }
 
@@ -1726,7 +1726,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
       if(lastPageButton != null)
       {
-         lastPageButton.Restore();
+         lastPageButton.Deactivate();
          return;
       }
 
@@ -3828,7 +3828,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
       if(suspendCount == 0)
       {
          base.ResumeLayout(performLayout: true);
-         if(isShown && IsControlVisible() && base.Parent != null && (base.Parent as IControlElement).GetSuspendCount() == 0)
+         if(isShown && IsActive() && base.Parent != null && (base.Parent as IControlElement).GetKind() == 0)
          {
             base.Invalidate();
          }
@@ -3866,7 +3866,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
          throw new InvalidStateException();
       }
 
-      if(suspendCount != 0 || !isShown || !IsControlVisible() || base.Parent == null || (base.Parent as IControlElement).GetSuspendCount() != 0)
+      if(suspendCount != 0 || !isShown || !IsActive() || base.Parent == null || (base.Parent as IControlElement).GetKind() != 0)
       {
          return;
       }
@@ -3918,9 +3918,9 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
          extra = 1;
       }
 
-      if(suspendCount + extra != element.GetSuspendCount())
+      if(suspendCount + extra != element.GetKind())
       {
-         missing = suspendCount + extra - element.GetSuspendCount();
+         missing = suspendCount + extra - element.GetKind();
          if(missing > 0)
          {
             for(int i=0;i<missing;i++)
@@ -3968,7 +3968,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    {
    }
 
-   public int GetSuspendCount()
+   public int GetKind()
    {
       return suspendCount;
    }

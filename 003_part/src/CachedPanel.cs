@@ -204,7 +204,7 @@ public bool IsPressed()
 {
 return visibleFlag;
 }//IsPressed
-public void MakeVisible()
+public void Deactivate()
 {
 if(visibleFlag==false)
 {
@@ -224,7 +224,7 @@ public void Activate()
 {
  if(IsPressed()==false)
  {
-MakeVisible();//Видимость
+Deactivate();//Видимость
  }
  else
  {
@@ -235,7 +235,7 @@ public void SetEnabled(bool value)
 {
  if(value==true)
  {
-MakeVisible();//Видимость
+Deactivate();//Видимость
  }
  else
  {
@@ -246,7 +246,7 @@ public bool IsEnabled()
 {
 return Enabled;
 }//IsEnabled
-public bool IsShown()
+public bool IsActive()
 {
 return Visible;
 }//IsShown
@@ -306,7 +306,7 @@ void UpdateControlSpace()//Перебирает активные вложенн�
  // Nothing is recomputed while the panel is hidden, inside a setup suspension, or already
  // recomputing. The updatingSpace flag keeps the size and child events fired by SetSize from
  // re-entering this method.
- if(IsPressed()==true && IsShown()==true && setupSuspendCount==0 && updatingSpace==false)
+ if(IsPressed()==true && IsActive()==true && setupSuspendCount==0 && updatingSpace==false)
  {
   // Show and Arrange bracket the loop so layout stays suspended while sizes settle. Arrange checks
   // updatingSpace, so it will not start this method again.
@@ -421,15 +421,15 @@ protected sealed override void OnControlAdded(ControlEventArgs e)
    }
    // These checks mirror the suspension rules in SetParent. A child whose depth does not match the
    // expected value was added by some other path than SetParent.
-   if(suspendCount!=(e.Control as IControlElement).GetSuspendCount() && (e.Control is IDisplayable)==false)//Если был нарушен порядок вложения
+   if(suspendCount!=(e.Control as IControlElement).GetKind() && (e.Control is IDisplayable)==false)//Если был нарушен порядок вложения
    {
     throw new InvalidStateException();
    }
-   if(suspendCount!=(e.Control as IControlElement).GetSuspendCount()-1 && e.Control is IDisplayable && (e.Control as IDisplayable).CanRender()==true)//Если был нарушен порядок вложения
+   if(suspendCount!=(e.Control as IControlElement).GetKind()-1 && e.Control is IDisplayable && (e.Control as IDisplayable).CanRender()==true)//Если был нарушен порядок вложения
    {
     throw new InvalidStateException();
    }
-   if(suspendCount!=(e.Control as IControlElement).GetSuspendCount() && e.Control is IDisplayable && (e.Control as IDisplayable).CanRender()==false)//Если был нарушен порядок вложения
+   if(suspendCount!=(e.Control as IControlElement).GetKind() && e.Control is IDisplayable && (e.Control as IDisplayable).CanRender()==false)//Если был нарушен порядок вложения
    {
     throw new InvalidStateException();
    }
@@ -823,7 +823,7 @@ public void AttachMenu(IStyledElement element,bool refreshAll)
   }
   // Repainting is skipped when the parent's own layout is suspended, because the parent's Arrange
   // will invalidate it anyway.
-  if(visibleFlag && IsShown() && Parent!=null && (Parent as IControlElement).GetSuspendCount()==0)//Если панель и её родитель видимые
+  if(visibleFlag && IsActive() && Parent!=null && (Parent as IControlElement).GetKind()==0)//Если панель и её родитель видимые
   {
    // Only elements that overlap the panel horizontally cause a repaint. Their vertical overlap is
    // not checked.
@@ -871,7 +871,7 @@ public new void Dock(IPointProbe element,bool refreshAll)
     UpdateControlSpace();//Корректировка размера панели
    }
   }
-  if(visibleFlag && IsShown() && Parent!=null && (Parent as IControlElement).GetSuspendCount()==0)//Если панель и её родитель видимые
+  if(visibleFlag && IsActive() && Parent!=null && (Parent as IControlElement).GetKind()==0)//Если панель и её родитель видимые
   {
    if(element.Location().X+element.Width()>0)//Если картинка не залезает на ширину за левую границу панели
    {
@@ -917,7 +917,7 @@ public new void Anchor(TextLabel label,bool refreshAll)
     UpdateControlSpace();//Корректировка размера панели
    }
   }
-  if(visibleFlag && IsShown() && Parent!=null && (Parent as IControlElement).GetSuspendCount()==0)//Если панель и её родитель видимые
+  if(visibleFlag && IsActive() && Parent!=null && (Parent as IControlElement).GetKind()==0)//Если панель и её родитель видимые
   {
    if(label.Location().X+label.Width()>0)//Если иконка не залезает на ширину за левую границу панели
    {
@@ -963,7 +963,7 @@ public void SetHitTarget(IPointerTarget target,bool refreshAll)
     UpdateControlSpace();//Корректировка размера панели
    }
   }
-  if(visibleFlag && IsShown() && Parent!=null && (Parent as IControlElement).GetSuspendCount()==0)//Если панель и её родитель видимые
+  if(visibleFlag && IsActive() && Parent!=null && (Parent as IControlElement).GetKind()==0)//Если панель и её родитель видимые
   {
    if(target.Location().X+target.Width()>0)//Если текст не залезает на ширину за левую границу панели
    {
@@ -1009,7 +1009,7 @@ public void ProcessKeyState(TextButton button,bool refreshAll)
     UpdateControlSpace();//Корректировка размера панели
    }
   }
-  if(visibleFlag && IsShown() && Parent!=null && (Parent as IControlElement).GetSuspendCount()==0)//Если панель и её родитель видимые
+  if(visibleFlag && IsActive() && Parent!=null && (Parent as IControlElement).GetKind()==0)//Если панель и её родитель видимые
   {
    if(button.Location().X+button.Width()>0)//Если кнопка не залезает на ширину за левую границу панели
    {
@@ -1064,7 +1064,7 @@ public void Arrange()
  if(suspendCount==0)
  {
   ResumeLayout(true);
-  if(visibleFlag && IsShown() && Parent!=null && (Parent as IControlElement).GetSuspendCount()==0)//Если панель и её родитель видимые
+  if(visibleFlag && IsActive() && Parent!=null && (Parent as IControlElement).GetKind()==0)//Если панель и её родитель видимые
   {
    Invalidate();
   }
@@ -1148,9 +1148,9 @@ public void SetParent(IControlElement element)
  // IDisplayable that can still render. That one extra level is released later by its Render call.
  // Missing levels are made up with Show calls. A child that is already deeper is rejected, because
  // the count can only be raised here.
- if(suspendCount+extraSuspend!=element.GetSuspendCount())//Если нужно выравнять приостановку
+ if(suspendCount+extraSuspend!=element.GetKind())//Если нужно выравнять приостановку
  {
-  difference=suspendCount+extraSuspend-element.GetSuspendCount();
+  difference=suspendCount+extraSuspend-element.GetKind();
   if(difference>0)//Если была недостатыча приостановок
   {
    for(int i=0;i<difference;i++)
@@ -1293,7 +1293,7 @@ public void SetParent(IControlElement element)
 /// </summary>
 protected sealed override void OnPaint(PaintEventArgs e)
 {
- if(suspendCount==0 && visibleFlag && IsShown())//Если контрольный набор или его родитель видим&#44; и нет препятсвий для прорисовывания
+ if(suspendCount==0 && visibleFlag && IsActive())//Если контрольный набор или его родитель видим&#44; и нет препятсвий для прорисовывания
  {
   if(background!=null)
   {
@@ -1355,13 +1355,13 @@ public void SetBackColor(Color color)
   BackColor=color;
   StripCache.ReleaseColorBar(background);
   background=StripCache.GetColorBar(color);//Новый цвет как подложки с размером и позицией в полном окошке графоконтекста
-  if(suspendCount==0 && visibleFlag && IsShown())//Если контрольный набор и родители видимы
+  if(suspendCount==0 && visibleFlag && IsActive())//Если контрольный набор и родители видимы
   {
    Invalidate();//Переприсование всей панели компонента
   }
  }//Если цвет по прямому значению отличается
 }//SetBackColor
-public int GetSuspendCount()
+public int GetKind()
 {
 return suspendCount;
 }//GetSuspendCount

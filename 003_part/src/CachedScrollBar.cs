@@ -141,7 +141,7 @@ internal sealed class CachedScrollBar : System.Windows.Forms.VScrollBar, IContro
   /// shown controls Visible and is what IsPressed reports. Reveal and Reset do nothing when the
   /// state is already set.
   /// </summary>
-  public void Reveal() {
+  public void Deactivate() {
     if (!shown) {
       shown = true;
       base.Visible = true;
@@ -155,7 +155,7 @@ internal sealed class CachedScrollBar : System.Windows.Forms.VScrollBar, IContro
   }
   public void Activate() {
     if (!shown) {
-      Reveal();
+      Deactivate();
     }
     else {
       Reset();
@@ -163,7 +163,7 @@ internal sealed class CachedScrollBar : System.Windows.Forms.VScrollBar, IContro
   }
   public void SetEnabled(bool value) {
     if (value) {
-      Reveal();
+      Deactivate();
     }
     else {
       Reset();
@@ -172,7 +172,7 @@ internal sealed class CachedScrollBar : System.Windows.Forms.VScrollBar, IContro
   public bool IsEnabled() {
     return base.Enabled;
   }
-  public bool IsVisible() {
+  public bool IsActive() {
     return base.Visible;
   }
   public bool IsDragging() {
@@ -273,7 +273,7 @@ internal sealed class CachedScrollBar : System.Windows.Forms.VScrollBar, IContro
         base.Maximum = maximum;
         BeginDrag();
         if (autoHide && oldMaximum == 0) {
-          Reveal();
+          Deactivate();
         }
       }
       else {
@@ -1150,7 +1150,7 @@ internal sealed class CachedScrollBar : System.Windows.Forms.VScrollBar, IContro
   }
   public void SetBackColor(System.Drawing.Color color) {
   }
-  public int GetLayoutDepth() {
+  public int GetKind() {
     return layoutDepth;
   }
   public bool IsLocked() {

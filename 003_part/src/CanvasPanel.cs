@@ -299,7 +299,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
     /// The shown flag mirrors Visible, so the property is written only when the state actually
     /// changes.
     /// </summary>
-    public void Reveal() {
+    public void Deactivate() {
         if (!shown) {
             shown = true;
             Visible = true;
@@ -317,7 +317,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
         //  set the visibility to its complement
         if (!shown) {
             //	not visible -> visible
-            Reveal();
+            Deactivate();
         }
         else {
             //	visible -> not visible
@@ -332,7 +332,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
     public void SetEnabled(bool visible) {
         //  set the visibility to given value
         if (visible) {
-            Reveal();
+            Deactivate();
         }
         else {
             Reset();
@@ -343,7 +343,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
         return Enabled;
     }
     
-    public bool IsVisibleNow() {
+    public bool IsActive() {
         return Visible;
     }
     
@@ -406,15 +406,15 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
                 throw new InvalidStateException();
             }
             //  plain children must share this control's layout suspension count
-            if (suspendDepth != ((IControlElement) args.Control).GetSuspendDepth() && !(args.Control is IDisplayable)) {
+            if (suspendDepth != ((IControlElement) args.Control).GetKind() && !(args.Control is IDisplayable)) {
                 throw new InvalidStateException();
             }
             //  displayables still building must be one suspension ahead
-            if (suspendDepth != ((IControlElement) args.Control).GetSuspendDepth() - 1 && args.Control is IDisplayable && ((IDisplayable) args.Control).CanRender()) {
+            if (suspendDepth != ((IControlElement) args.Control).GetKind() - 1 && args.Control is IDisplayable && ((IDisplayable) args.Control).CanRender()) {
                 throw new InvalidStateException();
             }
             //  finished displayables must share this control's layout suspension count
-            if (suspendDepth != ((IControlElement) args.Control).GetSuspendDepth() && args.Control is IDisplayable && !((IDisplayable) args.Control).CanRender()) {
+            if (suspendDepth != ((IControlElement) args.Control).GetKind() && args.Control is IDisplayable && !((IDisplayable) args.Control).CanRender()) {
                 throw new InvalidStateException();
             }
         }
@@ -655,7 +655,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
             }
             // Repaints only when this panel and its parent are both unsuspended and the panel is
             // shown. The cast requires the parent to be an IControlElement.
-            if (shown && IsVisibleNow() && Parent != null && ((IControlElement)Parent).GetSuspendDepth() == 0) {
+            if (shown && IsActive() && Parent != null && ((IControlElement)Parent).GetKind() == 0) {
                 System.Drawing.Point location = element.Location();
                 // Horizontal overlap test only. An element at X = -30 with width 20 ends at -10
                 // and is skipped, and one starting at X = Width is skipped too. The vertical
@@ -698,7 +698,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
                     ResetClippedChildren();
                 }
             }
-            if (shown && IsVisibleNow() && Parent != null && ((IControlElement)Parent).GetSuspendDepth() == 0) {
+            if (shown && IsActive() && Parent != null && ((IControlElement)Parent).GetKind() == 0) {
                 System.Drawing.Point location = element.Location();
                 if (location.X + element.Width() > 0) {
                     System.Drawing.Point start = element.Location();
@@ -738,7 +738,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
                     ResetClippedChildren();
                 }
             }
-            if (shown && IsVisibleNow() && Parent != null && ((IControlElement)Parent).GetSuspendDepth() == 0) {
+            if (shown && IsActive() && Parent != null && ((IControlElement)Parent).GetKind() == 0) {
                 System.Drawing.Point location = element.Location();
                 if (location.X + element.Width() > 0) {
                     System.Drawing.Point start = element.Location();
@@ -779,7 +779,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
                     ResetClippedChildren();
                 }
             }
-            if (shown && IsVisibleNow() && Parent != null && ((IControlElement)Parent).GetSuspendDepth() == 0) {
+            if (shown && IsActive() && Parent != null && ((IControlElement)Parent).GetKind() == 0) {
                 System.Drawing.Point location = element.Location();
                 if (location.X + element.Width() > 0) {
                     System.Drawing.Point start = element.Location();
@@ -819,7 +819,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
                     ResetClippedChildren();
                 }
             }
-            if (shown && IsVisibleNow() && Parent != null && ((IControlElement)Parent).GetSuspendDepth() == 0) {
+            if (shown && IsActive() && Parent != null && ((IControlElement)Parent).GetKind() == 0) {
                 System.Drawing.Point location = element.Location();
                 if (location.X + element.Width() > 0) {
                     System.Drawing.Point start = element.Location();
@@ -873,7 +873,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
         }
         if (suspendDepth == 0) {
             base.ResumeLayout(true);
-            if (shown && IsVisibleNow() && Parent != null && ((IControlElement)Parent).GetSuspendDepth() == 0) {
+            if (shown && IsActive() && Parent != null && ((IControlElement)Parent).GetKind() == 0) {
                 base.Invalidate();
             }
         }
@@ -946,8 +946,8 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
             // building child at 1, the target is 2, so Show is called once.
             pending = 1;
         }
-        if (suspendDepth + pending != child.GetSuspendDepth()) {
-            missing = suspendDepth + pending - child.GetSuspendDepth();
+        if (suspendDepth + pending != child.GetKind()) {
+            missing = suspendDepth + pending - child.GetKind();
             if (missing > 0) {
                 for (int step = 0; step < missing; step++) {
                     child.Show();
@@ -1069,7 +1069,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
     protected sealed override void OnPaint(PaintEventArgs args) {
         // Nothing is painted while layout is suspended or the panel is hidden, including while it
         // is still building.
-        if (suspendDepth == 0 && shown && IsVisibleNow()) {
+        if (suspendDepth == 0 && shown && IsActive()) {
             //  background
             if (backgroundStrip != null) {
                 // The cached strip is tiled across the whole client area, clipped to the invalid
@@ -1120,13 +1120,13 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
             StripCache.ReleaseColorBar(backgroundStrip);
             backgroundStrip = StripCache.GetColorBar(color);
             //  keep the cached background in step with the background color
-            if (suspendDepth == 0 && shown && IsVisibleNow()) {
+            if (suspendDepth == 0 && shown && IsActive()) {
                 Invalidate();
             }
         }
     }
     
-    public int GetSuspendDepth() {
+    public int GetKind() {
         return suspendDepth;
     }
     

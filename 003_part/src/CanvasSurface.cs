@@ -512,7 +512,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, false);
 }
@@ -531,7 +531,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, false);
 }
@@ -562,7 +562,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, true);
 }
@@ -620,7 +620,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, true);
 }
@@ -655,7 +655,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, true);
 }
@@ -787,7 +787,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, false);
 }
@@ -803,7 +803,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, false);
 }
@@ -865,7 +865,7 @@ return visible;
 /// <summary>
 /// Shows this image.
 /// </summary>
-public void Reveal()
+public void Deactivate()
 {
 if (!visible)
 {
@@ -874,7 +874,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, false);
 }
@@ -898,7 +898,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, false);
 }
@@ -917,7 +917,7 @@ public void Activate()
 {
 if (!visible)
 {
-Reveal();
+Deactivate();
 }
 else
 {
@@ -937,7 +937,7 @@ public void SetEnabled(bool show)
 {
 if (show)
 {
-Reveal();
+Deactivate();
 }
 else
 {
@@ -973,14 +973,14 @@ return result;
 /// Gets a value indicating whether this image is enabled.
 /// </summary>
 /// <returns>True if this image is enabled, or false.</returns>
-public bool IsAvailable()
+public bool IsActive()
 {
 IControlElement client;
 bool result;
 
 
 client = host as IControlElement;
-result = client.IsAvailable();
+result = client.IsActive();
 return result;
 }
 
@@ -1014,7 +1014,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, false);
 }
@@ -1038,7 +1038,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, false);
 }
@@ -1104,7 +1104,7 @@ Rectangle bounds;
 bounds = new Rectangle(location.X, location.Y, size.Width, size.Height);
 if (bounds.Contains(point))
 {
-if (IsPressed() && IsAvailable())
+if (IsPressed() && IsActive())
 {
 return true;
 }
@@ -1271,7 +1271,7 @@ Rectangle bounds;
 bounds = new Rectangle(location.X, location.Y, size.Width, size.Height);
 if (bounds.Contains(point))
 {
-if (IsPressed() && IsAvailable())
+if (IsPressed() && IsActive())
 {
 if (IsDragging() && IsEnabled())
 {
@@ -1327,7 +1327,7 @@ Rectangle bounds;
 bounds = new Rectangle(location.X, location.Y, size.Width, size.Height);
 if (bounds.Contains(point))
 {
-if (IsPressed() && IsAvailable())
+if (IsPressed() && IsActive())
 {
 if (IsDragging() && IsEnabled())
 {
@@ -1361,7 +1361,7 @@ public void Draw(Graphics graphics, Rectangle dirty)
 // Nothing is painted while updates are suspended; needsRedraw stays set until a later Render.
 if (layoutSuspendCount == 0)
 {
-if (IsPressed() && IsAvailable())
+if (IsPressed() && IsActive())
 {
 if (dirty.IntersectsWith(new Rectangle(new Point(location.X, location.Y), size)))
 {
@@ -1378,7 +1378,7 @@ private void Render(Graphics graphics, Rectangle dirty)
 {
 if (layoutSuspendCount == 0)
 {
-if (IsPressed() && IsAvailable())
+if (IsPressed() && IsActive())
 {
 // Cleared even when graphics is null.
 needsRedraw = false;
@@ -1757,7 +1757,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, false);
 }
@@ -1773,7 +1773,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsAvailable() && !initializing)
+if (visible && IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, false);
 }
@@ -1836,7 +1836,7 @@ if (canvas == null || canvas.GetOriginX() != Width() || canvas.GetOriginY() != H
 {
 RebuildCanvas();
 }
-else if (visible && IsAvailable())
+else if (visible && IsActive())
 {
 ((IClickable)host).SetHitTarget(this, false);
 }
@@ -1881,7 +1881,7 @@ public void SetBackColor(Color color)
 /// Gets the self layout suspend count.
 /// </summary>
 /// <returns>Self layout suspend count.</returns>
-public int GetLayoutSuspendCount()
+public int GetKind()
 {
 return layoutSuspendCount;
 }

@@ -397,7 +397,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 				{
 					this.ToggleHighlight();
 					dirty = true;
-					if (suspendCount == 0 && engaged && IsShown() && !constructing)
+					if (suspendCount == 0 && engaged && IsActive() && !constructing)
 					{
 						((IClickable)host).SetHitTarget(this, false);
 					}
@@ -412,7 +412,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 			{
 				this.ToggleHighlight();
 				dirty = true;
-				if (suspendCount == 0 && engaged && IsShown() && !constructing)
+				if (suspendCount == 0 && engaged && IsActive() && !constructing)
 				{
 					((IClickable)host).SetHitTarget(this, false);
 				}
@@ -427,7 +427,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 	{
 		location = position;
 		dirty = true;
-		if (suspendCount == 0 && engaged && IsShown() && !constructing)
+		if (suspendCount == 0 && engaged && IsActive() && !constructing)
 		{
 			((IClickable)host).SetHitTarget(this, true);
 		}
@@ -459,7 +459,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 			size = new System.Drawing.Size(width, size.Height);
 			this.Arrange();
 			dirty = true;
-			if (suspendCount == 0 && engaged && IsShown() && !constructing)
+			if (suspendCount == 0 && engaged && IsActive() && !constructing)
 			{
 				((IClickable)host).SetHitTarget(this, true);
 			}
@@ -477,7 +477,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 			size = new System.Drawing.Size(size.Width, height);
 			this.Arrange();
 			dirty = true;
-			if (suspendCount == 0 && engaged && IsShown() && !constructing)
+			if (suspendCount == 0 && engaged && IsActive() && !constructing)
 			{
 				((IClickable)host).SetHitTarget(this, true);
 			}
@@ -544,7 +544,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 						this.ToggleHighlight();
 					}
 					dirty = true;
-					if (suspendCount == 0 && engaged && IsShown() && !constructing)
+					if (suspendCount == 0 && engaged && IsActive() && !constructing)
 					{
 						((IClickable)host).SetHitTarget(this, false);
 					}
@@ -580,7 +580,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 					this.ToggleHighlight();
 				}
 				dirty = true;
-				if (suspendCount == 0 && engaged && IsShown() && !constructing)
+				if (suspendCount == 0 && engaged && IsActive() && !constructing)
 				{
 					((IClickable)host).SetHitTarget(this, false);
 				}
@@ -589,7 +589,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 			// Without tiles the resized surface is only refilled.
 			surface.ResizeAndFill(9u, this.Width(), this.Height(), flags);
 			dirty = true;
-			if (suspendCount == 0 && engaged && IsShown() && !constructing)
+			if (suspendCount == 0 && engaged && IsActive() && !constructing)
 			{
 				((IClickable)host).SetHitTarget(this, false);
 			}
@@ -607,13 +607,13 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 	{
 		return engaged;
 	}
-	public void Engage()
+	public void Deactivate()
 	{
 		if (!engaged)
 		{
 			engaged = true;
 			dirty = true;
-			if (suspendCount == 0 && engaged && IsShown() && !constructing)
+			if (suspendCount == 0 && engaged && IsActive() && !constructing)
 			{
 				((IClickable)host).SetHitTarget(this, false);
 			}
@@ -625,7 +625,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 		{
 			engaged = false;
 			dirty = true;
-			if (suspendCount == 0 && engaged && IsShown() && !constructing)
+			if (suspendCount == 0 && engaged && IsActive() && !constructing)
 			{
 				((IClickable)host).SetHitTarget(this, false);
 			}
@@ -638,7 +638,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 	{
 		if (!engaged)
 		{
-			Engage();
+			Deactivate();
 			return ;
 		}
 		Reset();
@@ -647,7 +647,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 	{
 		if (enabled)
 		{
-			Engage();
+			Deactivate();
 			return ;
 		}
 		Reset();
@@ -656,9 +656,9 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 	{
 		return ((IControlElement)host).IsEnabled();
 	}
-	public bool IsShown()
+	public bool IsActive()
 	{
-		return ((IControlElement)host).IsShown();
+		return ((IControlElement)host).IsActive();
 	}
 	public bool IsDragging()
 	{
@@ -670,7 +670,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 		{
 			isVisible = true;
 			dirty = true;
-			if (suspendCount == 0 && engaged && IsShown() && !constructing)
+			if (suspendCount == 0 && engaged && IsActive() && !constructing)
 			{
 				((IClickable)host).SetHitTarget(this, false);
 			}
@@ -682,7 +682,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 		{
 			isVisible = false;
 			dirty = true;
-			if (suspendCount == 0 && engaged && IsShown() && !constructing)
+			if (suspendCount == 0 && engaged && IsActive() && !constructing)
 			{
 				((IClickable)host).SetHitTarget(this, false);
 			}
@@ -710,7 +710,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 	{
 		if (new System.Drawing.Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
 		{
-			if (IsPressed() && IsShown())
+			if (IsPressed() && IsActive())
 			{
 				return true;
 			}
@@ -948,7 +948,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 		bool handled = false;
 		if (new System.Drawing.Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
 		{
-			if (IsPressed() && IsShown())
+			if (IsPressed() && IsActive())
 			{
 				if (IsDragging() && IsEnabled())
 				{
@@ -984,7 +984,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 		int offsetY = 0;
 		if (new System.Drawing.Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
 		{
-			if (IsPressed() && IsShown())
+			if (IsPressed() && IsActive())
 			{
 				if (IsDragging() && IsEnabled())
 				{
@@ -1003,7 +1003,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 	}
 	public void Draw(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip)
 	{
-		if (suspendCount == 0 && IsPressed() && IsShown() && clip.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(location.X, location.Y), size)))
+		if (suspendCount == 0 && IsPressed() && IsActive() && clip.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(location.X, location.Y), size)))
 		{
 			PaintSurface(graphics, clip);
 		}
@@ -1013,7 +1013,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 	/// </summary>
 	private void PaintSurface(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip)
 	{
-		if (suspendCount == 0 && IsPressed() && IsShown())
+		if (suspendCount == 0 && IsPressed() && IsActive())
 		{
 			dirty = false;
 			if ((object)graphics != null)
@@ -1321,7 +1321,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 				this.ToggleHighlight();
 			}
 			dirty = true;
-			if (suspendCount == 0 && engaged && IsShown() && !constructing)
+			if (suspendCount == 0 && engaged && IsActive() && !constructing)
 			{
 				((IClickable)host).SetHitTarget(this, false);
 			}
@@ -1331,7 +1331,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 		// refilled at the control size.
 		surface.TryInvokeWithIntsAndFlags(this.Width(), this.Height(), true, flags);
 		dirty = true;
-		if (suspendCount == 0 && engaged && IsShown() && !constructing)
+		if (suspendCount == 0 && engaged && IsActive() && !constructing)
 		{
 			((IClickable)host).SetHitTarget(this, false);
 		}
@@ -1372,7 +1372,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 				RebuildSurface();
 				return ;
 			}
-			if (engaged && IsShown())
+			if (engaged && IsActive())
 			{
 				((IClickable)host).SetHitTarget(this, false);
 			}
@@ -1388,7 +1388,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 	public void SetBackColor(System.Drawing.Color color)
 	{
 	}
-	public int GetLayoutDepth()
+	public int GetKind()
 	{
 		return suspendCount;
 	}

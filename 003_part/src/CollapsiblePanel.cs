@@ -996,7 +996,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 		return isShown;
 	}
 
-	public void __nef2d127de37b942baad06145()
+	public void Deactivate()
 	{
 		// Showing is bracketed by the host's Show/Arrange when hosted, or by this panel's own
 		// otherwise. The whole stack therefore relays out once, and repeat calls on a shown panel
@@ -1057,7 +1057,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 	{
 		// This toggles visibility: a hidden panel is shown, a shown one is hidden.
 		if(isShown==false)
-			__nef2d127de37b942baad06145();
+			Deactivate();
 		else
 			Reset();
 	}
@@ -1065,7 +1065,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 	public void SetEnabled(bool shown)
 	{
 		if(shown)
-			__nef2d127de37b942baad06145();
+			Deactivate();
 		else
 			Reset();
 	}
@@ -1075,7 +1075,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 		return base.Enabled;
 	}
 
-	public bool __n4e07408562bedb8b60ce05c1()
+	public bool IsActive()
 	{
 		return base.Visible;
 	}
@@ -1157,7 +1157,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 		throw new InvalidStateException();
 	}
 
-	internal bool IsActive()
+	internal bool IsActive2()
 	{
 		return isActive;
 	}
@@ -1291,7 +1291,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 		}
 	}
 
-	internal void Deactivate()
+	internal void Deactivate2()
 	{
 		if(isActive==true)
 		{
@@ -1311,7 +1311,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 		if(isActive!=true)
 			Activate2();
 		else
-			Deactivate();
+			Deactivate2();
 	}
 
 	internal void SetActive(bool active)
@@ -1319,7 +1319,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 		if(active==true)
 			Activate2();
 		else
-			Deactivate();
+			Deactivate2();
 	}
 
 	internal bool CanExpand()
@@ -3442,7 +3442,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 		{
 			if(isShown==true)
 			{
-				if(__n4e07408562bedb8b60ce05c1()==true)
+				if(IsActive()==true)
 				{
 					// Draw the side edges from caption to button bar.
 
@@ -3493,7 +3493,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 		// The panel's own visibility follows the content's state whenever the content's visibility
 		// changes.
 		if(content.IsPressed()==true)
-			__nef2d127de37b942baad06145();
+			Deactivate();
 		else
 			Reset();
 	}
@@ -3611,13 +3611,13 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 				// sit at this panel's depth. A renderable IDisplayable child must sit one level
 				// deeper. A non-rendering IDisplayable child must sit at the same depth. Any
 				// mismatch throws while the child is being added.
-				if(layoutDepth!=((IControlElement)e.Control).__n5feceb66ffc86f38d952786c() && !(e.Control is IDisplayable))
+				if(layoutDepth!=((IControlElement)e.Control).GetKind() && !(e.Control is IDisplayable))
 					throw new InvalidStateException();
 
-				if(layoutDepth!=((IControlElement)e.Control).__n5feceb66ffc86f38d952786c()-1 && (e.Control is IDisplayable) && ((IDisplayable)e.Control).CanRender())
+				if(layoutDepth!=((IControlElement)e.Control).GetKind()-1 && (e.Control is IDisplayable) && ((IDisplayable)e.Control).CanRender())
 					throw new InvalidStateException();
 
-				if(layoutDepth!=((IControlElement)e.Control).__n5feceb66ffc86f38d952786c() && (e.Control is IDisplayable) && !((IDisplayable)e.Control).CanRender())
+				if(layoutDepth!=((IControlElement)e.Control).GetKind() && (e.Control is IDisplayable) && !((IDisplayable)e.Control).CanRender())
 					throw new InvalidStateException();
 			}
 		}
@@ -3726,7 +3726,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 		{
 			base.ResumeLayout(true);
 
-			if(isShown && __n4e07408562bedb8b60ce05c1() && Parent!=null && (Parent as IControlElement).__n5feceb66ffc86f38d952786c()==0)
+			if(isShown && IsActive() && Parent!=null && (Parent as IControlElement).GetKind()==0)
 				base.Invalidate();
 		}
 	}
@@ -3755,9 +3755,9 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 		// missing level. For example, with layoutDepth 1 and a renderable child at depth 0,
 		// missing is 1 + 1 − 0 = 2, so Show runs twice. A child deeper than expected cannot be
 		// lowered here, so that case throws.
-		if(layoutDepth+offset!=element.__n5feceb66ffc86f38d952786c())
+		if(layoutDepth+offset!=element.GetKind())
 		{
-			missing=layoutDepth+offset-element.__n5feceb66ffc86f38d952786c();
+			missing=layoutDepth+offset-element.GetKind();
 
 			if(missing>0)
 			{
@@ -3782,7 +3782,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 	{
 	}
 
-	public int __n5feceb66ffc86f38d952786c()
+	public int GetKind()
 	{
 		return layoutDepth;
 	}

@@ -133,7 +133,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
         labels[0].SetText(text);
         // Repaints only when layout is not suspended and the panel is shown. Arrange repaints
         // later anyway.
-        if (suspendCount == 0 && shown && IsControlVisible()) {
+        if (suspendCount == 0 && shown && IsActive()) {
             Invalidate();
         }
     }
@@ -158,7 +158,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
         int remaining = 0;
         int tile = 0;
         if (suspendCount == 0) {
-            if (shown && IsControlVisible()) {
+            if (shown && IsActive()) {
                 if (highlighted) {
                     if (expanded == false) {
                         // Parent.Parent is assumed to be a TitledStackPanel. OnParentChanged only
@@ -290,7 +290,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
     /// <summary>
     /// Unhide and Reset toggle the shown flag together with Visible. IsPressed reports that flag.
     /// </summary>
-    public void Unhide() {
+    public void Deactivate() {
         if (shown == false) {
             shown = true;
             base.Visible = true;
@@ -304,14 +304,14 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
     }
     public void Activate() {
         if (shown == false) {
-            Unhide();
+            Deactivate();
         } else {
             Reset();
         }
     }
     public void SetEnabled(bool b) {
         if (b) {
-            Unhide();
+            Deactivate();
         } else {
             Reset();
         }
@@ -319,7 +319,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
     public bool IsEnabled() {
         return base.Enabled;
     }
-    public bool IsControlVisible() {
+    public bool IsActive() {
         return base.Visible;
     }
     public bool IsDragging() {
@@ -360,7 +360,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
             highlighted = true;
             labels[0].SetForeColor(CollapsiblePanel.LightBackground);
             buttons[0].SetTextColor(CollapsiblePanel.LightBackground);
-            if (suspendCount == 0 && shown && IsControlVisible()) {
+            if (suspendCount == 0 && shown && IsActive()) {
                 Invalidate();
             }
         }
@@ -370,7 +370,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
             highlighted = false;
             labels[0].SetForeColor(CollapsiblePanel.BorderGray);
             buttons[0].SetTextColor(CollapsiblePanel.BorderGray);
-            if (suspendCount == 0 && shown && IsControlVisible()) {
+            if (suspendCount == 0 && shown && IsActive()) {
                 Invalidate();
             }
         }
@@ -386,7 +386,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
             // label is narrowed by the button's width.
             buttons[0].SetLocation(new Point(base.Width - 9 - buttons[0].Width(), 0));
             labels[0].SetLeft(base.Width - 18 - buttons[0].Width());
-            if (suspendCount == 0 && shown && IsControlVisible()) {
+            if (suspendCount == 0 && shown && IsActive()) {
                 Invalidate();
             }
         }
@@ -400,7 +400,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
             buttons[0].SetText("-");
             buttons[0].SetLocation(new Point(base.Width - 9 - buttons[0].Width(), 0));
             labels[0].SetLeft(base.Width - 18 - buttons[0].Width());
-            if (suspendCount == 0 && shown && IsControlVisible()) {
+            if (suspendCount == 0 && shown && IsActive()) {
                 Invalidate();
             }
         }
@@ -546,7 +546,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
         if (found == false) {
             throw new InvalidStateException();
         }
-        if (suspendCount == 0 && shown && IsControlVisible() && base.Parent != null && (base.Parent as IControlElement).GetSuspendCount() == 0) {
+        if (suspendCount == 0 && shown && IsActive() && base.Parent != null && (base.Parent as IControlElement).GetKind() == 0) {
             Point start = label.Location();
             if (start.X + label.Width() > 0) {
                 Point left = label.Location();
@@ -574,7 +574,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
         if (found == false) {
             throw new InvalidStateException();
         }
-        if (suspendCount == 0 && shown && IsControlVisible() && base.Parent != null && (base.Parent as IControlElement).GetSuspendCount() == 0) {
+        if (suspendCount == 0 && shown && IsActive() && base.Parent != null && (base.Parent as IControlElement).GetKind() == 0) {
             Point start = button.Location();
             if (start.X + button.Width() > 0) {
                 Point left = button.Location();
@@ -618,7 +618,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
         // both active.
         if (suspendCount == 0) {
             ResumeLayout(true);
-            if (shown && IsControlVisible() && Parent != null && (Parent as IControlElement).GetSuspendCount() == 0) {
+            if (shown && IsActive() && Parent != null && (Parent as IControlElement).GetKind() == 0) {
                 Invalidate();
             }
         }
@@ -664,8 +664,8 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
                 extra = 1;
             }
         }
-        if (suspendCount + extra != c.GetSuspendCount()) {
-            missing = (suspendCount + extra) - c.GetSuspendCount();
+        if (suspendCount + extra != c.GetKind()) {
+            missing = (suspendCount + extra) - c.GetKind();
             if (missing > 0) {
                 for (int l = 0; l < missing; l++) {
                     c.Show();
@@ -694,7 +694,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
     }
     public void SetBackColor(Color c) {
     }
-    public int GetSuspendCount() {
+    public int GetKind() {
         return suspendCount;
     }
     public bool IsLocked() {

@@ -273,7 +273,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
                 if (this.cells[0] != null) {
                     this.HighlightActiveSlot();
                     this.needs_redraw = true;
-                    if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+                    if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
                 }
                 this.NotifySlotChanged();
             }
@@ -285,7 +285,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
             if (this.cells[0] != null && (this.active_slot >= 0 && this.active_slot <= 3)) {
                 this.HighlightActiveSlot();
                 this.needs_redraw = true;
-                if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+                if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
             }
             this.active_slot = -1;
             this.NotifySlotChanged();
@@ -297,7 +297,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
         this.needs_redraw = true;
         // The host is notified only when unlocked, visible and past initialization. SetHitTarget
         // gets true for position and size changes and false where only the image or state changed.
-        if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) {
+        if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) {
             ((IClickable)this.host).SetHitTarget(this, true);
         }
     }
@@ -324,7 +324,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
             this.size = new System.Drawing.Size(width, this.size.Height);
             this.Arrange();
             this.needs_redraw = true;
-            if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, true); }
+            if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, true); }
         }
     }
 
@@ -336,7 +336,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
             this.size = new System.Drawing.Size(this.size.Width, height);
             this.Arrange();
             this.needs_redraw = true;
-            if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, true); }
+            if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, true); }
         }
     }
 
@@ -387,7 +387,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
 
                         if (this.active_slot >= 0 && this.active_slot <= 3) { this.HighlightActiveSlot(); }
                         this.needs_redraw = true;
-                        if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+                        if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
                     }
                     else {
                         // When the frames' own size fits the new layout again, the cells point
@@ -408,14 +408,14 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
 
                         if (this.active_slot >= 0 && this.active_slot <= 3) { this.HighlightActiveSlot(); }
                         this.needs_redraw = true;
-                        if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+                        if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
                     }
                 }
                 else {
                     // No painter, cells not defined
                     this.buffer.ResizeAndFill(9U, this.Width(), this.Height(), this.map_key);
                     this.needs_redraw = true;
-                    if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+                    if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
                 }
             }
         }
@@ -436,11 +436,11 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
         return this.visible;
     }
     /// <summary>Shows the MapArea map.</summary>
-    public void __nef2d127de37b942baad06145() {
+    public void Deactivate() {
         if (!this.visible) {
             this.visible = true;
             this.needs_redraw = true;
-            if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+            if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
         }
     }
 
@@ -449,26 +449,26 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
         if (this.visible) {
             this.visible = false;
             this.needs_redraw = true;
-            if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+            if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
         }
     }
     /// <summary>Toggles MapArea visibility.</summary>
     public void Activate() {
-        if (!this.visible) { this.__nef2d127de37b942baad06145(); }
+        if (!this.visible) { this.Deactivate(); }
         else { this.Reset(); }
     }
 
     /// <summary>Sets MapArea visibility.</summary>
     public void SetEnabled(bool on_off) {
-        if (on_off) { this.__nef2d127de37b942baad06145(); } else { this.Reset(); }
+        if (on_off) { this.Deactivate(); } else { this.Reset(); }
     }
 
     public bool IsEnabled() {
         return (this.host as IControlElement).IsEnabled();
     }
 
-    public bool __n4e07408562bedb8b60ce05c1() {
-        return (this.host as IControlElement).__n4e07408562bedb8b60ce05c1();
+    public bool IsActive() {
+        return (this.host as IControlElement).IsActive();
     }
 
     /// <summary>Gets a value that indicates if the MapArea is enabled.</summary>
@@ -481,7 +481,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
         if (!this.enabled) {
             this.enabled = true;
             this.needs_redraw = true;
-            if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+            if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
         }
     }
 
@@ -490,7 +490,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
         if (this.enabled) {
             this.enabled = false;
             this.needs_redraw = true;
-            if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+            if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
         }
     }
 
@@ -509,7 +509,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
     internal bool ContainsPoint(System.Drawing.Point position) {
         // To determine whether the position button is over the MapArea
         if (new System.Drawing.Rectangle(this.position.X, this.position.Y, this.size.Width, this.size.Height).Contains(position)) {
-            if (this.IsPressed() && this.__n4e07408562bedb8b60ce05c1()) { return true; }
+            if (this.IsPressed() && this.IsActive()) { return true; }
             else { return false; }
         }
         else { return false; }
@@ -561,7 +561,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
 
         // To determine whether the position button is over the MapArea
         if (new System.Drawing.Rectangle(this.position.X, this.position.Y, this.size.Width, this.size.Height).Contains(position)) {
-            if (this.IsPressed() && this.__n4e07408562bedb8b60ce05c1()) {
+            if (this.IsPressed() && this.IsActive()) {
                 // To determine whether the position button is over the MapArea cell
                 if (this.IsDragging() && this.IsEnabled()) {
                     if (this.busy_count == 0 || this.track_while_busy) {
@@ -587,7 +587,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
 
         // To determine whether the position button is over the MapArea
         if (new System.Drawing.Rectangle(this.position.X, this.position.Y, this.size.Width, this.size.Height).Contains(position)) {
-            if (this.IsPressed() && this.__n4e07408562bedb8b60ce05c1()) {
+            if (this.IsPressed() && this.IsActive()) {
                 // To determine whether the position button is over the MapArea cell
                 if (this.IsDragging() && this.IsEnabled()) {
                     if (this.busy_count == 0 || this.track_while_busy) {
@@ -607,11 +607,11 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
     public void Draw(System.Drawing.Graphics device, System.Drawing.Rectangle rect) {
         // Skipped while locked, hidden, failing the host check, or when rect misses the area's
         // bounds.
-        if (this.lock_count == 0 && this.IsPressed() && this.__n4e07408562bedb8b60ce05c1() && rect.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(this.position.X, this.position.Y), this.size))) { this.PaintBuffer(device, rect); }
+        if (this.lock_count == 0 && this.IsPressed() && this.IsActive() && rect.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(this.position.X, this.position.Y), this.size))) { this.PaintBuffer(device, rect); }
     }
 
     private void PaintBuffer(System.Drawing.Graphics device, System.Drawing.Rectangle rect) {
-        if (this.lock_count == 0 && this.IsPressed() && this.__n4e07408562bedb8b60ce05c1()) {
+        if (this.lock_count == 0 && this.IsPressed() && this.IsActive()) {
             // Clearing needs_redraw here means Arrange does nothing further until a new change
             // sets it. rect only decides whether Draw paints at all; PaintTo receives just the
             // position.
@@ -800,12 +800,12 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
             else { this.buffer.CombineFour(this.cells[0], this.cells[1], this.cells[2], this.cells[3], false, this.map_key); }
             if (this.active_slot >= 0 && this.active_slot <= 3) { this.HighlightActiveSlot(); }
             this.needs_redraw = true;
-            if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+            if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
         }
         else {
             this.buffer.TryInvokeWithIntsAndFlags(this.Width(), this.Height(), true, this.map_key);
             this.needs_redraw = true;
-            if (this.lock_count == 0 && this.visible && this.__n4e07408562bedb8b60ce05c1() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+            if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
         }
     }
 
@@ -828,7 +828,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
             // Update the image in buffer
             if (this.buffer == null || this.buffer.GetOriginX() != this.Width() || this.buffer.GetOriginY() != this.Height()) { this.RebuildBuffer(); }
             else {
-                if (this.visible && this.__n4e07408562bedb8b60ce05c1()) { ((IClickable)this.host).SetHitTarget(this, false); }
+                if (this.visible && this.IsActive()) { ((IClickable)this.host).SetHitTarget(this, false); }
             }
         }
     }
@@ -840,7 +840,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
     public void SetBackColor(System.Drawing.Color color) {
     }
 
-    public int __n5feceb66ffc86f38d952786c() {
+    public int GetKind() {
         return this.lock_count;
     }
 

@@ -228,7 +228,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
                 {
                     this.ToggleSlotHighlight();
                     this.isDirty = true;
-                    if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+                    if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
                     {
                         ((IClickable)((object)this.host)).SetHitTarget(this, false);
                     }
@@ -243,7 +243,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             {
                 this.ToggleSlotHighlight();
                 this.isDirty = true;
-                if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+                if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
                 {
                     ((IClickable)((object)this.host)).SetHitTarget(this, false);
                 }
@@ -261,7 +261,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         this.isDirty = true;
         // While suspended, hidden, not pressed or still constructing, only isDirty is set. Arrange
         // requests the redraw once the depth returns to zero.
-        if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+        if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
         {
             ((IClickable)((object)this.host)).SetHitTarget(this, true);
         }
@@ -295,7 +295,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.size = new Size(width, this.size.Height);
             this.Arrange();
             this.isDirty = true;
-            if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)((object)this.host)).SetHitTarget(this, true);
             }
@@ -314,7 +314,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.size = new Size(this.size.Width, height);
             this.Arrange();
             this.isDirty = true;
-            if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)((object)this.host)).SetHitTarget(this, true);
             }
@@ -347,7 +347,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         {
             this.surface.ResizeAndFill(9u, this.Width(), this.Height(), this.format);
             this.isDirty = true;
-            if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)((object)this.host)).SetHitTarget(this, false);
             }
@@ -419,7 +419,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.ToggleSlotHighlight();
         }
         this.isDirty = true;
-        if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+        if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
         {
             ((IClickable)((object)this.host)).SetHitTarget(this, false);
         }
@@ -440,13 +440,13 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         return this.isPressed;
     }
 
-    public void Press()
+    public void Deactivate()
     {
         if (!this.isPressed)
         {
             this.isPressed = true;
             this.isDirty = true;
-            if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)((object)this.host)).SetHitTarget(this, false);
             }
@@ -459,7 +459,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         {
             this.isPressed = false;
             this.isDirty = true;
-            if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)((object)this.host)).SetHitTarget(this, false);
             }
@@ -470,7 +470,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
     {
         if (!this.isPressed)
         {
-            this.Press();
+            this.Deactivate();
             return;
         }
         this.Reset();
@@ -484,7 +484,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
     {
         if (enabled)
         {
-            this.Press();
+            this.Deactivate();
             return;
         }
         this.Reset();
@@ -495,9 +495,9 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         return ((IControlElement)((object)this.host)).IsEnabled();
     }
 
-    public bool IsShown()
+    public bool IsActive()
     {
-        return ((IControlElement)((object)this.host)).IsShown();
+        return ((IControlElement)((object)this.host)).IsActive();
     }
 
     public bool IsDragging()
@@ -511,7 +511,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         {
             this.dragging = true;
             this.isDirty = true;
-            if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)((object)this.host)).SetHitTarget(this, false);
             }
@@ -524,7 +524,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         {
             this.dragging = false;
             this.isDirty = true;
-            if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)((object)this.host)).SetHitTarget(this, false);
             }
@@ -562,7 +562,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
     {
         if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
         {
-            if (this.IsPressed() && this.IsShown())
+            if (this.IsPressed() && this.IsActive())
             {
                 return true;
             }
@@ -641,7 +641,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         bool flag = false;
         if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
         {
-            if (this.IsPressed() && this.IsShown())
+            if (this.IsPressed() && this.IsActive())
             {
                 if (this.IsDragging() && this.IsEnabled() && (this.busyDepth == 0 || this.allowWhileBusy))
                 {
@@ -678,7 +678,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         int i = 0;
         if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
         {
-            if (this.IsPressed() && this.IsShown())
+            if (this.IsPressed() && this.IsActive())
             {
                 if (this.IsDragging() && this.IsEnabled() && (this.busyDepth == 0 || this.allowWhileBusy))
                 {
@@ -701,7 +701,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
 
     public void Draw(Graphics graphics, Rectangle clip)
     {
-        if (this.suspendDepth == 0 && this.IsPressed() && this.IsShown() && clip.IntersectsWith(new Rectangle(new Point(this.location.X, this.location.Y), this.size)))
+        if (this.suspendDepth == 0 && this.IsPressed() && this.IsActive() && clip.IntersectsWith(new Rectangle(new Point(this.location.X, this.location.Y), this.size)))
         {
             this.PaintSurface(graphics, clip);
         }
@@ -712,7 +712,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
     /// </summary>
     private void PaintSurface(Graphics graphics, Rectangle clip)
     {
-        if (this.suspendDepth == 0 && this.IsPressed() && this.IsShown())
+        if (this.suspendDepth == 0 && this.IsPressed() && this.IsActive())
         {
             this.isDirty = false;
             if (graphics != null)
@@ -1026,7 +1026,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
                 this.ToggleSlotHighlight();
             }
             this.isDirty = true;
-            if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)((object)this.host)).SetHitTarget(this, false);
             }
@@ -1035,7 +1035,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         // Clear path: the surface is filled at the control's own size with no pictures on it.
         this.surface.TryInvokeWithIntsAndFlags(this.Width(), this.Height(), true, this.format);
         this.isDirty = true;
-        if (this.suspendDepth == 0 && this.isPressed && this.IsShown() && !this.isConstructing)
+        if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
         {
             ((IClickable)((object)this.host)).SetHitTarget(this, false);
         }
@@ -1070,7 +1070,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
                 this.RebuildSurface();
                 return;
             }
-            if (this.isPressed && this.IsShown())
+            if (this.isPressed && this.IsActive())
             {
                 ((IClickable)((object)this.host)).SetHitTarget(this, false);
             }
@@ -1089,7 +1089,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
     {
     }
 
-    public int GetSuspendDepth()
+    public int GetKind()
     {
         return this.suspendDepth;
     }

@@ -215,7 +215,7 @@ internal sealed class DropDownComboBox : ComboBox, IControlElement {
     return isShown;
   }
 
-  public void Restore() {
+  public void Deactivate() {
     if (!isShown) {
       isShown = true;
       base.Visible = true;
@@ -233,13 +233,13 @@ internal sealed class DropDownComboBox : ComboBox, IControlElement {
     if (isShown) {
       Reset();
     } else {
-      Restore();
+      Deactivate();
     }
   }
 
   public void SetEnabled(bool value) {
     if (value) {
-      Restore();
+      Deactivate();
     } else {
       Reset();
     }
@@ -249,7 +249,7 @@ internal sealed class DropDownComboBox : ComboBox, IControlElement {
     return Enabled;
   }
 
-  public bool IsVisible() {
+  public bool IsActive() {
     return Visible;
   }
 
@@ -527,7 +527,7 @@ internal sealed class DropDownComboBox : ComboBox, IControlElement {
 
   public void SetBackColor(Color color) {}
 
-  public int GetLayoutDepth() {
+  public int GetKind() {
     return this.layoutDepth;
   }
 

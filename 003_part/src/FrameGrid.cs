@@ -288,7 +288,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 				{
 					HighlightSelection();
 					dirty = true;
-					if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+					if (suspendCount == 0 && pressed && IsActive() && !initializing)
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -305,7 +305,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		{
 			HighlightSelection();
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -320,7 +320,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		dirty = true;
 		// Hit-target updates are skipped while suspended, disabled, hidden or initializing. dirty
 		// stays set so a later Arrange catches up.
-		if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+		if (suspendCount == 0 && pressed && IsActive() && !initializing)
 		{
 			(host as IClickable).SetHitTarget(this, true);
 		}
@@ -352,7 +352,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 			size = new System.Drawing.Size(width, size.Height);
 			Arrange();
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, true);
 			}
@@ -371,7 +371,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 			size = new System.Drawing.Size(size.Width, height);
 			Arrange();
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, true);
 			}
@@ -466,7 +466,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 			surface.ResizeAndFill(9u, Width(), Height(), format);
 		}
 		dirty = true;
-		if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+		if (suspendCount == 0 && pressed && IsActive() && !initializing)
 		{
 			(host as IClickable).SetHitTarget(this, false);
 		}
@@ -487,13 +487,13 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		return pressed;
 	}
 
-	public void Press()
+	public void Deactivate()
 	{
 		if (!pressed)
 		{
 			pressed = true;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -506,7 +506,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		{
 			pressed = false;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -517,7 +517,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 	{
 		if (!pressed)
 		{
-			Press();
+			Deactivate();
 		}
 		else
 		{
@@ -532,7 +532,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 	{
 		if (enabled)
 		{
-			Press();
+			Deactivate();
 		}
 		else
 		{
@@ -545,9 +545,9 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		return (host as IControlElement).IsEnabled();
 	}
 
-	public bool IsDisplayed()
+	public bool IsActive()
 	{
-		return (host as IControlElement).IsDisplayed();
+		return (host as IControlElement).IsActive();
 	}
 
 	public bool IsDragging()
@@ -561,7 +561,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		{
 			dragging = true;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -574,7 +574,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		{
 			dragging = false;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -609,7 +609,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 	{
 		if (new System.Drawing.Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
 		{
-			if (IsPressed() && IsDisplayed())
+			if (IsPressed() && IsActive())
 			{
 				return true;
 			}
@@ -680,7 +680,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		bool routed = false;
 		if (new System.Drawing.Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
 		{
-			if (IsPressed() && IsDisplayed())
+			if (IsPressed() && IsActive())
 			{
 				if (IsDragging() && IsEnabled() && (busyCount == 0 || acceptWhileBusy))
 				{
@@ -709,7 +709,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		int localY = 0;
 		if (new System.Drawing.Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
 		{
-			if (IsPressed() && IsDisplayed())
+			if (IsPressed() && IsActive())
 			{
 				if (IsDragging() && IsEnabled() && (busyCount == 0 || acceptWhileBusy))
 				{
@@ -726,7 +726,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 
 	public void Draw(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip)
 	{
-		if (suspendCount == 0 && IsPressed() && IsDisplayed() && clip.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(location.X, location.Y), size)))
+		if (suspendCount == 0 && IsPressed() && IsActive() && clip.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(location.X, location.Y), size)))
 		{
 			PaintSurface(graphics, clip);
 		}
@@ -734,7 +734,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 
 	private void PaintSurface(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip)
 	{
-		if (suspendCount == 0 && IsPressed() && IsDisplayed())
+		if (suspendCount == 0 && IsPressed() && IsActive())
 		{
 			// dirty is cleared even when no Graphics is given.
 			dirty = false;
@@ -1027,7 +1027,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 				HighlightSelection();
 			}
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1036,7 +1036,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		{
 			surface.TryInvokeWithIntsAndFlags(Width(), Height(), true, format);
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1081,7 +1081,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		{
 			RebuildSurface();
 		}
-		else if (pressed && IsDisplayed())
+		else if (pressed && IsActive())
 		{
 			(host as IClickable).SetHitTarget(this, false);
 		}
@@ -1096,7 +1096,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 	{
 	}
 
-	public int GetSuspendCount()
+	public int GetKind()
 	{
 		return suspendCount;
 	}

@@ -643,7 +643,7 @@ internal sealed class GrayCorrectionControl : IPointChecker, IPointerTarget, ICo
         return visible;
     }
 
-    public void Restore()
+    public void Deactivate()
     {
         if (!visible)
         {
@@ -665,13 +665,13 @@ internal sealed class GrayCorrectionControl : IPointChecker, IPointerTarget, ICo
 
     public void Activate()
     {
-        if (!this.visible) Restore();
+        if (!this.visible) Deactivate();
         else Reset();
     }
 
     public void SetEnabled(bool show)
     {
-        if (show) Restore();
+        if (show) Deactivate();
         else Reset();
     }
 
@@ -680,9 +680,9 @@ internal sealed class GrayCorrectionControl : IPointChecker, IPointerTarget, ICo
         return (host as IControlElement).IsEnabled();
     }
 
-    public bool IsDisplayed()
+    public bool IsActive()
     {
-        return (host as IControlElement).IsDisplayed();
+        return (host as IControlElement).IsActive();
     }
 
     /// <summary>
@@ -734,7 +734,7 @@ internal sealed class GrayCorrectionControl : IPointChecker, IPointerTarget, ICo
                 .Contains(mouse))
         {
             if (IsPressed() &&
-                IsDisplayed())
+                IsActive())
             {
                 return true;
             }
@@ -755,7 +755,7 @@ internal sealed class GrayCorrectionControl : IPointChecker, IPointerTarget, ICo
             // A point inside a shown control counts as a hit even when the control is disabled or
             // busy; only the pointer handling is gated.
             if (IsPressed() &&
-                IsDisplayed())
+                IsActive())
             {
                 if (IsDragging() &&
                     IsEnabled() &&
@@ -795,7 +795,7 @@ internal sealed class GrayCorrectionControl : IPointChecker, IPointerTarget, ICo
                 .Contains(mouse))
         {
             if (IsPressed() &&
-                IsDisplayed())
+                IsActive())
             {
                 if (IsDragging() &&
                     IsEnabled() &&
@@ -819,7 +819,7 @@ internal sealed class GrayCorrectionControl : IPointChecker, IPointerTarget, ICo
         // Painting is skipped while a batch is open, so half-updated tables are never drawn.
         if (this.updateLevel == 0 &&
             this.IsPressed() &&
-            this.IsDisplayed() &&
+            this.IsActive() &&
             rect.IntersectsWith(new Rectangle(
                     new Point(this.location.X, this.location.Y),
                     this.size)))
@@ -835,7 +835,7 @@ internal sealed class GrayCorrectionControl : IPointChecker, IPointerTarget, ICo
         int b2 = 0;
         if (this.updateLevel == 0 &&
             this.IsPressed() &&
-            this.IsDisplayed())
+            this.IsActive())
         {
             // The pending repaint is cleared even when g is null.
             this.needsRepaint = false;
@@ -907,7 +907,7 @@ internal sealed class GrayCorrectionControl : IPointChecker, IPointerTarget, ICo
     {
     }
 
-    public int GetUpdateLevel()
+    public int GetKind()
     {
         return this.updateLevel;
     }

@@ -307,7 +307,7 @@ if(this.scaledCells[0]!=null)
 this.ApplySelectionHighlight();
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 	((IClickable)(this.host)).SetHitTarget(this,false);
 }
 
@@ -320,7 +320,7 @@ public void SetLocation(Point value)
 this.location=value;
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 ((IClickable)(this.host)).SetHitTarget(this,true);
 
 return;}
@@ -355,7 +355,7 @@ this.size=new Size(value,this.size.Height);
 this.Arrange();
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 	((IClickable)(this.host)).SetHitTarget(this,true);
 }
 
@@ -375,7 +375,7 @@ this.size=new Size(this.size.Width,value);
 this.Arrange();
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 	((IClickable)(this.host)).SetHitTarget(this,true);
 }
 
@@ -437,7 +437,7 @@ ApplySelectionHighlight();
 
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 	((IClickable)(this.host)).SetHitTarget(this,false);
 }
 else
@@ -474,7 +474,7 @@ ApplySelectionHighlight();
 
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 	((IClickable)(this.host)).SetHitTarget(this,false);
 }
 
@@ -486,7 +486,7 @@ this.surface.ResizeAndFill(9U,this.Width(),this.Height(),this.flags);
 
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 	((IClickable)(this.host)).SetHitTarget(this,false);
 }}
 
@@ -501,14 +501,14 @@ public int Height()
 public bool IsPressed()
 {return this.pressed;}
 
-public void Press()
+public void Deactivate()
 {
 if(this.pressed==false)
 {
 this.pressed=true;
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 ((IClickable)(this.host)).SetHitTarget(this,false);
 }
 
@@ -521,7 +521,7 @@ if(this.pressed==true)
 this.pressed=false;
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 ((IClickable)(this.host)).SetHitTarget(this,false);
 }
 
@@ -530,7 +530,7 @@ return;}
 public void Activate()
 {
 if(this.pressed==false)
-this.Press();
+this.Deactivate();
 else
 this.Reset();
 
@@ -539,7 +539,7 @@ return;}
 public void SetEnabled(bool value)
 {
 if(value)
-this.Press();
+this.Deactivate();
 else
 this.Reset();
 
@@ -548,8 +548,8 @@ return;}
 public bool IsEnabled()
 {return ((IControlElement)(this.host)).IsEnabled();}
 
-public bool IsDisplayed()
-{return ((IControlElement)(this.host)).IsDisplayed();}
+public bool IsActive()
+{return ((IControlElement)(this.host)).IsActive();}
 
 public bool IsDragging()
 {return this.visible;}
@@ -561,7 +561,7 @@ if(this.visible==false)
 this.visible=true;
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 ((IClickable)(this.host)).SetHitTarget(this,false);
 }
 
@@ -574,7 +574,7 @@ if(this.visible==true)
 this.visible=false;
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 ((IClickable)(this.host)).SetHitTarget(this,false);
 }
 
@@ -605,7 +605,7 @@ if((new Rectangle(this.location.X,this.location.Y,this.size.Width,this.size.Heig
 return false;
 
 return (this.IsPressed() &&
-	this.IsDisplayed())?true:false;
+	this.IsActive())?true:false;
 }
 
 private void SelectAt(int x,int y)
@@ -705,7 +705,7 @@ if(((new Rectangle(this.location.X,this.location.Y,this.size.Width,this.size.Hei
 return false;
 
 if(!(this.IsPressed() &&
-	this.IsDisplayed()))
+	this.IsActive()))
 return false;
 
 // A hit on a cell that is hidden or whose host is disabled is still consumed so it does not fall
@@ -741,7 +741,7 @@ if(((new Rectangle(this.location.X,this.location.Y,this.size.Width,this.size.Hei
 return false;
 
 if(!(this.IsPressed() &&
-	this.IsDisplayed()))
+	this.IsActive()))
 return false;
 
 if(!(this.IsDragging() && this.IsEnabled()))
@@ -760,7 +760,7 @@ return true;}
 public void Draw(Graphics graphics,Rectangle clip)
 {
 if(this.updateDepth==0 && this.IsPressed() &&
-	this.IsDisplayed())
+	this.IsActive())
 if(clip.IntersectsWith(new Rectangle(new Point(this.location.X,
 	this.location.Y),this.size)))
 this.Render(graphics,clip);
@@ -770,7 +770,7 @@ return;}
 private void Render(Graphics graphics,Rectangle clip)
 {
 if(this.updateDepth==0 && this.IsPressed() &&
-	this.IsDisplayed())
+	this.IsActive())
 {
 // The redraw flag is cleared even when there is no Graphics to paint to.
 this.needsRedraw=false;
@@ -1083,7 +1083,7 @@ this.ApplySelectionHighlight();
 
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 ((IClickable)(this.host)).SetHitTarget(this,false);
 }
 else
@@ -1093,7 +1093,7 @@ this.surface.TryInvokeWithIntsAndFlags(this.Width(),this.Height(),true,this.flag
 
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsDisplayed() && !this.initializing)
+if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 ((IClickable)(this.host)).SetHitTarget(this,false);
 }
 
@@ -1132,7 +1132,7 @@ this.RebuildSurface();
 return;
 }
 
-if(this.pressed && this.IsDisplayed())
+if(this.pressed && this.IsActive())
 ((IClickable)(this.host)).SetHitTarget(this,false);
 }
 
@@ -1148,7 +1148,7 @@ throw new InvalidStateException();}
 public void SetBackColor(Color color)
 {return;}
 
-public int GetUpdateDepth()
+public int GetKind()
 {return this.updateDepth;}
 
 public bool IsLocked()

@@ -300,7 +300,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
             {
                 this.ToggleHighlight();
                 this.isDirty = true;
-                if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+                if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
                 {
                     (this.host as IClickable).SetHitTarget(this, false);
                 }
@@ -320,7 +320,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
             {
                 this.ToggleHighlight();
                 this.isDirty = true;
-                if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+                if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
                 {
                     (this.host as IClickable).SetHitTarget(this, false);
                 }
@@ -333,7 +333,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
     {
         this.location = position;
         this.isDirty = true;
-        if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+        if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
         {
             (this.host as IClickable).SetHitTarget(this, true);
         }
@@ -369,7 +369,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
             this.size = new System.Drawing.Size(width, this.size.Height);
             this.Arrange();
             this.isDirty = true;
-            if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+            if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
             {
                 (this.host as IClickable).SetHitTarget(this, true);
             }
@@ -391,7 +391,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
             this.size = new System.Drawing.Size(this.size.Width, height);
             this.Arrange();
             this.isDirty = true;
-            if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+            if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
             {
                 (this.host as IClickable).SetHitTarget(this, true);
             }
@@ -463,7 +463,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
                         this.ToggleHighlight();
                     }
                     this.isDirty = true;
-                    if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+                    if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
                     {
                         (this.host as IClickable).SetHitTarget(this, false);
                     }
@@ -498,7 +498,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
                     this.ToggleHighlight();
                 }
                 this.isDirty = true;
-                if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+                if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
                 {
                     (this.host as IClickable).SetHitTarget(this, false);
                 }
@@ -506,7 +506,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
             }
             this.surface.ResizeAndFill(9u, this.Width(), this.Height(), this.bufferFlags);
             this.isDirty = true;
-            if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+            if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
             {
                 (this.host as IClickable).SetHitTarget(this, false);
             }
@@ -528,13 +528,13 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
         return this.isShown;
     }
 
-    public void Restore()
+    public void Deactivate()
     {
         if (!this.isShown)
         {
             this.isShown = true;
             this.isDirty = true;
-            if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+            if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
             {
                 (this.host as IClickable).SetHitTarget(this, false);
             }
@@ -547,7 +547,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
         {
             this.isShown = false;
             this.isDirty = true;
-            if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+            if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
             {
                 (this.host as IClickable).SetHitTarget(this, false);
             }
@@ -558,7 +558,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
     {
         if (!this.isShown)
         {
-            this.Restore();
+            this.Deactivate();
             return;
         }
         this.Reset();
@@ -571,7 +571,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
     {
         if (enabled)
         {
-            this.Restore();
+            this.Deactivate();
             return;
         }
         this.Reset();
@@ -582,9 +582,9 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
         return (this.host as IControlElement).IsEnabled();
     }
 
-    public bool IsDisplayed()
+    public bool IsActive()
     {
-        return (this.host as IControlElement).IsDisplayed();
+        return (this.host as IControlElement).IsActive();
     }
 
     public bool IsDragging()
@@ -598,7 +598,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
         {
             this.isInteractive = true;
             this.isDirty = true;
-            if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+            if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
             {
                 (this.host as IClickable).SetHitTarget(this, false);
             }
@@ -611,7 +611,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
         {
             this.isInteractive = false;
             this.isDirty = true;
-            if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+            if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
             {
                 (this.host as IClickable).SetHitTarget(this, false);
             }
@@ -646,7 +646,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
     {
         if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
         {
-            if (this.IsPressed() && this.IsDisplayed())
+            if (this.IsPressed() && this.IsActive())
             {
                 return true;
             }
@@ -720,7 +720,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
         bool routed = false;
         if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
         {
-            if (this.IsPressed() && this.IsDisplayed())
+            if (this.IsPressed() && this.IsActive())
             {
                 if (this.IsDragging() && this.IsEnabled() && (this.busyCount == 0 || this.allowWhileBusy))
                 {
@@ -752,7 +752,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
         int localY = 0;
         if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
         {
-            if (this.IsPressed() && this.IsDisplayed())
+            if (this.IsPressed() && this.IsActive())
             {
                 if (this.IsDragging() && this.IsEnabled() && (this.busyCount == 0 || this.allowWhileBusy))
                 {
@@ -769,7 +769,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
 
     public void Draw(global::System.Drawing.Graphics graphics, global::System.Drawing.Rectangle clip)
     {
-        if (this.updateDepth == 0 && this.IsPressed() && this.IsDisplayed() && clip.IntersectsWith(new Rectangle(new System.Drawing.Point(this.location.X, this.location.Y), this.size)))
+        if (this.updateDepth == 0 && this.IsPressed() && this.IsActive() && clip.IntersectsWith(new Rectangle(new System.Drawing.Point(this.location.X, this.location.Y), this.size)))
         {
             this.Render(graphics, clip);
         }
@@ -780,7 +780,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
     /// </summary>
     private void Render(global::System.Drawing.Graphics graphics, global::System.Drawing.Rectangle clip)
     {
-        if (this.updateDepth == 0 && this.IsPressed() && this.IsDisplayed())
+        if (this.updateDepth == 0 && this.IsPressed() && this.IsActive())
         {
             this.isDirty = false;
             if (graphics != null)
@@ -1070,7 +1070,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
                 this.ToggleHighlight();
             }
             this.isDirty = true;
-            if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+            if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
             {
                 (this.host as IClickable).SetHitTarget(this, false);
             }
@@ -1078,7 +1078,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
         }
         this.surface.TryInvokeWithIntsAndFlags(this.Width(), this.Height(), true, this.bufferFlags);
         this.isDirty = true;
-        if (this.updateDepth == 0 && this.isShown && this.IsDisplayed() && !this.isInitializing)
+        if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
         {
             (this.host as IClickable).SetHitTarget(this, false);
         }
@@ -1118,7 +1118,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
                 this.RebuildSurface();
                 return;
             }
-            if (this.isShown && this.IsDisplayed())
+            if (this.isShown && this.IsActive())
             {
                 (this.host as IClickable).SetHitTarget(this, false);
             }
@@ -1137,7 +1137,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
     {
     }
 
-    public int GetUpdateDepth()
+    public int GetKind()
     {
         return this.updateDepth;
     }

@@ -595,7 +595,7 @@ internal bool IsCached() {
 protected sealed override void OnPaint(PaintEventArgs i_paintEventArgs)     {
     // Nothing is painted while layout is suspended, while the panel is hidden, or while it is not
     // visible.
-    if(layoutDepth==0 && shown && IsDisplayed()) {
+    if(layoutDepth==0 && shown && IsActive()) {
         // When a single ControlBase child exactly covers the panel at (0,0), only
         // pointerTargets[0] is drawn and the background is skipped. This assumes that child is
         // also the first pointer target.
@@ -626,7 +626,7 @@ public bool IsPressed() {
 /// Reveal and Reset mirror the shown flag onto Visible. They change state only on an actual
 /// transition.
 /// </summary>
-public void Reveal() {
+public void Deactivate() {
     if(!shown) {
         shown = true;
         Visible = true;
@@ -642,7 +642,7 @@ public void Reset() {
 
 public void Activate() {
     if(!shown) {
-        Reveal();
+        Deactivate();
     }
     else {
         Reset();
@@ -651,7 +651,7 @@ public void Activate() {
 
 public void SetEnabled(bool i_v) {
     if(i_v) {
-        Reveal();
+        Deactivate();
     }
     else {
         Reset();
@@ -662,7 +662,7 @@ public bool IsEnabled() {
     return Enabled;
 }
 
-public bool IsDisplayed() {
+public bool IsActive() {
     return Visible;
 }
 
@@ -808,9 +808,9 @@ public void SetParentFlag(bool collapsed) {
         if(!building) throw new InvalidStateException();
         // A native child must sit at the same layout depth as the panel. A child that is still
         // building must sit exactly one level deeper, because of its own open update scope.
-        if(layoutDepth != (eventArgs.Control as IControlElement).GetLayoutDepth() && (!(eventArgs.Control is IDisplayable))) throw new InvalidStateException();
-        if(layoutDepth != (eventArgs.Control as IControlElement).GetLayoutDepth()-1 && eventArgs.Control is IDisplayable && (eventArgs.Control as IDisplayable).CanRender()) throw new InvalidStateException();
-        if(layoutDepth != (eventArgs.Control as IControlElement).GetLayoutDepth() && eventArgs.Control is IDisplayable && !(eventArgs.Control as IDisplayable).CanRender()) throw new InvalidStateException();
+        if(layoutDepth != (eventArgs.Control as IControlElement).GetKind() && (!(eventArgs.Control is IDisplayable))) throw new InvalidStateException();
+        if(layoutDepth != (eventArgs.Control as IControlElement).GetKind()-1 && eventArgs.Control is IDisplayable && (eventArgs.Control as IDisplayable).CanRender()) throw new InvalidStateException();
+        if(layoutDepth != (eventArgs.Control as IControlElement).GetKind() && eventArgs.Control is IDisplayable && !(eventArgs.Control as IDisplayable).CanRender()) throw new InvalidStateException();
     }
 }
 
@@ -989,7 +989,7 @@ public void Arrange() {
     if(layoutDepth == 0 && refreshSuppressed == false) RefreshContent();
     if(layoutDepth == 0) {
         base.ResumeLayout(true);
-        if(shown && IsDisplayed() && Parent != null && (Parent as IControlElement).GetLayoutDepth() == 0) base.Invalidate();
+        if(shown && IsActive() && Parent != null && (Parent as IControlElement).GetKind() == 0) base.Invalidate();
     }
     if(children != null) for(int i=0;i<children.Length;i++) children[i].Arrange();
 }
@@ -1014,7 +1014,7 @@ public void AttachMenu(IStyledElement element,bool fullRefresh) {
                 RefreshContent();
             }
         }
-        if(shown && IsDisplayed() && Parent != null && (Parent as IControlElement).GetLayoutDepth() == 0) {
+        if(shown && IsActive() && Parent != null && (Parent as IControlElement).GetKind() == 0) {
             Point location = element.Location();
             // Skips elements lying wholly to the left or right of the panel. Only horizontal
             // extent is checked.
@@ -1054,7 +1054,7 @@ public new void Dock(IPointProbe element,bool fullRefresh) {
                 RefreshContent();
             }
         }
-        if(shown && IsDisplayed() && Parent != null && (Parent as IControlElement).GetLayoutDepth() == 0) {
+        if(shown && IsActive() && Parent != null && (Parent as IControlElement).GetKind() == 0) {
             Point location = element.Location();
             if(location.X+element.Width()>0) {
                 Point position = element.Location();
@@ -1090,7 +1090,7 @@ public new void Anchor(TextLabel element,bool fullRefresh) {
                 RefreshContent();
             }
         }
-        if(shown && IsDisplayed() && Parent != null && (Parent as IControlElement).GetLayoutDepth() == 0) {
+        if(shown && IsActive() && Parent != null && (Parent as IControlElement).GetKind() == 0) {
             Point location = element.Location();
             if(location.X+element.Width()>0) {
                 Point position = element.Location();
@@ -1126,7 +1126,7 @@ public void SetHitTarget(IPointerTarget element,bool fullRefresh) {
                 RefreshContent();
             }
         }
-        if(shown && IsDisplayed() && Parent != null && (Parent as IControlElement).GetLayoutDepth() == 0) {
+        if(shown && IsActive() && Parent != null && (Parent as IControlElement).GetKind() == 0) {
             Point location = element.Location();
             if(location.X+element.Width()>0) {
                 Point position = element.Location();
@@ -1162,7 +1162,7 @@ public void ProcessKeyState(TextButton element,bool fullRefresh) {
                 RefreshContent();
             }
         }
-        if(shown && IsDisplayed() && Parent != null && (Parent as IControlElement).GetLayoutDepth() == 0) {
+        if(shown && IsActive() && Parent != null && (Parent as IControlElement).GetKind() == 0) {
             Point location = element.Location();
             if(location.X+element.Width()>0) {
                 Point position = element.Location();
@@ -1229,11 +1229,11 @@ public void SetParent(IControlElement i_child) {
     // A child that is still building already holds one open layout level of its own, so the target
     // depth is one higher.
     if(i_child is IDisplayable && (i_child as IDisplayable).CanRender()) extra = 1;
-    if(layoutDepth+extra != i_child.GetLayoutDepth()) {
+    if(layoutDepth+extra != i_child.GetKind()) {
         // A child is raised to the panel's layout depth by calling Show the missing number of
         // times. For example, depth 2 against a child at depth 0 means two calls. A child that is
         // deeper than the panel throws.
-        missing = layoutDepth+extra-i_child.GetLayoutDepth();
+        missing = layoutDepth+extra-i_child.GetKind();
         if(missing>0) {
             for(int i=0;i<missing;i++) {
                 i_child.Show();
@@ -1341,13 +1341,13 @@ public void SetBackColor(Color color) {
     // The old strip is returned to the cache before the strip for the new colour is fetched.
     StripCache.ReleaseColorBar(backgroundStrip);
     backgroundStrip = StripCache.GetColorBar(color);
-    if(layoutDepth == 0 && shown && IsDisplayed()) {
+    if(layoutDepth == 0 && shown && IsActive()) {
         base.Invalidate();
     }
   }
 }
 
-public int GetLayoutDepth() {
+public int GetKind() {
     return layoutDepth;
 }
 

@@ -832,7 +832,7 @@ using System.Windows.Forms;
 		{
 			return shown;
 		}
-		public void ShowElement()
+		public void Deactivate()
 		{
 			if(!shown)
 			{
@@ -852,7 +852,7 @@ using System.Windows.Forms;
 		{
 			if(!shown)
 			{
-				this.ShowElement();
+				this.Deactivate();
 			}
 			else
 			{
@@ -863,7 +863,7 @@ using System.Windows.Forms;
 		{
 			if(value)
 			{
-				this.ShowElement();
+				this.Deactivate();
 			}
 			else
 			{
@@ -874,7 +874,7 @@ using System.Windows.Forms;
 		{
 			return Enabled;
 		}
-		public bool IsVisible()
+		public bool IsActive()
 		{
 			return Visible;
 		}
@@ -1071,9 +1071,9 @@ using System.Windows.Forms;
 			}
 			// Repaints only when nothing is suspended, either here or in the parent, and the
 			// target is at least partly within the strip's horizontal extent.
-			if(suspendCount == 0 && shown && IsVisible() && 
+			if(suspendCount == 0 && shown && IsActive() && 
 				this.Parent != null && 
-				((Parent as IControlElement).GetSuspendCount() == 0))
+				((Parent as IControlElement).GetKind() == 0))
 			{
 				Point start=target.Location();
 				if(start.X+target.Width() > 0)
@@ -1134,9 +1134,9 @@ using System.Windows.Forms;
 			if(suspendCount == 0)
 			{
 				ResumeLayout(true);
-				if(shown && IsVisible() && 
+				if(shown && IsActive() && 
 					this.Parent != null && 
-					((Parent as IControlElement).GetSuspendCount() == 0))
+					((Parent as IControlElement).GetKind() == 0))
 				{
 					Invalidate();
 				}
@@ -1177,9 +1177,9 @@ using System.Windows.Forms;
 			// Brings a newly attached child up to the strip's current suspension depth (plus one
 			// if it renders), so its later Arrange calls pair with the strip's. A child already
 			// deeper than that throws.
-			if(suspendCount+extra != child.GetSuspendCount())
+			if(suspendCount+extra != child.GetKind())
 			{
-				missing=suspendCount+extra-child.GetSuspendCount();
+				missing=suspendCount+extra-child.GetKind();
 				if(missing > 0)
 				{
 					for(int count=0;count<missing;count++)
@@ -1222,7 +1222,7 @@ using System.Windows.Forms;
 		/// </summary>
 		protected override sealed void OnPaint(PaintEventArgs e)
 		{
-			if(suspendCount == 0 && shown && IsVisible())
+			if(suspendCount == 0 && shown && IsActive())
 			{
 				if(background != null)
 				{
@@ -1254,13 +1254,13 @@ using System.Windows.Forms;
 				BackColor=color;
 				StripCache.ReleaseColorBar(background);
 				background=StripCache.GetColorBar(color);
-				if(suspendCount == 0 && shown && IsVisible())
+				if(suspendCount == 0 && shown && IsActive())
 				{
 					Invalidate();
 				}
 			}
 		}
-		public int GetSuspendCount()
+		public int GetKind()
 		{
 			return suspendCount;
 		}

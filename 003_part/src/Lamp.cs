@@ -237,7 +237,7 @@ internal sealed class Lamp : IPointProbe, IControlElement {
     return enabled;
   }
 
-  public void Press() {
+  public void Deactivate() {
     if (!enabled) {
       enabled = true;
       isNeedUpdate = true;
@@ -262,7 +262,7 @@ internal sealed class Lamp : IPointProbe, IControlElement {
   /// </summary>
   public void Activate() {
     if (!enabled) {
-      Press();
+      Deactivate();
       return;
     }
     Reset();
@@ -270,7 +270,7 @@ internal sealed class Lamp : IPointProbe, IControlElement {
 
   public void SetEnabled(bool enabled) {
     if (enabled) {
-      Press();
+      Deactivate();
       return;
     }
     Reset();
@@ -280,8 +280,8 @@ internal sealed class Lamp : IPointProbe, IControlElement {
     return ((parent as IControlElement)).IsEnabled();
   }
 
-  public bool IsShown() {
-    return ((parent as IControlElement)).IsShown();
+  public bool IsActive() {
+    return ((parent as IControlElement)).IsActive();
   }
 
   /// <summary>
@@ -340,7 +340,7 @@ internal sealed class Lamp : IPointProbe, IControlElement {
   /// </summary>
   public bool AcceptsPoint(Point mouseLocation) {
     if (GetBounds().Contains(mouseLocation)) {
-      if (IsPressed() && IsShown()) {
+      if (IsPressed() && IsActive()) {
         return true;
       }
       return false;
@@ -353,11 +353,11 @@ internal sealed class Lamp : IPointProbe, IControlElement {
   /// misses the bounds.
   /// </summary>
   public void Draw(Graphics graphics, Rectangle updateRectArea) {
-    if (0 == stateChanges && IsPressed() && IsShown() && updateRectArea.IntersectsWith(new Rectangle(location, size))) { redraw(graphics, updateRectArea); }
+    if (0 == stateChanges && IsPressed() && IsActive() && updateRectArea.IntersectsWith(new Rectangle(location, size))) { redraw(graphics, updateRectArea); }
   }
 
   private void redraw(Graphics graphics, Rectangle updateRectArea) {
-    if (0 == stateChanges && IsPressed() && IsShown()) {
+    if (0 == stateChanges && IsPressed() && IsActive()) {
       isNeedUpdate = false;
       if (graphics != null) {
         StripCache.DrawTiled(graphics, updateRectArea, strip, Location().X, Location().Y, Width(), Height());
@@ -404,7 +404,7 @@ internal sealed class Lamp : IPointProbe, IControlElement {
     }
   }
 
-  public int GetUpdateDepth() {
+  public int GetKind() {
     return stateChanges;
   }
 

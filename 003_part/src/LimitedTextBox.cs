@@ -296,7 +296,7 @@ internal sealed class LimitedTextBox : TextBox, IControlElement
 		return(blnVisible);
 	}
 
-	public void ShowElement()
+	public void Deactivate()
 	{
 		if (!blnVisible)
 		{
@@ -318,7 +318,7 @@ internal sealed class LimitedTextBox : TextBox, IControlElement
 	{
 		if (!blnVisible)
 		{
-			ShowElement();
+			Deactivate();
 		}
 		else
 		{
@@ -330,7 +330,7 @@ internal sealed class LimitedTextBox : TextBox, IControlElement
 	{
 		if (blnVisibility)
 		{
-			ShowElement();
+			Deactivate();
 		}
 		else
 		{
@@ -343,7 +343,7 @@ internal sealed class LimitedTextBox : TextBox, IControlElement
 		return(this.Enabled);
 	}
 
-	public bool IsControlVisible()
+	public bool IsActive()
 	{
 		return(this.Visible);
 	}
@@ -615,7 +615,7 @@ internal sealed class LimitedTextBox : TextBox, IControlElement
 	{
 	}
 
-	public int GetLayoutLocks()
+	public int GetKind()
 	{
 		return(intPaintLocks);
 	}

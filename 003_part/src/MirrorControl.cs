@@ -238,7 +238,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
                 if (displayTile != null) {
                     this.ApplyAnchor();
                     needsRepaint = true;
-                    if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+                    if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                         ((IClickable)host).SetHitTarget(this, false);
                     }
                 }
@@ -250,7 +250,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
             if (displayTile != null && anchorState >= 0 && anchorState <= 3) {
                 this.ApplyAnchor();
                 needsRepaint = true;
-                if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+                if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                     ((IClickable)host).SetHitTarget(this, false);
                 }
             }
@@ -269,7 +269,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
     public void SetLocation(System.Drawing.Point newLocation) {
         location = newLocation;
         needsRepaint = true;
-        if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+        if (updateDepth == 0 && enabled && IsActive() && !initializing) {
             ((IClickable)host).SetHitTarget(this, true);
         }
     }
@@ -293,7 +293,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
             size = new System.Drawing.Size(width, size.Height);
             this.Arrange();
             needsRepaint = true;
-            if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+            if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                 ((IClickable)host).SetHitTarget(this, true);
             }
         }
@@ -310,7 +310,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
             size = new System.Drawing.Size(size.Width, height);
             this.Arrange();
             needsRepaint = true;
-            if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+            if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                 ((IClickable)host).SetHitTarget(this, true);
             }
         }
@@ -356,7 +356,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
                         this.ApplyAnchor();
                     }
                     needsRepaint = true;
-                    if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+                    if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                         ((IClickable)host).SetHitTarget(this, false);
                     }
                     return;
@@ -384,7 +384,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
                     this.ApplyAnchor();
                 }
                 needsRepaint = true;
-                if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+                if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                     ((IClickable)host).SetHitTarget(this, false);
                 }
                 return;
@@ -392,7 +392,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
             // With no tile there is nothing to lay out, so the surface is only resized.
             surface.ResizeAndFill(9u, this.Width(), this.Height(), format);
             needsRepaint = true;
-            if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+            if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                 ((IClickable)host).SetHitTarget(this, false);
             }
         }
@@ -406,11 +406,11 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
     public bool IsPressed() {
         return enabled;
     }
-    public void Enable() {
+    public void Deactivate() {
         if (!enabled) {
             enabled = true;
             needsRepaint = true;
-            if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+            if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                 ((IClickable)host).SetHitTarget(this, false);
             }
         }
@@ -419,21 +419,21 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
         if (enabled) {
             enabled = false;
             needsRepaint = true;
-            if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+            if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                 ((IClickable)host).SetHitTarget(this, false);
             }
         }
     }
     public void Activate() {
         if (!enabled) {
-            Enable();
+            Deactivate();
             return;
         }
         Reset();
     }
     public void SetEnabled(bool value) {
         if (value) {
-            Enable();
+            Deactivate();
             return;
         }
         Reset();
@@ -444,8 +444,8 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
     public bool IsEnabled() {
         return ((IControlElement)host).IsEnabled();
     }
-    public bool IsShown() {
-        return ((IControlElement)host).IsShown();
+    public bool IsActive() {
+        return ((IControlElement)host).IsActive();
     }
     public bool IsDragging() {
         return visible;
@@ -454,7 +454,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
         if (!visible) {
             visible = true;
             needsRepaint = true;
-            if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+            if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                 ((IClickable)host).SetHitTarget(this, false);
             }
         }
@@ -463,7 +463,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
         if (visible) {
             visible = false;
             needsRepaint = true;
-            if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+            if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                 ((IClickable)host).SetHitTarget(this, false);
             }
         }
@@ -484,7 +484,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
     }
     internal bool ContainsPoint(System.Drawing.Point point) {
         if (new System.Drawing.Rectangle(Location().X, Location().Y, size.Width, size.Height).Contains(point)) {
-            if (IsPressed() && IsShown()) {
+            if (IsPressed() && IsActive()) {
                 return true;
             }
             return false;
@@ -566,7 +566,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
         int localY = 0;
         bool routed = false;
         if (new System.Drawing.Rectangle(Location().X, Location().Y, size.Width, size.Height).Contains(point)) {
-            if (IsPressed() && IsShown()) {
+            if (IsPressed() && IsActive()) {
                 if (IsDragging() && IsEnabled()) {
                     if (busyCount == 0 || ignoreBusy) {
                         // Look up the owning panel once, when linking is enabled.
@@ -595,7 +595,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
         int localX = 0;
         int localY = 0;
         if (new System.Drawing.Rectangle(Location().X, Location().Y, size.Width, size.Height).Contains(point)) {
-            if (IsPressed() && IsShown()) {
+            if (IsPressed() && IsActive()) {
                 if (IsDragging() && IsEnabled()) {
                     if (busyCount == 0 || ignoreBusy) {
                         localX = point.X - Location().X;
@@ -614,12 +614,12 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
     /// misses the bounds.
     /// </summary>
     public void Draw(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip) {
-        if (updateDepth == 0 && IsPressed() && IsShown() && clip.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(location.X, location.Y), size))) {
+        if (updateDepth == 0 && IsPressed() && IsActive() && clip.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(location.X, location.Y), size))) {
             this.PaintSurface(graphics, clip);
         }
     }
     private void PaintSurface(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip) {
-        if (updateDepth == 0 && IsPressed() && IsShown()) {
+        if (updateDepth == 0 && IsPressed() && IsActive()) {
             // needsRepaint is cleared only by an actual paint pass.
             needsRepaint = false;
             if (graphics != null) {
@@ -728,7 +728,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
                 this.ApplyAnchor();
             }
             needsRepaint = true;
-            if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+            if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                 ((IClickable)host).SetHitTarget(this, false);
             }
             return;
@@ -736,7 +736,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
         // Else the new tile is null: clear the surface.
         surface.TryInvokeWithIntsAndFlags(this.Width(), this.Height(), true, format);
         needsRepaint = true;
-        if (updateDepth == 0 && enabled && IsShown() && !initializing) {
+        if (updateDepth == 0 && enabled && IsActive() && !initializing) {
             ((IClickable)host).SetHitTarget(this, false);
         }
     }
@@ -771,7 +771,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
                 this.EnsureSurface();
                 return;
             }
-            if (enabled && IsShown()) {
+            if (enabled && IsActive()) {
                 ((IClickable)host).SetHitTarget(this, false);
             }
         }
@@ -781,7 +781,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
     }
     public void SetBackColor(System.Drawing.Color color) {
     }
-    public int GetUpdateDepth() {
+    public int GetKind() {
         return updateDepth;
     }
     /// <summary>

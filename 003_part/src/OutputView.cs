@@ -699,7 +699,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 				// A repaint is requested only when not suspended, pressed, displayed by the host
 				// and past construction. Otherwise dirty stays set and the outermost Arrange
 				// issues the request later.
-				if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+				if (suspendCount == 0 && pressed && IsActive() && !constructing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -725,7 +725,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 				scaledClipArea = new System.Drawing.Rectangle(0, 0, 0, 0);
 			}
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+			if (suspendCount == 0 && pressed && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -987,7 +987,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 			{
 				canvas.TryAlphaBlendWith(scaledPrimary, scaledSecondary, group, lineA, lineB, lineC, true);
 				dirty = true;
-				if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+				if (suspendCount == 0 && pressed && IsActive() && !constructing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -1012,7 +1012,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 				canvas.TryMaskBlend(scaledPrimary, scaledSecondary, lineA, lineB, lineC);
 			}
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+			if (suspendCount == 0 && pressed && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1027,7 +1027,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 		{
 			canvas.TryAlphaBlendScaled(scaledPrimary, scaledSecondary, group, frameA, frameB, frameC, true);
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+			if (suspendCount == 0 && pressed && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1050,7 +1050,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 			canvas.TryAddWith(scaledPrimary, scaledSecondary, frameA, frameB, frameC);
 		}
 		dirty = true;
-		if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+		if (suspendCount == 0 && pressed && IsActive() && !constructing)
 		{
 			(host as IClickable).SetHitTarget(this, false);
 		}
@@ -1152,7 +1152,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 					scaledClipArea = new System.Drawing.Rectangle(0, 0, 0, 0);
 					SetClipRect(area);
 				}
-				else if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+				else if (suspendCount == 0 && pressed && IsActive() && !constructing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -1170,7 +1170,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 					canvas.TryInvokeFourIntsUintRefBool(0, 0, Width(), Height(), borderColor, borderWidth, ref changed);
 				}
 				dirty = true;
-				if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+				if (suspendCount == 0 && pressed && IsActive() && !constructing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -1309,7 +1309,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 		}
 		clipArea = visibleArea;
 		scaledClipArea = scaledArea;
-		if (dirty && suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+		if (dirty && suspendCount == 0 && pressed && IsActive() && !constructing)
 		{
 			(host as IClickable).SetHitTarget(this, false);
 		}
@@ -1359,7 +1359,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 			{
 				canvas.TryInvokeObjectPairUints(scaledPrimary, scaledSecondary, scaledScrollOffset, previousScaledOffset);
 				dirty = true;
-				if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+				if (suspendCount == 0 && pressed && IsActive() && !constructing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -1389,7 +1389,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 	{
 		viewLocation = location;
 		dirty = true;
-		if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+		if (suspendCount == 0 && pressed && IsActive() && !constructing)
 		{
 			(host as IClickable).SetHitTarget(this, true);
 		}
@@ -1425,7 +1425,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 			viewSize = new System.Drawing.Size(width, viewSize.Height);
 			Arrange();
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+			if (suspendCount == 0 && pressed && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, true);
 			}
@@ -1447,7 +1447,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 			viewSize = new System.Drawing.Size(viewSize.Width, height);
 			Arrange();
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+			if (suspendCount == 0 && pressed && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, true);
 			}
@@ -1478,13 +1478,13 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 		return pressed;
 	}
 
-	public void Press()
+	public void Deactivate()
 	{
 		if (!pressed)
 		{
 			pressed = true;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+			if (suspendCount == 0 && pressed && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1497,7 +1497,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 		{
 			pressed = false;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+			if (suspendCount == 0 && pressed && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1508,7 +1508,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 	{
 		if (!pressed)
 		{
-			Press();
+			Deactivate();
 		}
 		else
 		{
@@ -1520,7 +1520,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 	{
 		if (enable)
 		{
-			Press();
+			Deactivate();
 		}
 		else
 		{
@@ -1536,9 +1536,9 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 		return (host as IControlElement).IsEnabled();
 	}
 
-	public bool IsDisplayed()
+	public bool IsActive()
 	{
-		return (host as IControlElement).IsDisplayed();
+		return (host as IControlElement).IsActive();
 	}
 
 	/// <summary>
@@ -1556,7 +1556,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 		{
 			dragging = true;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+			if (suspendCount == 0 && pressed && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1569,7 +1569,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 		{
 			dragging = false;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+			if (suspendCount == 0 && pressed && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1607,7 +1607,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 	{
 		if (new System.Drawing.Rectangle(viewLocation.X, viewLocation.Y, viewSize.Width, viewSize.Height).Contains(point))
 		{
-			if (IsPressed() && IsDisplayed())
+			if (IsPressed() && IsActive())
 			{
 				return true;
 			}
@@ -1625,7 +1625,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 		bool routed = false;
 		if (new System.Drawing.Rectangle(viewLocation.X, viewLocation.Y, viewSize.Width, viewSize.Height).Contains(point))
 		{
-			if (IsPressed() && IsDisplayed())
+			if (IsPressed() && IsActive())
 			{
 				if (IsDragging() && IsEnabled())
 				{
@@ -1668,7 +1668,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 	{
 		if (new System.Drawing.Rectangle(viewLocation.X, viewLocation.Y, viewSize.Width, viewSize.Height).Contains(point))
 		{
-			if (IsPressed() && IsDisplayed())
+			if (IsPressed() && IsActive())
 			{
 				if (IsDragging() && IsEnabled())
 				{
@@ -1762,7 +1762,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 	/// </summary>
 	public void Draw(System.Drawing.Graphics g, System.Drawing.Rectangle updatedArea)
 	{
-		if (suspendCount == 0 && IsPressed() && IsDisplayed() && updatedArea.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(viewLocation.X, viewLocation.Y), viewSize)))
+		if (suspendCount == 0 && IsPressed() && IsActive() && updatedArea.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(viewLocation.X, viewLocation.Y), viewSize)))
 		{
 			PaintCore(g, updatedArea);
 		}
@@ -1770,7 +1770,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 
 	private void PaintCore(System.Drawing.Graphics g, System.Drawing.Rectangle area)
 	{
-		if (suspendCount == 0 && IsPressed() && IsDisplayed())
+		if (suspendCount == 0 && IsPressed() && IsActive())
 		{
 			// dirty is cleared even when g is null, so a pending repaint is acknowledged without
 			// drawing.
@@ -1829,7 +1829,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 						throw new InvalidStateException();
 					}
 					dirty = changed || dirty;
-					if (dirty && suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+					if (dirty && suspendCount == 0 && pressed && IsActive() && !constructing)
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -1884,7 +1884,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 					throw new InvalidStateException();
 				}
 				dirty = changed || dirty;
-				if (dirty && suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+				if (dirty && suspendCount == 0 && pressed && IsActive() && !constructing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -1975,7 +1975,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 				canvas.ResizeFrom(scaledSecondary, true, group);
 			}
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+			if (suspendCount == 0 && pressed && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1998,7 +1998,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 			}
 		}
 		dirty = true;
-		if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+		if (suspendCount == 0 && pressed && IsActive() && !constructing)
 		{
 			(host as IClickable).SetHitTarget(this, false);
 		}
@@ -2081,7 +2081,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 					throw new InvalidStateException();
 				}
 				dirty = changed || dirty;
-				if (dirty && suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+				if (dirty && suspendCount == 0 && pressed && IsActive() && !constructing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -2106,7 +2106,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 						throw new InvalidStateException();
 					}
 					dirty = changed || dirty;
-					if (dirty && suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+					if (dirty && suspendCount == 0 && pressed && IsActive() && !constructing)
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -2122,7 +2122,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 						throw new InvalidStateException();
 					}
 					dirty = true;
-					if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+					if (suspendCount == 0 && pressed && IsActive() && !constructing)
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -2138,7 +2138,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 						throw new InvalidStateException();
 					}
 					dirty = true;
-					if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+					if (suspendCount == 0 && pressed && IsActive() && !constructing)
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -2202,7 +2202,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 							throw new InvalidStateException();
 						}
 						dirty = changed || dirty;
-						if (dirty && suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+						if (dirty && suspendCount == 0 && pressed && IsActive() && !constructing)
 						{
 							(host as IClickable).SetHitTarget(this, false);
 						}
@@ -2215,7 +2215,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 							throw new InvalidStateException();
 						}
 						dirty = true;
-						if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+						if (suspendCount == 0 && pressed && IsActive() && !constructing)
 						{
 							(host as IClickable).SetHitTarget(this, false);
 						}
@@ -2226,7 +2226,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 						throw new InvalidStateException();
 					}
 					dirty = true;
-					if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+					if (suspendCount == 0 && pressed && IsActive() && !constructing)
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -2396,7 +2396,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 							}
 						}
 						dirty = true;
-						if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+						if (suspendCount == 0 && pressed && IsActive() && !constructing)
 						{
 							(host as IClickable).SetHitTarget(this, false);
 						}
@@ -2412,7 +2412,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 						canvas.ResizeFrom(scaledSecondary, true, group);
 					}
 					dirty = true;
-					if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+					if (suspendCount == 0 && pressed && IsActive() && !constructing)
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -2451,7 +2451,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 					}
 				}
 				dirty = true;
-				if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+				if (suspendCount == 0 && pressed && IsActive() && !constructing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -2480,7 +2480,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 						canvas.TryInvokeFourIntsUintRefBool(0, 0, Width(), Height(), borderColor, borderWidth, ref changed);
 					}
 					dirty = true;
-					if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+					if (suspendCount == 0 && pressed && IsActive() && !constructing)
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -2493,7 +2493,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 					canvas.TryInvokeFourIntsUintRefBool(0, 0, Width(), Height(), borderColor, borderWidth, ref changed);
 				}
 				dirty = true;
-				if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+				if (suspendCount == 0 && pressed && IsActive() && !constructing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -2517,7 +2517,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 						canvas.TryInvokeFourIntsUintRefBool(0, 0, Width(), Height(), borderColor, borderWidth, ref changed);
 					}
 					dirty = true;
-					if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+					if (suspendCount == 0 && pressed && IsActive() && !constructing)
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -2530,7 +2530,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 					canvas.TryInvokeFourIntsUintRefBool(0, 0, Width(), Height(), borderColor, borderWidth, ref changed);
 				}
 				dirty = true;
-				if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+				if (suspendCount == 0 && pressed && IsActive() && !constructing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -2543,7 +2543,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 				canvas.TryInvokeFourIntsUintRefBool(0, 0, Width(), Height(), borderColor, borderWidth, ref changed);
 			}
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+			if (suspendCount == 0 && pressed && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -2638,7 +2638,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 								throw new InvalidStateException();
 							}
 							dirty = changed || dirty;
-							if (dirty && suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+							if (dirty && suspendCount == 0 && pressed && IsActive() && !constructing)
 							{
 								(host as IClickable).SetHitTarget(this, false);
 							}
@@ -2654,7 +2654,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 								throw new InvalidStateException();
 							}
 							dirty = true;
-							if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+							if (suspendCount == 0 && pressed && IsActive() && !constructing)
 							{
 								(host as IClickable).SetHitTarget(this, false);
 							}
@@ -2670,7 +2670,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 								throw new InvalidStateException();
 							}
 							dirty = true;
-							if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+							if (suspendCount == 0 && pressed && IsActive() && !constructing)
 							{
 								(host as IClickable).SetHitTarget(this, false);
 							}
@@ -2690,7 +2690,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 							throw new InvalidStateException();
 						}
 						dirty = changed || dirty;
-						if (dirty && suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+						if (dirty && suspendCount == 0 && pressed && IsActive() && !constructing)
 						{
 							(host as IClickable).SetHitTarget(this, false);
 						}
@@ -2706,7 +2706,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 							throw new InvalidStateException();
 						}
 						dirty = true;
-						if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+						if (suspendCount == 0 && pressed && IsActive() && !constructing)
 						{
 							(host as IClickable).SetHitTarget(this, false);
 						}
@@ -2722,7 +2722,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 							throw new InvalidStateException();
 						}
 						dirty = true;
-						if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+						if (suspendCount == 0 && pressed && IsActive() && !constructing)
 						{
 							(host as IClickable).SetHitTarget(this, false);
 						}
@@ -2975,7 +2975,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 								throw new InvalidStateException();
 							}
 							dirty = changed || dirty;
-							if (dirty && suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+							if (dirty && suspendCount == 0 && pressed && IsActive() && !constructing)
 							{
 								(host as IClickable).SetHitTarget(this, false);
 							}
@@ -2991,7 +2991,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 								throw new InvalidStateException();
 							}
 							dirty = true;
-							if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+							if (suspendCount == 0 && pressed && IsActive() && !constructing)
 							{
 								(host as IClickable).SetHitTarget(this, false);
 							}
@@ -3007,7 +3007,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 								throw new InvalidStateException();
 							}
 							dirty = true;
-							if (suspendCount == 0 && pressed && IsDisplayed() && !constructing)
+							if (suspendCount == 0 && pressed && IsActive() && !constructing)
 							{
 								(host as IClickable).SetHitTarget(this, false);
 							}
@@ -3082,7 +3082,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 				EnsureCanvas();
 				return;
 			}
-			if (pressed && IsDisplayed())
+			if (pressed && IsActive())
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -3101,7 +3101,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 	{
 	}
 
-	public int GetSuspendCount()
+	public int GetKind()
 	{
 		return suspendCount;
 	}

@@ -2258,7 +2258,7 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 		return this.pressed;
 	}
 
-	public void Press()
+	public void Deactivate()
 	{
 		if (!this.pressed)
 		{
@@ -2284,7 +2284,7 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 	public void Activate()
 	{
 		if (!this.pressed)
-		Press();
+		Deactivate();
 		else
 		Reset();
 	}
@@ -2295,7 +2295,7 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 	public void SetEnabled(bool value)
 	{
 		if (value)
-		Press();
+		Deactivate();
 		else
 		Reset();
 	}
@@ -2305,9 +2305,9 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 		return (this.client as IControlElement).IsEnabled();
 	}
 
-	public bool IsDisplayed()
+	public bool IsActive()
 	{
-		return (this.client as IControlElement).IsDisplayed();
+		return (this.client as IControlElement).IsActive();
 	}
 
 	public bool IsDragging()
@@ -2361,7 +2361,7 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 	{
 		if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
 		{
-			if ((IsPressed() && IsDisplayed()))
+			if ((IsPressed() && IsActive()))
 			{
 				return true;
 			}
@@ -2379,7 +2379,7 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 		bool handled = false;
 		if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
 		{
-			if ((IsPressed() && IsDisplayed()))
+			if ((IsPressed() && IsActive()))
 			{
 				if ((IsDragging() && IsEnabled() && this.busyCount == 0))
 				{
@@ -2414,7 +2414,7 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 	{
 		if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
 		{
-			if ((IsPressed() && IsDisplayed()))
+			if ((IsPressed() && IsActive()))
 			{
 				if ((IsDragging() && IsEnabled() && this.busyCount == 0))
 				{
@@ -2474,7 +2474,7 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 	/// </summary>
 	public void Draw(Graphics graphics, Rectangle clip)
 	{
-		if (((this.suspendCount == 0) && IsPressed() && IsDisplayed()) && clip.IntersectsWith(new Rectangle(new Point(this.location.X, this.location.Y), this.size)))
+		if (((this.suspendCount == 0) && IsPressed() && IsActive()) && clip.IntersectsWith(new Rectangle(new Point(this.location.X, this.location.Y), this.size)))
 		{
 			DrawChannels(graphics, clip);
 		}
@@ -2489,7 +2489,7 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 		int spare = 0;
 		int leftSpace = 0;
 		int rightSpace = 0;
-		if ((this.suspendCount == 0) && IsPressed() && IsDisplayed())
+		if ((this.suspendCount == 0) && IsPressed() && IsActive())
 		{
 			// Cleared when painting starts, so later changes mark the picker dirty again.
 			this.dirty = false;
@@ -2563,7 +2563,7 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 	{
 	}
 
-	public int GetSuspendCount()
+	public int GetKind()
 	{
 		return this.suspendCount;
 	}

@@ -239,7 +239,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
                 if (scaledLayer != null) {
                     this.HighlightSide ();
                     dirty = true;
-                    if (suspendCount == 0 && pressed && IsShown ()
+                    if (suspendCount == 0 && pressed && IsActive ()
                         && !initializing)
                         (host as IClickable).SetHitTarget (this, false);
                 }
@@ -250,7 +250,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
                 if ((scaledLayer != null) && (selectedSide >= 0) && (selectedSide <= 3)) {
                     this.HighlightSide ();
                     dirty = true;
-                    if (suspendCount == 0 && pressed && IsShown ()
+                    if (suspendCount == 0 && pressed && IsActive ()
                         && !initializing)
                         (host as IClickable).SetHitTarget (this, false);
                 }
@@ -271,7 +271,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
     {
         origin = location;
         dirty = true;
-        if (suspendCount == 0 && pressed && IsShown () && !initializing)
+        if (suspendCount == 0 && pressed && IsActive () && !initializing)
             (host as IClickable).SetHitTarget (this, true);
     }
 
@@ -301,7 +301,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
             extent = new Size (width, extent.Height);
             this.Arrange ();
             dirty = true;
-            if (suspendCount == 0 && pressed && IsShown () && !initializing)
+            if (suspendCount == 0 && pressed && IsActive () && !initializing)
                 (host as IClickable).SetHitTarget (this, true);
         }
     }
@@ -316,7 +316,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
             extent = new Size (extent.Width, height);
             this.Arrange ();
             dirty = true;
-            if (suspendCount == 0 && pressed && IsShown ()
+            if (suspendCount == 0 && pressed && IsActive ()
                 && !initializing)
                 (host as IClickable).SetHitTarget (this, true);
         }
@@ -367,7 +367,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
                         this.HighlightSide ();
                     dirty = true;
                     if (suspendCount == 0 && pressed
-                        && IsShown () && !initializing)
+                        && IsActive () && !initializing)
                         (host as IClickable).SetHitTarget (this, false);
                 } else {
                     // scaledLayer is an alias here. If the picture now needs scaling, a parked
@@ -389,13 +389,13 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
                         this.HighlightSide ();
                     dirty = true;
                     if (suspendCount == 0 && pressed
-                        && IsShown () && !initializing)
+                        && IsActive () && !initializing)
                         (host as IClickable).SetHitTarget (this, false);
                 }
             } else {
                 canvas.ResizeAndFill (9u, this.Width (), this.Height (), format);
                 dirty = true;
-                if (suspendCount == 0 && pressed && IsShown ()
+                if (suspendCount == 0 && pressed && IsActive ()
                     && !initializing)
                     (host as IClickable).SetHitTarget (this, false);
             }
@@ -421,12 +421,12 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
     }
 
 
-    public void Press ()
+    public void Deactivate ()
     {
         if (!pressed) {
             pressed = true;
             dirty = true;
-            if (suspendCount == 0 && pressed && IsShown ()
+            if (suspendCount == 0 && pressed && IsActive ()
                 && !initializing)
                 (host as IClickable).SetHitTarget (this, false);
         }
@@ -438,7 +438,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
         if (pressed) {
             pressed = false;
             dirty = true;
-            if (suspendCount == 0 && pressed && IsShown ()
+            if (suspendCount == 0 && pressed && IsActive ()
                 && !initializing)
                 (host as IClickable).SetHitTarget (this, false);
         }
@@ -448,7 +448,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
     public void Activate ()
     {
         if (!pressed)
-            Press ();
+            Deactivate ();
         else
             Reset ();
     }
@@ -460,7 +460,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
     public void SetEnabled (Boolean enabled)
     {
         if (enabled)
-            Press ();
+            Deactivate ();
         else
             Reset ();
     }
@@ -472,9 +472,9 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
     }
 
 
-    public Boolean IsShown ()
+    public Boolean IsActive ()
     {
-        return ((IControlElement)host).IsShown ();
+        return ((IControlElement)host).IsActive ();
     }
 
 
@@ -489,7 +489,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
         if (!dragging) {
             dragging = true;
             dirty = true;
-            if (suspendCount == 0 && pressed && IsShown ()
+            if (suspendCount == 0 && pressed && IsActive ()
                 && !initializing)
                 (host as IClickable).SetHitTarget (this, false);
         }
@@ -501,7 +501,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
         if (dragging) {
             dragging = false;
             dirty = true;
-            if (suspendCount == 0 && pressed && IsShown ()
+            if (suspendCount == 0 && pressed && IsActive ()
                 && !initializing)
                 (host as IClickable).SetHitTarget (this, false);
         }
@@ -535,7 +535,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
         if (new Rectangle (origin.X, origin.Y, extent.Width, extent.Height)
             .Contains (point)) {
             if (IsPressed ()
-                && IsShown ())
+                && IsActive ())
                 return true;
             return false;
         }
@@ -600,7 +600,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
         if (new Rectangle (origin.X, origin.Y, extent.Width, extent.Height)
             .Contains (point)) {
             if (IsPressed ()
-                && IsShown ()) {
+                && IsActive ()) {
                 if (IsDragging () && IsEnabled ()) {
                     // Side changes are ignored while a busy level is held, unless busyOverride is
                     // set.
@@ -629,7 +629,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
         if (new Rectangle (origin.X, origin.Y, extent.Width, extent.Height)
             .Contains (point)) {
             if (IsPressed ()
-                && IsShown ()) {
+                && IsActive ()) {
                 if (IsDragging () && IsEnabled ()) {
                     if (busyCount == 0 || busyOverride) {
                         x = point.X - this.Location ().X;
@@ -650,7 +650,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
     public void Draw (Graphics graphics, Rectangle clip)
     {
         if (suspendCount == 0 && IsPressed ()
-            && IsShown ()
+            && IsActive ()
             && clip.IntersectsWith (new Rectangle
                                   (new Point (origin.X, origin.Y), extent)))
             Render (graphics, clip);
@@ -660,7 +660,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
     private void Render (Graphics graphics, Rectangle clip)
     {
         if (suspendCount == 0 && IsPressed ()
-            && IsShown ()) {
+            && IsActive ()) {
             // dirty is cleared even when graphics is null.
             dirty = false;
             if (graphics != null)
@@ -752,14 +752,14 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
             if ((selectedSide >= 0) && (selectedSide <= 3))
                 this.HighlightSide ();
             dirty = true;
-            if (suspendCount == 0 && pressed && IsShown ()
+            if (suspendCount == 0 && pressed && IsActive ()
                 && !initializing)
                 (host as IClickable).SetHitTarget (this, false);
         } else {
             // With no picture left, the canvas is redone at the control's size without any copies.
             canvas.TryInvokeWithIntsAndFlags (this.Width (), this.Height (), true, format);
             dirty = true;
-            if (suspendCount == 0 && pressed && IsShown ()
+            if (suspendCount == 0 && pressed && IsActive ()
                 && !initializing)
                 (host as IClickable).SetHitTarget (this, false);
         }
@@ -795,7 +795,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
                 || canvas.GetOriginY () != this.Height ())
                 RebuildCanvas ();
             else {
-                if (pressed && IsShown ())
+                if (pressed && IsActive ())
                     (host as IClickable).SetHitTarget (this, false);
             }
         }
@@ -817,7 +817,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
     }
 
 
-    public int GetSuspendCount ()
+    public int GetKind ()
     {
         return suspendCount;
     }

@@ -347,7 +347,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
     {
       this.DrawHighlight();
       this.dirty = true;
-      if (this.updateDepth == 0 && this.pressed && ((IControlElement) this.host).IsVisible() && !this.constructing)
+      if (this.updateDepth == 0 && this.pressed && ((IControlElement) this.host).IsActive() && !this.constructing)
         ((IClickable) this.host).SetHitTarget(this, false);
     }
     this.NotifyActivated();
@@ -357,7 +357,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
   {
     this.location = location;
     this.dirty = true;
-    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
       return;
     ((IClickable) this.host).SetHitTarget(this, true);
   }
@@ -390,7 +390,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
     this.size = new Size(width, this.size.Height);
     this.Arrange();
     this.dirty = true;
-    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
       return;
     ((IClickable) this.host).SetHitTarget(this, true);
   }
@@ -408,7 +408,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
     this.size = new Size(this.size.Width, height);
     this.Arrange();
     this.dirty = true;
-    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
       return;
     ((IClickable) this.host).SetHitTarget(this, true);
   }
@@ -468,7 +468,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
           if (this.activeIndex >= 0 && this.activeIndex <= 14)
             this.DrawHighlight();
           this.dirty = true;
-          if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+          if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
             return;
           ((IClickable) this.host).SetHitTarget(this, false);
         }
@@ -500,7 +500,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
           if (this.activeIndex >= 0 && this.activeIndex <= 14)
             this.DrawHighlight();
           this.dirty = true;
-          if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+          if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
             return;
           ((IClickable) this.host).SetHitTarget(this, false);
         }
@@ -509,7 +509,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
       {
         this.canvas.ResizeAndFill(9U, this.Width(), this.Height(), this.format);
         this.dirty = true;
-        if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+        if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
           return;
         ((IClickable) this.host).SetHitTarget(this, false);
       }
@@ -526,13 +526,13 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
   /// Press and Reset are the enabled state (see SetEnabled). ContainsPoint, IsHit and Draw all
   /// ignore an element that is not pressed.
   /// </summary>
-  public void Press()
+  public void Deactivate()
   {
     if (this.pressed)
       return;
     this.pressed = true;
     this.dirty = true;
-    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
       return;
     ((IClickable) this.host).SetHitTarget(this, false);
   }
@@ -543,7 +543,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
       return;
     this.pressed = false;
     this.dirty = true;
-    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
       return;
     ((IClickable) this.host).SetHitTarget(this, false);
   }
@@ -553,20 +553,20 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
     if (this.pressed)
       this.Reset();
     else
-      this.Press();
+      this.Deactivate();
   }
 
   public void SetEnabled(bool enabled)
   {
     if (enabled)
-      this.Press();
+      this.Deactivate();
     else
       this.Reset();
   }
 
   public bool IsEnabled() => ((IControlElement) this.host).IsEnabled();
 
-  public bool IsVisible() => ((IControlElement) this.host).IsVisible();
+  public bool IsActive() => ((IControlElement) this.host).IsActive();
 
   public bool IsDragging() => this.dragging;
 
@@ -580,7 +580,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
       return;
     this.dragging = true;
     this.dirty = true;
-    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
       return;
     ((IClickable) this.host).SetHitTarget(this, false);
   }
@@ -591,7 +591,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
       return;
     this.dragging = false;
     this.dirty = true;
-    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
       return;
     ((IClickable) this.host).SetHitTarget(this, false);
   }
@@ -614,7 +614,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
 
   internal bool ContainsPoint(Point point)
   {
-    return new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point) && this.IsPressed() && this.IsVisible();
+    return new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point) && this.IsPressed() && this.IsActive();
   }
 
   /// <summary>
@@ -667,7 +667,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
   public bool IsHit(Point point)
   {
     bool handled = false;
-    if (!new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point) || !this.IsPressed() || !this.IsVisible())
+    if (!new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point) || !this.IsPressed() || !this.IsActive())
       return false;
     // Selection happens only while visible, enabled and not busy, unless ignoreBusy is set.
     // Activation is routed through the panel before the tile is selected.
@@ -689,7 +689,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
   /// </summary>
   public bool IsOver(Point point)
   {
-    if (!new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point) || !this.IsPressed() || !this.IsVisible())
+    if (!new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point) || !this.IsPressed() || !this.IsActive())
       return false;
     if (this.IsDragging() && this.IsEnabled() && (this.busyCount == 0 || this.ignoreBusy))
     {
@@ -702,7 +702,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
 
   public void Draw(System.Drawing.Graphics graphics, Rectangle clip)
   {
-    if (this.updateDepth != 0 || !this.IsPressed() || (!this.IsVisible() || !clip.IntersectsWith(new Rectangle(new Point(this.location.X, this.location.Y), this.size))))
+    if (this.updateDepth != 0 || !this.IsPressed() || (!this.IsActive() || !clip.IntersectsWith(new Rectangle(new Point(this.location.X, this.location.Y), this.size))))
       return;
     this.Paint(graphics, clip);
   }
@@ -712,7 +712,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
   /// </summary>
   private void Paint(System.Drawing.Graphics graphics, Rectangle clip)
   {
-    if (this.updateDepth != 0 || !this.IsPressed() || !this.IsVisible())
+    if (this.updateDepth != 0 || !this.IsPressed() || !this.IsActive())
       return;
     this.dirty = false;
     if (graphics == null)
@@ -976,7 +976,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
       if (this.activeIndex >= 0 && this.activeIndex <= 14)
         this.DrawHighlight();
       this.dirty = true;
-      if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+      if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
         return;
       ((IClickable) this.host).SetHitTarget(this, false);
     }
@@ -985,7 +985,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
       // With no valid tiles, the canvas is reset to the element size.
       this.canvas.TryInvokeWithIntsAndFlags((int) this.Width(), (int) this.Height(), true, this.format);
       this.dirty = true;
-      if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsVisible() || this.constructing)
+      if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
         return;
       ((IClickable) this.host).SetHitTarget(this, false);
     }
@@ -1016,7 +1016,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
     }
     else
     {
-      if (!this.pressed || !((IControlElement) this.host).IsVisible())
+      if (!this.pressed || !((IControlElement) this.host).IsActive())
         return;
       ((IClickable) this.host).SetHitTarget(this, false);
     }
@@ -1031,7 +1031,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
   {
   }
 
-  public int GetUpdateDepth() => this.updateDepth;
+  public int GetKind() => this.updateDepth;
 
   /// <summary>
   /// True only when the element sits at the origin (0,0).

@@ -222,7 +222,7 @@ internal sealed class ScrollPanel : Panel, IControlElement
 			
 			scrollBar.SetLeft(this.Width());
 			
-			scrollBar.MakeVisible();
+			scrollBar.Deactivate();
 
 			((Control)scrollBar).SizeChanged += new EventHandler(this.OnScrollBarSizeChanged);
 			
@@ -334,7 +334,7 @@ internal sealed class ScrollPanel : Panel, IControlElement
 	{
 		return shown;
 	}
-	public void MakeVisible()
+	public void Deactivate()
 	{
 		if(!shown)
 		{
@@ -360,7 +360,7 @@ internal sealed class ScrollPanel : Panel, IControlElement
 	{
 		if(!shown)
 		{
-			this.MakeVisible();
+			this.Deactivate();
 		}
 		else
 		{
@@ -372,7 +372,7 @@ internal sealed class ScrollPanel : Panel, IControlElement
 	{
 		if(value)
 		{
-			this.MakeVisible();
+			this.Deactivate();
 		}
 		else
 		{
@@ -385,7 +385,7 @@ internal sealed class ScrollPanel : Panel, IControlElement
 		return Enabled;
 	}
 
-	public bool IsVisible()
+	public bool IsActive()
 	{
 		return Visible;
 	}
@@ -877,21 +877,21 @@ internal sealed class ScrollPanel : Panel, IControlElement
 
         // A child must carry the same suspend count as this panel. A displayable child that can
         // render may be one higher, to match the extra count that SetParent accounts for.
-        if (suspendCount != (e.Control as IControlElement).GetSuspendCount())
+        if (suspendCount != (e.Control as IControlElement).GetKind())
         {
             if (!(e.Control is IDisplayable))
             {
                 throw new InvalidStateException();
             }
         }
-        if (suspendCount != (e.Control as IControlElement).GetSuspendCount() - 1)
+        if (suspendCount != (e.Control as IControlElement).GetKind() - 1)
         {
             if (e.Control is IDisplayable && ((IDisplayable)e.Control).CanRender())
             {
                 throw new InvalidStateException();
             }
         }
-        if (suspendCount != (e.Control as IControlElement).GetSuspendCount())
+        if (suspendCount != (e.Control as IControlElement).GetKind())
         {
             if (e.Control is IDisplayable && !((IDisplayable)e.Control).CanRender())
             {
@@ -1063,9 +1063,9 @@ internal sealed class ScrollPanel : Panel, IControlElement
 
         // The element is brought up to this panel's count (+1 if it can render) by calling Show on
         // it. An element that is already ahead throws InvalidStateException.
-        if (suspendCount + extra != element.GetSuspendCount())
+        if (suspendCount + extra != element.GetKind())
         {
-            missing = suspendCount + extra - element.GetSuspendCount();
+            missing = suspendCount + extra - element.GetKind();
             if (missing > 0)
             {
                 for (int i = 0; i < missing; ++i)
@@ -1087,7 +1087,7 @@ internal sealed class ScrollPanel : Panel, IControlElement
 		
 	}
 	
-	public int GetSuspendCount()
+	public int GetKind()
 	{
 		return suspendCount;
 	}

@@ -130,7 +130,7 @@ using System.Drawing;
             // inizializza lo stile tramite le variabili
             this.scrollBar.SetTop(this.Height());
                 // Display and SetTop run on the scroll bar before the panel's range is applied.
-                this.scrollBar.Display();
+                this.scrollBar.Deactivate();
             this.scrollBar.SizeChanged += new EventHandler(this.OnScrollBarSizeChanged); 
             // inizializza le variabili interne a partire dalle variabili esterne
             this.scrollBar.SetMinorStep(small_step);
@@ -291,7 +291,7 @@ using System.Drawing;
         public bool IsPressed()
             { return this.displayed; }
 
-        public void Display()
+        public void Deactivate()
         {
             // The displayed flag guards against setting Visible again when it is already in the
             // requested state.
@@ -314,7 +314,7 @@ using System.Drawing;
         public void Activate()
         {
             if(!this.displayed)
-                this.Display();
+                this.Deactivate();
             else
                 this.Reset();
         }
@@ -322,7 +322,7 @@ using System.Drawing;
         public void SetEnabled(bool display)
         {
             if(display)
-                this.Display();
+                this.Deactivate();
             else
                 this.Reset();
         }
@@ -330,7 +330,7 @@ using System.Drawing;
         public bool IsEnabled()
             { return this.Enabled; }
 
-        public bool IsVisible()
+        public bool IsActive()
             { return this.Visible; }
 
         public bool IsDragging()
@@ -731,11 +731,11 @@ using System.Drawing;
                 throw new InvalidStateException();
 
             // verifica se i controlli aggiunti sono quelli consentiti
-            if(this.layoutDepth != ((IControlElement)e.Control).GetLayoutDepth() && !(e.Control is IDisplayable))
+            if(this.layoutDepth != ((IControlElement)e.Control).GetKind() && !(e.Control is IDisplayable))
                 throw new InvalidStateException();
-            if(this.layoutDepth != ((IControlElement)e.Control).GetLayoutDepth() - 1 && e.Control is IDisplayable && ((IDisplayable)e.Control).CanRender())
+            if(this.layoutDepth != ((IControlElement)e.Control).GetKind() - 1 && e.Control is IDisplayable && ((IDisplayable)e.Control).CanRender())
                 throw new InvalidStateException();
-            if(this.layoutDepth != ((IControlElement)e.Control).GetLayoutDepth() && e.Control is IDisplayable && !((IDisplayable)e.Control).CanRender())
+            if(this.layoutDepth != ((IControlElement)e.Control).GetKind() && e.Control is IDisplayable && !((IDisplayable)e.Control).CanRender())
                 throw new InvalidStateException();
         }   
 
@@ -896,9 +896,9 @@ using System.Drawing;
             if(layer is IDisplayable)
                 if(((IDisplayable)layer).CanRender())
                     temp_count = 1;
-            if(this.layoutDepth + temp_count != layer.GetLayoutDepth())
+            if(this.layoutDepth + temp_count != layer.GetKind())
             {
-                count = this.layoutDepth + temp_count - layer.GetLayoutDepth();
+                count = this.layoutDepth + temp_count - layer.GetKind();
                 if(count > 0)
                     for(int i = 0; i < count; i++)
                         layer.Show();
@@ -912,7 +912,7 @@ using System.Drawing;
         {
         }
 
-        public int GetLayoutDepth()
+        public int GetKind()
             { return this.layoutDepth; }
 
         public bool IsLocked()

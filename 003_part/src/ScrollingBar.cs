@@ -237,7 +237,7 @@ internal sealed class ScrollingBar : IStyledElement, IControlElement {
     return enabled;
   }
 
-  public void Press() {
+  public void Deactivate() {
     if (!enabled) {
       enabled = true;
       isNeedUpdate = true;
@@ -259,7 +259,7 @@ internal sealed class ScrollingBar : IStyledElement, IControlElement {
 
   public void Activate() {
     if (!enabled) {
-      Press();
+      Deactivate();
       return;
     }
     Reset();
@@ -267,7 +267,7 @@ internal sealed class ScrollingBar : IStyledElement, IControlElement {
 
   public void SetEnabled(bool enabled) {
     if (enabled) {
-      Press();
+      Deactivate();
       return;
     }
     Reset();
@@ -277,8 +277,8 @@ internal sealed class ScrollingBar : IStyledElement, IControlElement {
     return ((parent as IControlElement)).IsEnabled();
   }
 
-  public bool IsShown() {
-    return ((parent as IControlElement)).IsShown();
+  public bool IsActive() {
+    return ((parent as IControlElement)).IsActive();
   }
 
   public bool IsDragging() {
@@ -327,7 +327,7 @@ internal sealed class ScrollingBar : IStyledElement, IControlElement {
 
   public bool AcceptsPointer(Point mouseLocation) {
     if (GetBounds().Contains(mouseLocation)) {
-      if (IsPressed() && IsShown()) {
+      if (IsPressed() && IsActive()) {
         return true;
       }
       return false;
@@ -336,7 +336,7 @@ internal sealed class ScrollingBar : IStyledElement, IControlElement {
   }
 
   public void Draw(Graphics graphics, Rectangle updateRectArea) {
-    if (0 == stateChanges && IsPressed() && IsShown() && updateRectArea.IntersectsWith(new Rectangle(location, size))) { redraw(graphics, updateRectArea); }
+    if (0 == stateChanges && IsPressed() && IsActive() && updateRectArea.IntersectsWith(new Rectangle(location, size))) { redraw(graphics, updateRectArea); }
   }
 
   /// <summary>
@@ -346,7 +346,7 @@ internal sealed class ScrollingBar : IStyledElement, IControlElement {
   /// or above the height fills the whole strip with the scroll colour.
   /// </summary>
   private void redraw(Graphics graphics, Rectangle updateRectArea) {
-    if (0 == stateChanges && IsPressed() && IsShown()) {
+    if (0 == stateChanges && IsPressed() && IsActive()) {
       isNeedUpdate = false;
       if (graphics != null) {
         Graphics g = graphics;
@@ -439,7 +439,7 @@ internal sealed class ScrollingBar : IStyledElement, IControlElement {
     }
   }
 
-  public int GetUpdateDepth() {
+  public int GetKind() {
     return stateChanges;
   }
 

@@ -633,9 +633,9 @@ internal sealed class SideBar : Panel, IMenuHost, IClickable, IControlElement
 				// hidden, or when the target lies wholly left or right of the bar.
 				if(i_suspend != 0) {return;}
 				if(!b_shown) {return;}
-				if(!IsVisible()) {return;}
+				if(!IsActive()) {return;}
 				if(Parent == null) {return;}
-				if((Parent as IControlElement).GetSuspendDepth() != 0) {return;}
+				if((Parent as IControlElement).GetKind() != 0) {return;}
 				if(m1_retain.Location().X + m1_retain.Width() <= 0) {return;}
 				if(m1_retain.Location().X >= Width()) {return;}
 				
@@ -648,7 +648,7 @@ internal sealed class SideBar : Panel, IMenuHost, IClickable, IControlElement
 
 			internal void ShowPanel()
 			{
-				o1_bars[0].MakeVisible();
+				o1_bars[0].Deactivate();
 				o1_bars[0].ShowBorder();
 				return;
 			}
@@ -671,9 +671,9 @@ internal sealed class SideBar : Panel, IMenuHost, IClickable, IControlElement
 				if(!b_display) {throw new InvalidStateException();}
 				if(i_suspend != 0) {return;}
 				if(!b_shown) {return;}
-				if(!IsVisible()) {return;}
+				if(!IsActive()) {return;}
 				if(Parent == null) {return;}
-				if((Parent as IControlElement).GetSuspendDepth() != 0) {return;}
+				if((Parent as IControlElement).GetKind() != 0) {return;}
 				if(o1_retain.Location().X + o1_retain.Width() <= 0) {return;}
 				if(o1_retain.Location().X >= Width()) {return;}
 				
@@ -826,7 +826,7 @@ internal sealed class SideBar : Panel, IMenuHost, IClickable, IControlElement
 			/// <summary>
 			/// b_shown and Visible change together, and repeated calls do nothing.
 			/// </summary>
-			public void MakeVisible()
+			public void Deactivate()
 			{
 				if(b_shown) {return;}
 				b_shown = true;
@@ -848,7 +848,7 @@ internal sealed class SideBar : Panel, IMenuHost, IClickable, IControlElement
 			public void Activate()
 			{
 				if(b_shown) {Reset();}
-				else {MakeVisible();}
+				else {Deactivate();}
 				return;
 			}
 
@@ -858,7 +858,7 @@ internal sealed class SideBar : Panel, IMenuHost, IClickable, IControlElement
 			/// </summary>
 			public void SetEnabled(bool b)
 			{
-				if(b) {MakeVisible();}
+				if(b) {Deactivate();}
 				else {Reset();}
 				return;
 			}
@@ -868,7 +868,7 @@ internal sealed class SideBar : Panel, IMenuHost, IClickable, IControlElement
 				return this.Enabled;
 			}
 
-			public bool IsVisible()
+			public bool IsActive()
 			{
 				return this.Visible;
 			}
@@ -955,7 +955,7 @@ internal sealed class SideBar : Panel, IMenuHost, IClickable, IControlElement
 					if(!b_shown) {return;}
 					if(!this.Visible) {return;}
 					if(Parent == null) {return;}
-					if((Parent as IControlElement).GetSuspendDepth() != 0) {return;}
+					if((Parent as IControlElement).GetKind() != 0) {return;}
 					Invalidate();
 				}
 				return;
@@ -980,9 +980,9 @@ internal sealed class SideBar : Panel, IMenuHost, IClickable, IControlElement
 				// is raised with Show until its depth matches. A child deeper than expected
 				// throws, because depth can only be raised here.
 				if(ad_bindable is IDisplayable && (ad_bindable as IDisplayable).CanRender()) {i_parent = 1;}
-				if(i_suspend + i_parent != ad_bindable.GetSuspendDepth())
+				if(i_suspend + i_parent != ad_bindable.GetKind())
 				{
-					i = i_suspend + i_parent - ad_bindable.GetSuspendDepth();
+					i = i_suspend + i_parent - ad_bindable.GetKind();
 					if(i > 0) {for(int i1 = 0; i1 < i; i1++) {ad_bindable.Show();}}
 					else {throw new InvalidStateException();}
 				}
@@ -1027,7 +1027,7 @@ internal sealed class SideBar : Panel, IMenuHost, IClickable, IControlElement
 				return;
 			}
 
-			public int GetSuspendDepth()
+			public int GetKind()
 			{
 				return i_suspend;
 			}

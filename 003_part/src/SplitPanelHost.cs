@@ -548,7 +548,7 @@ public bool IsPressed()
 {
 return shown;}
 
-public void __nef2d127de37b942baad06145()
+public void Deactivate()
 {
 if(shown==false)
 {
@@ -569,7 +569,7 @@ public void Activate()
 {
 if(shown==false)
 {
-__nef2d127de37b942baad06145();}
+Deactivate();}
 else
 {
 Reset();}}
@@ -1023,7 +1023,7 @@ public void SetEnabled(bool value)
 {
 if(value==true)
 {
-__nef2d127de37b942baad06145();}
+Deactivate();}
 else
 {
 Reset();}}
@@ -1032,7 +1032,7 @@ public bool IsEnabled()
 {
 return Enabled;}
 
-public bool __n4e07408562bedb8b60ce05c1()
+public bool IsActive()
 {
 return Visible;}
 //====================
@@ -1088,14 +1088,14 @@ throw new InvalidStateException();}
 
 if(e.Control==secondaryPanel||e.Control==primaryPanel)
 {
-if(suspendCount!=((IControlElement)e.Control).__n5feceb66ffc86f38d952786c()&&(e.Control is IDisplayable)==false)
+if(suspendCount!=((IControlElement)e.Control).GetKind()&&(e.Control is IDisplayable)==false)
 {
 throw new InvalidStateException();}
 // A renderable panel arrives one batch deeper, matching the offset used in SetParent.
-if(suspendCount!=((IControlElement)e.Control).__n5feceb66ffc86f38d952786c()-1 && (e.Control is IDisplayable)==true && ((IDisplayable)e.Control).CanRender()==true)
+if(suspendCount!=((IControlElement)e.Control).GetKind()-1 && (e.Control is IDisplayable)==true && ((IDisplayable)e.Control).CanRender()==true)
 {
 throw new InvalidStateException();}
-if(suspendCount!=((IControlElement)e.Control).__n5feceb66ffc86f38d952786c()&&(e.Control is IDisplayable)==true && ((IDisplayable)e.Control).CanRender()==false)
+if(suspendCount!=((IControlElement)e.Control).GetKind()&&(e.Control is IDisplayable)==true && ((IDisplayable)e.Control).CanRender()==false)
 {
 throw new InvalidStateException();}}
 else if(e.Control is TitledStackPanel)
@@ -1265,7 +1265,7 @@ sideBar.Arrange();}
 if(suspendCount==0)
 {
 ResumeLayout(true);
-if(shown==true && __n4e07408562bedb8b60ce05c1()==true && Parent!=null && ((IControlElement)Parent).__n5feceb66ffc86f38d952786c()==0)
+if(shown==true && IsActive()==true && Parent!=null && ((IControlElement)Parent).GetKind()==0)
 {
 Invalidate();}}}
 
@@ -1289,9 +1289,9 @@ throw new InvalidArgumentException();}
 if((element is IDisplayable)==true && ((IDisplayable)element).CanRender()==true)
 {
 offset=1;}
-if(suspendCount+offset!=element.__n5feceb66ffc86f38d952786c())
+if(suspendCount+offset!=element.GetKind())
 {
-difference=suspendCount+offset-element.__n5feceb66ffc86f38d952786c();
+difference=suspendCount+offset-element.GetKind();
 if(difference>0)
 {
 for(int i=0;i<difference;i++)
@@ -1369,7 +1369,7 @@ if(dockRefreshSuppressed==false)
 if(whole==true)
 {
 RefreshDockedProbes();}}
-if(shown==true && __n4e07408562bedb8b60ce05c1()==true && Parent!=null && ((IControlElement)Parent).__n5feceb66ffc86f38d952786c()==0)
+if(shown==true && IsActive()==true && Parent!=null && ((IControlElement)Parent).GetKind()==0)
 {
 if(probe.Location().X+probe.Width()>0)
 {
@@ -1388,7 +1388,7 @@ protected sealed override void OnPaint(PaintEventArgs e)
 int i;
 if(suspendCount==0)
 {
-if(shown==true && __n4e07408562bedb8b60ce05c1()==true && secondaryMaximized==false)
+if(shown==true && IsActive()==true && secondaryMaximized==false)
 {
 if(colorBar!=null)
 {
@@ -1430,7 +1430,7 @@ colorBar=StripCache.GetColorBar(color);
 Arrange();}}
 
 
-public int __n5feceb66ffc86f38d952786c()
+public int GetKind()
 {
 return suspendCount;}
 //====================

@@ -290,7 +290,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
         return isShown;
     }
 
-    public void Reveal()
+    public void Deactivate()
     {
         if (!isShown)
         {
@@ -315,7 +315,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
     {
         if (!isShown)
         {
-            Reveal();
+            Deactivate();
         }
         else
         {
@@ -327,7 +327,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
     {
         if (value)
         {
-            Reveal();
+            Deactivate();
         }
         else
         {
@@ -340,7 +340,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
         return base.Enabled;
     }
 
-    public bool IsVisible()
+    public bool IsActive()
     {
         return base.Visible;
     }
@@ -400,7 +400,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
         // Layout runs only when shown, visible, outside any build suspension and not already
         // inside a layout pass. The isLayingOut guard stops the size and location handlers, which
         // fire on every SetLeft or SetTop below, from re-entering this loop.
-        if (!(IsPressed() && IsVisible() && buildSuspendCount == 0 && !isLayingOut))
+        if (!(IsPressed() && IsActive() && buildSuspendCount == 0 && !isLayingOut))
         {
             return;
         }
@@ -600,15 +600,15 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
             // The three checks below apply the same depth rule as SetParent. A finished child must
             // sit at this panel's suspend depth. A child still building must sit exactly one level
             // deeper.
-            if (suspendCount != (e.Control as IControlElement).GetSuspendCount() && !(e.Control is IDisplayable))
+            if (suspendCount != (e.Control as IControlElement).GetKind() && !(e.Control is IDisplayable))
             {
                 throw new InvalidStateException();
             }
-            if (suspendCount != (e.Control as IControlElement).GetSuspendCount() - 1 && e.Control is IDisplayable && (e.Control as IDisplayable).CanRender())
+            if (suspendCount != (e.Control as IControlElement).GetKind() - 1 && e.Control is IDisplayable && (e.Control as IDisplayable).CanRender())
             {
                 throw new InvalidStateException();
             }
-            if (suspendCount != (e.Control as IControlElement).GetSuspendCount() && e.Control is IDisplayable && !(e.Control as IDisplayable).CanRender())
+            if (suspendCount != (e.Control as IControlElement).GetKind() && e.Control is IDisplayable && !(e.Control as IDisplayable).CanRender())
             {
                 throw new InvalidStateException();
             }
@@ -989,7 +989,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
             }
             // Repaints only when the element's horizontal extent overlaps the panel. With relayout
             // the whole panel is invalidated, otherwise only the element's own rectangle.
-            if (isShown && IsVisible() && base.Parent != null && (base.Parent as IControlElement).GetSuspendCount() == 0 && element.Location().X + element.Width() > 0 && element.Location().X < Width())
+            if (isShown && IsActive() && base.Parent != null && (base.Parent as IControlElement).GetKind() == 0 && element.Location().X + element.Width() > 0 && element.Location().X < Width())
             {
                 if (relayout)
                 {
@@ -1034,7 +1034,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
             {
                 RecalculateLayout();
             }
-            if (isShown && IsVisible() && base.Parent != null && (base.Parent as IControlElement).GetSuspendCount() == 0 && element.Location().X + element.Width() > 0 && element.Location().X < Width())
+            if (isShown && IsActive() && base.Parent != null && (base.Parent as IControlElement).GetKind() == 0 && element.Location().X + element.Width() > 0 && element.Location().X < Width())
             {
                 if (relayout)
                 {
@@ -1079,7 +1079,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
             {
                 RecalculateLayout();
             }
-            if (isShown && IsVisible() && base.Parent != null && (base.Parent as IControlElement).GetSuspendCount() == 0 && element.Location().X + element.Width() > 0 && element.Location().X < Width())
+            if (isShown && IsActive() && base.Parent != null && (base.Parent as IControlElement).GetKind() == 0 && element.Location().X + element.Width() > 0 && element.Location().X < Width())
             {
                 if (relayout)
                 {
@@ -1124,7 +1124,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
             {
                 RecalculateLayout();
             }
-            if (isShown && IsVisible() && base.Parent != null && (base.Parent as IControlElement).GetSuspendCount() == 0 && element.Location().X + element.Width() > 0 && element.Location().X < Width())
+            if (isShown && IsActive() && base.Parent != null && (base.Parent as IControlElement).GetKind() == 0 && element.Location().X + element.Width() > 0 && element.Location().X < Width())
             {
                 if (relayout)
                 {
@@ -1169,7 +1169,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
             {
                 RecalculateLayout();
             }
-            if (isShown && IsVisible() && base.Parent != null && (base.Parent as IControlElement).GetSuspendCount() == 0 && element.Location().X + element.Width() > 0 && element.Location().X < Width())
+            if (isShown && IsActive() && base.Parent != null && (base.Parent as IControlElement).GetKind() == 0 && element.Location().X + element.Width() > 0 && element.Location().X < Width())
             {
                 if (relayout)
                 {
@@ -1225,7 +1225,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
             ResumeLayout(performLayout: true);
             // The parent cast assumes an IControlElement parent, and painting waits until the
             // parent is no longer suspended.
-            if (isShown && IsVisible() && base.Parent != null && (base.Parent as IControlElement).GetSuspendCount() == 0)
+            if (isShown && IsActive() && base.Parent != null && (base.Parent as IControlElement).GetKind() == 0)
             {
                 Invalidate();
             }
@@ -1296,9 +1296,9 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
         // The child's suspend depth must match this panel's depth plus one when it is still
         // building (CanRender true). It is raised with Show calls to reach that level. A child
         // that is already deeper than that cannot be lowered here, so it is refused.
-        if (suspendCount + num != child.GetSuspendCount())
+        if (suspendCount + num != child.GetKind())
         {
-            int num2 = suspendCount + num - child.GetSuspendCount();
+            int num2 = suspendCount + num - child.GetKind();
             if (num2 > 0)
             {
                 for (int k = 0; k < num2; k++)
@@ -1428,7 +1428,7 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
     {
         // Painting is skipped while suspended or hidden. OnPaintBackground does nothing, so the
         // tiled strip fills the background. Children are then drawn in this list order.
-        if (suspendCount != 0 || !isShown || !IsVisible())
+        if (suspendCount != 0 || !isShown || !IsActive())
         {
             return;
         }
@@ -1486,14 +1486,14 @@ internal sealed class StackPanel : Panel, IDisplayable, ICursorStack, IAnchorabl
             BackColor = color;
             StripCache.ReleaseColorBar(background);
             background = StripCache.GetColorBar(color);
-            if (suspendCount == 0 && isShown && IsVisible())
+            if (suspendCount == 0 && isShown && IsActive())
             {
                 Invalidate();
             }
         }
     }
 
-    public int GetSuspendCount()
+    public int GetKind()
     {
         return suspendCount;
     }

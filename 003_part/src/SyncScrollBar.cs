@@ -205,7 +205,7 @@ public bool IsPressed()
 {
 	return shown;
 }
-public void MakeVisible()
+public void Deactivate()
 {
 	if (!shown)
 	{
@@ -225,7 +225,7 @@ public void Activate()
 {
 	if (!shown)
 	{
-		MakeVisible();
+		Deactivate();
 	}
 	else
 	{
@@ -236,7 +236,7 @@ public void SetEnabled(bool visible)
 {
 	if (visible)
 	{
-		MakeVisible();
+		Deactivate();
 	}
 	else
 	{
@@ -247,7 +247,7 @@ public bool IsEnabled()
 {
 	return Enabled;
 }
-public bool IsShown()
+public bool IsActive()
 {
 	return Visible;
 }
@@ -372,7 +372,7 @@ internal void SetMaximum(int maximum, bool toggleVisibility)
 			}
 			if (toggleVisibility && oldMaximum == 0)
 			{
-				MakeVisible();
+				Deactivate();
 			}
 		}
 		else
@@ -1274,7 +1274,7 @@ public void SetBackColor(Color color)
 {
 	return;
 }
-public int GetLayoutDepth()
+public int GetKind()
 {
 	return layoutDepth;
 }

@@ -594,7 +594,7 @@ internal sealed class TextButton : IControlElement
 	/// These change the pressed flag only on a real transition, so repeated calls do not trigger
 	/// extra redraws.
 	/// </summary>
-	public void Enable()
+	public void Deactivate()
 	{
 		if (!pressed)
 		{
@@ -619,13 +619,13 @@ internal sealed class TextButton : IControlElement
 
 	public void Activate()
 	{
-		if (!pressed) Enable();
+		if (!pressed) Deactivate();
 		else Reset();
 	}
 
 	public void SetEnabled(bool enabled1)
 	{
-		if (enabled1) Enable();
+		if (enabled1) Deactivate();
 		else Reset();
 	}
 
@@ -635,9 +635,9 @@ internal sealed class TextButton : IControlElement
 		return (host as IControlElement).IsEnabled();
 	}
 
-	public bool IsReady()
+	public bool IsActive()
 	{
-		return (host as IControlElement).IsReady();
+		return (host as IControlElement).IsActive();
 	}
 
 	public bool IsDragging()
@@ -1148,14 +1148,14 @@ internal sealed class TextButton : IControlElement
 	{
 		// Skips drawing while layout is suspended, while the pressed flag is false, when the host
 		// is not ready, or when the clip rectangle misses the text area.
-		if (layoutSuspendCount == 0 && IsPressed() && IsReady() && rectangle1.IntersectsWith(new Rectangle(new Point(location.X + textOffsetX,location.Y + textOffsetY),textSize))) DrawItemLocal(graphics1, rectangle1);
+		if (layoutSuspendCount == 0 && IsPressed() && IsActive() && rectangle1.IntersectsWith(new Rectangle(new Point(location.X + textOffsetX,location.Y + textOffsetY),textSize))) DrawItemLocal(graphics1, rectangle1);
 	}
 
 	internal bool TryClick(Point mousePosition1)
 	{
 		if (GetHitBounds().Contains(mousePosition1))
 		{
-			if (IsPressed() && IsReady())
+			if (IsPressed() && IsActive())
 			{
 				// While busyCount is above zero (between Update and Repaint), clicks are swallowed
 				// instead of queued.
@@ -1189,7 +1189,7 @@ internal sealed class TextButton : IControlElement
 	{
 		if (GetHitBounds().Contains(mousePosition1))
 		{
-			if (IsPressed() && IsReady()) return true;
+			if (IsPressed() && IsActive()) return true;
 			return false;
 		}
 		return false;
@@ -1254,7 +1254,7 @@ internal sealed class TextButton : IControlElement
 	{
 		StringFormat stringFormat = StringFormat.GenericTypographic;
 		
-		if (layoutSuspendCount == 0 && IsPressed() && IsReady())
+		if (layoutSuspendCount == 0 && IsPressed() && IsActive())
 		{
 			// Clearing the flag before drawing means a later change made during the draw still
 			// marks the button dirty.
@@ -1308,7 +1308,7 @@ internal sealed class TextButton : IControlElement
 	{
 	}
 
-	public int ReturnModificationCount()
+	public int GetKind()
 	{
 		return layoutSuspendCount;
 	}

@@ -585,7 +585,7 @@ internal sealed class TextLabel: IControlElement {
     /// Press and Reset notify the owner only when the flag actually changes, so repeated calls do
     /// not cause redraws.
     /// </summary>
-    public void Press() {
+    public void Deactivate() {
         if (!this.pressed) {
             this.pressed = true;
             this.invalidated = true;
@@ -610,7 +610,7 @@ internal sealed class TextLabel: IControlElement {
     /// </summary>
     public void Activate() {
         if (!this.pressed) {
-            this.Press();
+            this.Deactivate();
         } else {
             this.Reset();
         }
@@ -622,7 +622,7 @@ internal sealed class TextLabel: IControlElement {
     /// </summary>
     public void SetEnabled(bool enabled) {
         if (enabled) {
-            this.Press();
+            this.Deactivate();
         } else {
             this.Reset();
         }
@@ -635,8 +635,8 @@ internal sealed class TextLabel: IControlElement {
         return ((IControlElement) this.ownerControl).IsEnabled();
     }
 
-    public bool IsShown() {
-        return ((IControlElement) this.ownerControl).IsShown();
+    public bool IsActive() {
+        return ((IControlElement) this.ownerControl).IsActive();
     }
 
     public bool IsDragging() {
@@ -1168,7 +1168,7 @@ internal sealed class TextLabel: IControlElement {
     /// </summary>
     internal bool HitTest(System.Drawing.Point point) {
         if (this.GetHitRectangle().Contains(point)) {
-            if (this.IsPressed() && this.IsShown()) {
+            if (this.IsPressed() && this.IsActive()) {
                 return true;
             }
             return false;
@@ -1181,7 +1181,7 @@ internal sealed class TextLabel: IControlElement {
     /// rectangle.
     /// </summary>
     public void Draw(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip) {
-        if (((this.suspendCount == 0) && this.IsPressed()) && this.IsShown()) {
+        if (((this.suspendCount == 0) && this.IsPressed()) && this.IsActive()) {
             if (clip.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(this.labelLocation.X + this.textOffsetX, this.labelLocation.Y + this.textOffsetY), this.textSize))) {
                 this.RenderText(graphics, clip);
             }
@@ -1190,7 +1190,7 @@ internal sealed class TextLabel: IControlElement {
 
     private void RenderText(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip) {
         System.Drawing.StringFormat stringFormat = System.Drawing.StringFormat.GenericTypographic;
-        if (((this.suspendCount == 0) && this.IsPressed()) && this.IsShown()) {
+        if (((this.suspendCount == 0) && this.IsPressed()) && this.IsActive()) {
             // Cleared before the empty-text check, so empty text also counts as drawn.
             this.invalidated = false;
             if ((graphics != null) && (this.labelText != String.Empty)) {
@@ -1241,7 +1241,7 @@ internal sealed class TextLabel: IControlElement {
     public void SetBackColor(Color color) {
     }
 
-    public int GetSuspendCount() {
+    public int GetKind() {
         return this.suspendCount;
     }
 

@@ -341,7 +341,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 			{
 				ApplyStateFrame();
 				dirty = true;
-				if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+				if (suspendCount == 0 && pressed && IsActive() && !initializing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -355,7 +355,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 	{
 		this.location = location;
 		dirty = true;
-		if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+		if (suspendCount == 0 && pressed && IsActive() && !initializing)
 		{
 			(host as IClickable).SetHitTarget(this, true);
 		}
@@ -387,7 +387,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 			size = new System.Drawing.Size(width, size.Height);
 			this.Arrange();
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, true);
 			}
@@ -406,7 +406,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 			size = new System.Drawing.Size(size.Width, height);
 			this.Arrange();
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, true);
 			}
@@ -475,7 +475,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 						ApplyStateFrame();
 					}
 					dirty = true;
-					if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+					if (suspendCount == 0 && pressed && IsActive() && !initializing)
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -510,7 +510,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 					ApplyStateFrame();
 				}
 				dirty = true;
-				if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+				if (suspendCount == 0 && pressed && IsActive() && !initializing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -519,7 +519,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 			{
 				surface.ResizeAndFill((uint)9, Width(), Height(), backgroundColor);
 				dirty = true;
-				if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+				if (suspendCount == 0 && pressed && IsActive() && !initializing)
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -542,13 +542,13 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 		return pressed;
 	}
 
-	public void Press()
+	public void Deactivate()
 	{
 		if (!pressed)
 		{
 			pressed = true;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -561,7 +561,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 		{
 			pressed = false;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -572,7 +572,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 	{
 		if (!pressed)
 		{
-			Press();
+			Deactivate();
 		}
 		else
 		{
@@ -584,7 +584,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 	{
 		if (value)
 		{
-			Press();
+			Deactivate();
 		}
 		else
 		{
@@ -600,9 +600,9 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 		return (host as IControlElement).IsEnabled();
 	}
 
-	public bool IsDisplayed()
+	public bool IsActive()
 	{
-		return (host as IControlElement).IsDisplayed();
+		return (host as IControlElement).IsActive();
 	}
 
 	public bool IsDragging()
@@ -616,7 +616,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 		{
 			dragging = true;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -629,7 +629,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 		{
 			dragging = false;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -667,7 +667,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 	{
 		if (new System.Drawing.Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
 		{
-			if (IsPressed() && IsDisplayed())
+			if (IsPressed() && IsActive())
 			{
 				return true;
 			}
@@ -817,7 +817,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 		bool handled = false;
 		if (new System.Drawing.Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
 		{
-			if (IsPressed() && IsDisplayed())
+			if (IsPressed() && IsActive())
 			{
 				if (IsDragging() && IsEnabled())
 				{
@@ -855,7 +855,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 		int y = 0;
 		if (new System.Drawing.Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
 		{
-			if (IsPressed() && IsDisplayed())
+			if (IsPressed() && IsActive())
 			{
 				if (IsDragging() && IsEnabled())
 				{
@@ -875,7 +875,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 
 	public void Draw(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip)
 	{
-		if (suspendCount == 0 && IsPressed() && IsDisplayed() && clip.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(location.X, location.Y), size)))
+		if (suspendCount == 0 && IsPressed() && IsActive() && clip.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(location.X, location.Y), size)))
 		{
 			Paint(graphics, clip);
 		}
@@ -883,7 +883,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 
 	private void Paint(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip)
 	{
-		if (suspendCount == 0 && IsPressed() && IsDisplayed())
+		if (suspendCount == 0 && IsPressed() && IsActive())
 		{
 			// dirty is cleared even when graphics is null.
 			dirty = false;
@@ -1182,7 +1182,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 				ApplyStateFrame();
 			}
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1192,7 +1192,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 		// above, so only the background is refilled.
 		surface.TryInvokeWithIntsAndFlags(Width(), Height(), true, backgroundColor);
 		dirty = true;
-		if (suspendCount == 0 && pressed && IsDisplayed() && !initializing)
+		if (suspendCount == 0 && pressed && IsActive() && !initializing)
 		{
 			(host as IClickable).SetHitTarget(this, false);
 		}
@@ -1230,7 +1230,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 				RebuildSurface();
 				return;
 			}
-			if (pressed && IsDisplayed())
+			if (pressed && IsActive())
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1249,7 +1249,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 	{
 	}
 
-	public int GetSuspendCount()
+	public int GetKind()
 	{
 		return suspendCount;
 	}

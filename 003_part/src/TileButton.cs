@@ -392,7 +392,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 				if ( scaledFrames[0]!=null ) {
 					this.HighlightCell( );
 					needsRepaint=true;
-					if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+					if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 					IClickable target = ( IClickable )(host);
 
 						target.SetHitTarget( this , false );
@@ -408,7 +408,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 				if ( scaledFrames[0]!=null && frameIndex>=0 && frameIndex<=14 ) { 
 					this.HighlightCell( );
 					needsRepaint=true;
-					if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+					if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 					IClickable target = ( IClickable )(host);
 
 						target.SetHitTarget( this , false );
@@ -426,7 +426,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 	public void SetLocation( Point value ) { 
 		location = value;
 		needsRepaint=true;
-		if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+		if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 		IClickable target = ( IClickable )(host);
 
 			target.SetHitTarget( this , true );
@@ -460,7 +460,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 			size = new Size( value , size.Height );
 			this.Arrange( );
 			needsRepaint=true;
-			if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+			if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 			IClickable target = ( IClickable )(host);
 
 				target.SetHitTarget( this , true );
@@ -480,7 +480,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 			size = new Size( size.Width , value );
 			this.Arrange( );
 			needsRepaint=true;
-			if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+			if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 			IClickable target = ( IClickable )(host);
 
 				target.SetHitTarget( this , true );
@@ -543,7 +543,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 					{ this.HighlightCell( );}
 
 					needsRepaint=true;
-					if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+					if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 					IClickable target = ( IClickable )(host);
 
 						target.SetHitTarget( this , false );
@@ -581,7 +581,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 					{ this.HighlightCell( );}
 
 					needsRepaint=true;
-					if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+					if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 					IClickable target = ( IClickable )(host);
 
 						target.SetHitTarget( this , false );
@@ -592,7 +592,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 
 				needsRepaint=true;
 
-				if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+				if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 				IClickable target = ( IClickable )(host);
 
 					target.SetHitTarget( this , false );
@@ -616,11 +616,11 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 		return( enabled );
 	}
 
-	public void Enable( ) {
+	public void Deactivate( ) {
 		if ( enabled==false ) {
 			enabled=true;
 			needsRepaint=true;
-			if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+			if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 			IClickable target = ( IClickable )(host);
 
 				target.SetHitTarget( this , false );
@@ -632,7 +632,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 		if ( enabled ) {
 			enabled=false;
 			needsRepaint=true;
-			if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+			if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 			IClickable target = ( IClickable )(host);
 
 				target.SetHitTarget( this , false );
@@ -645,14 +645,14 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 	/// </summary>
 	public void Activate( ) {
 		if ( enabled==false ) { 
-			this.Enable( ); 
+			this.Deactivate( ); 
 		}else
 		{ this.Reset( ); }
 	}
 
 	public void SetEnabled( bool value ) {
 		if ( value ) { 
-			this.Enable( ); 
+			this.Deactivate( ); 
 		}else
 		{ this.Reset( ); }
 	}
@@ -662,9 +662,9 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 		return parent.IsEnabled();
 	}
 
-	public bool IsDisplayed(){
+	public bool IsActive(){
 	IControlElement parent = (IControlElement)(host);
-		return parent.IsDisplayed();
+		return parent.IsActive();
 	}
 
 	/// <summary>
@@ -678,7 +678,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 		if ( visible==false ) {
 			visible = true;
 			needsRepaint=true;
-			if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+			if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 			IClickable target = ( IClickable )(host);
 
 				target.SetHitTarget( this , false );
@@ -690,7 +690,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 		if ( visible ) {
 			visible = false;
 			needsRepaint=true;
-			if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+			if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 			IClickable target = ( IClickable )(host);
 
 				target.SetHitTarget( this , false );
@@ -722,7 +722,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 	Rectangle bounds = new Rectangle( location.X , location.Y , size.Width , size.Height );
 
 		if ( bounds.Contains( point ) ) {
-			if ( this.IsPressed( ) && this.IsDisplayed( ) ) {
+			if ( this.IsPressed( ) && this.IsActive( ) ) {
 				return( true );
 			}else
 			{ return( false ); }
@@ -794,7 +794,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 	bool handled=false;
 
 		if ( new Rectangle(location.X,location.Y,size.Width,size.Height).Contains(point) ) {
-			if ( this.IsPressed( ) && this.IsDisplayed( ) ) {
+			if ( this.IsPressed( ) && this.IsActive( ) ) {
 				if ( this.IsDragging( ) && this.IsEnabled() ) {
 					if ( busyCount==0 ||
 						 acceptWhileBusy ) {
@@ -824,7 +824,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 	int offsetY=0;
 
 		if ( new Rectangle(location.X,location.Y,size.Width,size.Height).Contains(point) ) {
-			if ( this.IsPressed( ) && this.IsDisplayed( ) ) {
+			if ( this.IsPressed( ) && this.IsActive( ) ) {
 				if ( this.IsDragging( ) && this.IsEnabled() ) {
 					if ( busyCount==0 ||
 						 acceptWhileBusy ) {
@@ -849,12 +849,12 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 	public void Draw( Graphics graphics , Rectangle clip ) {
 	Rectangle bounds=new Rectangle( location.X , location.Y , size.Width , size.Height );
 
-		if ( suspendCount==0 && this.IsPressed( ) && this.IsDisplayed( ) && clip.IntersectsWith( bounds ) )
+		if ( suspendCount==0 && this.IsPressed( ) && this.IsActive( ) && clip.IntersectsWith( bounds ) )
 		{ this.Render( graphics , clip ); }
 	}
 
 	private void Render( Graphics graphics , Rectangle clip ) {
-		if ( suspendCount==0 && this.IsPressed( ) && this.IsDisplayed( ) ) {
+		if ( suspendCount==0 && this.IsPressed( ) && this.IsActive( ) ) {
 			needsRepaint=false;
 			if ( graphics != null )
 			{ canvas.PaintTo( graphics , ( int )this.Location( ).X , ( int )this.Location( ).Y); }
@@ -1134,7 +1134,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 			}
 
 			needsRepaint=true;
-			if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+			if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 			IClickable target = ( IClickable )(host);
 
 				target.SetHitTarget( this , false );
@@ -1145,7 +1145,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 			canvas.TryInvokeWithIntsAndFlags( this.Width() , this.Height() , true , fillColor );
 
 			needsRepaint=true;
-			if ( suspendCount==0 && enabled && this.IsDisplayed( ) && initializing==false ) {
+			if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 			IClickable target = ( IClickable )(host);
 
 				target.SetHitTarget( this , false );
@@ -1179,7 +1179,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 
 				this.RebuildCanvas( );
 			}else {
-				if ( enabled && this.IsDisplayed( ) ) {
+				if ( enabled && this.IsActive( ) ) {
 				IClickable target = ( IClickable )(host);
 
 					target.SetHitTarget( this , false );
@@ -1198,7 +1198,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 	public void SetBackColor( Color color ){ 
 	}
 
-	public int GetSuspendCount( ) {
+	public int GetKind( ) {
 		return( suspendCount );
 	}
 

@@ -269,7 +269,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
                     needsRepaint = true;
                     // While an update is open, the control is disabled or hidden, or it is still
                     // being built, only needsRepaint is set. Arrange picks it up later.
-                    if (updateDepth == 0 && pressed && IsShown() && !initializing)
+                    if (updateDepth == 0 && pressed && IsActive() && !initializing)
                     {
                         (host as IClickable).SetHitTarget(this, false);
                     }
@@ -287,7 +287,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
                 {
                     ToggleHighlight();
                     needsRepaint = true;
-                    if (updateDepth == 0 && pressed && IsShown() && !initializing)
+                    if (updateDepth == 0 && pressed && IsActive() && !initializing)
                     {
                         (host as IClickable).SetHitTarget(this, false);
                     }
@@ -308,7 +308,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
         location = value;
         needsRepaint = true;
         // Geometry changes pass true to SetHitTarget, while content and state changes pass false.
-        if (updateDepth == 0 && pressed && IsShown() && !initializing)
+        if (updateDepth == 0 && pressed && IsActive() && !initializing)
         {
             (host as IClickable).SetHitTarget(this, true);
         }
@@ -341,7 +341,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
             size = new Size(value, size.Height);
             Arrange();
             needsRepaint = true;
-            if (updateDepth == 0 && pressed && IsShown() && !initializing)
+            if (updateDepth == 0 && pressed && IsActive() && !initializing)
             {
                 (host as IClickable).SetHitTarget(this, true);
             }
@@ -360,7 +360,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
             size = new Size(size.Width, value);
             Arrange();
             needsRepaint = true;
-            if (updateDepth == 0 && pressed && IsShown() && !initializing)
+            if (updateDepth == 0 && pressed && IsActive() && !initializing)
             {
                 (host as IClickable).SetHitTarget(this, true);
             }
@@ -430,7 +430,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
                         ToggleHighlight();
                     }
                     needsRepaint = true;
-                    if (updateDepth == 0 && pressed && IsShown() && !initializing)
+                    if (updateDepth == 0 && pressed && IsActive() && !initializing)
                     {
                         (host as IClickable).SetHitTarget(this, false);
                     }
@@ -471,7 +471,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
                     }
 
                     needsRepaint = true;
-                    if (updateDepth == 0 && pressed && IsShown() && !initializing)
+                    if (updateDepth == 0 && pressed && IsActive() && !initializing)
                     {
                         (host as IClickable).SetHitTarget(this, false);
                     }
@@ -481,7 +481,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
             {
                 canvas.ResizeAndFill(9u, Width(), Height(), format);
                 needsRepaint = true;
-                if (updateDepth == 0 && pressed && IsShown() && !initializing)
+                if (updateDepth == 0 && pressed && IsActive() && !initializing)
                 {
                     (host as IClickable).SetHitTarget(this, false);
                 }
@@ -492,13 +492,13 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
     public int Width() => size.Width;
     public int Height() => size.Height;
     public bool IsPressed() => pressed;
-    public void Press()
+    public void Deactivate()
     {
         if (!pressed)
         {
             pressed = true;
             needsRepaint = true;
-            if (updateDepth == 0 && pressed && IsShown() && !initializing)
+            if (updateDepth == 0 && pressed && IsActive() && !initializing)
             {
                 (host as IClickable).SetHitTarget(this, false);
             }
@@ -511,7 +511,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
         {
             pressed = false;
             needsRepaint = true;
-            if (updateDepth == 0 && pressed && IsShown() && !initializing)
+            if (updateDepth == 0 && pressed && IsActive() && !initializing)
             {
                 (host as IClickable).SetHitTarget(this, false);
             }
@@ -522,7 +522,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
     {
         if (!pressed)
         {
-            Press();
+            Deactivate();
         }
         else
         {
@@ -534,7 +534,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
     {
         if (value)
         {
-            Press();
+            Deactivate();
         }
         else
         {
@@ -548,10 +548,10 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
         return (parent.IsEnabled());
     }
 
-    public bool IsShown()
+    public bool IsActive()
     {
         IControlElement parent = host as IControlElement;
-        return (parent.IsShown());
+        return (parent.IsActive());
     }
     public bool IsDragging() => dragging;
 
@@ -561,7 +561,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
         {
             dragging = true;
             needsRepaint = true;
-            if (updateDepth == 0 && pressed && IsShown() && !initializing)
+            if (updateDepth == 0 && pressed && IsActive() && !initializing)
             {
                 (host as IClickable).SetHitTarget(this, false);
             }
@@ -574,7 +574,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
         {
             dragging = false;
             needsRepaint = true;
-            if (updateDepth == 0 && pressed && IsShown() && !initializing)
+            if (updateDepth == 0 && pressed && IsActive() && !initializing)
             {
                 (host as IClickable).SetHitTarget(this, false);
             }
@@ -609,7 +609,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
     {
         if (new Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
         {
-            if (IsPressed() && IsShown())
+            if (IsPressed() && IsActive())
             {
                 return (true);
             }
@@ -668,7 +668,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
         bool activated = false;
         if (new Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
         {
-            if (IsPressed() && IsShown())
+            if (IsPressed() && IsActive())
             {
                 if (IsDragging() && IsEnabled())
                 {
@@ -708,7 +708,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
         int y = 0;
         if (new Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point))
         {
-            if (IsPressed() && IsShown())
+            if (IsPressed() && IsActive())
             {
                 if (IsDragging() && IsEnabled())
                 {
@@ -733,7 +733,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
     /// </summary>
     public void Draw(Graphics graphics, Rectangle clip)
     {
-        if (updateDepth == 0 && IsPressed() && IsShown() && clip.IntersectsWith(new Rectangle(new Point(location.X, location.Y), size)))
+        if (updateDepth == 0 && IsPressed() && IsActive() && clip.IntersectsWith(new Rectangle(new Point(location.X, location.Y), size)))
         {
             PaintCanvas(graphics, clip);
         }
@@ -741,7 +741,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
 
     private void PaintCanvas(Graphics graphics, Rectangle clip)
     {
-        if (updateDepth == 0 && IsPressed() && IsShown())
+        if (updateDepth == 0 && IsPressed() && IsActive())
         {
             // This is cleared even when graphics is null.
             needsRepaint = false;
@@ -1046,7 +1046,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
                 ToggleHighlight();
             }
             needsRepaint = true;
-            if (updateDepth == 0 && pressed && IsShown() && !initializing)
+            if (updateDepth == 0 && pressed && IsActive() && !initializing)
             {
                 (host as IClickable).SetHitTarget(this, false);
             }
@@ -1057,7 +1057,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
             // control's size.
             canvas.TryInvokeWithIntsAndFlags(Width(), Height(), true, format);
             needsRepaint = true;
-            if (updateDepth == 0 && pressed && IsShown() && !initializing)
+            if (updateDepth == 0 && pressed && IsActive() && !initializing)
             {
                 (host as IClickable).SetHitTarget(this, false);
             }
@@ -1094,7 +1094,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
             }
             if (pressed)
             {
-                if (IsShown())
+                if (IsActive())
                 {
                     (host as IClickable).SetHitTarget(this, false);
                 }
@@ -1110,7 +1110,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
     {
     }
 
-    public int GetUpdateDepth() => updateDepth;
+    public int GetKind() => updateDepth;
 
     /// <summary>
     /// True only at location (0, 0).

@@ -243,7 +243,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
                 if (scaledTiles[0] != null) {
                     DrawSelection();
                     dirty = true;
-                    if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+                    if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                         (owner as IClickable).SetHitTarget(this, false);
                     }
                 }
@@ -259,7 +259,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
             if (scaledTiles[0] != null && selectedIndex >= 0 && selectedIndex <= 2) {
                 DrawSelection();
                 dirty = true;
-                if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+                if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                     (owner as IClickable).SetHitTarget(this, false);
                 }
             }
@@ -273,7 +273,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
     public void SetLocation(System.Drawing.Point newLocation) {
         location = newLocation;
         dirty = true;
-        if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+        if (suspendCount == 0 && enabled && IsActive() && !constructing) {
             (owner as IClickable).SetHitTarget(this, true);
         }
     }
@@ -305,7 +305,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
             size = new Size(width, size.Height);
             Arrange();
             dirty = true;
-            if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+            if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                 (owner as IClickable).SetHitTarget(this, true);
             }
         }
@@ -324,7 +324,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
             size = new Size(size.Width, height);
             Arrange();
             dirty = true;
-            if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+            if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                 (owner as IClickable).SetHitTarget(this, true);
             }
         }
@@ -384,7 +384,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
                     }
 
                     dirty = true;
-                    if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+                    if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                         (owner as IClickable).SetHitTarget(this, false);
                     }
 
@@ -414,7 +414,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
                 }
 
                 dirty = true;
-                if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+                if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                     (owner as IClickable).SetHitTarget(this, false);
                 }
 
@@ -423,7 +423,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
             // With no tiles, the canvas is only resized and filled.
             canvas.ResizeAndFill(9u, Width(), Height(), fillColor);
             dirty = true;
-            if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+            if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                 (owner as IClickable).SetHitTarget(this, false);
             }
         }
@@ -444,11 +444,11 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
         return enabled;
     }
 
-    public void Press() {
+    public void Deactivate() {
         if (!enabled) {
             enabled = true;
             dirty = true;
-            if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+            if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                 (owner as IClickable).SetHitTarget(this, false);
             }
         }
@@ -458,7 +458,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
         if (enabled) {
             enabled = false;
             dirty = true;
-            if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+            if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                 (owner as IClickable).SetHitTarget(this, false);
             }
         }
@@ -466,7 +466,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
 
     public void Activate() {
         if (!enabled) {
-            Press();
+            Deactivate();
             return;
         }
 
@@ -475,7 +475,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
 
     public void SetEnabled(bool value) {
         if (value) {
-            Press();
+            Deactivate();
             return;
         }
 
@@ -486,8 +486,8 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
         return (owner as IControlElement).IsEnabled();
     }
 
-    public bool IsDisplayed() {
-        return (owner as IControlElement).IsDisplayed();
+    public bool IsActive() {
+        return (owner as IControlElement).IsActive();
     }
 
     /// <summary>
@@ -501,7 +501,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
         if (!visible) {
             visible = true;
             dirty = true;
-            if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+            if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                 (owner as IClickable).SetHitTarget(this, false);
             }
         }
@@ -511,7 +511,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
         if (visible) {
             visible = false;
             dirty = true;
-            if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+            if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                 (owner as IClickable).SetHitTarget(this, false);
             }
         }
@@ -537,7 +537,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
 
     internal bool ContainsPoint(Point point) {
         if (new Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point)) {
-            if (IsPressed() && IsDisplayed()) {
+            if (IsPressed() && IsActive()) {
                 return true;
             }
             return false;
@@ -631,7 +631,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
         bool handled = false;
 
         if (new Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point)) {
-            if (IsPressed() && IsDisplayed()) {
+            if (IsPressed() && IsActive()) {
                 if (IsDragging() && IsEnabled()) {
                     if (busyCount == 0 || ignoreBusy) {
                         if (panelAware && GetOwner() != null && ownerPanel == null) {
@@ -658,7 +658,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
         int y = 0;
 
         if (new Rectangle(location.X, location.Y, size.Width, size.Height).Contains(point)) {
-            if (IsPressed() && IsDisplayed()) {
+            if (IsPressed() && IsActive()) {
                 if (IsDragging() && IsEnabled()) {
                     if (busyCount == 0 || ignoreBusy) {
                         x = point.X - Location().X;
@@ -675,7 +675,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
     }
 
     public void Draw(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip) {
-        if (suspendCount == 0 && IsPressed() && IsDisplayed() &&
+        if (suspendCount == 0 && IsPressed() && IsActive() &&
             clip.IntersectsWith(new Rectangle(new Point(location.X, location.Y), size))) {
             Paint(graphics, clip);
         }
@@ -686,7 +686,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
     /// overlaps the widget.
     /// </summary>
     private void Paint(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip) {
-        if (suspendCount == 0 && IsPressed() && IsDisplayed()) {
+        if (suspendCount == 0 && IsPressed() && IsActive()) {
             dirty = false;
             if (graphics != null) {
                 canvas.PaintTo(graphics, Location().X, Location().Y);
@@ -957,7 +957,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
             }
 
             dirty = true;
-            if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+            if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                 (owner as IClickable).SetHitTarget(this, false);
             }
 
@@ -966,7 +966,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
 
         canvas.TryInvokeWithIntsAndFlags(Width(), Height(), true, fillColor);
         dirty = true;
-        if (suspendCount == 0 && enabled && IsDisplayed() && !constructing) {
+        if (suspendCount == 0 && enabled && IsActive() && !constructing) {
             (owner as IClickable).SetHitTarget(this, false);
         }
     }
@@ -1002,7 +1002,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
                 return;
             }
 
-            if (enabled && IsDisplayed()) {
+            if (enabled && IsActive()) {
                 (owner as IClickable).SetHitTarget(this, false);
             }
         }
@@ -1018,7 +1018,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
     public void SetBackColor(System.Drawing.Color color) {
     }
 
-    public int GetLockCount() {
+    public int GetKind() {
         return suspendCount;
     }
 

@@ -603,7 +603,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		return this.shown;
 	}
 
-	public void Restore()
+	public void Deactivate()
 	{
 		if (!this.shown)
 		{
@@ -625,7 +625,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 	{
 		if (!this.shown)
 		{
-			this.Restore();
+			this.Deactivate();
 		}
 		else
 		{
@@ -637,7 +637,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 	{
 		if (value)
 		{
-			this.Restore();
+			this.Deactivate();
 		}
 		else
 		{
@@ -650,7 +650,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		return ((System.Windows.Forms.Control)this).Enabled;
 	}
 
-	public bool IsVisible()
+	public bool IsActive()
 	{
 		return ((System.Windows.Forms.Control)this).Visible;
 	}
@@ -724,18 +724,18 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 			{
 				if (this.isConstructing)
 				{
-					if (this.suspendDepth != ((IControlElement)e.Control).GetSuspendDepth() && !(e.Control is IDisplayable))
+					if (this.suspendDepth != ((IControlElement)e.Control).GetKind() && !(e.Control is IDisplayable))
 					{
 						throw new InvalidStateException();
 					}
-					if (this.suspendDepth != ((IControlElement)e.Control).GetSuspendDepth() - 1 && e.Control is IDisplayable)
+					if (this.suspendDepth != ((IControlElement)e.Control).GetKind() - 1 && e.Control is IDisplayable)
 					{
 						if (((IDisplayable)e.Control).CanRender())
 						{
 							throw new InvalidStateException();
 						}
 					}
-					if (this.suspendDepth != ((IControlElement)e.Control).GetSuspendDepth() && e.Control is IDisplayable && !((IDisplayable)e.Control).CanRender())
+					if (this.suspendDepth != ((IControlElement)e.Control).GetKind() && e.Control is IDisplayable && !((IDisplayable)e.Control).CanRender())
 					{
 						throw new InvalidStateException();
 					}
@@ -821,7 +821,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 					{
 						// A section that is hidden, collapsed or nested-open gets plain layout.
 						// Otherwise the other sections in the chain are expanded around it.
-						if (!section.IsPressed() || !section.IsVisible() || section.IsCollapsedState() || section.IsNestedOpen())
+						if (!section.IsPressed() || !section.IsActive() || section.IsCollapsedState() || section.IsNestedOpen())
 						{
 							this.LayoutSections(null);
 						}
@@ -860,7 +860,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 				{
 					if (!this.isArranging)
 					{
-						if (!section.IsPressed() || !section.IsVisible() || section.IsCollapsedState() || section.IsNestedOpen())
+						if (!section.IsPressed() || !section.IsActive() || section.IsCollapsedState() || section.IsNestedOpen())
 						{
 							this.LayoutSections(null);
 						}
@@ -942,7 +942,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		CollapsiblePanel active = null;
 		if (!this.isFloating)
 		{
-			if (this.IsPressed() && this.IsVisible())
+			if (this.IsPressed() && this.IsActive())
 			{
 				if (this.layoutLockCount == 0)
 				{
@@ -1039,7 +1039,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 								{
 									if (this.sections[sumIndex].IsPressed())
 									{
-										if (this.sections[sumIndex].IsActive())
+										if (this.sections[sumIndex].IsActive2())
 										{
 											if (active != null)
 											{
@@ -1292,7 +1292,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 					this.PrepareRepaint();
 				}
 			}
-			if (this.shown && this.IsVisible() && this.Parent != null && ((IControlElement)this.Parent).GetSuspendDepth() == 0)
+			if (this.shown && this.IsActive() && this.Parent != null && ((IControlElement)this.Parent).GetKind() == 0)
 			{
 				System.Drawing.Point probeLocation = probe.Location();
 				if (probeLocation.X + probe.Width() > 0)
@@ -1341,7 +1341,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		{
 			throw new InvalidArgumentException();
 		}
-		if (!section.IsPressed() || !section.IsVisible())
+		if (!section.IsPressed() || !section.IsActive())
 		{
 			throw new InvalidArgumentException();
 		}
@@ -1376,7 +1376,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		{
 			throw new InvalidArgumentException();
 		}
-		if (!section.IsPressed() || !section.IsVisible())
+		if (!section.IsPressed() || !section.IsActive())
 		{
 			throw new InvalidArgumentException();
 		}
@@ -1459,7 +1459,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		int index;
 		for (index = 0; index < this.sections.Length; index++)
 		{
-			if (this.sections[index].IsActive())
+			if (this.sections[index].IsActive2())
 			{
 				return index;
 			}
@@ -1823,7 +1823,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		int index;
 		for (index = 0; index < this.sections.Length; index++)
 		{
-			if (this.sections[index].IsActive())
+			if (this.sections[index].IsActive2())
 			{
 				return this;
 			}
@@ -1852,7 +1852,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		int index;
 		for (index = 0; index < this.sections.Length; index++)
 		{
-			if (this.sections[index].IsActive())
+			if (this.sections[index].IsActive2())
 			{
 				return this.sections[index];
 			}
@@ -1866,7 +1866,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		int index;
 		for (index = 0; index < this.sections.Length; index++)
 		{
-			if (this.sections[index].IsActive())
+			if (this.sections[index].IsActive2())
 			{
 				return this;
 			}
@@ -1888,7 +1888,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		int index;
 		for (index = 0; index < this.sections.Length; index++)
 		{
-			if (this.sections[index].IsActive())
+			if (this.sections[index].IsActive2())
 			{
 				return this;
 			}
@@ -2305,7 +2305,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		int index;
 		for (index = 0; index < this.sections.Length; index++)
 		{
-			this.sections[index].Deactivate();
+			this.sections[index].Deactivate2();
 			if (!keepOpen && !this.sections[index].IsNestedOpen() && !this.sections[index].IsCollapsedState() && this.sections[index].IsAutoCollapseEnabled())
 			{
 				this.sections[index].Expand();
@@ -2323,7 +2323,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		int index;
 		for (index = 0; index < this.sections.Length; index++)
 		{
-			this.sections[index].Deactivate();
+			this.sections[index].Deactivate2();
 			if (!keepOpen && !this.sections[index].IsNestedOpen() && !this.sections[index].IsCollapsedState() && this.sections[index].IsAutoCollapseEnabled())
 			{
 				this.sections[index].Expand();
@@ -2341,7 +2341,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		int index;
 		for (index = 0; index < this.sections.Length; index++)
 		{
-			this.sections[index].Deactivate();
+			this.sections[index].Deactivate2();
 			if (!keepOpen && !this.sections[index].IsNestedOpen() && !this.sections[index].IsCollapsedState() && this.sections[index].IsAutoCollapseEnabled())
 			{
 				this.sections[index].Expand();
@@ -2433,7 +2433,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		{
 			if (section == this.sections[index])
 			{
-				if (!section.IsActive())
+				if (!section.IsActive2())
 				{
 					this.sections[index].Activate2();
 				}
@@ -2465,7 +2465,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 			}
 			else
 			{
-				this.sections[index].Deactivate();
+				this.sections[index].Deactivate2();
 				if (this.autoCollapse)
 				{
 					if (!nestedOpen)
@@ -2507,7 +2507,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 	/// </summary>
 	protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
 	{
-		if (this.suspendDepth == 0 && this.shown && this.IsVisible() && this.probes != null)
+		if (this.suspendDepth == 0 && this.shown && this.IsActive() && this.probes != null)
 		{
 			int index;
 			for (index = 0; index < this.probes.Length; index++)
@@ -2585,7 +2585,7 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 		if (this.suspendDepth == 0)
 		{
 			this.ResumeLayout(true);
-			if (this.shown && this.IsVisible() && this.Parent != null && ((IControlElement)this.Parent).GetSuspendDepth() == 0)
+			if (this.shown && this.IsActive() && this.Parent != null && ((IControlElement)this.Parent).GetKind() == 0)
 			{
 				this.Invalidate();
 			}
@@ -2617,9 +2617,9 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 				extra = 1;
 			}
 		}
-		if (this.suspendDepth + extra != element.GetSuspendDepth())
+		if (this.suspendDepth + extra != element.GetKind())
 		{
-			missing = this.suspendDepth + extra - element.GetSuspendDepth();
+			missing = this.suspendDepth + extra - element.GetKind();
 			if (missing > 0)
 			{
 				int index;
@@ -2674,14 +2674,14 @@ internal sealed class TitledStackPanel : System.Windows.Forms.Panel, IControlEle
 			this.rightLamp.SetBackColor(color);
 			this.topBar.SetBackColor(color);
 			this.bottomBar.SetBackColor(color);
-			if (this.suspendDepth == 0 && this.shown && this.IsVisible())
+			if (this.suspendDepth == 0 && this.shown && this.IsActive())
 			{
 				this.Invalidate();
 			}
 		}
 	}
 
-	public int GetSuspendDepth()
+	public int GetKind()
 	{
 		return this.suspendDepth;
 	}

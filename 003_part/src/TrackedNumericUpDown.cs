@@ -232,7 +232,7 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 		return this.shown;
 	}
 
-	public void MakeVisible()
+	public void Deactivate()
 	{
 		if (!this.shown)
 		{
@@ -254,7 +254,7 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 	{
 		if (!this.shown)
 		{
-			this.MakeVisible();
+			this.Deactivate();
 		}
 		else
 		{
@@ -266,7 +266,7 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 	{
 		if (value)
 		{
-			this.MakeVisible();
+			this.Deactivate();
 		}
 		else
 		{
@@ -279,7 +279,7 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 		return base.Enabled;
 	}
 
-	public bool IsVisibleNow()
+	public bool IsActive()
 	{
 		return base.Visible;
 	}
@@ -473,7 +473,7 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 	{
 	}
 
-	public int GetLayoutSuspendCount()
+	public int GetKind()
 	{
 		return this.layoutSuspendCount;
 	}

@@ -282,7 +282,7 @@ internal sealed class TrackedTextBox : TextBox, IControlElement
 		return this.shown;
 	}
 
-	public void MakeVisible()
+	public void Deactivate()
 	{
 		if (!this.shown)
 		{
@@ -304,7 +304,7 @@ internal sealed class TrackedTextBox : TextBox, IControlElement
 	{
 		if (!this.shown)
 		{
-			this.MakeVisible();
+			this.Deactivate();
 		}
 		else
 		{
@@ -316,7 +316,7 @@ internal sealed class TrackedTextBox : TextBox, IControlElement
 	{
 		if (value)
 		{
-			this.MakeVisible();
+			this.Deactivate();
 		}
 		else
 		{
@@ -329,7 +329,7 @@ internal sealed class TrackedTextBox : TextBox, IControlElement
 		return base.Enabled;
 	}
 
-	public bool IsVisibleNow()
+	public bool IsActive()
 	{
 		return base.Visible;
 	}
@@ -685,7 +685,7 @@ internal sealed class TrackedTextBox : TextBox, IControlElement
 		if (!(this.BackColor == color))
 		{
 			this.BackColor = color;
-			if (this.shown && this.IsVisibleNow())
+			if (this.shown && this.IsActive())
 			{
 				this.Invalidate();
 			}
@@ -697,14 +697,14 @@ internal sealed class TrackedTextBox : TextBox, IControlElement
 		if (!(this.ForeColor == color))
 		{
 			this.ForeColor = color;
-			if (this.shown && this.IsVisibleNow())
+			if (this.shown && this.IsActive())
 			{
 				this.Invalidate();
 			}
 		}
 	}
 
-	public int GetLayoutSuspendCount()
+	public int GetKind()
 	{
 		return this.layoutSuspendCount;
 	}

@@ -823,7 +823,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			 if(dirty == true &&
 			    updateDepth == 0 &&
 			    pressed == true &&
-			    IsShown() == true &&
+			    IsActive() == true &&
 			    initializing == false) {
 				 ((IClickable)host).SetHitTarget(
 					this,
@@ -877,7 +877,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 		 
 		 if(updateDepth == 0 &&
 		    pressed == true &&
-		    IsShown() == true &&
+		    IsActive() == true &&
 		    initializing == false) {
 			 ((IClickable)host).SetHitTarget(
 				this,
@@ -929,7 +929,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			 
 			 if(updateDepth == 0 &&
 			    pressed == true &&
-			    IsShown() == true &&
+			    IsActive() == true &&
 			    initializing == false) {
 				 ((IClickable)host).SetHitTarget(
 					this,
@@ -963,7 +963,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			 
 			 if(updateDepth == 0 &&
 			    pressed == true &&
-			    IsShown() == true &&
+			    IsActive() == true &&
 			    initializing == false) {
 				 ((IClickable)host).SetHitTarget(
 					this,
@@ -1044,7 +1044,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			 
 					 if(updateDepth == 0 &&
 						pressed == true &&
-						IsShown() == true &&
+						IsActive() == true &&
 						initializing == false) {
 						 ((IClickable)host).SetHitTarget(
 							this,
@@ -1073,7 +1073,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			 
 					 if(updateDepth == 0 &&
 						pressed == true &&
-						IsShown() == true &&
+						IsActive() == true &&
 						initializing == false) {
 						 ((IClickable)host).SetHitTarget(
 							this,
@@ -1103,7 +1103,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 	 }
 
 
-	public void Press()
+	public void Deactivate()
 	 {
 		 if(pressed == false) {
 			 pressed = true;
@@ -1112,7 +1112,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			 
 			 if(updateDepth == 0 &&
 			    pressed == true &&
-			    IsShown() == true &&
+			    IsActive() == true &&
 			    initializing == false) {
 				 ((IClickable)host).SetHitTarget(
 					this,
@@ -1131,7 +1131,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			 
 			 if(updateDepth == 0 &&
 			    pressed == true &&
-			    IsShown() == true &&
+			    IsActive() == true &&
 			    initializing == false) {
 				 ((IClickable)host).SetHitTarget(
 					this,
@@ -1147,7 +1147,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 	public void Activate()
 	 {
 		 if(pressed == false) {
-			 Press();
+			 Deactivate();
 			 
 		 } else {
 			 Reset();
@@ -1159,7 +1159,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 	bool value	    )  
 	 {
 		 if(value == true) {
-			 Press();
+			 Deactivate();
 			 
 		 } else {
 			 Reset();
@@ -1173,9 +1173,9 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 	 }
 
 
-	public bool IsShown()
+	public bool IsActive()
 	 {
-		 return ((IControlElement)host).IsShown();
+		 return ((IControlElement)host).IsActive();
 	 }
 
 
@@ -1194,7 +1194,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			 
 			 if(updateDepth == 0 &&
 			    pressed == true &&
-			    IsShown() == true &&
+			    IsActive() == true &&
 			    initializing == false) {
 				 ((IClickable)host).SetHitTarget(
 					this,
@@ -1213,7 +1213,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			 
 			 if(updateDepth == 0 &&
 			    pressed == true &&
-			    IsShown() == true &&
+			    IsActive() == true &&
 			    initializing == false) {
 				 ((IClickable)host).SetHitTarget(
 					this,
@@ -1258,7 +1258,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 		       size.Width,
 		       size.Height ).Contains(point) == true) {
 			 if(IsPressed() == true &&
-			    IsShown() == true) {
+			    IsActive() == true) {
 				 return true;
 			 }
 			 
@@ -1284,7 +1284,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 		       size.Width,
 		       size.Height ).Contains(point) == true) {
 			 if(IsPressed() == true &&
-			    IsShown() == true) {
+			    IsActive() == true) {
 				 if(IsDragging() == true &&
 				    IsEnabled() == true) {
 					 if(busyCount == 0 ||
@@ -1335,7 +1335,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 		       size.Width,
 		       size.Height ).Contains(point) == true) {
 			 if(IsPressed() == true &&
-			    IsShown() == true) {
+			    IsActive() == true) {
 				 if(IsDragging() == true &&
 				    IsEnabled() == true) {
 					 if(busyCount == 0 ||
@@ -1433,7 +1433,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 	 {
 		 if(updateDepth == 0 &&
 		    IsPressed() == true &&
-		    IsShown() == true &&
+		    IsActive() == true &&
 		    clip.IntersectsWith(
 		       new Rectangle(
 		          new Point(
@@ -1453,7 +1453,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 	 {
 		 if(updateDepth == 0 &&
 		    IsPressed() == true &&
-		    IsShown() == true) {
+		    IsActive() == true) {
 			// Dirty is cleared even when graphics is null.
 			dirty = false;
 			
@@ -1556,7 +1556,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 				 if(dirty == true &&
 				    updateDepth == 0 &&
 				    pressed == true &&
-				    IsShown() == true &&
+				    IsActive() == true &&
 				    initializing == false) {
 					 ((IClickable)host).SetHitTarget(
 						this,
@@ -1641,7 +1641,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 				 if(dirty == true &&
 				    updateDepth == 0 &&
 				    pressed == true &&
-				    IsShown() == true &&
+				    IsActive() == true &&
 				    initializing == false) {
 					 ((IClickable)host).SetHitTarget(
 						this,
@@ -1718,7 +1718,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 				 
 				 if(updateDepth == 0 &&
 					pressed == true &&
-					IsShown() == true &&
+					IsActive() == true &&
 					initializing == false) {
 					 ((IClickable)host).SetHitTarget(
 						this,
@@ -1768,7 +1768,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 				 
 				 if(updateDepth == 0 &&
 					pressed == true &&
-					IsShown() == true &&
+					IsActive() == true &&
 					initializing == false) {
 					 ((IClickable)host).SetHitTarget(
 						this,
@@ -1822,7 +1822,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 		 
 		if(updateDepth == 0 &&
 		   pressed == true &&
-		   IsShown() == true &&
+		   IsActive() == true &&
 		   initializing == false) {
 			((IClickable)host).SetHitTarget(
 			   this,
@@ -1870,7 +1870,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 				 
 			 } else {
 				 if(pressed == true &&
-				    IsShown() == true) {
+				    IsActive() == true) {
 					((IClickable)host).SetHitTarget(
 						this,
 						false );
@@ -1896,7 +1896,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 	 }
 
 
-	public int GetUpdateDepth()
+	public int GetKind()
 	 {
 		 return updateDepth;
 	 }

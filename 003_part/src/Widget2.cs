@@ -50,7 +50,7 @@ public void SetLocation ( Point position )
 
 			// The host is only notified when nothing is suspended, the element is shown and
 			// displayed, and construction is finished.
-			if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+			if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 			{
 				( ( IClickable ) host ).SetHitTarget ( this, true );
 			}
@@ -92,7 +92,7 @@ public void SetLeft ( int width )
 
 				dirty = true;
 
-				if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+				if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 				{
 					( ( IClickable ) host ).SetHitTarget ( this, true );
 				}
@@ -116,7 +116,7 @@ public void SetTop ( int height )
 
 				dirty = true;
 
-				if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+				if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 				{
 					( ( IClickable ) host ).SetHitTarget ( this, true );
 				}
@@ -281,7 +281,7 @@ internal void SetDisplayBounds ( Rectangle bounds )
 			displayBounds = bounds;
 			scaledBounds = scaled;
 
-			if ( dirty == true && suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+			if ( dirty == true && suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 			{
 				( ( IClickable ) host ).SetHitTarget ( this, false );
 			}
@@ -373,7 +373,7 @@ internal void SetLayerWithKey ( PixelBuffer buffer, uint key )
 
 						dirty = changed || dirty;
 
-						if ( dirty == true && suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+						if ( dirty == true && suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 						{
 							( ( IClickable ) host ).SetHitTarget ( this, false );
 						}
@@ -439,7 +439,7 @@ internal void ApplyLayer ( PixelBuffer buffer, uint key )
 
 							dirty = changed || dirty;
 
-							if ( dirty == true && suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+							if ( dirty == true && suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 							{
 								( ( IClickable ) host ).SetHitTarget ( this, false );
 							}
@@ -548,7 +548,7 @@ internal void ApplyLayer ( PixelBuffer buffer, uint key )
 
 					dirty = true;
 
-					if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+					if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 					{
 						( ( IClickable ) host ).SetHitTarget ( this, false );
 					}
@@ -576,7 +576,7 @@ internal void ApplyLayer ( PixelBuffer buffer, uint key )
 
 					dirty = true;
 
-					if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+					if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 					{
 						( ( IClickable ) host ).SetHitTarget ( this, false );
 					}
@@ -589,7 +589,7 @@ internal void ApplyLayer ( PixelBuffer buffer, uint key )
 
 					dirty = true;
 
-					if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+					if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 					{
 						( ( IClickable ) host ).SetHitTarget ( this, false );
 					}
@@ -633,7 +633,7 @@ internal void ApplyLayer ( PixelBuffer buffer, uint key )
 
 				dirty = true;
 
-				if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+				if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 				{
 					( ( IClickable ) host ).SetHitTarget ( this, false );
 				}
@@ -749,7 +749,7 @@ private void RebuildSurface ( )
 					else
 					{
 
-						if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+						if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 						{
 							( ( IClickable ) host ).SetHitTarget ( this, false );
 						}
@@ -768,7 +768,7 @@ private void RebuildSurface ( )
 
 					dirty = true;
 
-					if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+					if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 					{
 						( ( IClickable ) host ).SetHitTarget ( this, false );
 					}
@@ -791,7 +791,7 @@ public bool IsPressed ( )
 			return shown;
 		}
 
-public void Restore ( )
+public void Deactivate ( )
 {
 
 			if ( shown == false )
@@ -800,7 +800,7 @@ public void Restore ( )
 				shown = true;
 				dirty = true;
 
-				if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+				if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 				{
 					( ( IClickable ) host ).SetHitTarget ( this, false );
 				}
@@ -816,7 +816,7 @@ public void Reset ( )
 				shown = false;
 				dirty = true;
 
-				if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+				if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 				{
 					( ( IClickable ) host ).SetHitTarget ( this, false );
 				}
@@ -828,7 +828,7 @@ public void Activate ( )
 
 			if ( shown == false )
 			{
-				this.Restore ( );
+				this.Deactivate ( );
 				return;
 			}
 
@@ -840,7 +840,7 @@ public void SetEnabled ( bool enabled )
 
 			if ( enabled == true )
 			{
-				this.Restore ( );
+				this.Deactivate ( );
 				return;
 			}
 
@@ -852,9 +852,9 @@ public bool IsEnabled ( )
 			return ( ( IControlElement ) host ).IsEnabled ( );
 		}
 
-public bool IsDisplayed ( )
+public bool IsActive ( )
 {
-			return ( ( IControlElement ) host ).IsDisplayed ( );
+			return ( ( IControlElement ) host ).IsActive ( );
 		}
 
 public bool IsDragging ( )
@@ -871,7 +871,7 @@ public void BeginDrag ( )
 				draggable = true;
 				dirty = true;
 
-				if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+				if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 				{
 					( ( IClickable ) host ).SetHitTarget ( this, false );
 				}
@@ -887,7 +887,7 @@ public void EndDrag ( )
 				draggable = false;
 				dirty = true;
 
-				if ( suspendCount == 0 && shown == true && this.IsDisplayed ( ) == true && constructing == false )
+				if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
 				{
 					( ( IClickable ) host ).SetHitTarget ( this, false );
 				}
@@ -1211,7 +1211,7 @@ internal bool HitTest ( Point point )
 			if ( new Rectangle ( location.X, location.Y, size.Width, size.Height ).Contains ( point ) == false )
 				return false;
 
-			if ( this.IsPressed ( ) == true && this.IsDisplayed ( ) == true )
+			if ( this.IsPressed ( ) == true && this.IsActive ( ) == true )
 				return true;
 
 			return false;
@@ -1225,7 +1225,7 @@ public bool IsHit ( Point point )
 
 			bool routed = false;
 
-			if ( this.IsPressed ( ) == true && this.IsDisplayed ( ) == true )
+			if ( this.IsPressed ( ) == true && this.IsActive ( ) == true )
 			{
 				if ( this.IsDragging ( ) == true && this.IsEnabled ( ) == true )
 				{
@@ -1268,7 +1268,7 @@ public bool IsOver ( Point point )
 			if ( new Rectangle ( location.X, location.Y, size.Width, size.Height ).Contains ( point ) == false )
 				return false;
 
-			if ( this.IsPressed ( ) == true && this.IsDisplayed ( ) == true )
+			if ( this.IsPressed ( ) == true && this.IsActive ( ) == true )
 			{
 				if ( this.IsDragging ( ) == true && this.IsEnabled ( ) == true )
 				{
@@ -1368,7 +1368,7 @@ public bool IsOver ( Point point )
 public void Draw ( Graphics graphics, Rectangle clip )
 {
 
-			if ( suspendCount == 0 && this.IsPressed ( ) == true && this.IsDisplayed ( ) == true )
+			if ( suspendCount == 0 && this.IsPressed ( ) == true && this.IsActive ( ) == true )
 			{
 
 				// Painting is skipped when the clip does not reach the element's rectangle.
@@ -1383,7 +1383,7 @@ public void Draw ( Graphics graphics, Rectangle clip )
 		void Paint ( Graphics graphics, Rectangle clip )
 		{
 
-			if ( suspendCount == 0 && this.IsPressed ( ) == true && this.IsDisplayed ( ) == true )
+			if ( suspendCount == 0 && this.IsPressed ( ) == true && this.IsActive ( ) == true )
 			{
 
 				// A paint clears dirty, so later changes have to mark the element again before it
@@ -1425,7 +1425,7 @@ suspendCount--;			if ( suspendCount < 0 )
 				else
 				{
 
-					if ( shown == true && this.IsDisplayed ( ) == true )
+					if ( shown == true && this.IsActive ( ) == true )
 					{
 						( ( IClickable ) host ).SetHitTarget ( this, false );
 					}
@@ -1443,7 +1443,7 @@ public void SetBackColor ( Color color )
 {
 		}
 		
-public int GetSuspendCount ( )
+public int GetKind ( )
 {
 return suspendCount;
 }

@@ -391,7 +391,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			needsRepaint = true;
 
-			if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+			if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -412,7 +412,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 		needsRepaint = true;
 
-		if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+		if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 		{
 			(host as IClickable).SetHitTarget(this, false);
 		}
@@ -467,7 +467,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 				needsRepaint = true;
 
-				if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+				if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -489,7 +489,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			needsRepaint = true;
 
-			if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+			if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -524,7 +524,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 				needsRepaint = true;
 
-				if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+				if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -590,7 +590,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 		// Location and size changes pass true to SetHitTarget; content and state changes pass
 		// false.
-		if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+		if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 		{
 			(host as IClickable).SetHitTarget(this, true);
 		}
@@ -638,7 +638,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			needsRepaint = true;
 
-			if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+			if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 			{
 				(host as IClickable).SetHitTarget(this, true);
 			}
@@ -666,7 +666,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			needsRepaint = true;
 
-			if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+			if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 			{
 				(host as IClickable).SetHitTarget(this, true);
 			}
@@ -705,7 +705,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 		return pressed;
 	}
 
-	public void Press()
+	public void Deactivate()
 	{
 		if (pressed == false)
 		{
@@ -713,7 +713,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			needsRepaint = true;
 
-			if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+			if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -728,7 +728,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			needsRepaint = true;
 
-			if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+			if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -739,7 +739,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 	{
 		if (pressed == false)
 		{
-			Press();
+			Deactivate();
 			return;
 		}
 
@@ -750,7 +750,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 	{
 		if (newValue == true)
 		{
-			Press();
+			Deactivate();
 			return;
 		}
 
@@ -762,9 +762,9 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 		return (host as IControlElement).IsEnabled();
 	}
 
-	public bool IsShown()
+	public bool IsActive()
 	{
-		return (host as IControlElement).IsShown();
+		return (host as IControlElement).IsActive();
 	}
 
 	public bool IsDragging()
@@ -780,7 +780,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			needsRepaint = true;
 
-			if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+			if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -795,7 +795,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			needsRepaint = true;
 
-			if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+			if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -834,7 +834,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 		// A pure test with no callbacks. It ignores dragging, enabled and the lock.
 		if (new Rectangle(currentLocation.X, currentLocation.Y, currentSize.Width, currentSize.Height).Contains(pt) == true)
 		{
-			if ((IsPressed() == true) && (IsShown() == true))
+			if ((IsPressed() == true) && (IsActive() == true))
 			{
 				return true;
 			}
@@ -853,7 +853,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 		// 30 x 40, X from 10 to 39 and Y from 20 to 59 hit.
 		if (new Rectangle(currentLocation.X, currentLocation.Y, currentSize.Width, currentSize.Height).Contains(pt) == true)
 		{
-			if ((IsPressed() == true) && (IsShown() == true))
+			if ((IsPressed() == true) && (IsActive() == true))
 			{
 				if ((IsDragging() == true) && (IsEnabled() == true))
 				{
@@ -898,7 +898,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 	{
 		if (new Rectangle(currentLocation.X, currentLocation.Y, currentSize.Width, currentSize.Height).Contains(pt) == true)
 		{
-			if ((IsPressed() == true) && (IsShown() == true))
+			if ((IsPressed() == true) && (IsActive() == true))
 			{
 				if ((IsDragging() == true) && (IsEnabled() == true))
 				{
@@ -1001,7 +1001,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 	{
 		// Draws only outside an update batch, and only when the repaint rectangle meets the
 		// widget's bounds.
-		if ((updateDepth == 0) && (IsPressed() == true) && (IsShown() == true) && (aR.IntersectsWith(new Rectangle(new Point(currentLocation.X, currentLocation.Y), currentSize)) == true))
+		if ((updateDepth == 0) && (IsPressed() == true) && (IsActive() == true) && (aR.IntersectsWith(new Rectangle(new Point(currentLocation.X, currentLocation.Y), currentSize)) == true))
 		{
 			PaintComposite(aG, aR);
 		}
@@ -1009,7 +1009,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 	private void PaintComposite(Graphics aG, Rectangle aR)
 	{
-		if ((updateDepth == 0) && (IsPressed() == true) && (IsShown() == true))
+		if ((updateDepth == 0) && (IsPressed() == true) && (IsActive() == true))
 		{
 			// needsRepaint is cleared even when no Graphics is given.
 			needsRepaint = false;
@@ -1120,7 +1120,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 				// The OR keeps a repaint that was already pending.
 				needsRepaint = changed || needsRepaint;
 
-				if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+				if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -1150,7 +1150,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 				needsRepaint = changed || needsRepaint;
 
-				if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+				if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -1211,7 +1211,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 					needsRepaint = changed || needsRepaint;
 
-					if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+					if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -1247,7 +1247,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 				needsRepaint = changed || needsRepaint;
 
-				if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+				if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -1284,7 +1284,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 		needsRepaint = true;
 
-		if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+		if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 		{
 			(host as IClickable).SetHitTarget(this, false);
 		}
@@ -1339,7 +1339,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 					needsRepaint = changed || needsRepaint;
 
-					if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+					if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -1446,7 +1446,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 					needsRepaint = true;
 
-					if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+					if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -1478,7 +1478,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 					needsRepaint = true;
 
-					if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+					if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -1499,7 +1499,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 				needsRepaint = true;
 
-				if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+				if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -1532,7 +1532,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 				needsRepaint = true;
 
-				if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+				if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 				{
 					(host as IClickable).SetHitTarget(this, false);
 				}
@@ -1551,7 +1551,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			needsRepaint = true;
 
-			if ((updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+			if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -1651,7 +1651,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 						needsRepaint = changed || needsRepaint;
 
-						if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+						if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 						{
 							(host as IClickable).SetHitTarget(this, false);
 						}
@@ -1674,7 +1674,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 					needsRepaint = changed || needsRepaint;
 
-					if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+					if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -1934,7 +1934,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 					needsRepaint = changed || needsRepaint;
 
-					if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+					if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 					{
 						(host as IClickable).SetHitTarget(this, false);
 					}
@@ -2101,7 +2101,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			dirtyRegion = aR;
 
-			if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsShown() == true) && (constructing == false))
+			if ((needsRepaint == true) && (updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -2161,7 +2161,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 				return;
 			}
 
-			if ((pressed == true) && (IsShown() == true))
+			if ((pressed == true) && (IsActive() == true))
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -2182,7 +2182,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 	{
 	}
 
-	public int GetUpdateDepth()
+	public int GetKind()
 	{
 		return updateDepth;
 	}

@@ -249,7 +249,7 @@ public bool IsPressed()
 {
 return(pressed);
 }
-public void Press()
+public void Deactivate()
 {
 if(pressed==false)
 {
@@ -286,7 +286,7 @@ public void Activate()
 {
 if(pressed==false)
 {
-Press();
+Deactivate();
 }
 else
 {
@@ -297,7 +297,7 @@ public void SetEnabled(bool value)
 {
 if(value==true)
 {
-Press();
+Deactivate();
 }
 else
 {
@@ -310,10 +310,10 @@ var result=true;
 result=((host as IControlElement)).IsEnabled();
 return(result);
 }
-public bool IsDisplayed()
+public bool IsActive()
 {
 var result=true;
-result=((host as IControlElement)).IsDisplayed();
+result=((host as IControlElement)).IsActive();
 return(result);
 }
 public bool IsDragging()
@@ -394,7 +394,7 @@ if(GetBounds().Contains(point)==true)
 {
 if((IsPressed()==true))
 {
-if((IsDisplayed()==true))
+if((IsActive()==true))
 {
 result=true;
 }
@@ -428,7 +428,7 @@ if(!IsPressed())
 {
 return;
 }
-if(!IsDisplayed())
+if(!IsActive())
 {
 return;
 }
@@ -448,7 +448,7 @@ if(!IsPressed())
 {
 return;
 }
-if(!IsDisplayed())
+if(!IsActive())
 {
 return;
 }
@@ -507,7 +507,7 @@ if(suspendCount==0)
 }
 }
 }
-public int GetSuspendCount()
+public int GetKind()
 {
 return(suspendCount);
 }
@@ -887,7 +887,7 @@ public bool IsPressed()
 {
 return(pressed);
 }
-public void Press()
+public void Deactivate()
 {
 if(pressed==false)
 {
@@ -921,7 +921,7 @@ public void Activate()
 {
 if(pressed==false)
 {
-Press();
+Deactivate();
 }
 else
 {
@@ -932,7 +932,7 @@ public void SetEnabled(bool value)
 {
 if(value==true)
 {
-Press();
+Deactivate();
 }
 else
 {
@@ -945,10 +945,10 @@ var result=true;
 result=((host as IControlElement)).IsEnabled();
 return(result);
 }
-public bool IsDisplayed()
+public bool IsActive()
 {
 var result=true;
-result=((host as IControlElement)).IsDisplayed();
+result=((host as IControlElement)).IsActive();
 return(result);
 }
 public bool IsDragging()
@@ -1022,7 +1022,7 @@ if(GetBounds().Contains(point)==true)
 {
 if((IsPressed()==true))
 {
-if((IsDisplayed()==true))
+if((IsActive()==true))
 {
 result=true;
 }
@@ -1052,7 +1052,7 @@ if(!IsPressed())
 {
 return;
 }
-if(!IsDisplayed())
+if(!IsActive())
 {
 return;
 }
@@ -1078,7 +1078,7 @@ if(!IsPressed())
 {
 return;
 }
-if(!IsDisplayed())
+if(!IsActive())
 {
 return;
 }
@@ -1197,7 +1197,7 @@ if(suspendCount==0)
 }
 }
 }
-public int GetSuspendCount()
+public int GetKind()
 {
 return(suspendCount);
 }
