@@ -473,11 +473,11 @@ internal sealed class EdgeFilter2 {
         gradientX = sign & -gradientX | ~sign & gradientX;
         sign = gradientY >> 31;
         gradientY = sign & -gradientY | ~sign & gradientY;
-        uint sum = ImageLookupTables.SquareTable2[gradientX] + ImageLookupTables.SquareTable2[gradientY];
+        uint sum = ImageLookupTables.SquareTable[gradientX] + ImageLookupTables.SquareTable[gradientY];
         // Clamps the sum of squares to 65535 so the root table index stays within 0..65535. For
         // example, 7140 on both axes would otherwise go far past it.
         sign = (int)sum - 65535 >> 31;
         sum = (uint)(~sign & 65535) | (uint)sign & sum;
-        return ImageLookupTables.RootTable[(int)sum];
+        return ImageLookupTables.SqrtByteTable[(int)sum];
     }
 }

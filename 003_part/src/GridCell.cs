@@ -843,7 +843,7 @@ break;
 if(unchanged)
 return;
 
-copies=new PixelBuffer[this.cells.Length]{null,null,null,null,
+copies=new PixelBuffer[9]{null,null,null,null,
 	null,null,null,null,null};
 
 for(int index=0;index<this.cells.Length;index++)
@@ -867,7 +867,7 @@ this.ReplaceCells(copies);
 }
 else
 {
-copies=new PixelBuffer[this.cells.Length]{null,null,null,null,
+copies=new PixelBuffer[9]{null,null,null,null,
 	null,null,null,null,null};
 
 for(int index=0;index<this.cells.Length;index++)

@@ -450,7 +450,7 @@ internal static InfoPanel CreateAuthorPage() {
     // passed through as the page flags.
     page = new InfoPanel("Author - software projects",0x600000u,new TextButton.SimpleClickHandler[2]{new TextButton.SimpleClickHandler(ShowPreviousProject),new TextButton.SimpleClickHandler(ShowNextProject)},false,false,false,1,true,true);
     page.SetBackColor(Color.Black);
-    projectImageWidget = Widget.Create(page,0xFF000000u,0xFF000000u,new Point(AppEnvironment.LayoutBandZ,AppEnvironment.LayoutMarginB),new Size(AppEnvironment.LayoutMarginF,AppEnvironment.LayoutMarginH),(M1)null,(bb)null,true,true,"Image to help during resizement");
+    projectImageWidget = Widget.Create(page,0xFF000000u,0xFF000000u,new Point(AppEnvironment.LayoutBandZ,AppEnvironment.LayoutMarginB),new Size(AppEnvironment.LayoutMarginF,AppEnvironment.LayoutMarginH),(Widget.WidgetActionHandler)null,(Widget.WidgetEventHandler)null,true,true,"Image to help during resizement");
     // The carousel starts on the last project. ShowNextProject is therefore a no-op until the user
     // steps back.
     projectIndex = projectNames.Length-1;

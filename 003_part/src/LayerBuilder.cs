@@ -126,8 +126,8 @@ internal abstract partial class LayerBuilder : ComparisonFormBase
         string pane_title = "Sketch - creation options";
         int options = 262158;
         TextButton.SimpleClickHandler[] callbacks = new TextButton.SimpleClickHandler[4];
-        callbacks[0] = new TextButton.SimpleClickHandler(this.ElementSize);
-        callbacks[1] = new TextButton.SimpleClickHandler(this.ElementSize);
+        callbacks[0] = new TextButton.SimpleClickHandler(this.NoOpHandler);
+        callbacks[1] = new TextButton.SimpleClickHandler(this.NoOpHandler);
         // The third button resets the selection to the first cell; the fourth triggers slot 5
         // processing unless a reset is in progress.
         callbacks[2] = new TextButton.SimpleClickHandler(this.dn_zeroizing_scene_waiting);

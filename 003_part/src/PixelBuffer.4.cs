@@ -130,12 +130,12 @@ internal abstract partial class PixelBuffer : IDisposable
 				}
 				return true;
 			}
-			// Each blend level owns a 256-entry row in BlendLevels, indexed by channel value. The
+			// Each blend level owns a 256-entry row in ScaleTable, indexed by channel value. The
 			// target gets the row for 1024 - blendLevel and the source the row for blendLevel, so
 			// the two weights pair up. At blendLevel 256, for instance, the rows start at 768 *
 			// 256 and 256 * 256.
-			targetWeights = ImageLookupTables.BlendLevels + (1024 - blendLevel << 8);
-			sourceWeights = ImageLookupTables.BlendLevels + ((nint)blendLevel << 8);
+			targetWeights = ImageLookupTables.ScaleTable + (1024 - blendLevel << 8);
+			sourceWeights = ImageLookupTables.ScaleTable + ((nint)blendLevel << 8);
 			target = Pixels + (long)targetRow * (long)targetWidth + targetLeftSkip;
 			source = overlay.Pixels;
 			for (int row = 0; row < copyHeight; row++)
@@ -217,8 +217,8 @@ internal abstract partial class PixelBuffer : IDisposable
 				}
 				return true;
 			}
-			targetWeights = ImageLookupTables.BlendLevels + (1024 - blendLevel << 8);
-			sourceWeights = ImageLookupTables.BlendLevels + ((nint)blendLevel << 8);
+			targetWeights = ImageLookupTables.ScaleTable + (1024 - blendLevel << 8);
+			sourceWeights = ImageLookupTables.ScaleTable + ((nint)blendLevel << 8);
 			target = Pixels + (long)targetRow * (long)targetWidth + targetLeftSkip;
 			source = overlay.Pixels + (long)sourceRow * (long)sourceWidth + sourceLeftSkip;
 			for (int row = 0; row < copyHeight; row++)
@@ -307,8 +307,8 @@ internal abstract partial class PixelBuffer : IDisposable
 				}
 				return true;
 			}
-			targetWeights = ImageLookupTables.BlendLevels + (1024 - blendLevel << 8);
-			sourceWeights = ImageLookupTables.BlendLevels + ((nint)blendLevel << 8);
+			targetWeights = ImageLookupTables.ScaleTable + (1024 - blendLevel << 8);
+			sourceWeights = ImageLookupTables.ScaleTable + ((nint)blendLevel << 8);
 			target = Pixels + (long)targetRow * (long)targetWidth + targetLeftSkip;
 			source = overlay.Pixels + (long)sourceRow * (long)sourceWidth;
 			for (int row = 0; row < copyHeight; row++)
@@ -385,8 +385,8 @@ internal abstract partial class PixelBuffer : IDisposable
 				}
 				return true;
 			}
-			targetWeights = ImageLookupTables.BlendLevels + (1024 - blendLevel << 8);
-			sourceWeights = ImageLookupTables.BlendLevels + ((nint)blendLevel << 8);
+			targetWeights = ImageLookupTables.ScaleTable + (1024 - blendLevel << 8);
+			sourceWeights = ImageLookupTables.ScaleTable + ((nint)blendLevel << 8);
 			target = Pixels + (long)targetRow * (long)targetWidth + targetLeftSkip;
 			source = overlay.Pixels + sourceLeftSkip;
 			for (int row = 0; row < copyHeight; row++)

@@ -1229,7 +1229,7 @@ internal abstract partial class PixelBuffer : IDisposable
 			{
 				// f is called with the adjustment first and the size after it, which is the
 				// reverse of the argument order used by the other pixel routines.
-				f.qc(adjust, this.Width, this.Height, this.Pixels);
+				LevelsProcessor.ApplyAutoLevels(adjust, this.Width, this.Height, this.Pixels);
 				result = true;
 			}
 			catch (Exception)
@@ -1367,7 +1367,7 @@ internal abstract partial class PixelBuffer : IDisposable
 			{
 				// Mode 0 uses the three separate values. BitmapLoader calls the same routine in
 				// mode 2 with one value repeated for all three.
-				f.qf(0, this.Width, this.Height, this.Pixels, add, subtract, fill);
+				LevelsProcessor.ApplyCurves(0, this.Width, this.Height, this.Pixels, add, subtract, fill);
 				result = true;
 			}
 			catch (Exception)
@@ -1389,7 +1389,7 @@ internal abstract partial class PixelBuffer : IDisposable
 		{
 			try
 			{
-				f.qi(this.Width, this.Height, this.Pixels, false, color);
+				LevelsProcessor.ApplyIterativeTables(this.Width, this.Height, this.Pixels, false, color);
 				result = true;
 			}
 			catch (Exception)
@@ -1411,7 +1411,7 @@ internal abstract partial class PixelBuffer : IDisposable
 		{
 			try
 			{
-				f.qi(this.Width, this.Height, this.Pixels, true, color);
+				LevelsProcessor.ApplyIterativeTables(this.Width, this.Height, this.Pixels, true, color);
 				result = true;
 			}
 			catch (Exception)
@@ -1433,7 +1433,7 @@ internal abstract partial class PixelBuffer : IDisposable
 		{
 			try
 			{
-				f.qj(this.Width, this.Height, this.Pixels, false);
+				LevelsProcessor.ApplyIterativeSingleTable(this.Width, this.Height, this.Pixels, false);
 				result = true;
 			}
 			catch (Exception)
@@ -1455,7 +1455,7 @@ internal abstract partial class PixelBuffer : IDisposable
 		{
 			try
 			{
-				f.qj(this.Width, this.Height, this.Pixels, true);
+				LevelsProcessor.ApplyIterativeSingleTable(this.Width, this.Height, this.Pixels, true);
 				result = true;
 			}
 			catch (Exception)
@@ -1607,7 +1607,7 @@ internal abstract partial class PixelBuffer : IDisposable
 		{
 			try
 			{
-				f.qf(2, this.Width, this.Height, this.Pixels, commit, commit, commit);
+				LevelsProcessor.ApplyCurves(2, this.Width, this.Height, this.Pixels, commit, commit, commit);
 				result = true;
 			}
 			catch (Exception)

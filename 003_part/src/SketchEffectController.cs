@@ -275,7 +275,7 @@ internal sealed class SketchEffectController : LayerBuilder
 
         // Creation control and transparency slider return to their initial values: option 1 and
         // 128.
-        this.creationControl.H(1);
+        this.creationControl.SetActiveSlot(1);
 
         transparencyLabel.SetText("Transparency : 128");
 
@@ -366,8 +366,8 @@ internal sealed class SketchEffectController : LayerBuilder
 
         TextButton.SimpleClickHandler[] buttons
             = new TextButton.SimpleClickHandler[4];
-        buttons[0] = new TextButton.SimpleClickHandler(this.ElementSize);
-        buttons[1] = new TextButton.SimpleClickHandler(this.ElementSize);
+        buttons[0] = new TextButton.SimpleClickHandler(this.NoOpHandler);
+        buttons[1] = new TextButton.SimpleClickHandler(this.NoOpHandler);
         buttons[2] = new TextButton.SimpleClickHandler(ResetComparator);
         buttons[3] = new TextButton.SimpleClickHandler(OnComparatorApply);
 
@@ -473,7 +473,7 @@ internal sealed class SketchEffectController : LayerBuilder
 
         this.enhancementUpdating = true;
 
-        enhancementControl.H(1);
+        enhancementControl.SetIndex(1);
 
         enhancementUpdating = false;
 
@@ -526,8 +526,8 @@ internal sealed class SketchEffectController : LayerBuilder
 
         TextButton.SimpleClickHandler[] buttons
             = new TextButton.SimpleClickHandler[4];
-        buttons[0] = new TextButton.SimpleClickHandler(this.ElementSize);
-        buttons[1] = new TextButton.SimpleClickHandler(this.ElementSize);
+        buttons[0] = new TextButton.SimpleClickHandler(this.NoOpHandler);
+        buttons[1] = new TextButton.SimpleClickHandler(this.NoOpHandler);
         buttons[2] = new TextButton.SimpleClickHandler(this.ResetEnhancement);
         buttons[3] = new TextButton.SimpleClickHandler(this.OnEnhancementApply);
 
@@ -549,7 +549,7 @@ internal sealed class SketchEffectController : LayerBuilder
                 true);
 
         this.enhancementControl
-            = CarbonControl.A(
+            = CarbonControl.CreateOptioned(
                 groupwidget,
                 0u,
                 new System.Drawing.Point(0, 0),
@@ -558,10 +558,10 @@ internal sealed class SketchEffectController : LayerBuilder
                 true,
                 true);
 
-        enhancementControl.H(1);
+        enhancementControl.SetIndex(1);
 
         // The group's height ends at the bottom of the enhancement widget.
-        groupwidget.SetTop(enhancementControl.f().Y + enhancementControl.m());
+        groupwidget.SetTop(enhancementControl.Location().Y + enhancementControl.Height());
 
         groupwidget.Render();
 
@@ -610,14 +610,14 @@ internal sealed class SketchEffectController : LayerBuilder
 
     /// <summary>
     /// Pushes the slider value into the correction widget. Skipped during a reset, when there is no
-    /// source, or when the widget's D() reports true.
+    /// source, or when the widget's IsEmpty() reports true.
     /// </summary>
     private void UpdateGrayCorrection()
     {
         if (!this.brightnessUpdating) {
             if (SlotImages[0] != null) {
-                if (!this.grayCorrection.D()) {
-                    grayCorrection.H(graySlider.GetCurrentValue());
+                if (!this.grayCorrection.IsEmpty()) {
+                    grayCorrection.RotateLevelRows(graySlider.GetCurrentValue());
                 }
             }
         }
@@ -681,8 +681,8 @@ internal sealed class SketchEffectController : LayerBuilder
 
         TextButton.SimpleClickHandler[] buttons
             = new TextButton.SimpleClickHandler[4];
-        buttons[0] = new TextButton.SimpleClickHandler(this.ElementSize);
-        buttons[1] = new TextButton.SimpleClickHandler(this.ElementSize);
+        buttons[0] = new TextButton.SimpleClickHandler(this.NoOpHandler);
+        buttons[1] = new TextButton.SimpleClickHandler(this.NoOpHandler);
         buttons[2] = new TextButton.SimpleClickHandler(this.ResetBrightness);
         buttons[3] = new TextButton.SimpleClickHandler(this.OnBrightnessApply);
 
@@ -703,7 +703,7 @@ internal sealed class SketchEffectController : LayerBuilder
                         true,
                         true);
 
-        grayCorrection = GrayCorrectionControl.z(groupwidget,
+        grayCorrection = GrayCorrectionControl.Create(groupwidget,
                     0u,
                     new System.Drawing.Point(0, 0),
                     new System.Drawing.Size(AppEnvironment.LayoutMarginJ, AppEnvironment.LayoutMarginI),
@@ -714,7 +714,7 @@ internal sealed class SketchEffectController : LayerBuilder
                     "Maintain for gray : 0",
                     new System.Drawing.Point(
                             AppEnvironment.LayoutBandZ,
-                            grayCorrection.f().Y + grayCorrection.m() + AppEnvironment.LayoutMarginC),
+                            grayCorrection.Location().Y + grayCorrection.Height() + AppEnvironment.LayoutMarginC),
                     true,
                     new System.Drawing.Size(AppEnvironment.LayoutBandU, 0),
                     true);
@@ -759,8 +759,8 @@ internal sealed class SketchEffectController : LayerBuilder
 
         TextButton.SimpleClickHandler[] buttons
             = new TextButton.SimpleClickHandler[4];
-        buttons[0] = new TextButton.SimpleClickHandler(this.ElementSize);
-        buttons[1] = new TextButton.SimpleClickHandler(this.ElementSize);
+        buttons[0] = new TextButton.SimpleClickHandler(this.NoOpHandler);
+        buttons[1] = new TextButton.SimpleClickHandler(this.NoOpHandler);
         buttons[2] = new TextButton.SimpleClickHandler(ResetCreation);
         buttons[3] = new TextButton.SimpleClickHandler(this.OnCreationApply);
 
@@ -781,7 +781,7 @@ internal sealed class SketchEffectController : LayerBuilder
                         true,
                         true);
 
-        creationControl = CreationControl.A(groupwidget,
+        creationControl = CreationControl.CreateWithOptions(groupwidget,
                 0u,
                 new System.Drawing.Point(0, 0),
                 new System.Drawing.Size(AppEnvironment.LayoutMetric12, AppEnvironment.LayoutMetric19),
@@ -789,13 +789,13 @@ internal sealed class SketchEffectController : LayerBuilder
                 true,
                 true);
 
-        creationControl.H(1);
+        creationControl.SetActiveSlot(1);
 
             transparencyLabel = TextLabel.CreateInternal(groupwidget,
                     "Transparency of the source image in what regards the mask : 128",
                     new System.Drawing.Point(
                             AppEnvironment.LayoutBandZ,
-                            creationControl.m() + creationControl.f().Y + AppEnvironment.LayoutMarginC),
+                            creationControl.Height() + creationControl.Location().Y + AppEnvironment.LayoutMarginC),
                     true,
                     new System.Drawing.Size(AppEnvironment.LayoutBandU, 0),
                     true,
@@ -843,10 +843,10 @@ internal sealed class SketchEffectController : LayerBuilder
                 creationPreviews[py] = null;
 }   }
 
-        creationControl.O(null); }
+        creationControl.ApplyImages(null); }
 
     if (slot < 8) {
-        grayCorrection.E(); }
+        grayCorrection.ChannelMath(); }
 
     if (slot < 9) {
         for (int ge = 0; ge < 12; ++ge) {
@@ -855,7 +855,7 @@ internal sealed class SketchEffectController : LayerBuilder
                 enhancementPreviews[ge] = null;
 }   }
 
-        enhancementControl.O(null); }
+        enhancementControl.ReplaceTiles(null); }
 
     if (slot < 10) {
         comparatorPreview.SetImageInternal(null, 0u, 0); }
@@ -949,12 +949,12 @@ internal sealed class SketchEffectController : LayerBuilder
         if (state.Abort)
             return state;
 
-        state.CreationState = creationControl.E();
+        state.CreationState = creationControl.GetActiveSlot();
 
         state.Transparency = (uint)this.transparencySlider.GetCurrentValue();
 
         state.GrayLevel = graySlider.GetCurrentValue();
-        state.EnhancementState = this.enhancementControl.E();
+        state.EnhancementState = this.enhancementControl.GetCurrentIndex();
         state.ColumnCount = (uint)this.columnsSlider.GetCurrentValue();
 
         // On the first request that reaches the comparator, the split range is set from the actual
@@ -1003,17 +1003,17 @@ internal sealed class SketchEffectController : LayerBuilder
     if (request.s == true) {
         if (request.p <= 7)
             if (request.q >= 7) {
-                creationControl.N(creationPreviews); }
+                creationControl.SetImages(creationPreviews); }
 
         if (request.p <= 8)
                     if (request.q >= 8) {
-                    this.grayCorrection.T(this.profileData);
+                    this.grayCorrection.LoadLevels(this.profileData);
 
                 this.UpdateGrayCorrection(); }
 
         if (request.p <= 8)
             if (request.q >= 8) {
-                enhancementControl.N(enhancementPreviews); }
+                enhancementControl.SetTiles(enhancementPreviews); }
 
         if (request.p <= 9)
                     if (request.q >= 9) {
@@ -1030,25 +1030,25 @@ internal sealed class SketchEffectController : LayerBuilder
     if (request.p <= 7) {
         if (request.q >= 7) {
             if (SlotImages[7] == null) {
-                creationControl.O(null); }
+                creationControl.ApplyImages(null); }
             else {
-                creationControl.N(creationPreviews); } } }
+                creationControl.SetImages(creationPreviews); } } }
 
     if (request.p <= 8) {
         if (request.q >= 8) {
             if (SlotImages[8] == null) {
-                grayCorrection.E(); }
+                grayCorrection.ChannelMath(); }
             else {
-                grayCorrection.T(this.profileData);
+                grayCorrection.LoadLevels(this.profileData);
 
                 this.UpdateGrayCorrection(); } } }
 
     if (request.p <= 8) {
         if (request.q >= 8) {
             if (SlotImages[8] == null) {
-                enhancementControl.O(null); }
+                enhancementControl.ReplaceTiles(null); }
             else {
-                enhancementControl.N(enhancementPreviews); } } }
+                enhancementControl.SetTiles(enhancementPreviews); } } }
 
     if (request.p <= 9) {
         if (request.q >= 9) {

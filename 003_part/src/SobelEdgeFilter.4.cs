@@ -485,14 +485,14 @@ internal sealed unsafe partial class SobelEdgeFilter {
         horizontal = (sign & -horizontal) | (~sign & horizontal);
 
         // The two squared gradients are added and then held to at most 65535 before the root
-        // lookup, so RootTable only needs 65536 entries; for example vertical 300 and horizontal 0
-        // would index with whatever SquareTable2 holds for 300, clamped if larger.
-        uint magnitude = ImageLookupTables.SquareTable2[vertical] + ImageLookupTables.SquareTable2[horizontal];
+        // lookup, so SqrtByteTable only needs 65536 entries; for example vertical 300 and horizontal 0
+        // would index with whatever SquareTable holds for 300, clamped if larger.
+        uint magnitude = ImageLookupTables.SquareTable[vertical] + ImageLookupTables.SquareTable[horizontal];
         // Branch-free clamp: sign is all ones when magnitude is below 65535 and zero otherwise, so
         // the next line keeps magnitude or replaces it with 65535. The int cast relies on the
         // table sum staying below 2^31.
         sign = ((int) magnitude - 65535) >> 31;
         magnitude = (uint) (~sign & 65535) | ((uint) sign & magnitude);
-        return ImageLookupTables.RootTable[(int) magnitude];
+        return ImageLookupTables.SqrtByteTable[(int) magnitude];
     }
 }

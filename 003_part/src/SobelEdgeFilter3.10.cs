@@ -197,12 +197,12 @@ internal sealed class SobelEdgeFilter3
 		{
 			second = -second;
 		}
-		uint sum = ImageLookupTables.SquareTable2[first] + ImageLookupTables.SquareTable2[second];
-		// The sum is capped so that it can be used as an index into RootTable.
+		uint sum = ImageLookupTables.SquareTable[first] + ImageLookupTables.SquareTable[second];
+		// The sum is capped so that it can be used as an index into SqrtByteTable.
 		if (sum > 65535u)
 		{
 			sum = 65535u;
 		}
-		return ImageLookupTables.RootTable[(int)sum];
+		return ImageLookupTables.SqrtByteTable[(int)sum];
 	}
 }

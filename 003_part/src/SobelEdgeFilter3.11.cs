@@ -299,10 +299,10 @@ sealed class SobelEdgeFilter3
          leftval = -leftval;
       if (rightval < 0)
          rightval = -rightval;
-      checksum = ImageLookupTables.SquareTable2[leftval] + ImageLookupTables.SquareTable2[rightval];
-      // The sum is clamped so that RootTable is never indexed past 65535.
+      checksum = ImageLookupTables.SquareTable[leftval] + ImageLookupTables.SquareTable[rightval];
+      // The sum is clamped so that SqrtByteTable is never indexed past 65535.
       if (checksum > 65535) checksum = 65535;
-      visible = ImageLookupTables.RootTable[checksum];
+      visible = ImageLookupTables.SqrtByteTable[checksum];
       // The second pair is the same kernel turned 45 degrees. The weight 9 sits on opposite
       // corners, and 3 is placed on the taps next to them.
       leftval = -(((*nw_p) << 3) + (*nw_p))
@@ -321,9 +321,9 @@ sealed class SobelEdgeFilter3
          leftval = -leftval;
       if (rightval < 0)
          rightval = -rightval;
-      checksum = ImageLookupTables.SquareTable2[leftval] + ImageLookupTables.SquareTable2[rightval];
+      checksum = ImageLookupTables.SquareTable[leftval] + ImageLookupTables.SquareTable[rightval];
       if (checksum > 65535) checksum = 65535;
-      diagonal = ImageLookupTables.RootTable[checksum];
+      diagonal = ImageLookupTables.SqrtByteTable[checksum];
       // The stronger of the straight response and the diagonal response becomes the output.
       if (diagonal > visible) visible = diagonal;
       return visible;

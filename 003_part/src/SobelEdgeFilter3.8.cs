@@ -469,12 +469,12 @@ internal static unsafe class SobelEdgeFilter3
         { var m = pmx1 >> 31; pmx1 = (m & -pmx1) | (~m & pmx1); }
 
         // Sum of the two squared gradients as looked up in the table; the table values are not
-        // shown, so the scale of this sum rests on SquareTable2.
-        uint szxy0 = ImageLookupTables.SquareTable2[pmy1] + ImageLookupTables.SquareTable2[pmx1];
+        // shown, so the scale of this sum rests on SquareTable.
+        uint szxy0 = ImageLookupTables.SquareTable[pmy1] + ImageLookupTables.SquareTable[pmx1];
 
         { var x0 = (int)szxy0 - 65535; var m = x0 >> 31; szxy0 = (uint)(~m & 65535) | ((uint)m & szxy0); }
 
-        return ImageLookupTables.RootTable[(int)szxy0];
+        return ImageLookupTables.SqrtByteTable[(int)szxy0];
     }
 
     static void Store(uint* p31, byte by)

@@ -1455,7 +1455,7 @@ else if(element is Widget2)
 control=((Widget2)element).GetHost();}
 else if(element is OutputView)
 {
-control=((OutputView)element).bqw();}
+control=((OutputView)element).GetHostControl();}
 else if(element is SplitPanelHost)
 {
 host=(SplitPanelHost)element;
@@ -1494,7 +1494,7 @@ else if(element is Widget2)
 control=((Widget2)element).GetHost();}
 else if(element is OutputView)
 {
-control=((OutputView)element).bqw();}
+control=((OutputView)element).GetHostControl();}
 else if(element is SplitPanelHost)
 {
 host=(SplitPanelHost)element;
@@ -1533,7 +1533,7 @@ else if(element is Widget2)
 control=((Widget2)element).GetHost();}
 else if(element is OutputView)
 {
-control=((OutputView)element).bqw();}
+control=((OutputView)element).GetHostControl();}
 else if(element is SplitPanelHost)
 {
 host=(SplitPanelHost)element;

@@ -6,6 +6,8 @@ internal sealed class BlockAllocator {
         Unguarded = 0,
         Standard = 1,
         Guarded = 2,
+        Executable = 3,
+        Locked = 4,
     };
 
     private static SegmentPool unguardedPool;
