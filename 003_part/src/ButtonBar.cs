@@ -1076,7 +1076,7 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
    }
 
    /// <summary>
-   /// Returns the shown flag set by Restore and Reset, not a press state.
+   /// Returns the shown flag set by Deactivate and Reset, not a press state.
    /// </summary>
    public bool IsPressed()
    {

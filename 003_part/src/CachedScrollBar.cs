@@ -138,7 +138,7 @@ internal sealed class CachedScrollBar : System.Windows.Forms.VScrollBar, IContro
     return shown;
   }
   /// <summary>
-  /// shown controls Visible and is what IsPressed reports. Reveal and Reset do nothing when the
+  /// shown controls Visible and is what IsPressed reports. Deactivate and Reset do nothing when the
   /// state is already set.
   /// </summary>
   public void Deactivate() {

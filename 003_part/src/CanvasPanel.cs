@@ -326,7 +326,7 @@ internal sealed class CanvasPanel : Panel, IDisplayable, ICursorStack, IAnchorab
     }
     
     /// <summary>
-    /// The parameter decides visibility through Reveal/Reset. The constructor passes its enabled
+    /// The parameter decides visibility through Deactivate/Reset. The constructor passes its enabled
     /// and visible flags to SetVisible and SetEnabled as they stand.
     /// </summary>
     public void SetEnabled(bool visible) {

@@ -288,7 +288,7 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
         return shown;
     }
     /// <summary>
-    /// Unhide and Reset toggle the shown flag together with Visible. IsPressed reports that flag.
+    /// Deactivate and Reset toggle the shown flag together with Visible. IsPressed reports that flag.
     /// </summary>
     public void Deactivate() {
         if (shown == false) {

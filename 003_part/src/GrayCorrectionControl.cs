@@ -636,7 +636,7 @@ internal sealed class GrayCorrectionControl : IPointChecker, IPointerTarget, ICo
     }
 
     /// <summary>
-    /// This reports the visible flag, which Restore, Reset, Activate and SetEnabled change.
+    /// This reports the visible flag, which Deactivate, Reset, Activate and SetEnabled change.
     /// </summary>
     public bool IsPressed()
     {

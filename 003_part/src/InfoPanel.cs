@@ -166,7 +166,7 @@ internal InfoPanel(string caption,uint pageFlags,TextButton.SimpleClickHandler[]
     SetSize(new Size(100,initialHeight));
     // The enabled argument is passed to SetVisible, which drives Enabled through
     // BeginDrag/EndDrag. The visible argument is passed to SetEnabled, which drives Visible
-    // through Reveal/Reset. The names are crossed, so keep callers consistent with what the code
+    // through Deactivate/Reset. The names are crossed, so keep callers consistent with what the code
     // does.
     SetVisible(enabled);
     SetEnabled(visible);
@@ -623,7 +623,7 @@ public bool IsPressed() {
 }
 
 /// <summary>
-/// Reveal and Reset mirror the shown flag onto Visible. They change state only on an actual
+/// Deactivate and Reset mirror the shown flag onto Visible. They change state only on an actual
 /// transition.
 /// </summary>
 public void Deactivate() {

@@ -825,7 +825,7 @@ using System.Windows.Forms;
 			return base.Height;
 		}
 		/// <summary>
-		/// Reports the shown flag. ShowElement, Reset, Activate and SetEnabled all drive Visible
+		/// Reports the shown flag. Deactivate, Reset, Activate and SetEnabled all drive Visible
 		/// through that flag.
 		/// </summary>
 		public bool IsPressed()

@@ -292,7 +292,7 @@ internal sealed class LimitedTextBox : TextBox, IControlElement
 
 	public bool IsPressed()
 	{
-		// Returns the visibility flag kept by ShowElement and Reset.
+		// Returns the visibility flag kept by Deactivate and Reset.
 		return(blnVisible);
 	}
 

@@ -1470,7 +1470,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 	}
 
 	/// <summary>
-	/// pressed holds the enabled state that SetEnabled drives through Press and Reset. Drawing, hit
+	/// pressed holds the enabled state that SetEnabled drives through Deactivate and Reset. Drawing, hit
 	/// tests and repaint requests all require it, and it starts true.
 	/// </summary>
 	public bool IsPressed()

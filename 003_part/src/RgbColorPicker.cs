@@ -2290,7 +2290,7 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 	}
 
 	/// <summary>
-	/// Maps onto Press and Reset; pressed decides whether the picker is drawn and hit.
+	/// Maps onto Deactivate and Reset; pressed decides whether the picker is drawn and hit.
 	/// </summary>
 	public void SetEnabled(bool value)
 	{

@@ -523,7 +523,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
   public bool IsPressed() => this.pressed;
 
   /// <summary>
-  /// Press and Reset are the enabled state (see SetEnabled). ContainsPoint, IsHit and Draw all
+  /// Deactivate and Reset are the enabled state (see SetEnabled). ContainsPoint, IsHit and Draw all
   /// ignore an element that is not pressed.
   /// </summary>
   public void Deactivate()

@@ -129,7 +129,7 @@ using System.Drawing;
             this.scrollBar.SetLocation(new Point(0, 0));
             // inizializza lo stile tramite le variabili
             this.scrollBar.SetTop(this.Height());
-                // Display and SetTop run on the scroll bar before the panel's range is applied.
+                // Deactivate and SetTop run on the scroll bar before the panel's range is applied.
                 this.scrollBar.Deactivate();
             this.scrollBar.SizeChanged += new EventHandler(this.OnScrollBarSizeChanged); 
             // inizializza le variabili interne a partire dalle variabili esterne

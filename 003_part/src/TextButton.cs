@@ -1198,7 +1198,7 @@ internal sealed class TextButton : IControlElement
 	// supports clicking with the keyboard in a control with focus
 	internal bool Invoke()
 	{
-		// Keyboard path. Unlike TryClick, it ignores busyCount and IsReady but still needs the
+		// Keyboard path. Unlike TryClick, it ignores busyCount and IsActive but still needs the
 		// pressed flag.
 		if (IsDragging() && IsEnabled())
 		{

@@ -582,7 +582,7 @@ internal sealed class TextLabel: IControlElement {
     }
 
     /// <summary>
-    /// Press and Reset notify the owner only when the flag actually changes, so repeated calls do
+    /// Deactivate and Reset notify the owner only when the flag actually changes, so repeated calls do
     /// not cause redraws.
     /// </summary>
     public void Deactivate() {
@@ -617,7 +617,7 @@ internal sealed class TextLabel: IControlElement {
     }
 
     /// <summary>
-    /// Maps true to Press and false to Reset, so this sets the same flag that IsPressed, Draw and
+    /// Maps true to Deactivate and false to Reset, so this sets the same flag that IsPressed, Draw and
     /// HitTest read.
     /// </summary>
     public void SetEnabled(bool enabled) {

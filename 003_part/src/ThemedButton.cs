@@ -649,7 +649,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 	}
 
 	/// <summary>
-	/// Visibility is kept in the dragging flag; IsDisplayed asks the host instead.
+	/// Visibility is kept in the dragging flag; IsActive asks the host instead.
 	/// </summary>
 	public void SetVisible(bool value)
 	{

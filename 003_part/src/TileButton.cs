@@ -610,7 +610,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 	}
 
 	/// <summary>
-	/// Returns the enabled flag; Enable and Reset change it.
+	/// Returns the enabled flag; Deactivate and Reset change it.
 	/// </summary>
 	public bool IsPressed( ) { 
 		return( enabled );

@@ -438,7 +438,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
     }
 
     /// <summary>
-    /// Reports the enabled flag. Press sets it and Reset clears it.
+    /// Reports the enabled flag. Deactivate sets it and Reset clears it.
     /// </summary>
     public bool IsPressed() {
         return enabled;

@@ -280,7 +280,7 @@ if(suspendCount==0)
 }
 }
 /// <summary>
-/// This toggles the pressed state. SetEnabled maps true to Press and false to Reset.
+/// This toggles the pressed state. SetEnabled maps true to Deactivate and false to Reset.
 /// </summary>
 public void Activate()
 {
