@@ -1,0 +1,67 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// The Windows holders under Mono: a worker's posted message reaches the window's handler on the
+/// window's thread, and the environment starts on the holders' fallbacks.
+/// </summary>
+public class NativeTests
+{
+	private sealed class ReceivingForm : Form
+	{
+		internal int Value = -1;
+		internal int ThreadId;
+
+		protected override void WndProc(ref Message m)
+		{
+			// 0x0803 is ScreenFormBase's routed message for handler 3, with the value in both params.
+			if (m.Msg == 0x0803 && m.WParam == m.LParam)
+			{
+				Value = m.WParam.ToInt32();
+				ThreadId = Thread.CurrentThread.ManagedThreadId;
+			}
+			base.WndProc(ref m);
+		}
+	}
+
+	/// <summary>
+	/// The window's messages are pumped with DoEvents rather than Application.Run: under Mono the
+	/// end of a Run loop raises ApplicationExit, which would shut the program's services down for
+	/// the tests that follow.
+	/// </summary>
+	[Fact]
+	public void PostedMessageRunsOnTheWindowThread()
+	{
+		ReceivingForm form = new ReceivingForm();
+		IntPtr handle = form.Handle;
+		IntPtr posted = IntPtr.Zero;
+		Thread worker = new Thread(() => posted = NativeMethods.c(handle, 0x0803, (IntPtr)7, (IntPtr)7));
+		worker.Start();
+		worker.Join();
+		DateTime end = DateTime.Now.AddSeconds(10);
+		while (form.Value < 0 && DateTime.Now < end)
+		{
+			Application.DoEvents();
+			Thread.Sleep(10);
+		}
+		form.Dispose();
+		Assert.NotEqual(IntPtr.Zero, posted);
+		Assert.Equal(7, form.Value);
+		Assert.Equal(Thread.CurrentThread.ManagedThreadId, form.ThreadId);
+	}
+
+	[Fact]
+	public void EnvironmentStartsOnTheFallbacks()
+	{
+		string entry = Assembly.GetEntryAssembly().Location.Replace('/', '\\');
+		Assert.True(AppEnvironment.IsMonoRuntime);
+		Assert.True(AppEnvironment.IsHostMismatch);
+		Assert.Equal(entry.Substring(0, entry.LastIndexOf('\\') + 1), AppEnvironment.AssemblyFolder.dnc());
+		// No kernel32: GetSystemInfo's fallback gives the runtime's page size and processor count.
+		Assert.Equal(Environment.SystemPageSize, NativeSegment.pageSize);
+		Assert.Equal(Environment.ProcessorCount, SpinLimiter.ProcessorCount);
+	}
+}
