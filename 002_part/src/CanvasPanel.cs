@@ -93,7 +93,7 @@ System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler
       throw new InvalidArgumentException();
     }
 
-    // This batch stays open until EndInit. Scroll bars are not arranged while children are being
+    // This batch stays open until Render. Scroll bars are not arranged while children are being
     // added.
     this.BeginUpdate();
 
@@ -122,7 +122,7 @@ System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler
 
     this.SetLocation(location);
 
-    // Starts at 1 by 1 because SetWidth and SetHeight reject values below 1.
+    // Starts at 1 by 1 because SetLeft and SetTop reject values below 1.
     this.SetSize(new Size(1, 1));
 
     this.ClientSize = new Size(1, 1);
@@ -1074,7 +1074,7 @@ System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler
 
   /// <summary>
   /// Closes the batch opened in the constructor. The guard makes repeated calls harmless, and after
-  /// this point AddChild and control additions are refused.
+  /// this point SetParent and control additions are refused.
   /// </summary>
   public void Render()
   {
@@ -1187,7 +1187,7 @@ System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler
             }
 
             // Event hooks and the scroll offset apply only to children already recorded by
-            // AddChild. A control added to Controls by any other path is not shifted.
+            // SetParent. A control added to Controls by any other path is not shifted.
             for (int index = 0;
               index < this.children.Length; index++)
             {
@@ -1826,7 +1826,7 @@ System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler
   }
 
   /// <summary>
-  /// Same rules as InvalidateFrame, applied to images.
+  /// Same rules as AttachMenu, applied to images.
   /// </summary>
   public void Dock(IPointProbe item, bool fullRefresh)
   {
@@ -1892,7 +1892,7 @@ System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler
   }
 
   /// <summary>
-  /// Same rules as InvalidateFrame, applied to shapes.
+  /// Same rules as AttachMenu, applied to shapes.
   /// </summary>
   public void Anchor(TextLabel item, bool fullRefresh)
   {
@@ -1958,7 +1958,7 @@ System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler
   }
 
   /// <summary>
-  /// Same rules as InvalidateFrame, applied to renderables.
+  /// Same rules as AttachMenu, applied to renderables.
   /// </summary>
   public void SetHitTarget(IPointerTarget item, bool fullRefresh)
   {
@@ -2024,7 +2024,7 @@ System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler
   }
 
   /// <summary>
-  /// Same rules as InvalidateFrame, applied to buttons.
+  /// Same rules as AttachMenu, applied to buttons.
   /// </summary>
   public void ProcessKeyState(TextButton item, bool fullRefresh)
   {
@@ -2186,7 +2186,7 @@ System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler
       throw new InvalidArgumentException();
     }
 
-    // Children may be added only between construction and EndInit.
+    // Children may be added only between construction and Render.
     if (!this.initializing)
     {
       throw new InvalidStateException();
@@ -2256,7 +2256,7 @@ System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler
 
 
 
-    // A child behind on suspends is raised to match, so later ResumeAll calls that walk the
+    // A child behind on suspends is raised to match, so later Arrange calls that walk the
     // children stay balanced. A child ahead of this panel is rejected.
     if (this.suspendCount + pinnedOffset != child.GetKind())
     {
