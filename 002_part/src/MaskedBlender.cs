@@ -1,6 +1,6 @@
 using System;
 
-internal sealed partial class MaskedBlender
+internal sealed partial class BandInterleaver
 {
     /// <summary>
     /// Writes a width x height canvas from a sourceWidth x sourceHeight pair of buffers. Columns
@@ -8,7 +8,7 @@ internal sealed partial class MaskedBlender
     /// centred, with padColor fill only when pad is set; a larger source is cropped around its
     /// centre. All pointers must be non-null and all sizes at least 1.
     /// </summary>
-    internal unsafe static void BlendIntoCanvas(int width, int height, uint* destination, uint* original, bool pad, uint padColor, int sourceWidth, int sourceHeight, uint* processed)
+    internal unsafe static void BlitMasked(int width, int height, uint* destination, uint* original, bool pad, uint padColor, int sourceWidth, int sourceHeight, uint* processed)
     {
         int canvasPixels = 0;
         int sourcePixels = 0;
@@ -26,31 +26,31 @@ internal sealed partial class MaskedBlender
         uint pixel;
         if((IntPtr)destination == (IntPtr)0)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if((IntPtr)original == (IntPtr)0)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if((IntPtr)processed == (IntPtr)0)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if(width < 1)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if(height < 1)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if(sourceWidth < 1)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if(sourceHeight < 1)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         // width * height and sourceWidth * sourceHeight are unchecked int products. Very large
         // sizes overflow and give a wrong pixel count.
@@ -485,28 +485,28 @@ internal sealed partial class MaskedBlender
     /// Checks a region size against the canvas, then forwards the work. The region must be
     /// non-negative, no larger than the canvas, and either both dimensions zero or both non-zero.
     /// </summary>
-    internal unsafe static void BlendRegion(int width, int height, uint* destination, uint* original, uint padColor, int sourceWidth, int sourceHeight, int regionWidth, int regionHeight, uint* processed)
+    internal unsafe static void BlitDispatch(int width, int height, uint* destination, uint* original, uint padColor, int sourceWidth, int sourceHeight, int regionWidth, int regionHeight, uint* processed)
     {
         if(regionWidth < 0)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if(regionHeight < 0)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         // A region with one zero dimension and one non-zero dimension is rejected.
         if((regionHeight == 0 && regionWidth != 0) || (regionHeight != 0 && regionWidth == 0))
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if(regionWidth > width)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if(regionHeight > height)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if(original != null)
         {
@@ -514,18 +514,18 @@ internal sealed partial class MaskedBlender
             // dimension. Otherwise the canvas around the picture is left as it was.
             if(sourceWidth < regionWidth || sourceHeight < regionHeight)
             {
-                BlendIntoCanvas(width, height, destination, original, true, padColor, sourceWidth, sourceHeight, processed);
+                BlitMasked(width, height, destination, original, true, padColor, sourceWidth, sourceHeight, processed);
             }
             else
             {
-                BlendIntoCanvas(width, height, destination, original, false, padColor, sourceWidth, sourceHeight, processed);
+                BlitMasked(width, height, destination, original, false, padColor, sourceWidth, sourceHeight, processed);
             }
         }
         else
         {
-            // When there is no original picture, the work goes to rc with the region size and
+            // When there is no original picture, the work goes to FillRectangle with the region size and
             // padding off.
-            rc(width, height, destination, regionWidth, regionHeight, false, padColor);
+            FillRectangle(width, height, destination, regionWidth, regionHeight, false, padColor);
         }
     }
 }
