@@ -1,10 +1,10 @@
-internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
+internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElement
 {
     public const uint ZeroId = 0u;
     private uint positionCount;
     private int positionIndex;
     private int markerX;
-    private ClickDispatcher dispatcher;
+    private CollapsiblePanel dispatcher;
     private bool dirty;
     private int borderWidth;
     private bool allowWhileLocked;
@@ -13,65 +13,65 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
     private PixelBuffer source;
     private PixelBuffer scaled;
     private PixelBuffer spareScaled;
-    private Surface surface;
+    private PooledBitmap surface;
     private uint layerId;
     private System.Windows.Forms.Control host;
     private int suspendCount;
-    private static SpinLock registryLock;
-    private static CanvasLayer[] registry;
+    private static CriticalLock registryLock;
+    private static CheckControl[] registry;
 
     //  Methods
 
-    static CanvasLayer()
+    static CheckControl()
     {
-        registryLock = new SpinLock();
-        registry = new CanvasLayer[1024];
+        registryLock = new CriticalLock();
+        registry = new CheckControl[1024];
         for (int index = 0; index < registry.Length; index++)
         {
             registry[index] = null;
         }
     }
 
-    public delegate void ActionHandler(CanvasLayer layer);
+    public delegate void ActionHandler(CheckControl layer);
 
-    internal static CanvasLayer Create(IHostContainer container, uint id, System.Drawing.Point origin, System.Drawing.Size size)
+    internal static CheckControl Create(IControlElement container, uint id, System.Drawing.Point origin, System.Drawing.Size size)
     {
         return CreateAndRegister(container, id, origin, size, null, true, true, 0, System.Drawing.Color.Silver, true, true);
     }
 
-    internal static CanvasLayer CreateWithCallback(IHostContainer container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback)
+    internal static CheckControl CreateWithCallback(IControlElement container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback)
     {
         return CreateAndRegister(container, id, origin, size, callback, true, true, 0, System.Drawing.Color.Silver, true, true);
     }
 
-    internal static CanvasLayer CreateWithCallbackFlag(IHostContainer container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled)
+    internal static CheckControl CreateWithCallbackFlag(IControlElement container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled)
     {
         return CreateAndRegister(container, id, origin, size, callback, enabled, true, 0, System.Drawing.Color.Silver, true, true);
     }
-    internal static CanvasLayer CreateWithEnabled(IHostContainer container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled, bool visible)
+    internal static CheckControl CreateWithVisibility(IControlElement container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled, bool visible)
     {
         return CreateAndRegister(container, id, origin, size, callback, enabled, visible, 0, System.Drawing.Color.Silver, true, true);
     }
-    internal static CanvasLayer CreateWithZOrder(IHostContainer container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled, bool visible, int border)
+    internal static CheckControl CreateWithZOrder(IControlElement container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled, bool visible, int border)
     {
         return CreateAndRegister(container, id, origin, size, callback, enabled, visible, border, System.Drawing.Color.Silver, true, true);
     }
-    internal static CanvasLayer CreateWithColor(IHostContainer container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled, bool visible, int border, System.Drawing.Color backColor, bool keepAspect)
+    internal static CheckControl CreateWithColor(IControlElement container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled, bool visible, int border, System.Drawing.Color backColor, bool keepAspect)
     {
         return CreateAndRegister(container, id, origin, size, callback, enabled, visible, border, backColor, keepAspect, true);
     }
 
-    internal static CanvasLayer CreateAndRegister(IHostContainer container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled, bool visible, int border, System.Drawing.Color backColor, bool keepAspect, bool dispatchClicks)
+    internal static CheckControl CreateAndRegister(IControlElement container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled, bool visible, int border, System.Drawing.Color backColor, bool keepAspect, bool dispatchClicks)
     {
-        CanvasLayer layer = null;
+        CheckControl layer = null;
         // Creating a layer requires a container. The new layer is attached to it right after
         // construction.
         if (container == null)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
-        layer = new CanvasLayer(container, id, origin, size, callback, enabled, visible, border, backColor, keepAspect, dispatchClicks);
-        container.Attach(layer);
+        layer = new CheckControl(container, id, origin, size, callback, enabled, visible, border, backColor, keepAspect, dispatchClicks);
+        container.SetParent(layer);
         return layer;
     }
 
@@ -97,16 +97,16 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
 
     //  Constructors
 
-    private CanvasLayer(IHostContainer container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled, bool visible, int border, System.Drawing.Color backColor, bool keepAspect, bool dispatchClicks)
+    private CheckControl(IControlElement container, uint id, System.Drawing.Point origin, System.Drawing.Size size, ActionHandler callback, bool enabled, bool visible, int border, System.Drawing.Color backColor, bool keepAspect, bool dispatchClicks)
     {
         if (border < 0)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
-        // Setters run under Suspend and while constructing is true, so they never invalidate the
+        // Setters run under Show and while constructing is true, so they never invalidate the
         // host during setup. The size is seeded to 1x1 so that SetSize sees a change for any valid
         // size.
-        Suspend();
+        Show();
         ignoreAspect = !keepAspect;
         this.dispatchClicks = dispatchClicks;
         borderWidth = border;
@@ -116,11 +116,11 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         host = (System.Windows.Forms.Control)(object)container;
         layerId = id;
         this.size = new System.Drawing.Size(1, 1);
-        SetOrigin(origin);
+        SetLocation(origin);
         SetSize(size);
-        SetEnabled(enabled);
-        SetVisible(visible);
-        Resume();
+        SetVisible(enabled);
+        SetEnabled(visible);
+        Arrange();
         // Registering happens only after full setup, so the registry never holds a layer that is
         // partly initialized.
         Register(this);
@@ -130,13 +130,13 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
 
     //  Static methods
 
-    private static void Register(CanvasLayer layer)
+    private static void Register(CheckControl layer)
     {
         int token = 0;
-        CanvasLayer[] old = null;
+        CheckControl[] old = null;
         if (layer == null)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         try
         {
@@ -144,7 +144,7 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
             // release the lock.
             do
             {
-                registryLock.Acquire(ref token);
+                registryLock.TryEnter(ref token);
             }
             while (token == 0);
 
@@ -152,7 +152,7 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
             {
                 if ((object)registry[index] == (object)layer)
                 {
-                    throw new LimitFault();
+                    throw new InvalidStateException();
                 }
             }
             for (int index = 0; index < registry.Length; index++)
@@ -160,7 +160,7 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
                 if (registry[index] == null)
                 {
                     registry[index] = layer;
-                    registryLock.Release(token);
+                    registryLock.Exit(token);
 
                     return;
                 }
@@ -168,7 +168,7 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
             // The old entries are copied over and cleared, and the new layer goes into the first
             // added slot.
             old = registry;
-            registry = new CanvasLayer[old.Length + 1024];
+            registry = new CheckControl[old.Length + 1024];
 
             for (int index = 0; index < old.Length; index++)
             {
@@ -182,13 +182,13 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
                 registry[index] = null;
             }
             old = null;
-            registryLock.Release(token);
+            registryLock.Exit(token);
         }
         catch (System.Exception)
         {
             if (token != 0)
             {
-                registryLock.Release(token);
+                registryLock.Exit(token);
             }
         }
     }
@@ -206,97 +206,97 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         {
             return null;
         }
-        return source.Clone(9u);
+        return source.Desaturate(9u);
     }
 
-    public System.Drawing.Point GetOrigin()
+    public System.Drawing.Point Location()
     {
         return origin;
     }
 
-    public System.Drawing.Size GetExtent()
+    public System.Drawing.Size ElementSize()
     {
         return size;
     }
 
-    public void SetOrigin(System.Drawing.Point value)
+    public void SetLocation(System.Drawing.Point value)
     {
         origin = value;
         dirty = true;
         if (suspendCount == 0 && visible)
         {
-            if (IsHostVisible())
+            if (IsActive())
             {
                 if (!constructing)
                 {
-                    ((object)host as ControlHost).InvalidateLayer(this, true);
+                    ((object)host as IClickable).SetHitTarget(this, true);
                 }
             }
         }
     }
 
     /// <summary>
-    /// Width and height are changed under one Suspend, so a resize rebuilds the surface once
+    /// Width and height are changed under one Show, so a resize rebuilds the surface once
     /// instead of twice.
     /// </summary>
     public void SetSize(System.Drawing.Size value)
     {
-        if (value.Width != GetWidth() || value.Height != GetHeight())
+        if (value.Width != Width() || value.Height != Height())
         {
-            Suspend();
-            SetWidth(value.Width);
-            SetHeight(value.Height);
-            Resume();
+            Show();
+            SetLeft(value.Width);
+            SetTop(value.Height);
+            Arrange();
         }
     }
 
     /// <summary>
     /// Sizes below 1 are rejected, so the surface is never zero-sized.
     /// </summary>
-    public void SetWidth(int width)
+    public void SetLeft(int width)
     {
         if (width < 1)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if (width != size.Width)
         {
-            Suspend();
+            Show();
             size = new System.Drawing.Size(width, size.Height);
-            Resume();
+            Arrange();
             dirty = true;
             if (suspendCount == 0 && visible)
             {
-                if (IsHostVisible())
+                if (IsActive())
                 {
                     if (!constructing)
                     {
-                        ((object)host as ControlHost).InvalidateLayer(this, true);
+                        ((object)host as IClickable).SetHitTarget(this, true);
                     }
                 }
             }
         }
     }
 
-    public void SetHeight(int height)
+    public void SetTop(int height)
     {
         if (height < 1)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if (height != size.Height)
         {
-            Suspend();
+            Show();
             size = new System.Drawing.Size(size.Width, height);
-            Resume();
+            Arrange();
             dirty = true;
             if (suspendCount == 0 && visible)
             {
-                if (IsHostVisible())
+                if (IsActive())
                 {
                     if (!constructing)
                     {
-                        ((object)host as ControlHost).InvalidateLayer(this, true);
+                        ((object)host as IClickable).SetHitTarget(this, true);
                     }
                 }
             }
@@ -308,7 +308,7 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         return host;
     }
 
-    internal void SetPosition(int index)
+    internal void SetCurrentUnit(int index)
     {
         int offsetX = 0;
         int offsetY = 0;
@@ -317,17 +317,17 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         // A picture must be set first. scaled and surface are used below without null checks.
         if (source == null)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if (index < 0)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         // positionCount is unsigned, so index is compared as unsigned too. With zero steps, count
         // - 1 wraps to the largest value, and no index is rejected by this test.
         if (index > (positionCount - 1u))
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if (index == positionIndex)
         {
@@ -336,52 +336,52 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         positionIndex = index;
         // The marker column is the step's share of the scaled width, rounded down. Example: step 3
         // of 10 on a 200-pixel-wide picture gives x = 60.
-        newMarkerX = (int)((positionIndex * (double)scaled.GetWidth()) / positionCount);
+        newMarkerX = (int)((positionIndex * (double)scaled.GetOriginX()) / positionCount);
         if (markerX == newMarkerX)
         {
             return;
         }
         // The offsets center the scaled picture on the surface and go negative when it is larger.
         // Example: a surface 100 wide with a picture 80 wide gives offsetX = 10.
-        if (surface.GetWidth() > scaled.GetWidth())
+        if (surface.GetOriginX() > scaled.GetOriginX())
         {
-            offsetX = (surface.GetWidth() - scaled.GetWidth()) >> 1;
+            offsetX = (surface.GetOriginX() - scaled.GetOriginX()) >> 1;
         }
         else
         {
-            offsetX = -((scaled.GetWidth() - surface.GetWidth()) >> 1);
+            offsetX = -((scaled.GetOriginX() - surface.GetOriginX()) >> 1);
         }
-        if (surface.GetHeight() > scaled.GetHeight())
+        if (surface.GetOriginY() > scaled.GetOriginY())
         {
-            offsetY = (surface.GetHeight() - scaled.GetHeight()) >> 1;
+            offsetY = (surface.GetOriginY() - scaled.GetOriginY()) >> 1;
         }
         else
         {
-            offsetY = -((scaled.GetHeight() - surface.GetHeight()) >> 1);
+            offsetY = -((scaled.GetOriginY() - surface.GetOriginY()) >> 1);
         }
         // The marker at the old column is drawn first, then one at the new column, so only the
         // current step stays marked.
         if (markerX >= 0)
         {
-            if (!surface.DrawMarker(markerX + offsetX, offsetY, 1, scaled.GetHeight(), 1, ref changed))
+            if (!surface.TryInvokeFiveIntsRefBool(markerX + offsetX, offsetY, 1, scaled.GetOriginY(), 1, ref changed))
             {
-                throw new LimitFault();
+                throw new InvalidStateException();
             }
             dirty |= changed;
         }
-        if (!surface.DrawMarker(newMarkerX + offsetX, offsetY, 1, scaled.GetHeight(), 1, ref changed))
+        if (!surface.TryInvokeFiveIntsRefBool(newMarkerX + offsetX, offsetY, 1, scaled.GetOriginY(), 1, ref changed))
         {
-            throw new LimitFault();
+            throw new InvalidStateException();
         }
         dirty |= changed;
         markerX = newMarkerX;
         if (dirty && suspendCount == 0 && visible)
         {
-            if (IsHostVisible())
+            if (IsActive())
             {
                 if (!constructing)
                 {
-                    ((object)host as ControlHost).InvalidateLayer(this, false);
+                    ((object)host as IClickable).SetHitTarget(this, false);
                 }
             }
         }
@@ -395,106 +395,106 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         int index = 0;
         if (surface == null)
         {
-            surface = global::Surface.Create(9u, GetWidth(), GetHeight(), layerId);
+            surface = PooledBitmap.CreateWithFormat(9u, Width(), Height(), layerId);
 
             return;
         }
-        if (surface.GetWidth() != GetWidth() || surface.GetHeight() != GetHeight())
+        if (surface.GetOriginX() != Width() || surface.GetOriginY() != Height())
         {
             if (source != null)
             {
-                surface.Resize(9u, GetWidth(), GetHeight(), layerId);
-                if (!source.ComputeFit(GetWidth(), GetHeight(), ref fitWidth, ref fitHeight, ignoreAspect))
+                surface.ResizeAndFill(9u, Width(), Height(), layerId);
+                if (!source.TryDispatchIntRefPair(Width(), Height(), ref fitWidth, ref fitHeight, ignoreAspect))
                 {
-                    throw new LimitFault();
+                    throw new InvalidStateException();
                 }
                 // Here scaled is a separate buffer. If the new fit equals the source size, the
                 // source is shown directly and the old buffer is kept in spareScaled for later
                 // reuse.
                 if ((object)scaled != (object)source)
                 {
-                    if (fitWidth != scaled.GetWidth() || fitHeight != scaled.GetHeight())
+                    if (fitWidth != scaled.GetOriginX() || fitHeight != scaled.GetOriginY())
                     {
-                        if (fitWidth == source.GetWidth() && fitHeight == source.GetHeight())
+                        if (fitWidth == source.GetOriginX() && fitHeight == source.GetOriginY())
                         {
                             spareScaled = scaled;
                             scaled = source;
                         }
                         else
                         {
-                            if (!source.ScaleInto(9u, (object)scaled as Surface, fitWidth, fitHeight))
+                            if (!source.StampMasked(9u, (object)scaled as PooledBitmap, fitWidth, fitHeight))
                             {
-                                throw new LimitFault();
+                                throw new InvalidStateException();
                             }
                         }
                     }
-                    if (scaled.GetWidth() == GetWidth() && scaled.GetHeight() == GetHeight())
+                    if (scaled.GetOriginX() == Width() && scaled.GetOriginY() == Height())
                     {
-                        surface.DrawBuffer(scaled, false, layerId);
+                        surface.ResizeFrom(scaled, false, layerId);
                     }
                     else
                     {
-                        surface.DrawBuffer(scaled, true, layerId);
+                        surface.ResizeFrom(scaled, true, layerId);
                     }
                     dirty = true;
                     // Resetting positionIndex to -1 forces the marker to be redrawn on the resized
-                    // surface. Without it, SetPosition would return early because the index is
+                    // surface. Without it, SetCurrentUnit would return early because the index is
                     // unchanged.
                     index = positionIndex;
                     positionIndex = -1;
-                    SetPosition(index);
+                    SetCurrentUnit(index);
                 }
                 else
                 {
-                    if (fitWidth != source.GetWidth() || fitHeight != source.GetHeight())
+                    if (fitWidth != source.GetOriginX() || fitHeight != source.GetOriginY())
                     {
                         if (spareScaled != null)
                         {
                             scaled = spareScaled;
                             spareScaled = null;
-                            if (!source.ScaleInto(9u, (object)scaled as Surface, fitWidth, fitHeight))
+                            if (!source.StampMasked(9u, (object)scaled as PooledBitmap, fitWidth, fitHeight))
                             {
-                                throw new LimitFault();
+                                throw new InvalidStateException();
                             }
                         }
                         else
                         {
-                            scaled = source.CreateScaled(9u, fitWidth, fitHeight);
+                            scaled = source.Contrast(9u, fitWidth, fitHeight);
                             if (scaled == null)
                             {
-                                throw new LimitFault();
+                                throw new InvalidStateException();
                             }
                         }
                     }
-                    if (scaled.GetWidth() == GetWidth() && scaled.GetHeight() == GetHeight())
+                    if (scaled.GetOriginX() == Width() && scaled.GetOriginY() == Height())
                     {
-                        surface.DrawBuffer(scaled, false, layerId);
+                        surface.ResizeFrom(scaled, false, layerId);
                     }
                     else
                     {
-                        surface.DrawBuffer(scaled, true, layerId);
+                        surface.ResizeFrom(scaled, true, layerId);
                     }
                     dirty = true;
                     index = positionIndex;
                     positionIndex = -1;
-                    SetPosition(index);
+                    SetCurrentUnit(index);
                 }
             }
             else
             {
-                surface.Resize(9u, GetWidth(), GetHeight(), layerId);
+                surface.ResizeAndFill(9u, Width(), Height(), layerId);
                 if (borderWidth > 0)
                 {
-                    surface.DrawBorder(0, 0, GetWidth(), GetHeight(), backColor, borderWidth, ref changed);
+                    surface.TryInvokeFourIntsUintRefBool(0, 0, Width(), Height(), backColor, borderWidth, ref changed);
                 }
                 dirty = true;
                 if (suspendCount == 0 && visible)
                 {
-                    if (IsHostVisible())
+                    if (IsActive())
                     {
                         if (!constructing)
                         {
-                            ((object)host as ControlHost).InvalidateLayer(this, false);
+                            ((object)host as IClickable).SetHitTarget(this, false);
                         }
                     }
                 }
@@ -502,22 +502,22 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         }
     }
 
-    public int GetWidth()
+    public int Width()
     {
         return size.Width;
     }
 
-    public int GetHeight()
+    public int Height()
     {
         return size.Height;
     }
 
-    public bool GetVisible()
+    public bool IsPressed()
     {
         return visible;
     }
 
-    public void Show()
+    public void Deactivate()
     {
         if (!visible)
         {
@@ -525,18 +525,18 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
             dirty = true;
             if (suspendCount == 0 && visible)
             {
-                if (IsHostVisible())
+                if (IsActive())
                 {
                     if (!constructing)
                     {
-                        ((object)host as ControlHost).InvalidateLayer(this, false);
+                        ((object)host as IClickable).SetHitTarget(this, false);
                     }
                 }
             }
         }
     }
 
-    public void Hide()
+    public void Reset()
     {
         if (visible)
         {
@@ -544,103 +544,26 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
             dirty = true;
             if (suspendCount == 0 && visible)
             {
-                if (IsHostVisible())
+                if (IsActive())
                 {
                     if (!constructing)
                     {
-                        ((object)host as ControlHost).InvalidateLayer(this, false);
+                        ((object)host as IClickable).SetHitTarget(this, false);
                     }
                 }
             }
         }
     }
 
-    public void ToggleVisible()
+    public void Activate()
     {
         if (!visible)
         {
-            Show();
+            Deactivate();
         }
         else
         {
-            Hide();
-        }
-    }
-
-    public void SetVisible(bool value)
-    {
-        if (value)
-        {
-            Show();
-        }
-        else
-        {
-            Hide();
-        }
-    }
-
-    public bool IsHostEnabled()
-    {
-        return ((object)host as IHostContainer).IsHostEnabled();
-    }
-
-    public bool IsHostVisible()
-    {
-        return ((object)host as IHostContainer).IsHostVisible();
-    }
-
-    public bool GetEnabled()
-    {
-        return enabled;
-    }
-
-    public void Enable()
-    {
-        if (!enabled)
-        {
-            enabled = true;
-            dirty = true;
-            if (suspendCount == 0 && visible)
-            {
-                if (IsHostVisible())
-                {
-                    if (!constructing)
-                    {
-                        ((object)host as ControlHost).InvalidateLayer(this, false);
-                    }
-                }
-            }
-        }
-    }
-
-    public void Disable()
-    {
-        if (enabled)
-        {
-            enabled = false;
-            dirty = true;
-            if (suspendCount == 0 && visible)
-            {
-                if (IsHostVisible())
-                {
-                    if (!constructing)
-                    {
-                        ((object)host as ControlHost).InvalidateLayer(this, false);
-                    }
-                }
-            }
-        }
-    }
-
-    public void ToggleEnabled()
-    {
-        if (!enabled)
-        {
-            Enable();
-        }
-        else
-        {
-            Disable();
+            Reset();
         }
     }
 
@@ -648,11 +571,88 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
     {
         if (value)
         {
-            Enable();
+            Deactivate();
         }
         else
         {
-            Disable();
+            Reset();
+        }
+    }
+
+    public bool IsEnabled()
+    {
+        return ((object)host as IControlElement).IsEnabled();
+    }
+
+    public bool IsActive()
+    {
+        return ((object)host as IControlElement).IsActive();
+    }
+
+    public bool IsDragging()
+    {
+        return enabled;
+    }
+
+    public void BeginDrag()
+    {
+        if (!enabled)
+        {
+            enabled = true;
+            dirty = true;
+            if (suspendCount == 0 && visible)
+            {
+                if (IsActive())
+                {
+                    if (!constructing)
+                    {
+                        ((object)host as IClickable).SetHitTarget(this, false);
+                    }
+                }
+            }
+        }
+    }
+
+    public void EndDrag()
+    {
+        if (enabled)
+        {
+            enabled = false;
+            dirty = true;
+            if (suspendCount == 0 && visible)
+            {
+                if (IsActive())
+                {
+                    if (!constructing)
+                    {
+                        ((object)host as IClickable).SetHitTarget(this, false);
+                    }
+                }
+            }
+        }
+    }
+
+    public void Collapse()
+    {
+        if (!enabled)
+        {
+            BeginDrag();
+        }
+        else
+        {
+            EndDrag();
+        }
+    }
+
+    public void SetVisible(bool value)
+    {
+        if (value)
+        {
+            BeginDrag();
+        }
+        else
+        {
+            EndDrag();
         }
     }
 
@@ -660,7 +660,7 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
     {
         if (new System.Drawing.Rectangle(origin.X, origin.Y, size.Width, size.Height).Contains(point))
         {
-            if (GetVisible() && IsHostVisible())
+            if (IsPressed() && IsActive())
             {
                 return true;
             }
@@ -676,30 +676,30 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
     /// taken and does not fall through. The handler runs only when the layer is enabled and not
     /// locked, unless allowWhileLocked is set.
     /// </summary>
-    public bool HandleClick(System.Drawing.Point point)
+    public bool IsHit(System.Drawing.Point point)
     {
         bool handled = false;
 
         if (new System.Drawing.Rectangle(origin.X, origin.Y, size.Width, size.Height).Contains(point))
         {
-            if (GetVisible() && IsHostVisible())
+            if (IsPressed() && IsActive())
             {
-                if (GetEnabled() && IsHostEnabled())
+                if (IsDragging() && IsEnabled())
                 {
                     if (lockCount == 0 || allowWhileLocked)
                     {
                         // The dispatcher is created lazily on the first accepted click.
                         if (dispatchClicks && GetHostControl() != null && dispatcher == null)
                         {
-                            dispatcher = global::ClickDispatcher.ForHost((IHostContainer)(object)host);
+                            dispatcher = CollapsiblePanel.FindOwningPanel((IControlElement)(object)host);
                         }
                         if (dispatchClicks)
                         {
-                            global::ClickDispatcher.Dispatch(host, ref handled);
+                            CollapsiblePanel.RouteActivation(host, ref handled);
                         }
                         if (handler != null)
                         {
-                            handler((CanvasLayer)this);
+                            handler((CheckControl)this);
                         }
                     }
                 }
@@ -712,19 +712,19 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         return false;
     }
 
-    public bool HandlePress(System.Drawing.Point point)
+    public bool IsOver(System.Drawing.Point point)
     {
         if (new System.Drawing.Rectangle(origin.X, origin.Y, size.Width, size.Height).Contains(point))
         {
-            if (GetVisible() && IsHostVisible())
+            if (IsPressed() && IsActive())
             {
-                if (GetEnabled() && IsHostEnabled())
+                if (IsDragging() && IsEnabled())
                 {
                     if (lockCount == 0 || allowWhileLocked)
                     {
                         if (handler != null)
                         {
-                            handler((CanvasLayer)this);
+                            handler((CheckControl)this);
                         }
                     }
                 }
@@ -738,17 +738,17 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
     }
 
     /// <summary>
-    /// Unlike HandleClick, this ignores both the position and lockCount.
+    /// Unlike IsHit, this ignores both the position and lockCount.
     /// </summary>
     internal bool TryActivate()
     {
-        if (GetEnabled() && IsHostEnabled())
+        if (IsDragging() && IsEnabled())
         {
-            if (GetVisible())
+            if (IsPressed())
             {
                 if (handler != null)
                 {
-                    handler((CanvasLayer)this);
+                    handler((CheckControl)this);
                 }
                 return true;
             }
@@ -761,11 +761,11 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
 
     internal bool TryInvoke()
     {
-        if (GetEnabled() && IsHostEnabled())
+        if (IsDragging() && IsEnabled())
         {
             if (handler != null)
             {
-                handler((CanvasLayer)this);
+                handler((CheckControl)this);
             }
             return true;
         }
@@ -777,16 +777,16 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
     {
         if (handler != null)
         {
-            handler((CanvasLayer)this);
+            handler((CheckControl)this);
         }
     }
 
     /// <summary>
     /// Drawing happens only when the layer is not suspended, is visible and overlaps the clip.
     /// </summary>
-    public void Paint(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip)
+    public void Draw(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip)
     {
-        if (suspendCount == 0 && GetVisible() && IsHostVisible())
+        if (suspendCount == 0 && IsPressed() && IsActive())
         {
             if (clip.IntersectsWith(new System.Drawing.Rectangle(new System.Drawing.Point(origin.X, origin.Y), size)))
             {
@@ -797,13 +797,13 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
 
     private void Render(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip)
     {
-        if (suspendCount == 0 && GetVisible() && IsHostVisible())
+        if (suspendCount == 0 && IsPressed() && IsActive())
         {
             // Painting clears the dirty flag.
             dirty = false;
             if (graphics != null)
             {
-                surface.Blit(graphics, GetOrigin().X, GetOrigin().Y);
+                surface.PaintTo(graphics, Location().X, Location().Y);
             }
         }
     }
@@ -812,32 +812,32 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
     /// The caller keeps its buffer. A clone is stored only when the content differs from the
     /// current source, and null clears the picture only if one is set.
     /// </summary>
-    internal void SetSurface(PixelBuffer buffer, uint count, int index)
+    internal void SetImage(PixelBuffer buffer, uint count, int index)
     {
         if (buffer == null)
         {
             if (source != null)
             {
-                SetSurfaceInternal(null, count, index);
+                SetImageInternal(null, count, index);
             }
         }
         else
         {
             if (source != null)
             {
-                if (!source.ContentEquals(buffer))
+                if (!source.IsCompatibleWith(buffer))
                 {
-                    SetSurfaceInternal(buffer.Clone(9u), count, index);
+                    SetImageInternal(buffer.Desaturate(9u), count, index);
                 }
             }
             else
             {
-                SetSurfaceInternal(buffer.Clone(9u), count, index);
+                SetImageInternal(buffer.Desaturate(9u), count, index);
             }
         }
     }
 
-    internal void SetSurfaceInternal(PixelBuffer buffer, uint count, int index)
+    internal void SetImageInternal(PixelBuffer buffer, uint count, int index)
     {
         int oldWidth = 0;
         int oldHeight = 0;
@@ -848,17 +848,17 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         {
             // The number of steps may not be smaller than the picture width. The index must then
             // lie in 0 to count - 1.
-            if (count < buffer.GetWidth())
+            if (count < buffer.GetOriginX())
             {
-                throw new IndexFault();
+                throw new InvalidArgumentException();
             }
             if (index > (count - 1u))
             {
-                throw new IndexFault();
+                throw new InvalidArgumentException();
             }
             if (index < 0)
             {
-                throw new IndexFault();
+                throw new InvalidArgumentException();
             }
         }
         if (surface == null)
@@ -870,7 +870,7 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         // itself, so it can be reused without a new allocation.
         if (source != null)
         {
-            if (buffer != null && source.ContentEquals(buffer))
+            if (buffer != null && source.IsCompatibleWith(buffer))
             {
                 buffer.Dispose();
 
@@ -878,8 +878,8 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
 
                 return;
             }
-            oldWidth = scaled.GetWidth();
-            oldHeight = scaled.GetHeight();
+            oldWidth = scaled.GetOriginX();
+            oldHeight = scaled.GetOriginY();
             if ((object)scaled == (object)source)
             {
                 scaled = null;
@@ -904,11 +904,11 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         if (buffer != null)
         {
             source = buffer;
-            if (!source.ComputeFit(GetWidth(), GetHeight(), ref fitWidth, ref fitHeight, ignoreAspect))
+            if (!source.TryDispatchIntRefPair(Width(), Height(), ref fitWidth, ref fitHeight, ignoreAspect))
             {
-                throw new LimitFault();
+                throw new InvalidStateException();
             }
-            if (fitWidth == source.GetWidth() && fitHeight == source.GetHeight())
+            if (fitWidth == source.GetOriginX() && fitHeight == source.GetOriginY())
             {
                 scaled = source;
             }
@@ -916,49 +916,49 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
             {
                 scaled = spareScaled;
                 spareScaled = null;
-                if (!source.ScaleInto(9u, (object)scaled as Surface, fitWidth, fitHeight))
+                if (!source.StampMasked(9u, (object)scaled as PooledBitmap, fitWidth, fitHeight))
                 {
-                    throw new LimitFault();
+                    throw new InvalidStateException();
                 }
             }
             else
             {
-                scaled = source.CreateScaled(9u, fitWidth, fitHeight);
+                scaled = source.Contrast(9u, fitWidth, fitHeight);
                 if (scaled == null)
                 {
-                    throw new LimitFault();
+                    throw new InvalidStateException();
                 }
             }
             // oldWidth is nonzero only when a previous picture existed. In that case the new one
             // is drawn over the old area, otherwise border and picture are drawn fresh.
             if (oldWidth != 0)
             {
-                if (GetWidth() == scaled.GetWidth() && GetHeight() == scaled.GetHeight())
+                if (Width() == scaled.GetOriginX() && Height() == scaled.GetOriginY())
                 {
-                    surface.DrawBuffer(scaled, false, layerId);
+                    surface.ResizeFrom(scaled, false, layerId);
                 }
                 else
                 {
-                    surface.DrawBufferOver(scaled, layerId, oldWidth, oldHeight);
+                    surface.TryInvokeWithOptionalTarget(scaled, layerId, oldWidth, oldHeight);
                 }
                 dirty = true;
-                // positionIndex is set to -1 so that SetPosition never takes its early return for
+                // positionIndex is set to -1 so that SetCurrentUnit never takes its early return for
                 // an unchanged index and always redraws the marker for the new picture.
                 positionIndex = -1;
                 positionCount = count;
-                SetPosition(index);
+                SetCurrentUnit(index);
             }
             else
             {
                 if (borderWidth > 0)
                 {
-                    surface.DrawBorder(0, 0, GetWidth(), GetHeight(), layerId, borderWidth, ref changed);
+                    surface.TryInvokeFourIntsUintRefBool(0, 0, Width(), Height(), layerId, borderWidth, ref changed);
                 }
-                surface.DrawBuffer(scaled, false, layerId);
+                surface.ResizeFrom(scaled, false, layerId);
                 dirty = true;
                 positionIndex = -1;
                 positionCount = count;
-                SetPosition(index);
+                SetCurrentUnit(index);
             }
         }
         else
@@ -966,27 +966,27 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
             positionCount = 0u;
             positionIndex = 0;
             markerX = 0;
-            surface.Clear(oldWidth, oldHeight, false, layerId);
+            surface.TryInvokeWithIntsAndFlags(oldWidth, oldHeight, false, layerId);
             if (borderWidth > 0)
             {
-                surface.DrawBorder(0, 0, GetWidth(), GetHeight(), backColor, borderWidth, ref changed);
+                surface.TryInvokeFourIntsUintRefBool(0, 0, Width(), Height(), backColor, borderWidth, ref changed);
             }
             dirty = true;
 
             if (suspendCount == 0 && visible)
             {
-                if (IsHostVisible())
+                if (IsActive())
                 {
                     if (!constructing)
                     {
-                        ((object)host as ControlHost).InvalidateLayer(this, false);
+                        ((object)host as IClickable).SetHitTarget(this, false);
                     }
                 }
             }
         }
     }
 
-    internal bool HasSurface()
+    internal bool HasImage()
     {
         if (source != null)
         {
@@ -996,29 +996,29 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
     }
 
     /// <summary>
-    /// Suspend calls nest. While the count is above zero, changes only mark the layer dirty and
+    /// Show calls nest. While the count is above zero, changes only mark the layer dirty and
     /// neither paint nor invalidate the host.
     /// </summary>
-    public void Suspend()
+    public void Show()
     {
         suspendCount++;
     }
 
     /// <summary>
-    /// Calls must pair with Suspend. When the count drops below zero, it throws after it has
-    /// already been decremented. On the last Resume, pending changes are applied: the surface is
+    /// Calls must pair with Show. When the count drops below zero, it throws after it has
+    /// already been decremented. On the last Arrange, pending changes are applied: the surface is
     /// rebuilt on a size mismatch, otherwise the host is asked to repaint.
     /// </summary>
-    public void Resume()
+    public void Arrange()
     {
         suspendCount--;
         if (suspendCount < 0)
         {
-            throw new LimitFault();
+            throw new InvalidStateException();
         }
         if (suspendCount == 0 && dirty && !constructing)
         {
-            if (surface == null || surface.GetWidth() != GetWidth() || surface.GetHeight() != GetHeight())
+            if (surface == null || surface.GetOriginX() != Width() || surface.GetOriginY() != Height())
             {
                 UpdateSurface();
             }
@@ -1026,36 +1026,36 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
             {
                 if (visible)
                 {
-                    if (IsHostVisible())
+                    if (IsActive())
                     {
-                        ((object)host as ControlHost).InvalidateLayer(this, false);
+                        ((object)host as IClickable).SetHitTarget(this, false);
                     }
                 }
             }
         }
     }
 
-    public void Attach(IHostContainer container)
+    public void SetParent(IControlElement container)
     {
-        throw new LimitFault();
+        throw new InvalidStateException();
     }
 
     public void SetBackColor(System.Drawing.Color color)
     {
     }
 
-    public int GetSuspendCount()
+    public int GetKind()
     {
         return suspendCount;
     }
 
-    public bool IsOriginZero()
+    public bool IsLocked()
     {
-        System.Drawing.Point point = GetOrigin();
+        System.Drawing.Point point = Location();
 
         if (point.X == 0)
         {
-            if (GetOrigin().Y == 0)
+            if (Location().Y == 0)
             {
                 return true;
             }
@@ -1063,13 +1063,13 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         return false;
     }
 
-    public bool IsOriginAtZero()
+    public bool IsReadOnly()
     {
-        System.Drawing.Point point = GetOrigin();
+        System.Drawing.Point point = Location();
 
         if (point.X == 0)
         {
-            if (GetOrigin().Y == 0)
+            if (Location().Y == 0)
             {
                 return true;
             }
@@ -1079,27 +1079,27 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
 
     /// <summary>
     /// Lock calls nest. Only the first one saves the cursor and shows the blank cursor, and only
-    /// the last PopCursor restores it.
+    /// the last Repaint restores it.
     /// </summary>
-    public void PushCursor()
+    public void Update()
     {
         lockCount++;
         if (lockCount == 1)
         {
             savedCursor = cursor;
-            cursor = global::ProgramHost.BlankCursor;
+            cursor = AppEnvironment.WaitCursor;
         }
     }
 
     /// <summary>
     /// A pop without a matching push throws, leaving the count at -1.
     /// </summary>
-    public void PopCursor()
+    public void Repaint()
     {
         lockCount--;
         if (lockCount < 0)
         {
-            throw new LimitFault();
+            throw new InvalidStateException();
         }
         if (lockCount == 0)
         {
@@ -1112,7 +1112,7 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
     /// </summary>
     public System.Windows.Forms.Cursor GetCursor()
     {
-        if (cursor == global::ProgramHost.BlankCursor)
+        if (cursor == AppEnvironment.WaitCursor)
         {
             return savedCursor;
         }
@@ -1128,13 +1128,13 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
     {
         if (value == null)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
-        if (value == global::ProgramHost.BlankCursor)
+        if (value == AppEnvironment.WaitCursor)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
-        if (cursor == global::ProgramHost.BlankCursor)
+        if (cursor == AppEnvironment.WaitCursor)
         {
             savedCursor = value;
         }
@@ -1144,7 +1144,7 @@ internal sealed class CanvasLayer : ControlBase, IRenderable, IHostContainer
         }
     }
 
-    public int GetLockCount()
+    public int GetLayer()
     {
         return lockCount;
     }
