@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 
-internal sealed class GridView : ControlBase, IRenderable, IHostContainer
+internal sealed class GridView : ControlBase, IPointerTarget, IControlElement
 {
     
     public delegate void LayoutChangedHandler(GridView view);
@@ -11,7 +11,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     public const uint DefaultFlags = 0u;
 
     
-    private ClickDispatcher clickDispatcher;
+    private CollapsiblePanel clickDispatcher;
 
     
     private bool allowWhileLocked;
@@ -35,7 +35,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     private Cursor currentCursor = Cursors.Default;
 
     
-    private Surface surface;
+    private PooledBitmap surface;
 
     
     private uint flags;
@@ -104,55 +104,55 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     private bool allowClearIndex;
 
     
-    private static SpinLock registryLock;
+    private static CriticalLock registryLock;
 
     
     private static GridView[] instances;
 
     
-    private GridView(IHostContainer container, uint surfaceFlags, Point initialLocation, Size initialSize, LayoutChangedHandler handler, bool initiallyEnabled, bool initiallyShown, bool clickHandling)
+    private GridView(IControlElement container, uint surfaceFlags, Point initialLocation, Size initialSize, LayoutChangedHandler handler, bool initiallyEnabled, bool initiallyShown, bool clickHandling)
     {
-        // The setters below run inside BeginUpdate/EndUpdate with isConstructing true, so none of
-        // them repaints the host. EndUpdate still sees isConstructing true and also skips the
+        // The setters below run inside Show/Arrange with isConstructing true, so none of
+        // them repaints the host. Arrange still sees isConstructing true and also skips the
         // surface build.
-        this.BeginUpdate();
+        this.Show();
         this.layoutChanged = handler;
         this.host = (Control)container;
         this.flags = surfaceFlags;
         this.handlesClicks = clickHandling;
-        // This starts at 1x1 so SetWidth and SetHeight see a change and their width and height
+        // This starts at 1x1 so SetLeft and SetTop see a change and their width and height
         // checks pass.
         this.size = new Size(1, 1);
         this.SetLocation(initialLocation);
         this.SetSize(initialSize);
-        this.SetEnabled(initiallyEnabled);
-        this.SetShown(initiallyShown);
-        this.EndUpdate();
+        this.SetVisible(initiallyEnabled);
+        this.SetEnabled(initiallyShown);
+        this.Arrange();
         // The view is registered only after it is fully initialised.
         RegisterInstance(this);
         this.isConstructing = false;
     }
 
     
-    internal static GridView Create(IHostContainer container, uint surfaceFlags, Point initialLocation, Size initialSize)
+    internal static GridView Create(IControlElement container, uint surfaceFlags, Point initialLocation, Size initialSize)
     {
         return GridView.Create(container, surfaceFlags, initialLocation, initialSize, null, true, true, true);
     }
 
     
-    internal static GridView Create(IHostContainer container, uint surfaceFlags, Point initialLocation, Size initialSize, LayoutChangedHandler handler)
+    internal static GridView Create(IControlElement container, uint surfaceFlags, Point initialLocation, Size initialSize, LayoutChangedHandler handler)
     {
         return GridView.Create(container, surfaceFlags, initialLocation, initialSize, handler, true, true, true);
     }
 
     
-    internal static GridView Create(IHostContainer container, uint surfaceFlags, Point initialLocation, Size initialSize, LayoutChangedHandler handler, bool initiallyEnabled)
+    internal static GridView Create(IControlElement container, uint surfaceFlags, Point initialLocation, Size initialSize, LayoutChangedHandler handler, bool initiallyEnabled)
     {
         return GridView.Create(container, surfaceFlags, initialLocation, initialSize, handler, initiallyEnabled, true, true);
     }
 
     
-    internal static GridView Create(IHostContainer container, uint surfaceFlags, Point initialLocation, Size initialSize, LayoutChangedHandler handler, bool initiallyEnabled, bool initiallyShown)
+    internal static GridView Create(IControlElement container, uint surfaceFlags, Point initialLocation, Size initialSize, LayoutChangedHandler handler, bool initiallyEnabled, bool initiallyShown)
     {
         return GridView.Create(container, surfaceFlags, initialLocation, initialSize, handler, initiallyEnabled, initiallyShown, true);
     }
@@ -161,22 +161,22 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     /// <summary>
     /// The container is required: it becomes the host, and it is also told to attach the new view.
     /// </summary>
-    internal static GridView Create(IHostContainer container, uint surfaceFlags, Point initialLocation, Size initialSize, LayoutChangedHandler handler, bool initiallyEnabled, bool initiallyShown, bool clickHandling)
+    internal static GridView Create(IControlElement container, uint surfaceFlags, Point initialLocation, Size initialSize, LayoutChangedHandler handler, bool initiallyEnabled, bool initiallyShown, bool clickHandling)
     {
         GridView view = null;
         if (container == null)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         view = new GridView(container, surfaceFlags, initialLocation, initialSize, handler, initiallyEnabled, initiallyShown, clickHandling);
-        container.AttachHost(view);
+        container.SetParent(view);
         return view;
     }
 
     
     static GridView()
     {
-        GridView.registryLock = new SpinLock();
+        GridView.registryLock = new CriticalLock();
         // Registry slots start empty, and RegisterInstance fills them from index 0 upward.
         GridView.instances = new GridView[1024];
         for (int i = 0; i < GridView.instances.Length; i++)
@@ -194,7 +194,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
         int lockToken = 0;
         if (view == null)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         try
         {
@@ -202,14 +202,14 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
             {
                 // This loops until the lock token is nonzero, which marks the lock as held; the
                 // catch block relies on the token to release it only if it was taken.
-                GridView.registryLock.due(ref lockToken);
+                GridView.registryLock.TryEnter(ref lockToken);
             }
             while (lockToken == 0);
             for (int i = 0; i < GridView.instances.Length; i++)
             {
                 if (GridView.instances[i] == view)
                 {
-                    throw new LimitFault();
+                    throw new InvalidStateException();
                 }
             }
             int slot = 0;
@@ -218,7 +218,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
                 if (GridView.instances[slot] == null)
                 {
                     GridView.instances[slot] = view;
-                    GridView.registryLock.duf(lockToken);
+                    GridView.registryLock.Exit(lockToken);
                     break;
                 }
                 else
@@ -243,19 +243,19 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
                 GridView.instances[i] = null;
             }
             previous = null;
-            GridView.registryLock.duf(lockToken);
+            GridView.registryLock.Exit(lockToken);
         }
         catch (Exception)
         {
             if (lockToken != 0)
             {
-                GridView.registryLock.duf(lockToken);
+                GridView.registryLock.Exit(lockToken);
             }
         }
     }
 
     
-    public Point GetLocation()
+    public Point Location()
     {
         return this.location;
     }
@@ -268,17 +268,17 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     {
         if (index >= this.tiles.Length)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if (this.tiles[index] == null)
         {
             return null;
         }
-        return this.tiles[index].o1(16u);
+        return this.tiles[index].Desaturate(16u);
     }
 
     
-    public Size GetSize()
+    public Size ElementSize()
     {
         return this.size;
     }
@@ -299,16 +299,16 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     {
         if (this.handlesClicks && this.GetHost() != null && this.clickDispatcher == null)
         {
-            this.clickDispatcher = ClickDispatcher.M((IHostContainer)this.host);
+            this.clickDispatcher = CollapsiblePanel.FindOwningPanel((IControlElement)this.host);
         }
         if (this.clickDispatcher != null)
         {
-            this.clickDispatcher.J3();
+            this.clickDispatcher.CountPopupEntry();
             if (this.layoutChanged != null)
             {
                 this.layoutChanged(this);
             }
-            ChangeNotifier.C((IHostContainer)this.host);
+            TitledStackPanel.ActivateSection((IControlElement)this.host);
         }
     }
 
@@ -324,115 +324,115 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
         switch (this.activeIndex)
         {
             case 0:
-                if (this.surface.c3(this.columnX0, this.rowY0, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX0, this.rowY0, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 1:
-                if (this.surface.c3(this.columnX1, this.rowY0, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX1, this.rowY0, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 2:
-                if (this.surface.c3(this.columnX2, this.rowY0, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX2, this.rowY0, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 3:
-                if (this.surface.c3(this.columnX0, this.rowY1, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX0, this.rowY1, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 4:
-                if (this.surface.c3(this.columnX1, this.rowY1, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX1, this.rowY1, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 5:
-                if (this.surface.c3(this.columnX2, this.rowY1, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX2, this.rowY1, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 6:
-                if (this.surface.c3(this.columnX0, this.rowY2, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX0, this.rowY2, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 7:
-                if (this.surface.c3(this.columnX1, this.rowY2, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX1, this.rowY2, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 8:
-                if (this.surface.c3(this.columnX2, this.rowY2, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX2, this.rowY2, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 9:
-                if (this.surface.c3(this.columnX0, this.rowY3, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX0, this.rowY3, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 10:
-                if (this.surface.c3(this.columnX1, this.rowY3, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX1, this.rowY3, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 11:
-                if (this.surface.c3(this.columnX2, this.rowY3, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX2, this.rowY3, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 12:
-                if (this.surface.c3(this.columnX0, this.rowY4, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX0, this.rowY4, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 13:
-                if (this.surface.c3(this.columnX1, this.rowY4, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX1, this.rowY4, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 14:
-                if (this.surface.c3(this.columnX2, this.rowY4, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX2, this.rowY4, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 15:
-                if (this.surface.c3(this.columnX0, this.rowY5, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX0, this.rowY5, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 16:
-                if (this.surface.c3(this.columnX1, this.rowY5, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX1, this.rowY5, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             case 17:
-                if (this.surface.c3(this.columnX2, this.rowY5, this.scaledTiles[0].acl(), this.scaledTiles[0].acm(), 2, ref drawn))
+                if (this.surface.TryInvokeFiveIntsRefBool(this.columnX2, this.rowY5, this.scaledTiles[0].GetOriginX(), this.scaledTiles[0].GetOriginY(), 2, ref drawn))
                 {
                     return;
                 }
-                throw new LimitFault();
+                throw new InvalidStateException();
             default:
-                throw new LimitFault();
+                throw new InvalidStateException();
         }
     }
 
@@ -451,16 +451,16 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
                 {
                     this.DrawHighlight();
                     this.needsRedraw = true;
-                    if (this.suspendDepth == 0 && this.shown && this.IsHostVisible() && !this.isConstructing)
+                    if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
                     {
-                        ((ControlHost)this.host).L1(this, false);
+                        ((IClickable)this.host).SetHitTarget(this, false);
                     }
                 }
                 this.activeIndex = -1;
                 this.NotifyChanged();
                 return;
             }
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if (index != this.activeIndex)
         {
@@ -475,9 +475,9 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
             {
                 this.DrawHighlight();
                 this.needsRedraw = true;
-                if (this.suspendDepth == 0 && this.shown && this.IsHostVisible() && !this.isConstructing)
+                if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
                 {
-                    ((ControlHost)this.host).L1(this, false);
+                    ((IClickable)this.host).SetHitTarget(this, false);
                 }
             }
             this.NotifyChanged();
@@ -489,9 +489,9 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     {
         this.location = newLocation;
         this.needsRedraw = true;
-        if (this.suspendDepth == 0 && this.shown && this.IsHostVisible() && !this.isConstructing)
+        if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
         {
-            ((ControlHost)this.host).L1(this, true);
+            ((IClickable)this.host).SetHitTarget(this, true);
         }
     }
 
@@ -502,53 +502,53 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     /// </summary>
     public void SetSize(Size newSize)
     {
-        if (newSize.Width != this.GetWidth() || newSize.Height != this.GetHeight())
+        if (newSize.Width != this.Width() || newSize.Height != this.Height())
         {
-            this.BeginUpdate();
-            this.SetWidth(newSize.Width);
-            this.SetHeight(newSize.Height);
-            this.EndUpdate();
+            this.Show();
+            this.SetLeft(newSize.Width);
+            this.SetTop(newSize.Height);
+            this.Arrange();
         }
     }
 
     
-    public void SetWidth(int width)
+    public void SetLeft(int width)
     {
         if (width < 1)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
-        // A changed dimension with no outstanding batch makes EndUpdate rebuild the surface at the
+        // A changed dimension with no outstanding batch makes Arrange rebuild the surface at the
         // new size.
         if (width != this.size.Width)
         {
-            this.BeginUpdate();
+            this.Show();
             this.size = new Size(width, this.size.Height);
-            this.EndUpdate();
+            this.Arrange();
             this.needsRedraw = true;
-            if (this.suspendDepth == 0 && this.shown && this.IsHostVisible() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
             {
-                ((ControlHost)this.host).L1(this, true);
+                ((IClickable)this.host).SetHitTarget(this, true);
             }
         }
     }
 
     
-    public void SetHeight(int height)
+    public void SetTop(int height)
     {
         if (height < 1)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if (height != this.size.Height)
         {
-            this.BeginUpdate();
+            this.Show();
             this.size = new Size(this.size.Width, height);
-            this.EndUpdate();
+            this.Arrange();
             this.needsRedraw = true;
-            if (this.suspendDepth == 0 && this.shown && this.IsHostVisible() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
             {
-                ((ControlHost)this.host).L1(this, true);
+                ((IClickable)this.host).SetHitTarget(this, true);
             }
         }
     }
@@ -572,25 +572,25 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
         // ReplaceTiles builds the layout later.
         if (this.surface == null)
         {
-            this.surface = Surface.agx(9u, this.GetWidth(), this.GetHeight(), this.flags);
+            this.surface = PooledBitmap.CreateWithFormat(9u, this.Width(), this.Height(), this.flags);
             return;
         }
         // A resize with no tiles loaded still resizes the surface, as done further below.
-        if (this.surface.acl() != this.GetWidth() || this.surface.acm() != this.GetHeight())
+        if (this.surface.GetOriginX() != this.Width() || this.surface.GetOriginY() != this.Height())
         {
             if (this.tiles[0] != null)
             {
-                this.surface.N1(9u, this.GetWidth(), this.GetHeight(), this.flags);
-                if (!this.tiles[0].x3(this.surface.acl(), this.surface.acm(), ref tileWidth, ref tileHeight, ref this.columnX0, ref this.columnX1, ref this.columnX2, ref this.rowY0, ref this.rowY1, ref this.rowY2, ref this.rowY3, ref this.rowY4, ref this.rowY5, false))
+                this.surface.ResizeAndFill(9u, this.Width(), this.Height(), this.flags);
+                if (!this.tiles[0].TryDispatchElevenRefs(this.surface.GetOriginX(), this.surface.GetOriginY(), ref tileWidth, ref tileHeight, ref this.columnX0, ref this.columnX1, ref this.columnX2, ref this.rowY0, ref this.rowY1, ref this.rowY2, ref this.rowY3, ref this.rowY4, ref this.rowY5, false))
                 {
-                    throw new LimitFault();
+                    throw new InvalidStateException();
                 }
                 // While scaledTiles[0] is the same object as tiles[0], the sources were used
                 // unscaled; a new fitted size then needs fresh scaled buffers, taken from
                 // spareTiles where available.
                 if (object.ReferenceEquals(this.scaledTiles[0], this.tiles[0]))
                 {
-                    if (this.tiles[0].acl() != tileWidth || this.tiles[0].acm() != tileHeight)
+                    if (this.tiles[0].GetOriginX() != tileWidth || this.tiles[0].GetOriginY() != tileHeight)
                     {
                         for (int i = 0; i < this.tiles.Length; i++)
                         {
@@ -598,40 +598,40 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
                             {
                                 this.scaledTiles[i] = this.spareTiles[i];
                                 this.spareTiles[i] = null;
-                                if (!this.tiles[i].E1(16u, this.scaledTiles[i] as Surface, tileWidth, tileHeight))
+                                if (!this.tiles[i].StampMasked(16u, this.scaledTiles[i] as PooledBitmap, tileWidth, tileHeight))
                                 {
-                                    throw new LimitFault();
+                                    throw new InvalidStateException();
                                 }
                             }
                             else
                             {
-                                this.scaledTiles[i] = this.tiles[i].r1(16u, tileWidth, tileHeight);
+                                this.scaledTiles[i] = this.tiles[i].Contrast(16u, tileWidth, tileHeight);
                                 if (this.scaledTiles[i] == null)
                                 {
-                                    throw new LimitFault();
+                                    throw new InvalidStateException();
                                 }
                             }
                         }
                     }
-                    this.surface.adi(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.flags);
+                    this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.flags);
                     if (this.activeIndex >= 0 && this.activeIndex <= 17)
                     {
                         this.DrawHighlight();
                     }
                     this.needsRedraw = true;
-                    if (this.suspendDepth != 0 || !this.shown || !this.IsHostVisible() || this.isConstructing)
+                    if (this.suspendDepth != 0 || !this.shown || !this.IsActive() || this.isConstructing)
                     {
                         return;
                     }
-                    ((ControlHost)this.host).L1(this, false);
+                    ((IClickable)this.host).SetHitTarget(this, false);
                     return;
                 }
                 // The scaled copies no longer fit. If the sources now fit exactly, they are used
                 // directly and the old scaled buffers are kept as spares; otherwise each source is
                 // rescaled into its existing buffer.
-                if (tileWidth != this.scaledTiles[0].acl() || tileHeight != this.scaledTiles[0].acm())
+                if (tileWidth != this.scaledTiles[0].GetOriginX() || tileHeight != this.scaledTiles[0].GetOriginY())
                 {
-                    if (this.tiles[0].acl() == tileWidth && this.tiles[0].acm() == tileHeight)
+                    if (this.tiles[0].GetOriginX() == tileWidth && this.tiles[0].GetOriginY() == tileHeight)
                     {
                         for (int i = 0; i < this.tiles.Length; i++)
                         {
@@ -643,158 +643,90 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
                     {
                         for (int i = 0; i < this.tiles.Length; i++)
                         {
-                            if (!this.tiles[i].E1(16u, this.scaledTiles[i] as Surface, tileWidth, tileHeight))
+                            if (!this.tiles[i].StampMasked(16u, this.scaledTiles[i] as PooledBitmap, tileWidth, tileHeight))
                             {
-                                throw new LimitFault();
+                                throw new InvalidStateException();
                             }
                         }
                     }
                 }
-                this.surface.adi(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.flags);
+                this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.flags);
                 if (this.activeIndex >= 0 && this.activeIndex <= 17)
                 {
                     this.DrawHighlight();
                 }
                 this.needsRedraw = true;
-                if (this.suspendDepth != 0 || !this.shown || !this.IsHostVisible() || this.isConstructing)
+                if (this.suspendDepth != 0 || !this.shown || !this.IsActive() || this.isConstructing)
                 {
                     return;
                 }
-                ((ControlHost)this.host).L1(this, false);
+                ((IClickable)this.host).SetHitTarget(this, false);
                 return;
             }
-            this.surface.N1(9u, this.GetWidth(), this.GetHeight(), this.flags);
+            this.surface.ResizeAndFill(9u, this.Width(), this.Height(), this.flags);
             this.needsRedraw = true;
-            if (this.suspendDepth == 0 && this.shown && this.IsHostVisible() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
             {
-                ((ControlHost)this.host).L1(this, false);
+                ((IClickable)this.host).SetHitTarget(this, false);
             }
         }
     }
 
     
-    public int GetWidth()
+    public int Width()
     {
         return this.size.Width;
     }
 
     
-    public int GetHeight()
+    public int Height()
     {
         return this.size.Height;
     }
 
     
-    public bool IsShown()
+    public bool IsPressed()
     {
         return this.shown;
     }
 
     
-    public void Show()
+    public void Deactivate()
     {
         if (!this.shown)
         {
             this.shown = true;
             this.needsRedraw = true;
-            if (this.suspendDepth == 0 && this.shown && this.IsHostVisible() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
             {
-                ((ControlHost)this.host).L1(this, false);
+                ((IClickable)this.host).SetHitTarget(this, false);
             }
         }
     }
 
     
-    public void Hide()
+    public void Reset()
     {
         if (this.shown)
         {
             this.shown = false;
             this.needsRedraw = true;
-            if (this.suspendDepth == 0 && this.shown && this.IsHostVisible() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
             {
-                ((ControlHost)this.host).L1(this, false);
+                ((IClickable)this.host).SetHitTarget(this, false);
             }
         }
     }
 
     
-    public void ToggleShown()
+    public void Activate()
     {
         if (this.shown)
         {
-            this.Hide();
+            this.Reset();
             return;
         }
-        this.Show();
-    }
-
-    
-    public void SetShown(bool value)
-    {
-        if (value)
-        {
-            this.Show();
-            return;
-        }
-        this.Hide();
-    }
-
-    
-    public bool IsHostActive()
-    {
-        return ((IHostContainer)this.host).IsHostActive();
-    }
-
-    
-    public bool IsHostVisible()
-    {
-        return ((IHostContainer)this.host).IsHostVisible();
-    }
-
-    
-    public bool IsEnabled()
-    {
-        return this.enabled;
-    }
-
-    
-    public void Enable()
-    {
-        if (!this.enabled)
-        {
-            this.enabled = true;
-            this.needsRedraw = true;
-            if (this.suspendDepth == 0 && this.shown && this.IsHostVisible() && !this.isConstructing)
-            {
-                ((ControlHost)this.host).L1(this, false);
-            }
-        }
-    }
-
-    
-    public void Disable()
-    {
-        if (this.enabled)
-        {
-            this.enabled = false;
-            this.needsRedraw = true;
-            if (this.suspendDepth == 0 && this.shown && this.IsHostVisible() && !this.isConstructing)
-            {
-                ((ControlHost)this.host).L1(this, false);
-            }
-        }
-    }
-
-    
-    public void ToggleEnabled()
-    {
-        if (this.enabled)
-        {
-            this.Disable();
-            return;
-        }
-        this.Enable();
+        this.Deactivate();
     }
 
     
@@ -802,10 +734,78 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     {
         if (value)
         {
-            this.Enable();
+            this.Deactivate();
             return;
         }
-        this.Disable();
+        this.Reset();
+    }
+
+    
+    public bool IsEnabled()
+    {
+        return ((IControlElement)this.host).IsEnabled();
+    }
+
+    
+    public bool IsActive()
+    {
+        return ((IControlElement)this.host).IsActive();
+    }
+
+    
+    public bool IsDragging()
+    {
+        return this.enabled;
+    }
+
+    
+    public void BeginDrag()
+    {
+        if (!this.enabled)
+        {
+            this.enabled = true;
+            this.needsRedraw = true;
+            if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
+            {
+                ((IClickable)this.host).SetHitTarget(this, false);
+            }
+        }
+    }
+
+    
+    public void EndDrag()
+    {
+        if (this.enabled)
+        {
+            this.enabled = false;
+            this.needsRedraw = true;
+            if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
+            {
+                ((IClickable)this.host).SetHitTarget(this, false);
+            }
+        }
+    }
+
+    
+    public void Collapse()
+    {
+        if (this.enabled)
+        {
+            this.EndDrag();
+            return;
+        }
+        this.BeginDrag();
+    }
+
+    
+    public void SetVisible(bool value)
+    {
+        if (value)
+        {
+            this.BeginDrag();
+            return;
+        }
+        this.EndDrag();
     }
 
     
@@ -816,7 +816,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     {
         if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
         {
-            if (this.IsShown() && this.IsHostVisible())
+            if (this.IsPressed() && this.IsActive())
             {
                 return true;
             }
@@ -834,13 +834,13 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     /// </summary>
     private void HitTest(int x, int y)
     {
-        if (x < 0 || x >= this.GetWidth())
+        if (x < 0 || x >= this.Width())
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
-        if (y < 0 || y >= this.GetHeight())
+        if (y < 0 || y >= this.Height())
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
         if (this.scaledTiles[0] == null)
         {
@@ -867,7 +867,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
             return;
         }
         // The cell index is row * 3 + column, which matches the numbering in DrawHighlight.
-        if (x < columns[column] + this.scaledTiles[0].acl() && y < rows[row] + this.scaledTiles[0].acm())
+        if (x < columns[column] + this.scaledTiles[0].GetOriginX() && y < rows[row] + this.scaledTiles[0].GetOriginY())
         {
             this.SetActiveIndex(row * columns.Length + column);
         }
@@ -879,28 +879,28 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     /// cursor-locked, so the host treats the click as handled. Selection changes only when input is
     /// allowed.
     /// </summary>
-    public bool HandleMouseDown(Point point)
+    public bool IsHit(Point point)
     {
         bool dispatched = false;
         if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
         {
-            if (this.IsShown() && this.IsHostVisible())
+            if (this.IsPressed() && this.IsActive())
             {
-                if (this.IsEnabled() && this.IsHostActive())
+                if (this.IsDragging() && this.IsEnabled())
                 {
                     // While the cursor is locked, input is ignored unless allowWhileLocked is set.
                     if (this.cursorLockDepth == 0 || this.allowWhileLocked)
                     {
                         if (this.handlesClicks && this.GetHost() != null && this.clickDispatcher == null)
                         {
-                            this.clickDispatcher = ClickDispatcher.M((IHostContainer)this.host);
+                            this.clickDispatcher = CollapsiblePanel.FindOwningPanel((IControlElement)this.host);
                         }
                         if (this.handlesClicks)
                         {
-                            ClickDispatcher.L(this.host, ref dispatched);
+                            CollapsiblePanel.RouteActivation(this.host, ref dispatched);
                         }
-                        int localX = point.X - this.GetLocation().X;
-                        int localY = point.Y - this.GetLocation().Y;
+                        int localX = point.X - this.Location().X;
+                        int localY = point.Y - this.Location().Y;
                         this.HitTest(localX, localY);
                     }
                 }
@@ -912,18 +912,18 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     }
 
     
-    public bool HandleMouseMove(Point point)
+    public bool IsOver(Point point)
     {
         if (new Rectangle(this.location.X, this.location.Y, this.size.Width, this.size.Height).Contains(point))
         {
-            if (this.IsShown() && this.IsHostVisible())
+            if (this.IsPressed() && this.IsActive())
             {
-                if (this.IsEnabled() && this.IsHostActive())
+                if (this.IsDragging() && this.IsEnabled())
                 {
                     if (this.cursorLockDepth == 0 || this.allowWhileLocked)
                     {
-                        int localX = point.X - this.GetLocation().X;
-                        int localY = point.Y - this.GetLocation().Y;
+                        int localX = point.X - this.Location().X;
+                        int localY = point.Y - this.Location().Y;
                         this.HitTest(localX, localY);
                     }
                 }
@@ -935,9 +935,9 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     }
 
     
-    public void Paint(Graphics graphics, Rectangle clip)
+    public void Draw(Graphics graphics, Rectangle clip)
     {
-        if (this.suspendDepth == 0 && this.IsShown() && this.IsHostVisible() && clip.IntersectsWith(new Rectangle(new Point(this.location.X, this.location.Y), this.size)))
+        if (this.suspendDepth == 0 && this.IsPressed() && this.IsActive() && clip.IntersectsWith(new Rectangle(new Point(this.location.X, this.location.Y), this.size)))
         {
             this.Render(graphics, clip);
         }
@@ -945,16 +945,16 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
 
     
     /// <summary>
-    /// Painting clears needsRedraw, so a later EndUpdate does not request another repaint.
+    /// Painting clears needsRedraw, so a later Arrange does not request another repaint.
     /// </summary>
     private void Render(Graphics graphics, Rectangle clip)
     {
-        if (this.suspendDepth == 0 && this.IsShown() && this.IsHostVisible())
+        if (this.suspendDepth == 0 && this.IsPressed() && this.IsActive())
         {
             this.needsRedraw = false;
             if (graphics != null)
             {
-                this.surface.x4(graphics, this.GetLocation().X, this.GetLocation().Y);
+                this.surface.PaintTo(graphics, this.Location().X, this.Location().Y);
             }
         }
     }
@@ -974,7 +974,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
         {
             if (newTiles.Length != this.tiles.Length)
             {
-                throw new IndexFault();
+                throw new InvalidArgumentException();
             }
             invalid = false;
             for (int i = 0; i < this.tiles.Length; i++)
@@ -984,7 +984,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
                     invalid = true;
                     break;
                 }
-                if (i > 0 && (newTiles[0].acl() != newTiles[i].acl() || newTiles[0].acm() != newTiles[i].acm()))
+                if (i > 0 && (newTiles[0].GetOriginX() != newTiles[i].GetOriginX() || newTiles[0].GetOriginY() != newTiles[i].GetOriginY()))
                 {
                     invalid = true;
                     break;
@@ -1009,7 +1009,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
             for (int i = 0; i < this.tiles.Length; i++)
             {
                 // If every tile equals the current one, nothing is copied or redrawn.
-                if (!this.tiles[i].adr(newTiles[i]))
+                if (!this.tiles[i].IsCompatibleWith(newTiles[i]))
                 {
                     unchanged = false;
                     break;
@@ -1022,7 +1022,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
             copies = new PixelBuffer[this.tiles.Length];
             for (int i = 0; i < this.tiles.Length; i++)
             {
-                copies[i] = newTiles[i].o1(16u);
+                copies[i] = newTiles[i].Desaturate(16u);
                 // If any copy fails, the copies made so far are disposed and null is passed on,
                 // which clears the grid.
                 if (copies[i] == null)
@@ -1042,7 +1042,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
         copies = new PixelBuffer[this.tiles.Length];
         for (int i = 0; i < this.tiles.Length; i++)
         {
-            copies[i] = newTiles[i].o1(16u);
+            copies[i] = newTiles[i].Desaturate(16u);
             if (copies[i] == null)
             {
                 for (int j = 0; j < i; j++)
@@ -1074,7 +1074,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
         {
             if (newTiles.Length != this.tiles.Length)
             {
-                throw new IndexFault();
+                throw new InvalidArgumentException();
             }
             invalid = false;
             for (int i = 0; i < this.tiles.Length; i++)
@@ -1084,7 +1084,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
                     invalid = true;
                     break;
                 }
-                if (i > 0 && (newTiles[0].acl() != newTiles[i].acl() || newTiles[0].acm() != newTiles[i].acm()))
+                if (i > 0 && (newTiles[0].GetOriginX() != newTiles[i].GetOriginX() || newTiles[0].GetOriginY() != newTiles[i].GetOriginY()))
                 {
                     invalid = true;
                     break;
@@ -1125,7 +1125,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
                     // Each new tile that matches the current one is disposed at once and its slot
                     // is left null. The loop below then skips that slot, so the existing tile
                     // stays in place.
-                    if (!this.tiles[i].adr(newTiles[i]))
+                    if (!this.tiles[i].IsCompatibleWith(newTiles[i]))
                     {
                         unchanged = false;
                     }
@@ -1147,11 +1147,11 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
             // height are reused without calling x3.
             if (!keepLayout)
             {
-                if (!invalid && this.tiles[0].acl() == newTiles[0].acl() && this.tiles[0].acm() == newTiles[0].acm())
+                if (!invalid && this.tiles[0].GetOriginX() == newTiles[0].GetOriginX() && this.tiles[0].GetOriginY() == newTiles[0].GetOriginY())
                 {
                     keepLayout = true;
-                    tileWidth = this.scaledTiles[0].acl();
-                    tileHeight = this.scaledTiles[0].acm();
+                    tileWidth = this.scaledTiles[0].GetOriginX();
+                    tileHeight = this.scaledTiles[0].GetOriginY();
                 }
                 for (int i = 0; i < this.tiles.Length; i++)
                 {
@@ -1176,8 +1176,8 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
                 // Some new tiles matched the old ones and were disposed, leaving null entries.
                 // Only slots that received a new buffer are torn down, so matching tiles keep
                 // their source and scaled buffers.
-                tileWidth = this.scaledTiles[0].acl();
-                tileHeight = this.scaledTiles[0].acm();
+                tileWidth = this.scaledTiles[0].GetOriginX();
+                tileHeight = this.scaledTiles[0].GetOriginY();
                 for (int i = 0; i < this.tiles.Length; i++)
                 {
                     if (newTiles[i] != null)
@@ -1210,9 +1210,9 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
             // Layout is recomputed from the new tiles only when the old scaled size cannot be
             // reused; x3 writes the scaled tile size and the three column and six row origins back
             // through its ref arguments.
-            if (!keepLayout && !newTiles[0].x3(this.surface.acl(), this.surface.acm(), ref tileWidth, ref tileHeight, ref this.columnX0, ref this.columnX1, ref this.columnX2, ref this.rowY0, ref this.rowY1, ref this.rowY2, ref this.rowY3, ref this.rowY4, ref this.rowY5, false))
+            if (!keepLayout && !newTiles[0].TryDispatchElevenRefs(this.surface.GetOriginX(), this.surface.GetOriginY(), ref tileWidth, ref tileHeight, ref this.columnX0, ref this.columnX1, ref this.columnX2, ref this.rowY0, ref this.rowY1, ref this.rowY2, ref this.rowY3, ref this.rowY4, ref this.rowY5, false))
             {
-                throw new LimitFault();
+                throw new InvalidStateException();
             }
             int i = 0;
             while (i < this.tiles.Length)
@@ -1224,7 +1224,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
                     // A tile that already has the target size becomes its own scaled copy, so
                     // tiles[i] and scaledTiles[i] are the same object; the teardown code checks
                     // for this before it moves a buffer to spareTiles.
-                    if (this.tiles[i].acl() == tileWidth && this.tiles[i].acm() == tileHeight)
+                    if (this.tiles[i].GetOriginX() == tileWidth && this.tiles[i].GetOriginY() == tileHeight)
                     {
                         this.scaledTiles[i] = this.tiles[i];
                     }
@@ -1232,17 +1232,17 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
                     {
                         this.scaledTiles[i] = this.spareTiles[i];
                         this.spareTiles[i] = null;
-                        if (!this.tiles[i].E1(16u, this.scaledTiles[i] as Surface, tileWidth, tileHeight))
+                        if (!this.tiles[i].StampMasked(16u, this.scaledTiles[i] as PooledBitmap, tileWidth, tileHeight))
                         {
-                            throw new LimitFault();
+                            throw new InvalidStateException();
                         }
                     }
                     else
                     {
-                        this.scaledTiles[i] = this.tiles[i].r1(16u, tileWidth, tileHeight);
+                        this.scaledTiles[i] = this.tiles[i].Contrast(16u, tileWidth, tileHeight);
                         if (this.scaledTiles[i] == null)
                         {
-                            throw new LimitFault();
+                            throw new InvalidStateException();
                         }
                     }
                 }
@@ -1251,32 +1251,32 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
             // The boolean passed to adi is true only when a previous tile set was fully replaced.
             if (hadTiles && !keepLayout)
             {
-                this.surface.adi(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.flags);
+                this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.flags);
             }
             else
             {
-                this.surface.adi(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], false, this.flags);
+                this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], false, this.flags);
             }
             if (this.activeIndex >= 0 && this.activeIndex <= 17)
             {
                 this.DrawHighlight();
             }
             this.needsRedraw = true;
-            if (this.suspendDepth != 0 || !this.shown || !this.IsHostVisible() || this.isConstructing)
+            if (this.suspendDepth != 0 || !this.shown || !this.IsActive() || this.isConstructing)
             {
                 return;
             }
-            ((ControlHost)this.host).L1(this, false);
+            ((IClickable)this.host).SetHitTarget(this, false);
             return;
         }
         // With no valid tiles the surface is cleared to the panel size, so no stale images remain.
-        this.surface.adn(this.GetWidth(), this.GetHeight(), true, this.flags);
+        this.surface.TryInvokeWithIntsAndFlags(this.Width(), this.Height(), true, this.flags);
         this.needsRedraw = true;
-        if (this.suspendDepth != 0 || !this.shown || !this.IsHostVisible() || this.isConstructing)
+        if (this.suspendDepth != 0 || !this.shown || !this.IsActive() || this.isConstructing)
         {
             return;
         }
-        ((ControlHost)this.host).L1(this, false);
+        ((IClickable)this.host).SetHitTarget(this, false);
     }
 
     
@@ -1290,47 +1290,47 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     }
 
     
-    public void BeginUpdate()
+    public void Show()
     {
         this.suspendDepth++;
     }
 
     
     /// <summary>
-    /// Closes one BeginUpdate. Only the outermost close acts on a pending redraw. A size mismatch
+    /// Closes one Show. Only the outermost close acts on a pending redraw. A size mismatch
     /// rebuilds the surface, and that path also requests the repaint. Closing more times than
     /// opened throws.
     /// </summary>
-    public void EndUpdate()
+    public void Arrange()
     {
         this.suspendDepth--;
         if (this.suspendDepth < 0)
         {
-            throw new LimitFault();
+            throw new InvalidStateException();
         }
         if (this.suspendDepth != 0 || !this.needsRedraw || this.isConstructing)
         {
             return;
         }
-        if (this.surface == null || this.surface.acl() != this.GetWidth() || this.surface.acm() != this.GetHeight())
+        if (this.surface == null || this.surface.GetOriginX() != this.Width() || this.surface.GetOriginY() != this.Height())
         {
             this.UpdateSurface();
             return;
         }
-        if (!this.shown || !this.IsHostVisible())
+        if (!this.shown || !this.IsActive())
         {
             return;
         }
-        ((ControlHost)this.host).L1(this, false);
+        ((IClickable)this.host).SetHitTarget(this, false);
     }
 
     
     /// <summary>
     /// This view cannot host child views.
     /// </summary>
-    public void AttachHost(IHostContainer child)
+    public void SetParent(IControlElement child)
     {
-        throw new LimitFault();
+        throw new InvalidStateException();
     }
 
     
@@ -1339,18 +1339,18 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     }
 
     
-    public int GetSuspendDepth()
+    public int GetKind()
     {
         return this.suspendDepth;
     }
 
     
-    public bool IsAtOrigin()
+    public bool IsLocked()
     {
-        Point current = this.GetLocation();
+        Point current = this.Location();
         if (current.X == 0)
         {
-            if (this.GetLocation().Y == 0)
+            if (this.Location().Y == 0)
             {
                 return true;
             }
@@ -1360,12 +1360,12 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     }
 
     
-    public bool IsAtOriginCheck()
+    public bool IsReadOnly()
     {
-        Point current = this.GetLocation();
+        Point current = this.Location();
         if (current.X == 0)
         {
-            if (this.GetLocation().Y == 0)
+            if (this.Location().Y == 0)
             {
                 return true;
             }
@@ -1379,23 +1379,23 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     /// Lock depth nests. Only the first push saves the cursor and swaps in the blank one, and only
     /// the last pop restores it.
     /// </summary>
-    public void PushCursor()
+    public void Update()
     {
         this.cursorLockDepth++;
         if (this.cursorLockDepth == 1)
         {
             this.savedCursor = this.currentCursor;
-            this.currentCursor = ProgramHost.BlankCursor;
+            this.currentCursor = AppEnvironment.WaitCursor;
         }
     }
 
     
-    public void PopCursor()
+    public void Repaint()
     {
         this.cursorLockDepth--;
         if (this.cursorLockDepth < 0)
         {
-            throw new LimitFault();
+            throw new InvalidStateException();
         }
         if (this.cursorLockDepth == 0)
         {
@@ -1410,7 +1410,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     /// </summary>
     public Cursor GetCursor()
     {
-        if (this.currentCursor == ProgramHost.BlankCursor)
+        if (this.currentCursor == AppEnvironment.WaitCursor)
         {
             return this.savedCursor;
         }
@@ -1420,19 +1420,19 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     
     /// <summary>
     /// While the cursor is locked, a new cursor is stored as the one to restore, so the blank
-    /// cursor stays in effect until the last PopCursor.
+    /// cursor stays in effect until the last Repaint.
     /// </summary>
     public void SetCursor(Cursor cursor)
     {
         if (cursor == null)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
-        if (cursor == ProgramHost.BlankCursor)
+        if (cursor == AppEnvironment.WaitCursor)
         {
-            throw new IndexFault();
+            throw new InvalidArgumentException();
         }
-        if (this.currentCursor == ProgramHost.BlankCursor)
+        if (this.currentCursor == AppEnvironment.WaitCursor)
         {
             this.savedCursor = cursor;
             return;
@@ -1441,7 +1441,7 @@ internal sealed class GridView : ControlBase, IRenderable, IHostContainer
     }
 
     
-    public int GetLockDepth()
+    public int GetLayer()
     {
         return this.cursorLockDepth;
     }
