@@ -41,4 +41,23 @@ public class Part001Tests
 		}
 		Assert.Equal(new uint[] { 105, 2 }, target);
 	}
+
+	// Content smaller than the buffer on both axes: top row, side columns of the content rows only,
+	// bottom row; nothing past the 4x4 buffer is written.
+	[Fact]
+	public unsafe void PadWithColor_PadsAroundCentredContentWithinTheBuffer()
+	{
+		uint[] pixels = new uint[24];
+		for (int i = 16; i < pixels.Length; i++)
+		{
+			pixels[i] = 5;
+		}
+		bool changed = false;
+		fixed (uint* p = pixels)
+		{
+			BandInterleaver.PadWithColor(4, 4, p, 2, 2, 9u, ref changed);
+		}
+		Assert.True(changed);
+		Assert.Equal(new uint[] { 9, 9, 9, 9, 9, 0, 0, 9, 9, 0, 0, 9, 9, 9, 9, 9, 5, 5, 5, 5, 5, 5, 5, 5 }, pixels);
+	}
 }

@@ -476,7 +476,7 @@ internal sealed partial class BandInterleaver {
        leftPad = count >> 1;
        rightPad = count - leftPad;
        if (leftPad == 0) {
-        for (int y = 0; y < height; y++) {
+        for (int y = 0; y < usedHeight; y++) {
          dst = dst + usedWidth;
          for (int x = 0; x < rightPad; x++) {
           *dst = color;
@@ -484,7 +484,7 @@ internal sealed partial class BandInterleaver {
          }
         }
        } else {
-        for (int y = 0; y < height; y++) {
+        for (int y = 0; y < usedHeight; y++) {
          for (int x = 0; x < leftPad; x++) {
           *dst = color;
           dst++;
