@@ -443,7 +443,7 @@ internal sealed class GridView : ControlBase, IPointerTarget, IControlElement
     /// </summary>
     internal void SetActiveIndex(int index)
     {
-        if (index < 0 && index > 17)
+        if (index < 0 || index > 17)
         {
             if (this.allowClearIndex)
             {
