@@ -6,7 +6,7 @@ using System.Threading;
 /// Busy by compare-exchange) and as a one-way Deleted mark. Deleted nodes are not removed at once;
 /// later writers link past them.
 /// </summary>
-internal sealed class LockFreeList2
+internal sealed class ItemList<Element> where Element : class
 {
 	private class Node
 	{
@@ -41,11 +41,11 @@ internal sealed class LockFreeList2
 
 		private Node current;
 
-		internal Cursor2(LockFreeList2 list)
+		internal Cursor2(ItemList<Element> list)
 		{
 			if (list == null)
 			{
-				throw new NullArgumentFault();
+				throw new InvalidArgumentException();
 			}
 			// The cursor starts at the sentinel, so Current() returns null until a read, seek or
 			// insert moves it.
@@ -57,10 +57,10 @@ internal sealed class LockFreeList2
 		/// Moves the cursor to the first live item under the head lock and returns it. It returns
 		/// null, with the cursor at the head, when the list is empty or every node is deleted.
 		/// </summary>
-		internal Element TakeFirst()
+		internal Element First()
 		{
 			int state = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			Node first = null;
 			Element result;
 			try
@@ -74,9 +74,9 @@ internal sealed class LockFreeList2
 					{
 						if (backoff == null)
 						{
-							backoff = new SpinBackoff();
+							backoff = new SpinLimiter();
 						}
-						backoff.eai();
+						backoff.Spin();
 						continue;
 					}
 					break;
@@ -128,10 +128,10 @@ internal sealed class LockFreeList2
 		/// Advances to the next live item and returns it, or returns null at the end. On null the
 		/// cursor stays where it was.
 		/// </summary>
-		internal Element TakeNext()
+		internal Element Next()
 		{
 			int state = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			Node live = null;
 			Node next = null;
 			// A deleted node can no longer be locked, so the read proceeds without the lock. Its
@@ -186,9 +186,9 @@ internal sealed class LockFreeList2
 					{
 						if (backoff == null)
 						{
-							backoff = new SpinBackoff();
+							backoff = new SpinLimiter();
 						}
-						backoff.eai();
+						backoff.Spin();
 						continue;
 					}
 					next = this.current.Next;
@@ -253,17 +253,17 @@ internal sealed class LockFreeList2
 			result = this.Seek(item);
 			// The Seek result is checked first, so a miss never deletes the node the cursor was
 			// already on.
-			return result && this.DeleteCurrent();
+			return result && this.RemoveCurrent();
 		}
 
 		/// <summary>
 		/// Marks the current node deleted but does not unlink it. Returns false on the head, on a
 		/// node that is already deleted, or when another thread deletes it first.
 		/// </summary>
-		internal bool DeleteCurrent()
+		internal bool RemoveCurrent()
 		{
 			int state = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			if (this.current == this.head)
 			{
 				return false;
@@ -290,9 +290,9 @@ internal sealed class LockFreeList2
 					}
 					if (backoff == null)
 					{
-						backoff = new SpinBackoff();
+						backoff = new SpinLimiter();
 					}
-					backoff.eai();
+					backoff.Spin();
 				}
 			}
 			finally
@@ -316,7 +316,7 @@ internal sealed class LockFreeList2
 			Node locked = null;
 			Node node = null;
 			int state = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			Node next = null;
 			if (item == null)
 			{
@@ -362,9 +362,9 @@ internal sealed class LockFreeList2
 					}
 					if (backoff == null)
 					{
-						backoff = new SpinBackoff();
+						backoff = new SpinLimiter();
 					}
-					backoff.eai();
+					backoff.Spin();
 				}
 			}
 			finally
@@ -388,7 +388,7 @@ internal sealed class LockFreeList2
 			Node last = null;
 			int i = 0;
 			int state = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			Node next = null;
 			if (items == null)
 			{
@@ -452,9 +452,9 @@ internal sealed class LockFreeList2
 					}
 					if (backoff == null)
 					{
-						backoff = new SpinBackoff();
+						backoff = new SpinLimiter();
 					}
-					backoff.eai();
+					backoff.Spin();
 				}
 			}
 			finally
@@ -480,7 +480,7 @@ internal sealed class LockFreeList2
 			int state = 0;
 			int end = 0;
 			int i = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			Node next = null;
 			if (items == null)
 			{
@@ -488,15 +488,15 @@ internal sealed class LockFreeList2
 			}
 			if (offset < 0)
 			{
-				throw new NullArgumentFault();
+				throw new InvalidArgumentException();
 			}
 			if (count <= 0)
 			{
-				throw new NullArgumentFault();
+				throw new InvalidArgumentException();
 			}
 			if (offset + count > items.Length)
 			{
-				throw new NullArgumentFault();
+				throw new InvalidArgumentException();
 			}
 			if (this.current.State == Node.StateDeleted)
 			{
@@ -556,9 +556,9 @@ internal sealed class LockFreeList2
 					}
 					if (backoff == null)
 					{
-						backoff = new SpinBackoff();
+						backoff = new SpinLimiter();
 					}
-					backoff.eai();
+					backoff.Spin();
 				}
 			}
 			finally
@@ -579,7 +579,7 @@ internal sealed class LockFreeList2
 		{
 			Node node = null;
 			int state = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			Node next = null;
 			if (item == null)
 			{
@@ -621,9 +621,9 @@ internal sealed class LockFreeList2
 					}
 					if (backoff == null)
 					{
-						backoff = new SpinBackoff();
+						backoff = new SpinLimiter();
 					}
-					backoff.eai();
+					backoff.Spin();
 				}
 			}
 			finally
@@ -641,7 +641,7 @@ internal sealed class LockFreeList2
 			Node first = null;
 			Node last = null;
 			int state = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			Node next = null;
 			if (items == null)
 			{
@@ -702,9 +702,9 @@ internal sealed class LockFreeList2
 					}
 					if (backoff == null)
 					{
-						backoff = new SpinBackoff();
+						backoff = new SpinLimiter();
 					}
-					backoff.eai();
+					backoff.Spin();
 				}
 			}
 			finally
@@ -724,7 +724,7 @@ internal sealed class LockFreeList2
 			int state = 0;
 			int end = 0;
 			int i = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			Node next = null;
 			if (items == null)
 			{
@@ -732,15 +732,15 @@ internal sealed class LockFreeList2
 			}
 			if (offset < 0)
 			{
-				throw new NullArgumentFault();
+				throw new InvalidArgumentException();
 			}
 			if (count <= 0)
 			{
-				throw new NullArgumentFault();
+				throw new InvalidArgumentException();
 			}
 			if (offset + count > items.Length)
 			{
-				throw new NullArgumentFault();
+				throw new InvalidArgumentException();
 			}
 			if (this.current.State == Node.StateDeleted)
 			{
@@ -798,9 +798,9 @@ internal sealed class LockFreeList2
 					}
 					if (backoff == null)
 					{
-						backoff = new SpinBackoff();
+						backoff = new SpinLimiter();
 					}
-					backoff.eai();
+					backoff.Spin();
 				}
 			}
 			finally
@@ -817,11 +817,11 @@ internal sealed class LockFreeList2
 		/// Pushes onto the front under the head lock and moves the cursor to it. Null is ignored.
 		/// Unlike the insert methods, this never fails, because the head cannot be deleted.
 		/// </summary>
-		internal void AddFirst(Element item)
+		internal void Add(Element item)
 		{
 			Node node = null;
 			int state = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			Node next = null;
 			if (item == null)
 			{
@@ -836,9 +836,9 @@ internal sealed class LockFreeList2
 					{
 						if (backoff == null)
 						{
-							backoff = new SpinBackoff();
+							backoff = new SpinLimiter();
 						}
-						backoff.eai();
+						backoff.Spin();
 						continue;
 					}
 					break;
@@ -875,7 +875,7 @@ internal sealed class LockFreeList2
 			Node first = null;
 			Node last = null;
 			int state = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			Node next = null;
 			if (items == null)
 			{
@@ -910,9 +910,9 @@ internal sealed class LockFreeList2
 					{
 						if (backoff == null)
 						{
-							backoff = new SpinBackoff();
+							backoff = new SpinLimiter();
 						}
-						backoff.eai();
+						backoff.Spin();
 						continue;
 					}
 					break;
@@ -948,7 +948,7 @@ internal sealed class LockFreeList2
 			int state = 0;
 			int end = 0;
 			int i = 0;
-			SpinBackoff backoff = null;
+			SpinLimiter backoff = null;
 			Node next = null;
 			if (items == null)
 			{
@@ -956,15 +956,15 @@ internal sealed class LockFreeList2
 			}
 			if (offset < 0)
 			{
-				throw new NullArgumentFault();
+				throw new InvalidArgumentException();
 			}
 			if (count <= 0)
 			{
-				throw new NullArgumentFault();
+				throw new InvalidArgumentException();
 			}
 			if (offset + count > items.Length)
 			{
-				throw new NullArgumentFault();
+				throw new InvalidArgumentException();
 			}
 			end = offset + count;
 			for (i = offset; i < end; i++)
@@ -996,9 +996,9 @@ internal sealed class LockFreeList2
 					{
 						if (backoff == null)
 						{
-							backoff = new SpinBackoff();
+							backoff = new SpinLimiter();
 						}
-						backoff.eai();
+						backoff.Spin();
 						continue;
 					}
 					break;
@@ -1094,12 +1094,12 @@ internal sealed class LockFreeList2
 
 	private readonly Node head;
 
-	internal LockFreeList2()
+	internal ItemList()
 	{
 		this.head = new Node(null);
 	}
 
-	internal Cursor2 CreateCursor()
+	internal Cursor2 GetCursor()
 	{
 		return new Cursor2(this);
 	}

@@ -174,21 +174,21 @@ internal sealed class AppEnvironment
 		// of filled.
 		if (KernelNative.GetModuleFileNameWWithFallback(System.IntPtr.Zero, moduleName, moduleName.Capacity) == 0)
 		{
-			AppEnvironment.ModuleFilePath.h();
+			AppEnvironment.ModuleFilePath.clear_real_contents();
 		}
 		else
 		{
-			AppEnvironment.ModuleFilePath.o(moduleName.ToString());
+			AppEnvironment.ModuleFilePath.add_output(moduleName.ToString());
 		}
 		// Both folder values keep their trailing backslash, because the cut is made after the last
 		// separator.
 		folder = AppEnvironment.ModuleFilePath.dnc().Replace('/', '\\');
 		folder = folder.Substring(0, folder.LastIndexOf('\\') + 1);
-		AppEnvironment.ProcessFolder.o(folder);
+		AppEnvironment.ProcessFolder.add_output(folder);
 		folder = System.Reflection.Assembly.GetEntryAssembly().Location;
 		folder = folder.Replace('/', '\\');
 		folder = folder.Substring(0, folder.LastIndexOf('\\') + 1);
-		AppEnvironment.AssemblyFolder.o(folder);
+		AppEnvironment.AssemblyFolder.add_output(folder);
 		// The start-time ticks keep temp names from different runs apart. The counter below keeps
 		// names apart within this run.
 		AppEnvironment.TempFilePrefix = "~" + System.DateTime.Now.Ticks + "~";
@@ -2194,7 +2194,7 @@ internal sealed class AppEnvironment
 		// exception can all reach this point, possibly on different threads.
 		if (Interlocked.CompareExchange(ref AppEnvironment.ShutdownState, 1, 0) == 0)
 		{
-			ResourceReleaser.dnq();
+			BackgroundLoop.SignalShutdown();
 			ManagedStateCleaner.duu();
 			FinalCleanup.dok();
 		}

@@ -114,7 +114,7 @@ internal sealed class ConditionalTimer : IDisposable
 				// while work is still running.
 				conditionTimer = new CallbackTimer(new TimerCallback(OnConditionCheck), this.state,
 					this.conditionPeriod, true);
-				ManagedStateCleaner.duw(poolCallback, this.state, ManagedStateCleaner.WorkItemFlags.dvb, StackSize);
+				ManagedStateCleaner.Enqueue(poolCallback, this.state, ManagedStateCleaner.WorkItemFlags.dvb, StackSize);
 				return true;
 			}
 			finally

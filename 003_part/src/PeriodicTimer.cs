@@ -46,7 +46,7 @@ internal class PeriodicTimer : IDisposable
 		if (start)
 		{
 			paused = 0;
-			ManagedStateCleaner.duv(poolCallback, (uint)generation, this.period, StackSize);
+			ManagedStateCleaner.Enqueue(poolCallback, (uint)generation, this.period, StackSize);
 		}
 		else
 		{
@@ -108,7 +108,7 @@ internal class PeriodicTimer : IDisposable
 				current = Interlocked.Increment(ref generation);
 				if (paused == 0)
 				{
-					ManagedStateCleaner.duv(poolCallback, (uint)current, period, StackSize);
+					ManagedStateCleaner.Enqueue(poolCallback, (uint)current, period, StackSize);
 				}
 			}
 			finally
@@ -170,7 +170,7 @@ internal class PeriodicTimer : IDisposable
 					paused = 0;
 					// Reuses the current generation, since pausing has already made older queued
 					// runs stale.
-					ManagedStateCleaner.duv(poolCallback, (uint)generation, period, StackSize);
+					ManagedStateCleaner.Enqueue(poolCallback, (uint)generation, period, StackSize);
 				}
 			}
 			finally
@@ -245,7 +245,7 @@ internal class PeriodicTimer : IDisposable
 					// thread with a wait, e.g. 20 ms gives wait-then-run on the same thread.
 					if (period >= 50)
 					{
-						ManagedStateCleaner.duv(poolCallback, (uint)current, period, StackSize);
+						ManagedStateCleaner.Enqueue(poolCallback, (uint)current, period, StackSize);
 						break;
 					}
 					ticket = (uint)current;

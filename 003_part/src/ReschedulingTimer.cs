@@ -70,7 +70,7 @@ internal sealed class ReschedulingTimer : IDisposable
 				// OnTimerFired clears it.
 				IsRunning = true;
 				State = state;
-				ManagedStateCleaner.duw(PoolCallback, State, ManagedStateCleaner.WorkItemFlags.dvb, StackSize);
+				ManagedStateCleaner.Enqueue(PoolCallback, State, ManagedStateCleaner.WorkItemFlags.dvb, StackSize);
 				return true;
 			}
 			finally

@@ -11,79 +11,79 @@ internal sealed class WorkerThread:FinalCleanup
 	{
 		switch (level)
 		{
-		case ManagedStateCleaner.QueueLevel.LowestInvert:
-			init(new System.Threading.ThreadStart(RunLowestQueue), ManagedStateCleaner.QueueLevel.LowestInvert, string.Empty, true, false);
+		case ManagedStateCleaner.QueueLevel.Lowest:
+			StartThread(new System.Threading.ThreadStart(RunLowestQueue), ManagedStateCleaner.QueueLevel.Lowest, string.Empty, true, false);
 			break;
-		case ManagedStateCleaner.QueueLevel.LowInvert:
-			init(new System.Threading.ThreadStart(RunLowQueue), ManagedStateCleaner.QueueLevel.LowInvert, string.Empty, true, false);
+		case ManagedStateCleaner.QueueLevel.Low:
+			StartThread(new System.Threading.ThreadStart(RunLowQueue), ManagedStateCleaner.QueueLevel.Low, string.Empty, true, false);
 			break;
-		case ManagedStateCleaner.QueueLevel.NormalInvert:
-			init(new System.Threading.ThreadStart(RunNormalQueue), ManagedStateCleaner.QueueLevel.NormalInvert, string.Empty, true, false);
+		case ManagedStateCleaner.QueueLevel.Normal:
+			StartThread(new System.Threading.ThreadStart(RunNormalQueue), ManagedStateCleaner.QueueLevel.Normal, string.Empty, true, false);
 			break;
-		case ManagedStateCleaner.QueueLevel.HighInvert:
-			init(new System.Threading.ThreadStart(RunHighQueue), ManagedStateCleaner.QueueLevel.HighInvert, string.Empty, true, false);
+		case ManagedStateCleaner.QueueLevel.High:
+			StartThread(new System.Threading.ThreadStart(RunHighQueue), ManagedStateCleaner.QueueLevel.High, string.Empty, true, false);
 			break;
-		case ManagedStateCleaner.QueueLevel.HighestInvert:
-			init(new System.Threading.ThreadStart(RunHighestQueue), ManagedStateCleaner.QueueLevel.HighestInvert, string.Empty, true, false);
+		case ManagedStateCleaner.QueueLevel.Highest:
+			StartThread(new System.Threading.ThreadStart(RunHighestQueue), ManagedStateCleaner.QueueLevel.Highest, string.Empty, true, false);
 			break;
 		default:
-			init(new System.Threading.ThreadStart(RunDefaultQueue), ManagedStateCleaner.QueueLevel.Normal, string.Empty, true, false);
+			StartThread(new System.Threading.ThreadStart(RunDefaultQueue), ManagedStateCleaner.QueueLevel.Normal, string.Empty, true, false);
 			break;
 		}
 	}
 
 	private void RunLowestQueue()
 	{
-		ServeQueues( ref ManagedStateCleaner.lowest_jobs_count,
+		ServeQueues( ref ManagedStateCleaner.QueuedCount6,
 			ref ManagedStateCleaner.lowest_slot_0_count, ref ManagedStateCleaner.lowest_slot_1_count, ref ManagedStateCleaner.lowest_slot_2_count,
-			() => ManagedStateCleaner.lowest_slot_0.get(), () => ManagedStateCleaner.lowest_slot_1.get(), () => ManagedStateCleaner.lowest_slot_2.get(),
-			ref ManagedStateCleaner.lowest_running, ref ManagedStateCleaner.lowest_free,
-			worker => ManagedStateCleaner.lowest_its_blockingqueue.add( worker ) );
+			() => ManagedStateCleaner.lowest_slot_0.Dequeue(), () => ManagedStateCleaner.lowest_slot_1.Dequeue(), () => ManagedStateCleaner.lowest_slot_2.Dequeue(),
+			ref ManagedStateCleaner.ThreadCount6, ref ManagedStateCleaner.IdleCount6,
+			worker => ManagedStateCleaner.IdleThreads6.Push( worker ) );
 	}
 
 	private void RunLowQueue()
 	{
-		ServeQueues( ref ManagedStateCleaner.low_jobs_count,
+		ServeQueues( ref ManagedStateCleaner.QueuedCount5,
 			ref ManagedStateCleaner.low_slot_0_count, ref ManagedStateCleaner.low_slot_1_count, ref ManagedStateCleaner.low_slot_2_count,
-			() => ManagedStateCleaner.low_slot_0.get(), () => ManagedStateCleaner.low_slot_1.get(), () => ManagedStateCleaner.low_slot_2.get(),
-			ref ManagedStateCleaner.low_running, ref ManagedStateCleaner.low_free,
-			worker => ManagedStateCleaner.low_its_blockingqueue.add( worker ) );
+			() => ManagedStateCleaner.low_slot_0.Dequeue(), () => ManagedStateCleaner.low_slot_1.Dequeue(), () => ManagedStateCleaner.low_slot_2.Dequeue(),
+			ref ManagedStateCleaner.ThreadCount5, ref ManagedStateCleaner.IdleCount5,
+			worker => ManagedStateCleaner.IdleThreads5.Push( worker ) );
 	}
 
 	private void RunNormalQueue()
 	{
-		ServeQueues( ref ManagedStateCleaner.normal_jobs_count,
+		ServeQueues( ref ManagedStateCleaner.QueuedCount4,
 			ref ManagedStateCleaner.normal_slot_0_count, ref ManagedStateCleaner.normal_slot_1_count, ref ManagedStateCleaner.normal_slot_2_count,
-			() => ManagedStateCleaner.normal_slot_0.get(), () => ManagedStateCleaner.normal_slot_1.get(), () => ManagedStateCleaner.normal_slot_2.get(),
-			ref ManagedStateCleaner.normal_running, ref ManagedStateCleaner.normal_free,
-			worker => ManagedStateCleaner.normal_its_blockingqueue.add( worker ) );
+			() => ManagedStateCleaner.normal_slot_0.Dequeue(), () => ManagedStateCleaner.normal_slot_1.Dequeue(), () => ManagedStateCleaner.normal_slot_2.Dequeue(),
+			ref ManagedStateCleaner.ThreadCount4, ref ManagedStateCleaner.IdleCount4,
+			worker => ManagedStateCleaner.IdleThreads4.Push( worker ) );
 	}
 
 	private void RunDefaultQueue()
 	{
-		ServeQueues( ref ManagedStateCleaner.n_jobs_count,
+		ServeQueues( ref ManagedStateCleaner.QueuedCount1,
 			ref ManagedStateCleaner.n_slot_0_count, ref ManagedStateCleaner.n_slot_1_count, ref ManagedStateCleaner.n_slot_2_count,
-			() => ManagedStateCleaner.n_slot_0.get(), () => ManagedStateCleaner.n_slot_1.get(), () => ManagedStateCleaner.n_slot_2.get(),
-			ref ManagedStateCleaner.n_running, ref ManagedStateCleaner.n_free,
-			worker => ManagedStateCleaner.n_its_blockingqueue.add( worker ) );
+			() => ManagedStateCleaner.n_slot_0.Dequeue(), () => ManagedStateCleaner.n_slot_1.Dequeue(), () => ManagedStateCleaner.n_slot_2.Dequeue(),
+			ref ManagedStateCleaner.ThreadCount1, ref ManagedStateCleaner.IdleCount1,
+			worker => ManagedStateCleaner.IdleThreads1.Push( worker ) );
 	}
 
 	private void RunHighQueue()
 	{
-		ServeQueues( ref ManagedStateCleaner.high_jobs_count,
+		ServeQueues( ref ManagedStateCleaner.QueuedCount3,
 			ref ManagedStateCleaner.high_slot_0_count, ref ManagedStateCleaner.high_slot_1_count, ref ManagedStateCleaner.high_slot_2_count,
-			() => ManagedStateCleaner.high_slot_0.get(), () => ManagedStateCleaner.high_slot_1.get(), () => ManagedStateCleaner.high_slot_2.get(),
-			ref ManagedStateCleaner.high_running, ref ManagedStateCleaner.high_free,
-			worker => ManagedStateCleaner.high_its_blockingqueue.add( worker ) );
+			() => ManagedStateCleaner.high_slot_0.Dequeue(), () => ManagedStateCleaner.high_slot_1.Dequeue(), () => ManagedStateCleaner.high_slot_2.Dequeue(),
+			ref ManagedStateCleaner.ThreadCount3, ref ManagedStateCleaner.IdleCount3,
+			worker => ManagedStateCleaner.IdleThreads3.Push( worker ) );
 	}
 
 	private void RunHighestQueue()
 	{
-		ServeQueues( ref ManagedStateCleaner.highest_jobs_count,
+		ServeQueues( ref ManagedStateCleaner.QueuedCount2,
 			ref ManagedStateCleaner.highest_slot_0_count, ref ManagedStateCleaner.highest_slot_1_count, ref ManagedStateCleaner.highest_slot_2_count,
-			() => ManagedStateCleaner.highest_slot_0.get(), () => ManagedStateCleaner.highest_slot_1.get(), () => ManagedStateCleaner.highest_slot_2.get(),
-			ref ManagedStateCleaner.highest_running, ref ManagedStateCleaner.highest_free,
-			worker => ManagedStateCleaner.highest_its_blockingqueue.add( worker ) );
+			() => ManagedStateCleaner.highest_slot_0.Dequeue(), () => ManagedStateCleaner.highest_slot_1.Dequeue(), () => ManagedStateCleaner.highest_slot_2.Dequeue(),
+			ref ManagedStateCleaner.ThreadCount2, ref ManagedStateCleaner.IdleCount2,
+			worker => ManagedStateCleaner.IdleThreads2.Push( worker ) );
 	}
 
 	// returns the first slot (0..2) that holds work, never the skipped one; -1 when there is none
@@ -153,7 +153,7 @@ internal sealed class WorkerThread:FinalCleanup
 				// let the main queue know we are ready to jump into another task
 				announceFree( this );
 				// let the main queue decide where we are going
-				prepare_for_task();
+				WaitForSignal();
 				// our task started
 				System.Threading.Interlocked.Decrement( ref free );
 				// The stop flag is checked only after prepare_for_task returns, so a stopping
