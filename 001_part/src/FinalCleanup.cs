@@ -395,7 +395,9 @@ internal abstract class FinalCleanup
             {
                 body.Invoke();
             }
-            catch (Exception error)
+            // The abort Mono sends to threads still running at process exit is left alone, so it
+            // ends the thread quietly instead of surfacing as an unhandled fault.
+            catch (Exception error) when (!(error is ThreadAbortException))
             {
                 // alive is cleared before rethrowing so the registry sweep can still drop this
                 // worker after the body failed.
