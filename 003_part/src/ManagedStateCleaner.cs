@@ -248,7 +248,8 @@ internal sealed class ManagedStateCleaner
 
 	/// <summary>
 	/// Shuts the pool down: callbacks stop running, idle workers are stopped, and the supervisor and
-	/// the timer thread are woken to see ShutdownState and end.
+	/// the timer thread are woken to see ShutdownState and end. Each is given a second to end before
+	/// FinalCleanup.dok sweeps the worker registry, so none is caught leaving as the sweep starts.
 	/// </summary>
 	internal static void duu()
 	{
@@ -262,6 +263,8 @@ internal sealed class ManagedStateCleaner
 		StopIdle(IdleThreads6);
 		Supervisor.Signal();
 		TimerThread.Signal();
+		Supervisor.TryJoin(1000);
+		TimerThread.TryJoin(1000);
 	}
 
 	private static void StopIdle(IdleStack idle)
@@ -271,6 +274,7 @@ internal sealed class ManagedStateCleaner
 		{
 			worker.RequestStop();
 			worker.Signal();
+			worker.TryJoin(1000);
 			worker = idle.Pop();
 		}
 	}
