@@ -1,6 +1,6 @@
 /// <summary>
-/// Common base of the lightweight image controls; they draw into their parent control and take
-/// nothing from it.
+/// Base of the lightweight image controls (CarbonControl, GridCell, Widget, ...); nothing is called
+/// through it.
 /// </summary>
 internal abstract class ControlBase
 {
