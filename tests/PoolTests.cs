@@ -1,40 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using System.Windows.Forms;
 using Xunit;
 
 /// <summary>
-/// The thread pool (ManagedStateCleaner, its workers and timers). Each test runs in an application
-/// domain of its own: the pool, the window registry and the shutdown state are static, and a
-/// shutdown or a registered test window must not reach the other tests.
+/// The thread pool (ManagedStateCleaner and its workers). Each test runs in an application domain of
+/// its own, with a pool of its own, so that the shutdown does not reach the other tests. They use
+/// the pool alone: AppEnvironment (which ShutdownOnce belongs to) needs an entry assembly, and a new
+/// domain has none, so the shutdown test calls the pool's two steps of ShutdownOnce itself.
 /// </summary>
 public class PoolTests
 {
-	/// <summary>
-	/// Hosts the window messages that carry CallbackTimer's runs; it only registers as the main window.
-	/// </summary>
-	private sealed class HostWindow : ScreenFormBase
-	{
-		internal HostWindow() : base(false, false, false, false, false, false, false, false)
-		{
-		}
-
-		protected override void HandleF1() { }
-		protected override void HandleF2() { }
-		protected override void HandleF3() { }
-		protected override void HandleF4() { }
-		protected override void HandleF5() { }
-		protected override void HandleF6() { }
-		protected override void HandleF7() { }
-		protected override void HandleTick(object state) { }
-		protected override void HandleUpdate(object state) { }
-		protected override object CreateFrameState(bool p0, int p1, bool p2, int p3, int p4, bool p5, bool p6, bool p7, bool p8, bool p9) { return null; }
-		protected override void ProcessFrame(ref bool running) { }
-		protected override InfoPanel[] GetRenderLayers() { return new InfoPanel[] { InfoPanel.CreateAboutPage() }; }
-		protected override InfoPanel[] GetOverlayLayers() { return new InfoPanel[] { InfoPanel.CreateAcknowledgementsPage() }; }
-	}
-
 	private static string InOwnDomain(CrossAppDomainDelegate body)
 	{
 		AppDomain domain = AppDomain.CreateDomain("PoolTests", null, AppDomain.CurrentDomain.SetupInformation);
@@ -59,51 +35,6 @@ public class PoolTests
 		Assert.Equal("True True", InOwnDomain(QueueAtTwoLevels));
 	}
 
-	private static void Record(List<string> steps, string step)
-	{
-		lock (steps)
-		{
-			steps.Add(step);
-		}
-	}
-
-	private static void RunConditionalTimer()
-	{
-		List<string> steps = new List<string>();
-		HostWindow window = new HostWindow();
-		ConditionalTimer timer = new ConditionalTimer(s => { Thread.Sleep(100); Record(steps, "work"); }, s => Record(steps, "done"),
-			(object s, ref bool satisfied) => { Record(steps, "check"); satisfied = true; }, 10, true);
-		timer.Start(null);
-		// The checks and the completion are posted to the window, which runs them while pumped here.
-		DateTime end = DateTime.Now.AddSeconds(10);
-		while (!steps.Contains("done") && DateTime.Now < end)
-		{
-			Application.DoEvents();
-			Thread.Sleep(10);
-		}
-		timer.Dispose();
-		window.Dispose();
-		// Checks may run while the work runs; from the work on, repeats are folded: work, check, done.
-		List<string> order = new List<string>();
-		lock (steps)
-		{
-			for (int i = steps.IndexOf("work"); i >= 0 && i < steps.Count; i++)
-			{
-				if (order.Count == 0 || order[order.Count - 1] != steps[i])
-				{
-					order.Add(steps[i]);
-				}
-			}
-		}
-		AppDomain.CurrentDomain.SetData("result", string.Join(",", order.ToArray()));
-	}
-
-	[Fact]
-	public void ConditionalTimerRunsWorkThenCheckThenCompletion()
-	{
-		Assert.Equal("work,check,done", InOwnDomain(RunConditionalTimer));
-	}
-
 	private static void ShutDown()
 	{
 		Thread worker = null;
@@ -116,7 +47,8 @@ public class PoolTests
 		{
 			Thread.Sleep(10);
 		}
-		AppEnvironment.ShutdownOnce();
+		ManagedStateCleaner.duu();
+		FinalCleanup.dok();
 		bool ended = started && worker.Join(5000);
 		bool ranAfter = false;
 		ManagedStateCleaner.Enqueue(s => ranAfter = true, null, ManagedStateCleaner.WorkItemFlags.dvb, ManagedStateCleaner.QueueLevel.Highest);
@@ -128,5 +60,46 @@ public class PoolTests
 	public void ShutdownEndsTheWorkers()
 	{
 		Assert.Equal("True True False", InOwnDomain(ShutDown));
+	}
+}
+
+/// <summary>
+/// A ConditionalTimer's checks and completion are CallbackTimer runs, which are posted to the main
+/// window and run on its thread: this test shares the Window collection's main window.
+/// </summary>
+[Collection("Window")]
+public class ConditionalTimerTests
+{
+	private static void Record(List<string> steps, string step)
+	{
+		lock (steps)
+		{
+			steps.Add(step);
+		}
+	}
+
+	[Fact]
+	public void ConditionalTimerRunsWorkThenCheckThenCompletion()
+	{
+		List<string> steps = new List<string>();
+		ManualResetEvent done = new ManualResetEvent(false);
+		ConditionalTimer timer = new ConditionalTimer(s => { Thread.Sleep(100); Record(steps, "work"); }, s => { Record(steps, "done"); done.Set(); },
+			(object s, ref bool satisfied) => { Record(steps, "check"); satisfied = true; }, 10, true);
+		Assert.True(timer.Start(null));
+		Assert.True(done.WaitOne(10000));
+		timer.Dispose();
+		// Checks may run while the work runs; from the work on, repeats are folded: work, check, done.
+		List<string> order = new List<string>();
+		lock (steps)
+		{
+			for (int i = steps.IndexOf("work"); i >= 0 && i < steps.Count; i++)
+			{
+				if (order.Count == 0 || order[order.Count - 1] != steps[i])
+				{
+					order.Add(steps[i]);
+				}
+			}
+		}
+		Assert.Equal("work,check,done", string.Join(",", order.ToArray()));
 	}
 }
