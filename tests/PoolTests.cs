@@ -13,7 +13,10 @@ public class PoolTests
 {
 	private static string InOwnDomain(CrossAppDomainDelegate body)
 	{
-		AppDomain domain = AppDomain.CreateDomain("PoolTests", null, AppDomain.CurrentDomain.SetupInformation);
+		// The tests' own folder (not a shadow copy's, nor the runner's) holds the program.
+		AppDomainSetup setup = new AppDomainSetup();
+		setup.ApplicationBase = System.IO.Path.GetDirectoryName(new Uri(typeof(PoolTests).Assembly.CodeBase).LocalPath);
+		AppDomain domain = AppDomain.CreateDomain("PoolTests", null, setup);
 		domain.DoCallBack(body);
 		return (string)domain.GetData("result");
 	}
