@@ -1,0 +1,7 @@
+/// <summary>
+/// Base of the lightweight image controls (CarbonControl, GridCell, Widget, ...); nothing is called
+/// through it.
+/// </summary>
+internal abstract class ControlBase
+{
+}
