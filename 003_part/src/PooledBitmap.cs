@@ -414,38 +414,60 @@ internal sealed class PooledBitmap : PixelBuffer
 		return this.CopyTagged(newTag);
 	}
 
-	public override unsafe bool IsSolid()
+	/// <summary>
+	/// Turns the picture a quarter turn counter-clockwise in place: width and height swap. SideBar
+	/// draws its vertical captions and arrows on a turned copy and turns the result back with the
+	/// other quarter turn (IsEmpty). False when the buffer is gone or the turn cannot be made.
+	/// </summary>
+	public override bool IsSolid()
 	{
-		if (this.IsDisposed)
-		{
-			return false;
-		}
-		int count = this.Width * this.Height;
-		for (int i = 1; i < count; i++)
-		{
-			if (this.Pixels[i] != this.Pixels[0])
-			{
-				return false;
-			}
-		}
-		return true;
+		return this.QuarterTurn(false);
 	}
 
-	public override unsafe bool IsEmpty()
+	/// <summary>
+	/// Turns the picture a quarter turn clockwise in place (see IsSolid).
+	/// </summary>
+	public override bool IsEmpty()
 	{
+		return this.QuarterTurn(true);
+	}
+
+	private unsafe bool QuarterTurn(bool clockwise)
+	{
+		PooledBitmap turned = null;
 		if (this.IsDisposed)
 		{
 			return false;
 		}
-		int count = this.Width * this.Height;
-		for (int i = 0; i < count; i++)
+		try
 		{
-			if ((this.Pixels[i] & 0xFF000000u) != 0u)
+			turned = PooledBitmap.CreateBlank(this.tag, this.Height, this.Width);
+			if (clockwise)
 			{
-				return false;
+				MatrixTransform.CopyTransposed(this.Width, this.Height, turned.Pixels, this.Pixels);
 			}
+			else
+			{
+				MatrixTransform.CopyTransposedReversed(this.Width, this.Height, turned.Pixels, this.Pixels);
+			}
+			this.block.Dispose();
+			this.block = turned.block;
+			this.Pixels = turned.Pixels;
+			this.Width = turned.Width;
+			this.Height = turned.Height;
+			this.Span = turned.Span;
+			turned.block = null;
+			turned.IsDisposed = true;
+			return true;
 		}
-		return true;
+		catch (Exception)
+		{
+			if (turned != null)
+			{
+				turned.Dispose();
+			}
+			return false;
+		}
 	}
 
 	public override bool ContainsPoint(int x, int y)
