@@ -442,16 +442,17 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 	{
 		int first = -1;
 
-		if (SlotImages[0] == null)
-		{
-			return;
-		}
+		// Checked first: a photo being opened is not in slot 0 until its run ends.
 		if (CurrentRequest != null)
 		{
 			if (slot > pendingSlot)
 			{
 				pendingSlot = slot;
 			}
+			return;
+		}
+		if (SlotImages[0] == null)
+		{
 			return;
 		}
 		for (int n = FirstBuiltSlot; n <= slot; n++)

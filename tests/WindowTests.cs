@@ -1,0 +1,289 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// The main window, made as Launcher.Main makes it, on its own UI thread with its own message loop.
+/// The author page can be built once per process, so every window test shares this one window.
+/// </summary>
+public sealed class WindowFixture : IDisposable
+{
+	internal SketchEffectController Window;
+	internal string Folder;
+	private readonly ManualResetEvent shown = new ManualResetEvent(false);
+
+	public WindowFixture()
+	{
+		Folder = Path.Combine(Path.GetTempPath(), "es-window-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(Folder);
+		Thread thread = new Thread(() =>
+		{
+			string[] productNames = new string[] { "EASY SKETCHER", "EASY PHOTO SKETCHER", "THE EASY PHOTO SKETCHER", "EASY PHOTO SKETCHER LITE", "THE EASY PHOTO SKETCHER LITE" };
+			AppEnvironment.InitializeEnvironment("Easy Sketcher", "drawing-studio.example", "1.84", productNames, false, false, 2019, 2021);
+			Window = new SketchEffectController();
+			Window.Shown += (sender, e) => shown.Set();
+			AppEnvironment.RunApplicationWithForm(Window);
+		});
+		thread.SetApartmentState(ApartmentState.STA);
+		thread.IsBackground = true;
+		thread.Start();
+		Assert.True(shown.WaitOne(TimeSpan.FromSeconds(60)), "the window did not show");
+	}
+
+	public void Dispose()
+	{
+		Window.BeginInvoke(new MethodInvoker(Window.Close));
+	}
+}
+
+[CollectionDefinition("Window")]
+public sealed class WindowCollection : ICollectionFixture<WindowFixture>
+{
+}
+
+[Collection("Window")]
+public sealed class WindowTests
+{
+	private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(120);
+	private readonly WindowFixture fixture;
+
+	public WindowTests(WindowFixture fixture)
+	{
+		this.fixture = fixture;
+	}
+
+	private T Ui<T>(Func<T> call)
+	{
+		return (T)fixture.Window.Invoke(call);
+	}
+
+	private void WaitFor(Func<bool> condition)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!Ui(condition))
+		{
+			Assert.True(watch.Elapsed < Timeout, "timed out");
+			Thread.Sleep(20);
+		}
+	}
+
+	private static CollapsiblePanel Find(Control control, string caption)
+	{
+		CollapsiblePanel found = null;
+		if (control is CollapsiblePanel && ((CollapsiblePanel)control).GetCaption() == caption)
+		{
+			return (CollapsiblePanel)control;
+		}
+		foreach (Control child in control.Controls)
+		{
+			found = Find(child, caption);
+			if (found != null)
+			{
+				return found;
+			}
+		}
+		return null;
+	}
+
+	private CollapsiblePanel Bubble(string caption)
+	{
+		CollapsiblePanel bubble = Ui(() => Find(fixture.Window, caption));
+		Assert.NotNull(bubble);
+		return bubble;
+	}
+
+	// A photo with a gradient and a dark square, so the sketch has edges to find
+	private string MakePhoto(int width, int height)
+	{
+		string path = Path.Combine(fixture.Folder, "photo-" + width + "x" + height + ".png");
+		using (Bitmap photo = MakeBitmap(width, height))
+		{
+			photo.Save(path, ImageFormat.Png);
+		}
+		return path;
+	}
+
+	private static Bitmap MakeBitmap(int width, int height)
+	{
+		Bitmap photo = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+		for (int y = 0; y < height; y++)
+		{
+			for (int x = 0; x < width; x++)
+			{
+				bool inside = x > width / 4 && x < width * 3 / 4 && y > height / 4 && y < height * 3 / 4;
+				photo.SetPixel(x, y, inside ? Color.FromArgb(255, 30, 40, 50) : Color.FromArgb(255, 200 * x / width + 40, 180 * y / height + 50, 220));
+			}
+		}
+		return photo;
+	}
+
+	private void Open(string path)
+	{
+		WaitFor(() => fixture.Window.OpenSource(path, null));
+	}
+
+	// Saves slot once it is built and no run is in progress, then waits for the file to read back
+	private Bitmap SaveAndReadBack(int slot, string name)
+	{
+		string path = Path.Combine(fixture.Folder, name);
+		Stopwatch watch = Stopwatch.StartNew();
+		File.Delete(path);
+		WaitFor(() => fixture.Window.SaveSlot(slot, path));
+		while (true)
+		{
+			try
+			{
+				using (FileStream stream = File.OpenRead(path))
+				{
+					return new Bitmap(stream);
+				}
+			}
+			catch (Exception)
+			{
+				Assert.True(watch.Elapsed < Timeout, "no file written");
+				Thread.Sleep(20);
+			}
+		}
+	}
+
+	private void Apply(string caption)
+	{
+		CollapsiblePanel group = Bubble(caption);
+		WaitFor(() => group.PollCapture());
+	}
+
+	private static bool SamePixels(Bitmap a, Bitmap b)
+	{
+		if (a.Width != b.Width || a.Height != b.Height)
+		{
+			return false;
+		}
+		for (int y = 0; y < a.Height; y++)
+		{
+			for (int x = 0; x < a.Width; x++)
+			{
+				if (a.GetPixel(x, y).ToArgb() != b.GetPixel(x, y).ToArgb())
+				{
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+
+	[Fact]
+	public void StartShowsSettingsAndOutputColumns()
+	{
+		Assert.True(Ui(() => fixture.Window.Visible));
+		Bubble("Source - image to be sketched");
+		Bubble("Sketch - creation options");
+		Bubble("Before-and-after images' comparator - options");
+		Bubble("Carbon-sketch - drama-enhanced image");
+	}
+
+	[Fact]
+	public void OpenPhotoFillsTheSourceSlot()
+	{
+		Open(MakePhoto(64, 48));
+		using (Bitmap source = SaveAndReadBack(4, "source.png"))
+		{
+			using (Bitmap photo = MakeBitmap(64, 48))
+			{
+				Assert.True(SamePixels(photo, source));
+			}
+		}
+	}
+
+	[Fact]
+	public void OpenPhotoFromTheClipboard()
+	{
+		Ui(() => { Clipboard.SetImage(MakeBitmap(40, 30)); return true; });
+		CollapsiblePanel source = Bubble("Source - image to be sketched");
+		WaitFor(() => source.PollGradient());
+		using (Bitmap photo = SaveAndReadBack(4, "pasted.png"))
+		{
+			Assert.Equal(new Size(40, 30), photo.Size);
+		}
+	}
+
+	[Fact]
+	public void AFileThatIsNotAnImageShowsAnErrorAndKeepsTheWindow()
+	{
+		string path = Path.Combine(fixture.Folder, "not-an-image.png");
+		Form error = null;
+		File.WriteAllText(path, "this is not an image");
+		Open(path);
+		// The error box runs its own message loop, so the window's thread still answers.
+		WaitFor(() =>
+		{
+			foreach (Form form in Application.OpenForms)
+			{
+				if (form.Text == "Error!")
+				{
+					error = form;
+				}
+			}
+			return error != null;
+		});
+		Ui(() => { error.Close(); return true; });
+		Open(MakePhoto(20, 10));
+		using (Bitmap photo = SaveAndReadBack(4, "after-error.png"))
+		{
+			Assert.Equal(new Size(20, 10), photo.Size);
+		}
+	}
+
+	[Theory]
+	[InlineData("Sketch - creation options", 5)]
+	[InlineData("Mask - extracted from sketch", 6)]
+	[InlineData("Carbon-sketch - creation options", 7)]
+	[InlineData("Carbon-sketch - brighteness-correction options", 8)]
+	[InlineData("Carbon sketch - drama-enhancements options", 9)]
+	[InlineData("Before-and-after images' comparator - options", 10)]
+	public void ApplyBuildsTheGroupsSlot(string caption, int slot)
+	{
+		Open(MakePhoto(64, 48));
+		Apply(caption);
+		using (Bitmap built = SaveAndReadBack(slot, "slot" + slot + ".png"))
+		{
+			Assert.Equal(new Size(64, 48), built.Size);
+		}
+	}
+
+	[Fact]
+	public void SaveAsWritesTheSketchAsPngBmpAndJpg()
+	{
+		Open(MakePhoto(64, 48));
+		Apply("Sketch - creation options");
+		using (Bitmap png = SaveAndReadBack(5, "sketch.png"))
+		using (Bitmap bmp = SaveAndReadBack(5, "sketch.bmp"))
+		using (Bitmap jpg = SaveAndReadBack(5, "sketch.jpg"))
+		using (Bitmap photo = MakeBitmap(64, 48))
+		{
+			Assert.True(SamePixels(png, bmp));
+			Assert.False(SamePixels(png, photo));
+			Assert.Equal(png.Size, jpg.Size);
+		}
+	}
+
+	[Fact]
+	public void CopyPutsTheSketchOnTheClipboard()
+	{
+		Open(MakePhoto(64, 48));
+		Apply("Sketch - creation options");
+		using (Bitmap png = SaveAndReadBack(5, "copied.png"))
+		{
+			Ui(() => { Clipboard.Clear(); return true; });
+			WaitFor(() => fixture.Window.CopySlot(5));
+			using (Bitmap copied = Ui(() => new Bitmap(Clipboard.GetImage())))
+			{
+				Assert.True(SamePixels(png, copied));
+			}
+		}
+	}
+}
