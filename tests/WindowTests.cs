@@ -8,7 +8,9 @@ using System.Windows.Forms;
 using Xunit;
 
 /// <summary>
-/// The main window, made as Launcher.Main makes it, on its own UI thread with its own message loop.
+/// The main window, made as Launcher.Main makes it, on its own UI thread. The thread pumps the
+/// window's messages with DoEvents rather than Application.Run: under Mono the end of a Run loop
+/// raises ApplicationExit, which would shut the program's services down for the tests that follow.
 /// The author page can be built once per process, so every window test shares this one window.
 /// </summary>
 public sealed class WindowFixture : IDisposable
@@ -16,18 +18,25 @@ public sealed class WindowFixture : IDisposable
 	internal SketchEffectController Window;
 	internal string Folder;
 	private readonly ManualResetEvent shown = new ManualResetEvent(false);
+	private readonly Thread thread;
+	private volatile bool stopping;
 
 	public WindowFixture()
 	{
 		Folder = Path.Combine(Path.GetTempPath(), "es-window-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Folder);
-		Thread thread = new Thread(() =>
+		thread = new Thread(() =>
 		{
 			string[] productNames = new string[] { "EASY SKETCHER", "EASY PHOTO SKETCHER", "THE EASY PHOTO SKETCHER", "EASY PHOTO SKETCHER LITE", "THE EASY PHOTO SKETCHER LITE" };
 			AppEnvironment.InitializeEnvironment("Easy Sketcher", "drawing-studio.example", "1.84", productNames, false, false, 2019, 2021);
 			Window = new SketchEffectController();
-			Window.Shown += (sender, e) => shown.Set();
-			AppEnvironment.RunApplicationWithForm(Window);
+			Window.Show();
+			shown.Set();
+			while (!stopping)
+			{
+				Application.DoEvents();
+				Thread.Sleep(5);
+			}
 		});
 		thread.SetApartmentState(ApartmentState.STA);
 		thread.IsBackground = true;
@@ -37,7 +46,15 @@ public sealed class WindowFixture : IDisposable
 
 	public void Dispose()
 	{
-		Window.BeginInvoke(new MethodInvoker(Window.Close));
+		stopping = true;
+		thread.Join(TimeSpan.FromSeconds(10));
+		try
+		{
+			Directory.Delete(Folder, true);
+		}
+		catch (Exception)
+		{
+		}
 	}
 }
 
@@ -127,20 +144,43 @@ public sealed class WindowTests
 		WaitFor(() => fixture.Window.OpenSource(path, null));
 	}
 
-	// Saves slot once it is built and no run is in progress, then waits for the file to read back
+	// The program's error box, if one is up
+	private static Form FindErrorBox()
+	{
+		foreach (Form form in Application.OpenForms)
+		{
+			if (form.Text == "Error!")
+			{
+				return form;
+			}
+		}
+		return null;
+	}
+
+	// Saves slot once it is built and no run is in progress, then waits for the file to read back.
+	// An error box from the save is closed and fails the test.
 	private Bitmap SaveAndReadBack(int slot, string name)
 	{
 		string path = Path.Combine(fixture.Folder, name);
 		Stopwatch watch = Stopwatch.StartNew();
+		Form error = null;
 		File.Delete(path);
 		WaitFor(() => fixture.Window.SaveSlot(slot, path));
 		while (true)
 		{
+			error = Ui(() => FindErrorBox());
+			if (error != null)
+			{
+				Ui(() => { error.Close(); return true; });
+				Assert.True(false, "saving " + name + " failed");
+			}
 			try
 			{
+				// A copy, since a bitmap keeps reading the stream it was made from.
 				using (FileStream stream = File.OpenRead(path))
+				using (Bitmap saved = new Bitmap(stream))
 				{
-					return new Bitmap(stream);
+					return new Bitmap(saved);
 				}
 			}
 			catch (Exception)
@@ -190,7 +230,7 @@ public sealed class WindowTests
 	public void OpenPhotoFillsTheSourceSlot()
 	{
 		Open(MakePhoto(64, 48));
-		using (Bitmap source = SaveAndReadBack(4, "source.png"))
+		using (Bitmap source = SaveAndReadBack(4, "source.bmp"))
 		{
 			using (Bitmap photo = MakeBitmap(64, 48))
 			{
@@ -199,15 +239,18 @@ public sealed class WindowTests
 		}
 	}
 
+	/// <summary>
+	/// The run of a picture taken from the clipboard. Mono cannot read back an image its own process
+	/// put on the clipboard, so the picture is handed over as OpenFromClipboard hands it.
+	/// </summary>
 	[Fact]
-	public void OpenPhotoFromTheClipboard()
+	public void OpenPhotoFromAClipboardPicture()
 	{
-		Ui(() => { Clipboard.SetImage(MakeBitmap(40, 30)); return true; });
-		CollapsiblePanel source = Bubble("Source - image to be sketched");
-		WaitFor(() => source.PollGradient());
-		using (Bitmap photo = SaveAndReadBack(4, "pasted.png"))
+		WaitFor(() => fixture.Window.OpenSource(string.Empty, MakeBitmap(40, 30)));
+		using (Bitmap photo = SaveAndReadBack(4, "pasted.bmp"))
+		using (Bitmap picture = MakeBitmap(40, 30))
 		{
-			Assert.Equal(new Size(40, 30), photo.Size);
+			Assert.True(SamePixels(picture, photo));
 		}
 	}
 
@@ -219,20 +262,10 @@ public sealed class WindowTests
 		File.WriteAllText(path, "this is not an image");
 		Open(path);
 		// The error box runs its own message loop, so the window's thread still answers.
-		WaitFor(() =>
-		{
-			foreach (Form form in Application.OpenForms)
-			{
-				if (form.Text == "Error!")
-				{
-					error = form;
-				}
-			}
-			return error != null;
-		});
+		WaitFor(() => (error = FindErrorBox()) != null);
 		Ui(() => { error.Close(); return true; });
 		Open(MakePhoto(20, 10));
-		using (Bitmap photo = SaveAndReadBack(4, "after-error.png"))
+		using (Bitmap photo = SaveAndReadBack(4, "after-error.bmp"))
 		{
 			Assert.Equal(new Size(20, 10), photo.Size);
 		}
@@ -249,7 +282,7 @@ public sealed class WindowTests
 	{
 		Open(MakePhoto(64, 48));
 		Apply(caption);
-		using (Bitmap built = SaveAndReadBack(slot, "slot" + slot + ".png"))
+		using (Bitmap built = SaveAndReadBack(slot, "slot" + slot + ".bmp"))
 		{
 			Assert.Equal(new Size(64, 48), built.Size);
 		}
@@ -276,14 +309,11 @@ public sealed class WindowTests
 	{
 		Open(MakePhoto(64, 48));
 		Apply("Sketch - creation options");
-		using (Bitmap png = SaveAndReadBack(5, "copied.png"))
-		{
-			Ui(() => { Clipboard.Clear(); return true; });
-			WaitFor(() => fixture.Window.CopySlot(5));
-			using (Bitmap copied = Ui(() => new Bitmap(Clipboard.GetImage())))
-			{
-				Assert.True(SamePixels(png, copied));
-			}
-		}
+		SaveAndReadBack(5, "copied.bmp").Dispose();
+		Ui(() => { Clipboard.Clear(); return true; });
+		Assert.False(Ui(() => Clipboard.ContainsImage()));
+		WaitFor(() => fixture.Window.CopySlot(5));
+		// Mono cannot read back an image its own process put on the clipboard, only see it there.
+		Assert.True(Ui(() => Clipboard.ContainsImage()));
 	}
 }

@@ -725,6 +725,7 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 
 		if (request == null)
 		{
+			this.OnResumeRender();
 			RunPendingLater();
 			return;
 		}
@@ -778,6 +779,9 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 				FirstDirtySlot = -1;
 			}
 		}
+		// The timer disabled the bubbles for the run; with drawOnlyWhenIdle off they come back
+		// only here, once the outputs and buttons are up to date.
+		this.OnResumeRender();
 		RunPendingLater();
 	}
 
