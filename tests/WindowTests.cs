@@ -37,6 +37,13 @@ public sealed class WindowFixture : IDisposable
 				Application.DoEvents();
 				Thread.Sleep(5);
 			}
+			Window.Close();
+			// The program's timers post to the window; their last messages are let through.
+			for (int i = 0; i < 200; i++)
+			{
+				Application.DoEvents();
+				Thread.Sleep(5);
+			}
 		});
 		thread.SetApartmentState(ApartmentState.STA);
 		thread.IsBackground = true;
