@@ -410,27 +410,40 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 	}
 
 	/// <summary>
-	/// The settings bubble panel was activated: its output bubble is brought up in the output
-	/// column, and made the active one when activate is set.
+	/// The settings bubble panel was activated: its output bubble is opened in the output column
+	/// and the other output bubbles are closed, and the output bubble is made the active one when
+	/// activate is set. The settings bubble stays open.
 	/// </summary>
 	protected void NotifySlotChanged(CollapsiblePanel panel, bool activate)
 	{
-		bool handled = false;
+		int slot = -1;
 
 		for (int n = FirstBuiltSlot; n < SlotCount; n++)
 		{
 			if (SlotContainers[n] == panel && outputContainers[n] != null)
 			{
-				if (activate)
-				{
-					outputContainers[n].Activate2();
-				}
-				else
-				{
-					CollapsiblePanel.RouteActivation(outputContainers[n], ref handled);
-				}
-				return;
+				slot = n;
 			}
+		}
+		if (slot < 0)
+		{
+			return;
+		}
+		for (int n = FirstBuiltSlot; n < SlotCount; n++)
+		{
+			// Expand shrinks a bubble to its caption and Collapse2 opens it, despite the names.
+			if (n != slot && outputContainers[n] != null && !outputContainers[n].IsCollapsedState())
+			{
+				outputContainers[n].Expand();
+			}
+		}
+		if (outputContainers[slot].IsCollapsedState())
+		{
+			outputContainers[slot].Collapse2();
+		}
+		if (activate)
+		{
+			outputContainers[slot].Activate2();
 		}
 	}
 
