@@ -174,26 +174,31 @@ internal sealed class AppEnvironment
 		// of filled.
 		if (KernelNative.GetModuleFileNameWWithFallback(System.IntPtr.Zero, moduleName, moduleName.Capacity) == 0)
 		{
-			AppEnvironment.ModuleFilePath.h();
+			AppEnvironment.ModuleFilePath.clear_real_contents();
 		}
 		else
 		{
-			AppEnvironment.ModuleFilePath.o(moduleName.ToString());
+			AppEnvironment.ModuleFilePath.add_output(moduleName.ToString());
 		}
 		// Both folder values keep their trailing backslash, because the cut is made after the last
 		// separator.
 		folder = AppEnvironment.ModuleFilePath.dnc().Replace('/', '\\');
 		folder = folder.Substring(0, folder.LastIndexOf('\\') + 1);
-		AppEnvironment.ProcessFolder.o(folder);
+		AppEnvironment.ProcessFolder.add_output(folder);
 		folder = System.Reflection.Assembly.GetEntryAssembly().Location;
 		folder = folder.Replace('/', '\\');
 		folder = folder.Substring(0, folder.LastIndexOf('\\') + 1);
-		AppEnvironment.AssemblyFolder.o(folder);
+		AppEnvironment.AssemblyFolder.add_output(folder);
 		// The start-time ticks keep temp names from different runs apart. The counter below keeps
 		// names apart within this run.
 		AppEnvironment.TempFilePrefix = "~" + System.DateTime.Now.Ticks + "~";
 		AppEnvironment.TargetClrVersion = 4;
+#if MONO
+		// This build targets the Mono CLR (the symbol MONO is defined by the build).
+		AppEnvironment.IsHostMismatch = true;
+#else
 		AppEnvironment.IsHostMismatch = false;
+#endif
 		// Only the leading digit of the runtime version is used. Anything other than 1, 2 or 4
 		// maps to 0, which InitializeEnvironment reports as an unknown host.
 		if (System.Environment.Version.ToString().StartsWith("4")) AppEnvironment.HostClrVersion = 4;
@@ -2194,7 +2199,7 @@ internal sealed class AppEnvironment
 		// exception can all reach this point, possibly on different threads.
 		if (Interlocked.CompareExchange(ref AppEnvironment.ShutdownState, 1, 0) == 0)
 		{
-			ResourceReleaser.dnq();
+			BackgroundLoop.SignalShutdown();
 			ManagedStateCleaner.duu();
 			FinalCleanup.dok();
 		}
@@ -2816,9 +2821,9 @@ internal sealed class AppEnvironment
 		internal ushort Type;
 		internal ushort Count;
 		internal uint Size;
-		internal int OffsetX;
-		internal int OffsetY;
-		internal uint Flags;
+		internal System.IntPtr OffsetX;
+		internal System.IntPtr OffsetY;
+		internal System.UIntPtr Flags;
 		internal uint Reserved1;
 		internal uint Reserved2;
 		internal uint Reserved3;
