@@ -37,6 +37,9 @@ public sealed class WindowFixture : IDisposable
 				Application.DoEvents();
 				Thread.Sleep(5);
 			}
+			// The program's services stop before the window goes, so that no timer is left
+			// posting to a closed window when the process ends.
+			AppEnvironment.ShutdownOnce();
 			Window.Close();
 			// The program's timers post to the window; their last messages are let through.
 			for (int i = 0; i < 200; i++)

@@ -467,8 +467,9 @@ internal abstract partial class PixelBuffer : IDisposable
         try
         {
             // Bitmap(string) keeps the file open until disposal, so the temp file is deleted only
-            // after Dispose.
-            bitmap = new Bitmap(text);
+            // after Dispose. The native image reader takes the name with this system's separator
+            // (the temporary folder is written with backslashes).
+            bitmap = new Bitmap(text.Replace('\\', Path.DirectorySeparatorChar));
 
             if (bitmap == null)
             {
