@@ -180,9 +180,11 @@ internal abstract partial class PixelBuffer : IDisposable
 
 	/// <summary>
 	/// Turns the pixels into the grey result of PixelOps.Dispatch with the given mode, level filter
-	/// and level, written back into this buffer.
+	/// and level, written back into this buffer as dark lines on white (inverted), as the sketch
+	/// recipes in LayerBuilder expect: they join such frames with XorWith (the darker pixel) and
+	/// keep their darkest levels with Fill. edgeTest runs the edge filter's pre-image test first.
 	/// </summary>
-	internal unsafe bool PresentFrameLocked(int mode, int filter, int level, bool invert)
+	internal unsafe bool PresentFrameLocked(int mode, int filter, int level, bool edgeTest)
 	{
 		if (this.IsDisposed)
 		{
@@ -190,7 +192,7 @@ internal abstract partial class PixelBuffer : IDisposable
 		}
 		try
 		{
-			PixelOps.Dispatch(mode, this.Width, this.Height, this.Pixels, null, level, filter, invert, true, false);
+			PixelOps.Dispatch(mode, this.Width, this.Height, this.Pixels, null, level, filter, true, true, edgeTest);
 			return true;
 		}
 		catch (Exception)
@@ -237,9 +239,9 @@ internal abstract partial class PixelBuffer : IDisposable
 	}
 
 	/// <summary>
-	/// Writes into this buffer the mask of source: black where the grey levels within radius of a
-	/// pixel differ by more than threshold (a line or an edge), white elsewhere. found is the number
-	/// of black pixels. The two buffers must have the same size.
+	/// Writes into this buffer the mask of source: black where a grey level within radius of a
+	/// pixel is darker than threshold (a pencil line, thickened by radius), white elsewhere. found
+	/// is the number of black pixels. The two buffers must have the same size.
 	/// </summary>
 	internal unsafe bool QueryIndexFrom(PixelBuffer source, int radius, int threshold, out int found)
 	{
@@ -257,7 +259,6 @@ internal abstract partial class PixelBuffer : IDisposable
 			for (int x = 0; x < this.Width; x++)
 			{
 				int darkest = 255;
-				int brightest = 0;
 				for (int ny = Math.Max(0, y - radius); ny <= Math.Min(this.Height - 1, y + radius); ny++)
 				{
 					for (int nx = Math.Max(0, x - radius); nx <= Math.Min(this.Width - 1, x + radius); nx++)
@@ -265,10 +266,9 @@ internal abstract partial class PixelBuffer : IDisposable
 						uint pixel = source.Pixels[ny * this.Width + nx];
 						int gray = (int)((((pixel >> 16) & 255u) * 77u + ((pixel >> 8) & 255u) * 151u + (pixel & 255u) * 28u) >> 8);
 						darkest = Math.Min(darkest, gray);
-						brightest = Math.Max(brightest, gray);
 					}
 				}
-				if (brightest - darkest > threshold)
+				if (darkest < threshold)
 				{
 					this.Pixels[y * this.Width + x] = 0xFF000000u;
 					found++;

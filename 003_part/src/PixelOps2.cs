@@ -110,8 +110,10 @@ internal static class PixelOps2
 
 	/// <summary>
 	/// low stretches the measured range about 128 until one end reaches 0 or 255 (0 when the gain
-	/// would be 1.05 or less, or the range is under 8 values). high then moves the mean of the
-	/// stretched values to 128 (4095 when it is already within 8 of it).
+	/// would be 1.05 or less, or the range is under 8 values). high then moves the middle of the
+	/// stretched range to 128 (4095 when it is already within 8 of it, or the range is under 8
+	/// values), with a curve that keeps 0 and 255; so a picture that spans the whole range, such
+	/// as a sketch on white paper, is left as it is.
 	/// </summary>
 	private static unsafe void Bounds(uint* histogram, uint total, uint tolerance, ref uint low, ref uint high)
 	{
@@ -158,13 +160,20 @@ internal static class PixelOps2
 		{
 			table = ImageLookupTables.LinearCurveTable + (int)(low << 8);
 		}
-		double mean = Mean(histogram, table);
-		if (mean < 0.0 || Math.Abs(mean - 128.0) <= 8.0)
+		uint* ends = stackalloc uint[256];
+		for (int i = 0; i < 256; i++)
+		{
+			ends[i] = 0u;
+		}
+		ends[darkest]++;
+		ends[brightest]++;
+		double mean = Mean(ends, table);
+		if (brightest - darkest < 8 || Math.Abs(mean - 128.0) <= 8.0)
 		{
 			high = 4095u;
 			return;
 		}
-		high = (uint)FindRangedLevel(histogram, table, 128.0);
+		high = (uint)Math.Min(Math.Max(FindRangedLevel(ends, table, 128.0), 9), 6654);
 	}
 
 	/// <summary>
