@@ -281,6 +281,24 @@ public sealed class WindowTests
 		}
 	}
 
+	// A pencil sketch, a mask or a carbon sketch: mostly light paper, with dark lines on it
+	private static bool LooksLikeASketch(Bitmap image)
+	{
+		int light = 0;
+		int dark = 0;
+		for (int y = 0; y < image.Height; y++)
+		{
+			for (int x = 0; x < image.Width; x++)
+			{
+				Color pixel = image.GetPixel(x, y);
+				int grey = (pixel.R * 299 + pixel.G * 587 + pixel.B * 114) / 1000;
+				light += grey >= 200 ? 1 : 0;
+				dark += grey < 64 ? 1 : 0;
+			}
+		}
+		return light * 2 > image.Width * image.Height && dark * 100 > image.Width * image.Height;
+	}
+
 	[Theory]
 	[InlineData("Sketch - creation options", 5)]
 	[InlineData("Mask - extracted from sketch", 6)]
@@ -295,6 +313,8 @@ public sealed class WindowTests
 		using (Bitmap built = SaveAndReadBack(slot, "slot" + slot + ".bmp"))
 		{
 			Assert.Equal(new Size(64, 48), built.Size);
+			// The comparator's left part is the photo itself.
+			Assert.True(slot == 10 || LooksLikeASketch(built), "slot " + slot + " is not a sketch");
 		}
 	}
 
