@@ -369,16 +369,16 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
             throw new InvalidArgumentException();
          }
 
-         previousButton = TextButton.CreateSimpleFull(this, "save as", clickHandlers[0], new Point(0, 0), false, new Size(0, 23), true, true);
-         previousButton.SetVerticalAlign(1);
-         previousButton.SetFont("Verdana", 8f, FontStyle.Bold);
-         previousButton.SetTextColor(Color.Black);
+         saveAsButton = TextButton.CreateSimpleFull(this, "save as", clickHandlers[0], new Point(0, 0), false, new Size(0, 23), true, true);
+         saveAsButton.SetVerticalAlign(1);
+         saveAsButton.SetFont("Verdana", 8f, FontStyle.Bold);
+         saveAsButton.SetTextColor(Color.Black);
          copyButton = TextButton.CreateSimpleFull(this, "copy", clickHandlers[1], new Point(0, 0), false, new Size(0, 23), true, true);
          copyButton.SetVerticalAlign(1);
          copyButton.SetFont("Verdana", 8f, FontStyle.Bold);
          copyButton.SetTextColor(Color.Black);
-         gap = (Width() - previousButton.Width() - copyButton.Width()) / 3;
-         previousButton.SetLocation(new Point(gap, 0));
+         gap = (Width() - saveAsButton.Width() - copyButton.Width()) / 3;
+         saveAsButton.SetLocation(new Point(gap, 0));
          copyButton.SetLocation(new Point(Width() - gap - copyButton.Width(), 0));
       }
       else if (flags == 12)

@@ -183,7 +183,8 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 
 	/// <summary>
 	/// Output column: one bubble per caption, caption k showing slot 5 + k, each with save as and
-	/// copy.
+	/// copy. The bubbles auto-size and are pinned: the first open one fills the column, and F8
+	/// floats it over the window and back, which SplitPanelHost does only with such a bubble.
 	/// </summary>
 	protected sealed override InfoPanel[] GetOverlayLayers()
 	{
@@ -205,7 +206,7 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 			handlers = new TextButton.SimpleClickHandler[2];
 			handlers[0] = this.CreateSaveHandler(slot);
 			handlers[1] = this.CreateCopyHandler(slot);
-			outputPanels[k] = new InfoPanel(captions[k], 262146u, handlers, true, false, false, 1, true, true, false, false, (CollapsiblePanel.ActivatedHandler)null, (CollapsiblePanel.DeactivatedHandler)null, true, true);
+			outputPanels[k] = new InfoPanel(captions[k], 262146u, handlers, true, true, true, 1, true, true, false, false, (CollapsiblePanel.ActivatedHandler)null, (CollapsiblePanel.DeactivatedHandler)null, true, true);
 			outputViews[slot] = OutputView.Create(outputPanels[k], 0xFF000000u, 0xFF000000u, new Point(0, 0), new Size(AppEnvironment.LayoutMarginF, AppEnvironment.LayoutMarginG), (OutputView.PlainClickHandler)null, (OutputView.ResizeHandler)null, true, true, k < tips.Length ? tips[k] : string.Empty);
 			outputPanels[k].SetTop(outputViews[slot].Location().Y + outputViews[slot].Height() + AppEnvironment.LayoutMarginE);
 			outputPanels[k].Render();
