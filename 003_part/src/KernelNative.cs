@@ -184,8 +184,17 @@ internal static class KernelNative
 		}
 	}
 
+	/// <summary>
+	/// Under Mono the runtime gives up the time slice itself: the spin loops call this often, and a
+	/// thread stopped at exit while it is failing over a missing DLL brings the runtime down.
+	/// </summary>
 	internal static void SwitchToThreadWithFallback()
 	{
+		if (AppEnvironment.IsMonoRuntime)
+		{
+			System.Threading.Thread.Yield();
+			return;
+		}
 		try
 		{
 			SwitchToThread();
