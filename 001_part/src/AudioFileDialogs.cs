@@ -35,9 +35,9 @@ internal sealed class AudioFileDialogs
         // Overwrite is asked separately in PickSaveFile, so the dialog does not prompt itself.
         this.saveDialog.OverwritePrompt = false;
         this.saveDialog.Filter = "mp3 files (*.mp3)|*.mp3";
-        // There is one filter, yet index 2 is set; PickSaveFile accepts only index 1 after the
+        // There is one filter, so index 1 is set; PickSaveFile accepts only index 1 after the
         // dialog closes.
-        this.saveDialog.FilterIndex = 2;
+        this.saveDialog.FilterIndex = 1;
         this.saveDialog.InitialDirectory = CursorCatalog.DefaultFolder;
         this.saveDialog.FileName = string.Empty;
         this.targetFolderPicker = new FolderPicker("Target folder picker", string.Empty);
