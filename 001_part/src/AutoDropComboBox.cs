@@ -133,7 +133,7 @@ internal sealed class AutoDropComboBox : ComboBox, IVisualElement
 		base.DropDownStyle = ComboBoxStyle.DropDownList;
 		// The list may show at most half the primary screen's working height in rows. For example,
 		// a working height of 1040 with ItemHeight 13 gives 40 rows.
-		base.MaxDropDownItems = (Screen.PrimaryScreen.WorkingArea.Height >> 1) / base.ItemHeight;
+		base.MaxDropDownItems = Math.Min(100, (Screen.PrimaryScreen.WorkingArea.Height >> 1) / base.ItemHeight);
 		base.DropDownWidth = GetTabIndex();
 		SetEnabled(_enabled);
 		SetSelected(_visible);
