@@ -466,7 +466,7 @@ internal sealed partial class BitmapBlitter
         // Five tile rows are stacked here, four pairs and one single, so the spare height is what
         // remains after five tiles.
         extent = height - ((tileHeight << 2) + tileHeight);
-        step = extent / 6;
+        step = extent > 0 ? extent / 6 : 0;
         if (extent >=  9)
         {
           topMargin =     step;
