@@ -451,21 +451,21 @@ internal sealed partial class BitmapBlitter
 		{
 			// Four pixels are held back, and a sixth of the rest becomes each outer margin.
 			// Example: width 200 and tileWidth 30 give spare 50, then 46, margin 7, and 36 left
-			// for the gaps. Column gap 36>>4 is 2, and the first gap is 34. The columns sit at 7,
-			// 71, 103, 135 and 167, ending at 197.
+			// for the gaps. Column gap 36>>2 is 9, and the first gap is 9. The columns sit at 7,
+			// 46, 85, 124 and 163, ending at 193.
 			spare -= 4;
 			margin = spare / 6;
 			leftMargin = margin;
 			firstGap = width - ((tileWidth << 2) + tileWidth) - (margin << 1);
-			columnGap = firstGap >> 4;
-			firstGap -= (columnGap << 1) - columnGap;
+			columnGap = firstGap >> 2;
+			firstGap -= (columnGap << 1) + columnGap;
 		}
 		else
 		{
 			leftMargin = 0;
 			firstGap = width - ((tileWidth << 2) + tileWidth);
-			columnGap = firstGap >> 4;
-			firstGap -= (columnGap << 1) - columnGap;
+			columnGap = firstGap >> 2;
+			firstGap -= (columnGap << 1) + columnGap;
 		}
 		int topMargin;
 		int firstRowGap;
