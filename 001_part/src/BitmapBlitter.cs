@@ -643,6 +643,7 @@ internal sealed partial class BitmapBlitter
                         dst++;
                     }
                 }
+                changed = true;
                 return;
             }
             for (int row = 0; row < height; row++)
