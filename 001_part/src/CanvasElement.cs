@@ -723,7 +723,6 @@ public void UpdateState()
 		screenWasModifiedCounter = true;
 
 		if	(	nestedVariable == 0
-			&&	messagesOn
 			&&	PermissionToWork()
 			&&	!messageHandler2IsSuspended
 			)
