@@ -429,7 +429,7 @@ internal sealed class FolderPicker {
             currentItem = NativeMethods.SendMessage(this.treeHandle, 0x110a, (System.IntPtr)0x4, rootItem);
             itemCount = 0;
             selectedIndex = 0;
-            while((int)(System.IntPtr)currentItem != 0) {
+            while(currentItem != System.IntPtr.Zero) {
                 currentItem = NativeMethods.SendMessage(this.treeHandle, 0x110a, (System.IntPtr)0x6, currentItem);
                 itemCount++;
                 if(selectedItem == currentItem) {
