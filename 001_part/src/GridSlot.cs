@@ -680,7 +680,7 @@ internal sealed partial class GridSlot : ControlBase, IHitTestable, IVisualEleme
             this.pressed = false;
             this.needsRedraw = true;
 
-            if ((this.suspendCount == 0) && (this.pressed == true) && this.IsDisplayed() && (this.paintSuppressed == false))
+            if ((this.suspendCount == 0) && this.IsDisplayed() && (this.paintSuppressed == false))
             {
                 ((IPointerHandler)this.host).HandlePointer(this, false);
             }
