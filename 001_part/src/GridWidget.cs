@@ -592,7 +592,7 @@ internal sealed partial class GridWidget : ControlBase, IHitTestable, IVisualEle
     /// </summary>
     internal void SetActiveSlot(int slot)
     {
-        if (slot >= 0 || slot <= 19)
+        if (slot >= 0 && slot <= 19)
         {
             // Setting the slot that is already active does nothing: there is no redraw and no
             // notification.
