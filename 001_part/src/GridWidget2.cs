@@ -394,7 +394,7 @@ internal sealed partial class GridWidget2 : ControlBase, IHitTestable, IVisualEl
 	/// </summary>
 	internal void SetState(int state)
 	{
-		if (state >= 0 || state <= 20)
+		if (state >= 0 && state <= 20)
 		{
 			if (state != stateIndex)
 			{
@@ -615,7 +615,7 @@ internal sealed partial class GridWidget2 : ControlBase, IHitTestable, IVisualEl
 		{
 			pressed = false;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !suppressRefresh)
+			if (suspendCount == 0 && IsDisplayed() && !suppressRefresh)
 			{
 				(host as IPointerHandler).HandlePointer(this, false);
 			}
