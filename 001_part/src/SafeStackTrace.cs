@@ -14,15 +14,15 @@ internal sealed class SafeStackTrace : StackTrace {
     internal SafeStackTrace(uint skipFrames) : base() {
         this.frames = null;
         try {
-            // The StackTrace built here is thrown away and never assigned, so frames stays empty;
+            // The StackTrace built here supplies the frames;
             // any exception falls through to the fallback below.
-            new StackTrace((int)skipFrames, @fNeedFileInfo: true);
+            this.frames = new StackTrace((int)skipFrames, @fNeedFileInfo: true).GetFrames();
             if (this.frames == null) {
                 this.frames = new StackFrame[0];
             }
         } catch (Exception ex) {
             try {
-                new StackTrace(ex, 2, @fNeedFileInfo: true);
+                this.frames = new StackTrace(ex, 2, @fNeedFileInfo: true).GetFrames();
                 if (this.frames == null) {
                     this.frames = new StackFrame[0];
                 }
