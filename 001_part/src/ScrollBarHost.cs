@@ -1338,6 +1338,13 @@ internal sealed class ScrollBarHost : HScrollBar, IVisualElement
         {
             this.hoverTracker.J3();
         }
+        int target = value < 0 ? 0 : (value >= this.Maximum ? (this.Maximum > 0 ? this.Maximum : 0) : value);
+        this.logicalValue = target;
+        this.lastScrollValue = target;
+        if (this.Value != target)
+        {
+            this.Value = target;
+        }
         if (value < 0)
         {
             base.OnScroll(new ScrollEventArgs(ScrollEventType.EndScroll, 0));
