@@ -263,7 +263,7 @@ internal sealed partial class SpriteItem : ControlBase, IHitTestable, IVisualEle
     /// </summary>
     internal void SetFrameIndex(int value)
     {
-        if (value >= 0 || value <= 14)
+        if (value >= 0 && value <= 14)
         {
             if (value != this.frameIndex)
             {
