@@ -401,7 +401,7 @@ internal sealed partial class SpriteWidget : ControlBase, IHitTestable, IVisualE
         if (pressed) {
             pressed = false;
             needsRedraw = true;
-            if (suspendCount == 0 && pressed && IsRendered() && !detached) {
+            if (suspendCount == 0 && IsRendered() && !detached) {
                 ((IPointerHandler)owner).HandlePointer(this, false);
             }
         }
