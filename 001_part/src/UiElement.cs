@@ -430,7 +430,7 @@ internal sealed partial class UiElement : ControlBase, IHitTestable, IVisualElem
       pressed = false;
       changed = true;
 
-      if( suspendCount == 0 && pressed && IsDisplayed() && !detached )
+      if( suspendCount == 0 && IsDisplayed() && !detached )
       {
         (GetHost() as IPointerHandler).HandlePointer( this, false );
       }
