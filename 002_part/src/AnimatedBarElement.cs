@@ -245,9 +245,15 @@ internal sealed class AnimatedBarElement: CanvasIcon, IHostContainer
 			// Batched so that the host sees one notification for the combined width and height
 			// change.
 			BeginUpdate();
-			SetWidth(value.Width);
-			SetHeight(value.Height);
-			EndUpdate();
+			try
+			{
+				SetWidth(value.Width);
+				SetHeight(value.Height);
+			}
+			finally
+			{
+				EndUpdate();
+			}
 		}
 	}
 
