@@ -107,6 +107,7 @@ internal sealed class BrushCache {
         }
       }
       sync.duf(token);
+      token = 0;
       throw new LimitFault();
     } catch (System.Exception _) {
       if (token != 0) {
