@@ -127,6 +127,8 @@ System.Windows.Forms.Panel, IDisplayable, ICursorStack, IAnchorable, IKeyHandler
 
     this.ClientSize = new Size(1, 1);
 
+    this.SetSize(size);
+
     this.SetVisible(active);
 
     this.SetEnabled(shown);
