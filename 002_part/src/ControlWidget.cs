@@ -306,7 +306,7 @@ internal sealed class ControlWidget : ControlBase, IRenderable, IHostContainer
     {
         // Only values 0 to 2 are applied as states; any other value goes to the allowNoState
         // branch if that flag is set, otherwise it throws.
-        if (value >= 0 || value <= 2)
+        if (value >= 0 && value <= 2)
         {
             if (value != state)
             {
@@ -919,6 +919,11 @@ internal sealed class ControlWidget : ControlBase, IRenderable, IHostContainer
 
             if (graphics != null)
             {
+                if (surface == null)
+                {
+                    RebuildSurface();
+                }
+
                 surface.x4(graphics, GetLocation().X, GetLocation().Y);
             }
         }
