@@ -330,6 +330,7 @@ internal sealed class DockablePanel:ControlBase, IRenderable, IHostContainer
         {
             this.BeginUpdate();
             this.size=new Size( value,  this.size.Height);
+            this.needsRepaint=true;
             this.EndUpdate();
             this.needsRepaint=true;
             if( suspendCount==0&&visible&&IsHostShown()&&initializing==false)
@@ -349,6 +350,7 @@ internal sealed class DockablePanel:ControlBase, IRenderable, IHostContainer
         {
             this.BeginUpdate();
             this.size=new Size( this.size.Width,  value);
+            this.needsRepaint=true;
             this.EndUpdate();
             this.needsRepaint=true;
             if( suspendCount==0&&visible&&IsHostShown()&&initializing==false)
@@ -494,9 +496,9 @@ internal sealed class DockablePanel:ControlBase, IRenderable, IHostContainer
         {
             visible=false;
             needsRepaint=true;
-            // The guard tests visible, which was just set to false, so hiding never calls the host
-            // here; only needsRepaint is set.
-            if( suspendCount==0&&visible&&IsHostShown()&&initializing==false)
+            // The guard does not test visible, which was just set to false, so hiding asks the
+            // host to repaint the area the panel covered.
+            if( suspendCount==0&&IsHostShown()&&initializing==false)
             {
                 (( ControlHost)host).L1( this,  false);
             }
@@ -750,6 +752,10 @@ internal sealed class DockablePanel:ControlBase, IRenderable, IHostContainer
         if( graphics==null)
         {
           return;
+        }
+        if( surface==null)
+        {
+            RebuildSurface();
         }
         surface.x4( graphics,  this.GetLocation().X,  this.GetLocation().Y);
     }
