@@ -1,4 +1,4 @@
-internal sealed class EdgeFilter {
+internal sealed partial class EdgeFilter {
     /// <summary>
     /// Sums nine neighbours per channel; the caller picks which columns by passing -1, 0 or 1 for
     /// left and right, and repeats a row pointer to reuse edge pixels. Reads the three low bytes of
