@@ -361,8 +361,8 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
         if (width != size.Width) {
             this.Suspend();
             size = new System.Drawing.Size(width, size.Height);
-            this.Resume();
             needsRedraw = true;
+            this.Resume();
             if (suspendCount == 0 && visible && IsHostShown() && !constructing) {
                 ((ControlHost)host).RequestRedraw(this, true);
             }
@@ -376,8 +376,8 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
         if (height != size.Height) {
             this.Suspend();
             size = new System.Drawing.Size(size.Width, height);
-            this.Resume();
             needsRedraw = true;
+            this.Resume();
             if (suspendCount == 0 && visible && IsHostShown() && !constructing) {
                 ((ControlHost)host).RequestRedraw(this, true);
             }
@@ -461,7 +461,7 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
         if (visible) {
             visible = false;
             needsRedraw = true;
-            if (suspendCount == 0 && visible && IsHostShown() && !constructing) {
+            if (suspendCount == 0 && IsHostShown() && !constructing) {
                 ((ControlHost)host).RequestRedraw(this, false);
             }
         }
@@ -671,6 +671,9 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
     private void Render(System.Drawing.Graphics graphics, System.Drawing.Rectangle clip) {
         if (suspendCount == 0 && IsVisible() && IsHostShown()) {
             needsRedraw = false;
+            if (canvas == null) {
+                RebuildCanvas();
+            }
             if (graphics != null) {
                 canvas.Paint(graphics, this.GetLocation().X, this.GetLocation().Y);
             }
@@ -682,7 +685,6 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
     /// any image.
     /// </summary>
     internal void SetSurface(PixelBuffer buffer) {
-        highlightRegion = new System.Drawing.Rectangle(0, 0, 0, 0);
         if (buffer == null) {
             if (source != null) {
                 ReplaceSurface(null, keyColor);
@@ -693,6 +695,7 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
             if (source.ContentEquals(buffer)) {
                 return;
             }
+            highlightRegion = new System.Drawing.Rectangle(0, 0, 0, 0);
             ReplaceSurface(buffer.Clone(9), keyColor);
         } else {
             ReplaceSurface(buffer.Clone(9), keyColor);
@@ -722,6 +725,7 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
                 if (!canvas.ReplaceColor(source.GetWidth(), source.GetHeight(), color, ref changed)) {
                     throw new LimitFault();
                 }
+                keyColor = color;
                 needsRedraw = changed || needsRedraw;
                 if (needsRedraw && suspendCount == 0 && visible && IsHostShown() && !constructing) {
                     ((ControlHost)host).RequestRedraw(this, false);
@@ -767,6 +771,7 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
                     if (!canvas.ReplaceColor(source.GetWidth(), source.GetHeight(), color, ref changed)) {
                         throw new LimitFault();
                     }
+                    keyColor = color;
                     needsRedraw = changed || needsRedraw;
                     if (needsRedraw && suspendCount == 0 && visible && IsHostShown() && !constructing) {
                         ((ControlHost)host).RequestRedraw(this, false);
