@@ -535,12 +535,16 @@ internal sealed class FixedNumericUpDown : NumericUpDown, IHostContainer
     {
         // Get values...
         lastMouseDown = new MouseEventArgs(e.Button, e.Clicks, e.X, e.Y, e.Delta);
+
+        base.OnMouseDown(e);
     }
 
     // Summary:
     // To reset values.
     protected sealed override void OnMouseUp(MouseEventArgs e)
     {
+        base.OnMouseUp(e);
+
         // Reset values...
         lastMouseDown = new MouseEventArgs(MouseButtons.Left, 1, -1, -1, 0);
     }
