@@ -119,6 +119,7 @@ internal sealed class FontCache {
         }
       }
       sync.duf(token);
+      token = 0;
       throw new LimitFault();
     } catch (System.Exception _) {
       if (token != 0) {
