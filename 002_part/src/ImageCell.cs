@@ -123,6 +123,7 @@ internal sealed class ImageCell: ControlBase, IRenderable, IHostContainer
       SetEnabled( enabled );
       SetVisible( visible );
       ResumeLayout();
+      RebuildSurface();
       // The element is registered only after it has been fully set up.
       Register( this );
       constructing = false;
@@ -427,6 +428,7 @@ internal sealed class ImageCell: ControlBase, IRenderable, IHostContainer
       {
          SuspendLayout();
          size = new Size( width, size.Height );
+         needsRedraw = true;
          ResumeLayout();
          RequestRedraw( true );
       } // if
@@ -443,6 +445,7 @@ internal sealed class ImageCell: ControlBase, IRenderable, IHostContainer
       {
          SuspendLayout();
          size = new Size( size.Width, height );
+         needsRedraw = true;
          ResumeLayout();
          RequestRedraw( true );
       } // if
