@@ -645,6 +645,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 			} while (!TryAcquireToken(ref token));
 			StartLoop(null,	token);
 		}	// chiudi blocco if (firstLoad)
+		base.OnLoad(e);
 	}	// chiudi blocco protected sealed override void OnLoad  (e EventArgs)
 	protected void ApplyWindowIcon(Bitmap bitmap)
 	{	// metodo void ApplyWindowIcon
