@@ -289,6 +289,7 @@ internal sealed partial class BandInterleaver
             leadPad = extra >> 1;
             trailPad = extra - leadPad;
             src = src + (leadPad + (sourceHeight - height >> 1) * sourceWidth);
+            orig = orig + (leadPad + (sourceHeight - height >> 1) * sourceWidth);
             split = sourceWidth >> 1;
             for(int row = 0; row < height; row++)
             {
@@ -309,6 +310,7 @@ internal sealed partial class BandInterleaver
                 // This skips the cropped columns on both sides, reaching the first kept column of
                 // the next source row.
                 src = src + (trailPad + leadPad);
+                orig = orig + (trailPad + leadPad);
             }
             return;
         }
@@ -328,6 +330,7 @@ internal sealed partial class BandInterleaver
                     bottomPad = (extra - topPad) * width;
                     topPad *= width;
                     src = src + leadPad;
+                    orig = orig + leadPad;
                     split = sourceWidth >> 1;
                     for(int i = 0; i < topPad; i++)
                     {
@@ -348,6 +351,7 @@ internal sealed partial class BandInterleaver
                             dst++;
                         }
                         src = src + (trailPad + leadPad);
+                        orig = orig + (trailPad + leadPad);
                     }
                     for(int i = 0; i < bottomPad; i++)
                     {
@@ -361,6 +365,7 @@ internal sealed partial class BandInterleaver
                 trailPad = extra - leadPad;
                 dst = dst + (height - sourceHeight >> 1) * width;
                 src = src + leadPad;
+                orig = orig + leadPad;
                 split = sourceWidth >> 1;
                 for(int row = 0; row < sourceHeight; row++)
                 {
@@ -376,6 +381,7 @@ internal sealed partial class BandInterleaver
                         dst++;
                     }
                     src = src + (trailPad + leadPad);
+                    orig = orig + (trailPad + leadPad);
                 }
                 return;
             }
@@ -383,6 +389,7 @@ internal sealed partial class BandInterleaver
             leadPad = extra >> 1;
             trailPad = extra - leadPad;
             src = src + leadPad;
+            orig = orig + leadPad;
             split = sourceWidth >> 1;
             for(int row = 0; row < height; row++)
             {
@@ -398,6 +405,7 @@ internal sealed partial class BandInterleaver
                     dst++;
                 }
                 src = src + (trailPad + leadPad);
+                orig = orig + (trailPad + leadPad);
             }
             return;
         }
@@ -411,6 +419,7 @@ internal sealed partial class BandInterleaver
                 // (sourceHeight - height) is positive here, so this skips the surplus source rows
                 // to crop vertically around the centre.
                 src = src + (sourceHeight - height >> 1) * sourceWidth;
+                orig = orig + (sourceHeight - height >> 1) * sourceWidth;
                 split = sourceWidth >> 1;
                 for(int row = 0; row < height; row++)
                 {
@@ -445,6 +454,7 @@ internal sealed partial class BandInterleaver
             trailPad = extra - leadPad;
             dst = dst + leadPad;
             src = src + (sourceHeight - height >> 1) * sourceWidth;
+            orig = orig + (sourceHeight - height >> 1) * sourceWidth;
             split = sourceWidth >> 1;
             for(int row = 0; row < height; row++)
             {
@@ -466,6 +476,7 @@ internal sealed partial class BandInterleaver
         // This remaining case has equal widths and a taller source. It crops rows only, so one
         // flat loop over the canvas pixels with column wrapping is enough.
         src = src + (sourceHeight - height >> 1) * sourceWidth;
+        orig = orig + (sourceHeight - height >> 1) * sourceWidth;
         split = sourceWidth >> 1;
         for(int i = 0; i < canvasPixels; i++)
         {
