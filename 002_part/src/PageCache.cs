@@ -379,6 +379,7 @@ internal sealed class PageCache : ControlBase, IRenderable, IHostContainer
 		{
 			this.BeginUpdate();
 			this.size = new Size(width, this.size.Height);
+			this.isDirty = true;
 			this.EndUpdate();
 			this.isDirty = true;
 			if (this.suspendCount == 0 && this.enabled && this.IsHostShown() && !this.isConstructing)
@@ -398,6 +399,7 @@ internal sealed class PageCache : ControlBase, IRenderable, IHostContainer
 		{
 			this.BeginUpdate();
 			this.size = new Size(this.size.Width, height);
+			this.isDirty = true;
 			this.EndUpdate();
 			this.isDirty = true;
 			if (this.suspendCount == 0 && this.enabled && this.IsHostShown() && !this.isConstructing)
