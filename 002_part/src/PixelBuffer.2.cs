@@ -59,7 +59,7 @@ internal abstract partial class PixelBuffer : IDisposable
 			}
 			return true;
 		}
-		if (amount == 100)
+		if (amount == 1024)
 		{
 			foregroundPixel = foreground.Pixels;
 			targetPixel = Pixels;
