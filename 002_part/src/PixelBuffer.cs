@@ -84,6 +84,7 @@ internal abstract partial class PixelBuffer : IDisposable {
     if (path.Length == 0)
       throw new IndexFault();
     dotIndex = path.LastIndexOf('.');
+    if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
     // Only 3- or 4-character extensions are accepted, and these become .jpg or .jpeg. Any other
     // extension length returns false without creating a file. A dot at index 0 counts as part of
     // the name, not an extension.
@@ -270,6 +271,7 @@ internal abstract partial class PixelBuffer : IDisposable {
     if (path.Length == 0)
       throw new IndexFault();
     dotIndex = path.LastIndexOf('.');
+    if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
     if (dotIndex > 0)
       path = path.Substring(0, dotIndex);
 
@@ -375,6 +377,7 @@ internal abstract partial class PixelBuffer : IDisposable {
     if (path.Length == 0)
       throw new IndexFault();
     dotIndex = path.LastIndexOf('.');
+    if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
     if (dotIndex > 0)
       path = path.Substring(0, dotIndex);
 
