@@ -901,7 +901,7 @@ internal sealed class PixelProcessor
 				}
 				for (y = 1; y < h - 1; y++)
 				{
-					StoreNineTapSum(dst + y * w + w - 1, src, w, y - 1, y, y + 1, w - 2, w - 1, w - 1);
+					StoreNineTapSum(dst + y * w + w - 1, dst, w, y - 1, y, y + 1, w - 2, w - 1, w - 1);
 				}
 			}
 			else
@@ -924,7 +924,7 @@ internal sealed class PixelProcessor
 				}
 				for (x = 1; x < w - 1; x++)
 				{
-					StoreNineTapSum(dst + (h - 1) * w + x, src, w, h - 2, h - 1, h - 1, x - 1, x, x + 1);
+					StoreNineTapSum(dst + (h - 1) * w + x, dst, w, h - 2, h - 1, h - 1, x - 1, x, x + 1);
 				}
 			}
 			else
@@ -940,9 +940,9 @@ internal sealed class PixelProcessor
 		if (w >= 2 && h >= 2)
 		{
 			StoreNineTapSum(dst, dst, w, 0, 0, 1, 0, 0, 1);
-			StoreNineTapSum(dst + w - 1, src, w, 0, 0, 1, w - 2, w - 1, w - 1);
-			StoreNineTapSum(dst + (h - 1) * w, src, w, h - 2, h - 1, h - 1, 0, 0, 1);
-			StoreNineTapSum(dst + h * w - 1, src, w, h - 2, h - 1, h - 1, w - 2, w - 1, w - 1);
+			StoreNineTapSum(dst + w - 1, dst, w, 0, 0, 1, w - 2, w - 1, w - 1);
+			StoreNineTapSum(dst + (h - 1) * w, dst, w, h - 2, h - 1, h - 1, 0, 0, 1);
+			StoreNineTapSum(dst + h * w - 1, dst, w, h - 2, h - 1, h - 1, w - 2, w - 1, w - 1);
 		}
 		else if (w == 1 && h == 1)
 		{
@@ -951,12 +951,12 @@ internal sealed class PixelProcessor
 		else if (w == 1)
 		{
 			StoreNineTapSum(dst, dst, w, 0, 0, 1, 0, 0, 0);
-			StoreNineTapSum(dst + h - 1, src, w, h - 2, h - 1, h - 1, 0, 0, 0);
+			StoreNineTapSum(dst + h - 1, dst, w, h - 2, h - 1, h - 1, 0, 0, 0);
 		}
 		else
 		{
 			StoreNineTapSum(dst, dst, w, 0, 0, 0, 0, 0, 1);
-			StoreNineTapSum(dst + w - 1, src, w, 0, 0, 0, w - 2, w - 1, w - 1);
+			StoreNineTapSum(dst + w - 1, dst, w, 0, 0, 0, w - 2, w - 1, w - 1);
 		}
 	}
 
