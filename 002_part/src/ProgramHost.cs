@@ -1382,6 +1382,12 @@ sealed class ProgramHost
                         }
                     }
 
+                    // the name is still free, so the folder does not accept new files at all;
+                    if (!System.IO.File.Exists(aButes))
+                    {
+                        return null;
+                    }
+
                     counter++;
 
                     continue;
