@@ -187,6 +187,7 @@ internal sealed class ScreenObject : ControlBase, IRenderable, IHostContainer {
       // Registration comes after EndUpdate, and isConstructing is cleared last, so none of the
       // setters ask the host to repaint during construction.
       Register( (ScreenObject)this );
+      this.RebuildSurface();
       isConstructing = false;
    }
 
@@ -613,7 +614,7 @@ internal sealed class ScreenObject : ControlBase, IRenderable, IHostContainer {
       if ( isVisible ) {
          isVisible = false;
          needsRedraw = true;
-         if ( ( this.updateDepth == 0 ) && isVisible && this.IsHostVisible() && !isConstructing ) {
+         if ( ( this.updateDepth == 0 ) && this.IsHostVisible() && !isConstructing ) {
             ( (ControlHost)hostControl ).L1( this, false );
          }
       }
