@@ -399,7 +399,7 @@ internal sealed class ScrollHost : System.Windows.Forms.Panel, IHostContainer {
 			this.scrollBar.SetLargeStep(rounded);
 		}
 		else {
-			count = (this.maxValue + ((this.maxValue - this.minValue + 1))) / this.stepDivisor;
+			count = (this.maxValue - this.minValue) / this.stepDivisor;
 			count = count < this.smallStep ? this.smallStep : count;
 			rounded = count / this.largeStep;
 			rounded += count - (rounded * this.largeStep) > 0 ? 1 : 0;
@@ -449,8 +449,8 @@ internal sealed class ScrollHost : System.Windows.Forms.Panel, IHostContainer {
 					this.scrollBar.SetLargeStep(rounded);
 				}
 				else {
-					this.scrollBar.SetMaximum((this.maxValue + (this.maxValue - this.minValue + 1)), false);
-					count = (this.maxValue + ((this.maxValue - this.minValue + 1))) / this.stepDivisor;
+					this.scrollBar.SetMaximum(this.maxValue - this.minValue, false);
+					count = (this.maxValue - this.minValue) / this.stepDivisor;
 					count = count < this.smallStep ? this.smallStep : count;
 					rounded = count / this.largeStep;
 					rounded += count - (rounded * this.largeStep) > 0 ? 1 : 0;
@@ -520,8 +520,8 @@ internal sealed class ScrollHost : System.Windows.Forms.Panel, IHostContainer {
 					this.scrollBar.SetLargeStep(rounded);
 				}
 				else {
-					this.scrollBar.SetMaximum((this.maxValue + (this.maxValue - this.minValue + 1)), false);
-					count = (this.maxValue + ((this.maxValue - this.minValue + 1))) / this.stepDivisor;
+					this.scrollBar.SetMaximum(this.maxValue - this.minValue, false);
+					count = (this.maxValue - this.minValue) / this.stepDivisor;
 					count = count < this.smallStep ? this.smallStep : count;
 					rounded = count / this.largeStep;
 					rounded += count - (rounded * this.largeStep) > 0 ? 1 : 0;
@@ -575,7 +575,7 @@ internal sealed class ScrollHost : System.Windows.Forms.Panel, IHostContainer {
 			return this.scrollBar.GetLogicalValue() - (-this.minValue);
 		}
 		else {
-			return this.scrollBar.GetLogicalValue() - ((this.maxValue - this.minValue + 1));
+			return this.scrollBar.GetLogicalValue() + this.minValue;
 		}
 	}
 
@@ -603,8 +603,8 @@ internal sealed class ScrollHost : System.Windows.Forms.Panel, IHostContainer {
 				}
 			}
 			else {
-				if (this.scrollBar.GetLogicalValue() != this.maxValue + (this.maxValue - this.minValue + 1)) {
-					this.scrollBar.SetValueTracked((this.maxValue + (this.maxValue - this.minValue + 1)));
+				if (this.scrollBar.GetLogicalValue() != this.maxValue - this.minValue) {
+					this.scrollBar.SetValueTracked(this.maxValue - this.minValue);
 				}
 			}
 		}
@@ -619,8 +619,8 @@ internal sealed class ScrollHost : System.Windows.Forms.Panel, IHostContainer {
 			}
 		}
 		else {
-			if (this.scrollBar.GetLogicalValue() != position + (this.maxValue - this.minValue + 1)) {
-				this.scrollBar.SetValueTracked((position + (this.maxValue - this.minValue + 1)));
+			if (this.scrollBar.GetLogicalValue() != position - this.minValue) {
+				this.scrollBar.SetValueTracked(position - this.minValue);
 			}
 		}
 	}
