@@ -314,7 +314,7 @@ internal sealed class ScrollPanel : System.Windows.Forms.Panel, IHostContainer
 			}
 			else
 			{
-				step = Convert.ToInt32(maximumValue + ((maximumValue - minimumValue) + 1)) / stepDivisor;
+				step = Convert.ToInt32(maximumValue - minimumValue) / stepDivisor;
 				step = Convert.ToInt32(step) < Convert.ToInt32(smallStep) ? smallStep : step;
 				roundedStep = Convert.ToInt32(step) / pageSize;
 				roundedStep += Convert.ToInt32(step - roundedStep * pageSize) > 0 ? 1 : 0;
@@ -368,8 +368,8 @@ internal sealed class ScrollPanel : System.Windows.Forms.Panel, IHostContainer
 				}
 				else
 				{
-					scrollBar.SetRange(maximumValue + ((maximumValue - minimumValue) + 1), false);
-					step = Convert.ToInt32(maximumValue + ((maximumValue - minimumValue) + 1)) / stepDivisor;
+					scrollBar.SetRange(maximumValue - minimumValue, false);
+					step = Convert.ToInt32(maximumValue - minimumValue) / stepDivisor;
 					step = Convert.ToInt32(step) < Convert.ToInt32(smallStep) ? smallStep : step;
 					roundedStep = Convert.ToInt32(step) / pageSize;
 					roundedStep += Convert.ToInt32(step - roundedStep * pageSize) > 0 ? 1 : 0;
@@ -447,8 +447,8 @@ internal sealed class ScrollPanel : System.Windows.Forms.Panel, IHostContainer
 				}
 				else
 				{
-					scrollBar.SetRange(maximumValue + ((maximumValue - minimumValue) + 1), false);
-					step = Convert.ToInt32(maximumValue + ((maximumValue - minimumValue) + 1)) / stepDivisor;
+					scrollBar.SetRange(maximumValue - minimumValue, false);
+					step = Convert.ToInt32(maximumValue - minimumValue) / stepDivisor;
 					step = Convert.ToInt32(step) < Convert.ToInt32(smallStep) ? smallStep : step;
 					roundedStep = Convert.ToInt32(step) / pageSize;
 					roundedStep += Convert.ToInt32(step - roundedStep * pageSize) > 0 ? 1 : 0;
@@ -503,7 +503,7 @@ internal sealed class ScrollPanel : System.Windows.Forms.Panel, IHostContainer
 			}
 			else
 			{
-				return Convert.ToInt32(scrollBar.GetPendingValue() - ((maximumValue - minimumValue) + 1));
+				return Convert.ToInt32(scrollBar.GetPendingValue() + minimumValue);
 			}
 	}
 	/// <summary>
@@ -538,9 +538,9 @@ internal sealed class ScrollPanel : System.Windows.Forms.Panel, IHostContainer
 					}
 					else
 					{
-						if (Convert.ToInt32(scrollBar.GetPendingValue()) != Convert.ToInt32(maximumValue + ((maximumValue - minimumValue) + 1)))
+						if (Convert.ToInt32(scrollBar.GetPendingValue()) != Convert.ToInt32(maximumValue - minimumValue))
 						{
-							scrollBar.ScrollTo(Convert.ToInt32(maximumValue + ((maximumValue - minimumValue) + 1)));
+							scrollBar.ScrollTo(Convert.ToInt32(maximumValue - minimumValue));
 						}
 					}
 			}
@@ -562,9 +562,9 @@ internal sealed class ScrollPanel : System.Windows.Forms.Panel, IHostContainer
 					}
 					else
 					{
-						if (Convert.ToInt32(scrollBar.GetPendingValue()) != Convert.ToInt32(value + ((maximumValue - minimumValue) + 1)))
+						if (Convert.ToInt32(scrollBar.GetPendingValue()) != Convert.ToInt32(value - minimumValue))
 						{
-							scrollBar.ScrollTo(Convert.ToInt32(value + ((maximumValue - minimumValue) + 1)));
+							scrollBar.ScrollTo(Convert.ToInt32(value - minimumValue));
 						}
 					}
 	}

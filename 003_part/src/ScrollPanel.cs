@@ -493,10 +493,9 @@ internal sealed class ScrollPanel : Panel, IControlElement
             }
             else
             {
-                // When both bounds are negative the span is taken as maxOffset + (maxOffset -
-                // minOffset + 1). For -10..-3 that is -3 + 8 = 5, not the 7 used by the other two
-                // branches.
-                step = (maxOffset + (maxOffset - minOffset + 1)) / stepDivisor;
+                // When both bounds are negative the span is maxOffset - minOffset as well, the
+                // bar's raw range. For -10..-3 that is 7, as in the other two branches.
+                step = (maxOffset - minOffset) / stepDivisor;
 
                 step = step < minimumStep ? minimumStep : step;
 
@@ -575,7 +574,7 @@ internal sealed class ScrollPanel : Panel, IControlElement
                     // change together.
                     this.scrollBar.SetMaximum(maxOffset + (maxOffset - minOffset + 1), false);
 
-                    step = (maxOffset + (maxOffset - minOffset + 1)) / stepDivisor;
+                    step = (maxOffset - minOffset) / stepDivisor;
 
                     step = step < minimumStep ? minimumStep : step;
 
@@ -689,7 +688,7 @@ internal sealed class ScrollPanel : Panel, IControlElement
                 {
                     this.scrollBar.SetMaximum(maxOffset + (maxOffset - minOffset + 1), false);
 
-                    step = (maxOffset + (maxOffset - minOffset + 1)) / stepDivisor;
+                    step = (maxOffset - minOffset) / stepDivisor;
 
                     step = step < minimumStep ? minimumStep : step;
 
