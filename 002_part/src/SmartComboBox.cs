@@ -774,7 +774,7 @@ internal sealed class SmartComboBox:ComboBox,IHostContainer
 	}
 
 	/// <summary>
-	/// While an override is active (activeCursor is BlankCursor), the new cursor is only stored as
+	/// While an override is active (cursorOverrideDepth above zero), the new cursor is only stored as
 	/// the fallback. It becomes visible when the last PopBusyCursor restores it.
 	/// </summary>
 	public void SetCursor(Cursor cursor)
@@ -787,7 +787,7 @@ internal sealed class SmartComboBox:ComboBox,IHostContainer
 		{
 			throw(new IndexFault()) ;
 		}
-		else if (activeCursor == ProgramHost.BlankCursor)
+		else if (cursorOverrideDepth > 0)
 		{
 			fallbackCursor = cursor;
 			return;
