@@ -185,9 +185,15 @@ internal sealed class SolidBarElement: CanvasImage, IHostContainer
 			// The width and height changes are batched, so the host is notified once, by the outer
 			// EndUpdate, rather than once per setter.
 			BeginUpdate();
-			SetWidth(value.Width);
-			SetHeight(value.Height);
-			EndUpdate();
+			try
+			{
+				SetHeight(value.Height);
+				SetWidth(value.Width);
+			}
+			finally
+			{
+				EndUpdate();
+			}
 		}
 	}
 
