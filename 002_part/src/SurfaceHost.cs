@@ -265,7 +265,7 @@ internal sealed class SurfaceHost : ControlBase, IRenderable, IHostContainer
 
 	internal void SetActiveIndex(int index)
 	{
-		if (index >= 0 || index <= 5) {
+		if (index >= 0 && index <= 5) {
 			if (index != activeIndex) {
 				// The cell for the old index is drawn before activeIndex changes, and the cell for
 				// the new index after. The order matters, because DrawActiveFrame reads
@@ -493,7 +493,7 @@ internal sealed class SurfaceHost : ControlBase, IRenderable, IHostContainer
 		if (visible) {
 			visible = false;
 			dirty = true;
-			if (suspendCount == 0 && visible && this.IsHostShown() && !initializing) {
+			if (suspendCount == 0 && this.IsHostShown() && !initializing) {
 				((ControlHost)host).L1(this, false);
 			}
 		}
@@ -738,7 +738,7 @@ internal sealed class SurfaceHost : ControlBase, IRenderable, IHostContainer
 		if (suspendCount == 0 && this.IsVisible() && this.IsHostShown()) {
 			// Rendering clears the pending-redraw flag.
 			dirty = false;
-			if (graphics != null) {
+			if (graphics != null && surface != null) {
 				surface.x4(graphics, this.GetLocation().X, this.GetLocation().Y);
 			}
 		}
