@@ -130,6 +130,7 @@ internal sealed class TileCache {
         }
       }
       solidLock.duf(token);
+      token = 0;
       throw new LimitFault();
     } catch (System.Exception _) {
       if (token != 0) {
@@ -235,6 +236,7 @@ internal sealed class TileCache {
         }
       }
       widthLock.duf(token);
+      token = 0;
       throw new LimitFault();
     } catch (System.Exception _) {
       if (token != 0) {
@@ -337,6 +339,7 @@ internal sealed class TileCache {
         }
       }
       heightLock.duf(token);
+      token = 0;
       throw new LimitFault();
     } catch (System.Exception _) {
       if (token != 0) {
