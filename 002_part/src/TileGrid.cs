@@ -528,6 +528,7 @@ internal sealed class TileGrid : ControlBase, IRenderable, IHostContainer
 		{
 			BeginUpdate();
 			size = new System.Drawing.Size(width, size.Height);
+			isDirty = true;
 			EndUpdate();
 			isDirty = true;
 			if (updateDepth == 0 && isVisible && IsHostVisible() && !isInitializing)
@@ -547,6 +548,7 @@ internal sealed class TileGrid : ControlBase, IRenderable, IHostContainer
 		{
 			BeginUpdate();
 			size = new System.Drawing.Size(size.Width, height);
+			isDirty = true;
 			EndUpdate();
 			isDirty = true;
 			if (updateDepth == 0 && isVisible && IsHostVisible() && !isInitializing)
@@ -710,7 +712,7 @@ internal sealed class TileGrid : ControlBase, IRenderable, IHostContainer
 		{
 			isVisible = false;
 			isDirty = true;
-			if (updateDepth == 0 && isVisible && IsHostVisible() && !isInitializing)
+			if (updateDepth == 0 && IsHostVisible() && !isInitializing)
 			{
 				(host as ControlHost).L1(this, false);
 			}
@@ -1091,6 +1093,10 @@ internal sealed class TileGrid : ControlBase, IRenderable, IHostContainer
 			isDirty = false;
 			if (graphics != null)
 			{
+				if (surface == null)
+				{
+					RebuildSurface();
+				}
 				surface.x4(graphics, GetLocation().X, GetLocation().Y);
 			}
 		}
