@@ -300,7 +300,7 @@ internal sealed class ViewportSurface : ControlBase, IRenderable, IHostContainer
     /// listeners only when the index actually changes.
     /// </summary>
     internal void SelectCell(int index) {
-        if (index >= 0 || index <= 14) {
+        if (index >= 0 && index <= 14) {
             if (index != this.selectedIndex) {
                 // The old highlight is removed before selectedIndex changes, because
                 // InvertSelectedCell reads selectedIndex.
@@ -517,7 +517,7 @@ internal sealed class ViewportSurface : ControlBase, IRenderable, IHostContainer
         if (this.visible) {
             this.visible = false;
             this.needsRedraw = true;
-            if (this.suspendCount == 0 && this.visible && this.IsOwnerShown() && !this.constructing) {
+            if (this.suspendCount == 0 && this.IsOwnerShown() && !this.constructing) {
                 ((ControlHost)this.owner).L1(this, false);
             }
         }
@@ -787,7 +787,7 @@ internal sealed class ViewportSurface : ControlBase, IRenderable, IHostContainer
         if (this.suspendCount == 0 && this.IsVisible() && this.IsOwnerShown()) {
             // Clears needsRedraw before drawing the surface at the control's location.
             this.needsRedraw = false;
-            if (graphics != null) {
+            if (graphics != null && this.surface != null) {
                 this.surface.x4(graphics, this.GetLocation().X, this.GetLocation().Y);
             }
         }
