@@ -766,6 +766,9 @@ internal sealed class Widget : ControlBase, IRenderable, IHostContainer {
 	private void Render(Graphics graph, Rectangle area) {
 		if (suspendDepth == 0 && IsVisible() && IsOwnerVisible()) {
 			dirty = false;
+			if (surface == null) {
+				RebuildSurface();
+			}
 			if (graph != null) {
 				surface.x4(graph, GetLocation().X, GetLocation().Y);
 			}
