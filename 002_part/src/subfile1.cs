@@ -216,7 +216,7 @@ throw new LimitFault();
 #endregion
 #region Active region
 internal void SetActiveRegion(int region) {
-if (region >= 0 || region <= 3) {
+if (region >= 0 && region <= 3) {
 if (region != this.activeRegion) {
 // The current region is drawn once more before the index changes, and the new one is drawn after.
 // Every other place that redraws the surface also redraws the active region, so these draws stay
@@ -285,6 +285,7 @@ throw new IndexFault();
 if (width != this.layerSize.Width) {
 this.SuspendUpdates();
 this.layerSize = new Size(width, this.layerSize.Height);
+this.needsRepaint = true;
 this.ResumeUpdates();
 this.needsRepaint = true;
 if (this.suspendCount == 0) {
@@ -301,6 +302,7 @@ throw new IndexFault();
 if (height != this.layerSize.Height) {
 this.SuspendUpdates();
 this.layerSize = new Size(this.layerSize.Width, height);
+this.needsRepaint = true;
 this.ResumeUpdates();
 this.needsRepaint = true;
 if (this.suspendCount == 0) {
@@ -438,7 +440,7 @@ if (this.isVisible) {
 this.isVisible = false;
 this.needsRepaint = true;
 if (this.suspendCount == 0) {
-if (this.isVisible && IsHostShown()) {
+if (IsHostShown()) {
 if (!this.isCreating) {
 ControlHost host = (object)this.hostControl as ControlHost;
 host.L1(this, false);
@@ -644,6 +646,9 @@ if (this.suspendCount == 0) {
 if (this.IsVisible()) {
 if (this.IsHostShown()) {
 this.needsRepaint = false; 
+if (this.surface == null) {
+this.UpdateSurface();
+}
 if (graphics != null) {
 this.surface.x4(graphics, this.GetLocation().X, this.GetLocation().Y);
 }}}}}
@@ -697,8 +702,8 @@ for (int i = 0; i < this.tiles.Length; ++i) {
 copies[i] = newTiles[i].o1(4u);
 if (copies[i] == null) {
 for (int j = 0; j < i; ++j) {
-copies[i].Dispose();
-copies[i] = null;
+copies[j].Dispose();
+copies[j] = null;
 }
 copies = null;
 break;
@@ -711,8 +716,8 @@ for (int i = 0; i < this.tiles.Length; ++i) {
 copies[i] = newTiles[i].o1(4u);
 if (copies[i] == null) {
 for (int j = 0; j < i; ++j) {
-copies[i].Dispose();
-copies[i] = null;
+copies[j].Dispose();
+copies[j] = null;
 }
 copies = null;
 break;
