@@ -1009,8 +1009,8 @@ internal sealed class AppEnvironment
 		{
 		}
 
-		// This loop only ends when a file is created, so with makeUnique the method does not
-		// return null once it gets here.
+		// This loop ends when a file is created, or returns null when a creation fails and no
+		// file of that name exists, as happens when the folder is missing or not writable.
 		while (true)
 		{
 			try
@@ -1052,6 +1052,11 @@ internal sealed class AppEnvironment
 				}
 				catch (System.Exception)
 				{
+					if (stream == null && !System.IO.File.Exists(path))
+					{
+						return null;
+					}
+
 					if (stream != null)
 					{
 						try
