@@ -653,9 +653,9 @@ internal sealed class AudioFilePicker {
     // so the prompt concerns the name actually returned.
     saveDialog.OverwritePrompt = false;
     saveDialog.Filter = "mp3 files (*.mp3)|*.mp3";
-    // The filter has one entry, so this index is out of range; SaveMp3File accepts only
+    // The filter has one entry, so this index selects it; SaveMp3File accepts only
     // FilterIndex 1 and throws on any other value it reads back.
-    saveDialog.FilterIndex = 2;
+    saveDialog.FilterIndex = 1;
     saveDialog.InitialDirectory = AppEnvironment.DocumentsFolderPath;
 
     saveDialog.FileName = string.Empty;
