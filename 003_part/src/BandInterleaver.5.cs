@@ -898,7 +898,7 @@ internal sealed partial class BandInterleaver
             // the ninth tile. For height 200 and nh 30: 50 spare rows give a top margin of 8,
             // three gaps of 8, and a last gap of 10 before the ninth tile. The remaining 8 rows
             // form the bottom margin.
-            num33 = num1 / 6;
+            num33 = num1 > 0 ? num1 / 6 : 0;
             if (num1 >= 9)
             {
                 hb = num33;
