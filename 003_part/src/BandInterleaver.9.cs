@@ -152,8 +152,8 @@ internal sealed partial class BandInterleaver {
             marginX = 0;
             gapsX = spareWidth;
         }
-        int gapX = gapsX >> 4;
-        int firstGapX = gapsX - gapX;
+        int gapX = gapsX >> 2;
+        int firstGapX = gapsX - 3 * gapX;
 
         // Example: height 100, tileHeight 15 gives spare 25, margin 3, gaps 19, gap 4 and first
         // gap 7, and rows 3, 25, 44, 63, 82.
