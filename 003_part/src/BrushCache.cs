@@ -258,17 +258,21 @@ sealed class BrushCache
 
             //領域操作にエラー発生
             syncLock.Exit(handle);
+            handle = 0;
 
             //要求データのエラーを発生
             throw new InvalidStateException();
         }
 
         //操作ではエラー発生（メモリー不足）
-        catch (Exception)
+        catch (Exception e)
         {
             // The lock is released here when any exception is raised inside the try block.
             if (handle != 0)
                 syncLock.Exit(handle);
+
+            if (e is InvalidStateException)
+                throw;
         }
     }
 }
