@@ -493,7 +493,7 @@ break;
 /// <exception cref="InvalidArgumentException">Specified tile is invalid.</exception>
 internal void SetActiveTile(int tile)
 {
-if (tile >= 0 || tile <= 5)
+if (tile >= 0 && tile <= 5)
 {
 if (tile != activeTile)
 {
@@ -1385,6 +1385,10 @@ needsRedraw = false;
 
 if (graphics != null)
 {
+if (canvas == null)
+{
+RebuildCanvas();
+}
 canvas.PaintTo(graphics, Location().X, Location().Y);
 }
 }
