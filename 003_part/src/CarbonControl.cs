@@ -384,7 +384,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 	/// </summary>
 	internal void SetIndex(int index)
 	{
-		if (index >= 0 || index <= 11)
+		if (index >= 0 && index <= 11)
 		{
 			if (index != currentIndex)
 			{
@@ -1018,6 +1018,10 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 			dirty = false;
 			if ((object)graphics != null)
 			{
+				if (surface == null)
+				{
+					RebuildSurface();
+				}
 				surface.PaintTo(graphics, this.Location().X, this.Location().Y);
 			}
 		}
