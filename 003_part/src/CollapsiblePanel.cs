@@ -470,7 +470,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 			// When the panel is open, forward tabbing from the leading guard moves to the next
 			// control before the trailing guard. If there is none, or the panel is at caption
 			// height, focus parks on the middle guard.
-			if(leadFocusButton.SelectNextControl(trailFocusButton,false,true,true,false)==false)
+			if(captionPanel.SelectNextControl(null,true,true,true,false)==false && content.SelectNextControl(null,true,true,true,false)==false && buttonBar.SelectNextControl(null,true,true,true,false)==false)
 				guardFocusButton.Focus();
 		}
 		else
@@ -487,7 +487,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 	{
 		// Backward tabbing from the trailing guard moves to the previous control inside, falling
 		// back to the middle guard.
-		if(trailFocusButton.SelectNextControl(guardFocusButton,true,true,true,false)==false)
+		if(buttonBar.SelectNextControl(null,false,true,true,false)==false && content.SelectNextControl(null,false,true,true,false)==false && captionPanel.SelectNextControl(null,false,true,true,false)==false)
 			guardFocusButton.Focus();
 	}
 
