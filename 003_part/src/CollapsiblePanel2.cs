@@ -528,6 +528,12 @@ internal sealed class CollapsiblePanel2 : Panel, IControlElement, IKeyHandler, I
             SetTop(26);
         }
         SetLeft(base.Width);
+        if (buttons != null && labels != null) {
+            Show();
+            buttons[0].SetLocation(new Point(base.Width - 9 - buttons[0].Width(), 0));
+            labels[0].SetLeft(base.Width - 18);
+            Arrange();
+        }
         base.OnSizeChanged(e);
     }
     /// <summary>
