@@ -146,6 +146,10 @@ internal sealed class ConditionalTimer : IDisposable
 			// directly in case the timer has not run it.
 			while (true)
 			{
+				if (isDisposed)
+				{
+					return;
+				}
 				if (this.conditionMet)
 				{
 					break;
@@ -154,14 +158,24 @@ internal sealed class ConditionalTimer : IDisposable
 				if (waitCount == 20)
 				{
 					waitCount = 0;
-					conditionTimer.TryFire();
+					CallbackTimer pollTimer = conditionTimer;
+					if (isDisposed || pollTimer == null)
+					{
+						return;
+					}
+					pollTimer.TryFire();
 				}
 				ThreadYielder.Wait(10);
 			}
 		}
 		// Reached once the condition is met or waiting is off; with waitForCondition false the
 		// work never waits.
-		conditionTimer.Resume();
+		CallbackTimer checkTimer = conditionTimer;
+		if (isDisposed || checkTimer == null)
+		{
+			return;
+		}
+		checkTimer.Resume();
 		if (completionTimer != null)
 		{
 			completionTimer.Dispose();
