@@ -214,7 +214,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
 
     internal void SetActiveSlot(int slot)
     {
-        if (slot >= 0 || slot <= 1)
+        if (slot >= 0 && slot <= 1)
         {
             // Choosing the slot that is already active does nothing and notifies no one.
             if (slot != this.activeSlot)
@@ -717,6 +717,10 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.isDirty = false;
             if (graphics != null)
             {
+                if (this.surface == null)
+                {
+                    this.RebuildSurface();
+                }
                 this.surface.PaintTo(graphics, this.Location().X, this.Location().Y);
             }
         }
