@@ -461,7 +461,7 @@ internal sealed class FolderBrowser
             walkItem = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)4, rootItem);
             itemCount = 0;
             caretIndex = 0;
-            while ((int)walkItem != 0)
+            while (walkItem != IntPtr.Zero)
             {
                 walkItem = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)6, walkItem);
                 itemCount++;
