@@ -272,7 +272,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 
 	internal void SelectCell(int index)
 	{
-		if (index >= 0 || index <= 19)
+		if (index >= 0 && index <= 19)
 		{
 			if (index != selectedIndex)
 			{
@@ -738,7 +738,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		{
 			// dirty is cleared even when no Graphics is given.
 			dirty = false;
-			if (graphics != null)
+			if (graphics != null && surface != null)
 			{
 				surface.PaintTo(graphics, Location().X, Location().Y);
 			}
