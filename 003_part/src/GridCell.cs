@@ -352,8 +352,8 @@ this.Show();
 
 this.size=new Size(value,this.size.Height);
 
-this.Arrange();
 this.needsRedraw=true;
+this.Arrange();
 
 if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 	((IClickable)(this.host)).SetHitTarget(this,true);
@@ -372,8 +372,8 @@ this.Show();
 
 this.size=new Size(this.size.Width,value);
 
-this.Arrange();
 this.needsRedraw=true;
+this.Arrange();
 
 if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
 	((IClickable)(this.host)).SetHitTarget(this,true);
@@ -775,7 +775,7 @@ if(this.updateDepth==0 && this.IsPressed() &&
 // The redraw flag is cleared even when there is no Graphics to paint to.
 this.needsRedraw=false;
 
-if(graphics!=null)
+if(graphics!=null && this.surface!=null)
 this.surface.PaintTo(graphics,this.Location().X,this.Location().Y);
 }
 
