@@ -3381,8 +3381,8 @@ sealed class ImageLayoutCalculator
     }
 
     /// <summary>
-    /// Five by five grid. Rows use SplitFive; columns use the same margin rule, with a separate
-    /// rule for the inner gaps.
+    /// Five by five grid. Rows use SplitFive; columns apply the same margin and gap rule, written
+    /// out inline.
     /// </summary>
     static void SevenBandAltLayout(bool clamped, int areaWidth, int areaHeight, int imageWidth, int imageHeight, ref int tileWidth, ref int tileHeight,
         ref int column1, ref int column2, ref int column3, ref int column4, ref int column5,
@@ -3410,8 +3410,8 @@ sealed class ImageLayoutCalculator
             columnSide = 0;
             columnFirst = rest;
         }
-        int columnOther = columnFirst >> 4;
-        columnFirst -= (columnOther << 1) - columnOther;
+        int columnOther = columnFirst >> 2;
+        columnFirst -= (columnOther << 1) + columnOther;
 
         column1 = columnSide;
         column2 = column1 + tw + columnFirst;
