@@ -68,7 +68,7 @@ using System.Windows.Forms;
 		internal static ItemStrip CreateStripFull(IControlElement parent, Size itemSize, ItemSelectedHandler handler, int count, Point location, int width, 
 			string[] labels, bool visible, bool enabled, bool option)
 		{
-			return Build(parent,itemSize,handler,count,location,width,labels,visible,enabled,false,1,System.Drawing.Color.Silver,false,string.Empty);
+			return Build(parent,itemSize,handler,count,location,width,labels,visible,enabled,option,1,System.Drawing.Color.Silver,false,string.Empty);
 		}
 		internal static ItemStrip CreateStripColored(IControlElement parent, Size itemSize, ItemSelectedHandler handler, int count, Point location, int width, 
 			string[] labels, bool visible, bool enabled, bool option, int border, Color borderColor)
