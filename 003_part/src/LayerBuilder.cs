@@ -409,7 +409,8 @@ internal abstract partial class LayerBuilder : ComparisonFormBase
             }
         }
         // Below 5 the sample tiles and composite are released as well and the grid emptied; at
-        // exactly 5 only the composite goes, since the tiles and overlays depend on layer 4 alone.
+        // exactly 5 only the composite and plus overlay go, since the tiles and minus overlay
+        // depend on layer 4 alone.
         if (item_list_index < 5)
         {
             if (this.CompositeLayer != null)
@@ -432,6 +433,11 @@ internal abstract partial class LayerBuilder : ComparisonFormBase
         {
             this.CompositeLayer.Dispose();
             this.CompositeLayer = null;
+        }
+        if (released_index == 5 && this.m_square_bitmap_plus != null)
+        {
+            this.m_square_bitmap_plus.Dispose();
+            this.m_square_bitmap_plus = null;
         }
         // The derived form is told last so it can release its own layers above slot 5.
         this.OnLayersReleased(item_list_index);
