@@ -226,7 +226,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
         }
     }
     internal void SetAnchorState(int state) {
-        if (state >= 0 || state <= 3) {
+        if (state >= 0 && state <= 3) {
             if (state != anchorState) {
                 // The same ApplyAnchor call is made for the old corner before the state changes
                 // and then for the new corner, so every switch issues a matching pair. Keep the
@@ -623,6 +623,9 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
             // needsRepaint is cleared only by an actual paint pass.
             needsRepaint = false;
             if (graphics != null) {
+                if (surface == null) {
+                    this.EnsureSurface();
+                }
                 // Paint the surface onto the graphics.
                 surface.PaintTo(graphics, Location().X, Location().Y);
             }
