@@ -229,7 +229,7 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
                         }
                         finally
                         {
-                            if (outerTaken) { outerLock.Exit(outerToken); }
+                            if (outerTaken) { outerLock.Exit(outerToken); outerTaken = false; }
                         }
                     }
                 }
@@ -365,14 +365,14 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
                     address = (byte*)(void*)KernelNative.VirtualAllocWithFallback((IntPtr)(baseAddress + (offset << 12)), count << 12, MemCommit, PageExecute);
                     // A failed commit is returned to the pool as uncommitted, so the blocks
                     // reserved above are given back.
-                    if (address == null) { failed = new MemoryBlock(this, owner, address, count, false); failed.Dispose(); return null; }
+                    if (address == null) { failed = new MemoryBlock(this, owner, baseAddress + (offset << 12), count, false); failed.Dispose(); return null; }
                     return new MemoryBlock(this, owner, address, count, true);
                 }
 
                 if (kind == BlockAllocator.PoolKind.Locked)
                 {
                     address = (byte*)(void*)KernelNative.VirtualAllocWithFallback((IntPtr)(baseAddress + (offset << 12)), count << 12, MemCommit, PageReadWrite);
-                    if (address == null) { failed = new MemoryBlock(this, owner, address, count, false); failed.Dispose(); return null; }
+                    if (address == null) { failed = new MemoryBlock(this, owner, baseAddress + (offset << 12), count, false); failed.Dispose(); return null; }
                     // Each page is locked one at a time, so a page that cannot be locked does not
                     // stop the other pages from being locked.
                     if (count == 1)
@@ -392,21 +392,21 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
                 }
 
                 address = (byte*)(void*)KernelNative.VirtualAllocWithFallback((IntPtr)(baseAddress + (offset << 12)), count << 12, MemCommit, PageReadWrite);
-                if (address == null) { failed = new MemoryBlock(this, owner, address, count, false); failed.Dispose(); return null; }
+                if (address == null) { failed = new MemoryBlock(this, owner, baseAddress + (offset << 12), count, false); failed.Dispose(); return null; }
                 return new MemoryBlock(this, owner, address, count, true);
             }
 
             if (kind == BlockAllocator.PoolKind.Executable)
             {
                 address = (byte*)(void*)KernelNative.VirtualAllocWithFallback((IntPtr)(baseAddress + offset * NativeSegment.pageSize), count * NativeSegment.pageSize, MemCommit, PageExecute);
-                if (address == null) { failed = new MemoryBlock(this, owner, address, count, false); failed.Dispose(); return null; }
+                if (address == null) { failed = new MemoryBlock(this, owner, baseAddress + offset * NativeSegment.pageSize, count, false); failed.Dispose(); return null; }
                 return new MemoryBlock(this, owner, address, count, true);
             }
 
             if (kind == BlockAllocator.PoolKind.Locked)
             {
                 address = (byte*)(void*)KernelNative.VirtualAllocWithFallback((IntPtr)(baseAddress + offset * NativeSegment.pageSize), count * NativeSegment.pageSize, MemCommit, PageReadWrite);
-                if (address == null) { failed = new MemoryBlock(this, owner, address, count, false); failed.Dispose(); return null; }
+                if (address == null) { failed = new MemoryBlock(this, owner, baseAddress + offset * NativeSegment.pageSize, count, false); failed.Dispose(); return null; }
                 if (count == 1)
                 {
                     KernelNative.VirtualLockWithFallback((IntPtr)address, NativeSegment.pageSize);
@@ -424,7 +424,7 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
             }
 
             address = (byte*)(void*)KernelNative.VirtualAllocWithFallback((IntPtr)(baseAddress + offset * NativeSegment.pageSize), count * NativeSegment.pageSize, MemCommit, PageReadWrite);
-            if (address == null) { failed = new MemoryBlock(this, owner, address, count, false); failed.Dispose(); return null; }
+            if (address == null) { failed = new MemoryBlock(this, owner, baseAddress + offset * NativeSegment.pageSize, count, false); failed.Dispose(); return null; }
             return new MemoryBlock(this, owner, address, count, true);
         }
         catch (Exception)
@@ -493,7 +493,7 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
                     // empty. Under the outer lock, availableCount is zeroed so that concurrent
                     // Allocate calls fail, and the whole reservation is freed below instead of
                     // being split into ranges.
-                    if (count == usedCount)
+                    if (!reinserting && count == usedCount)
                     {
                         try
                         {
@@ -554,7 +554,7 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
                 }
                 else
                 {
-                    if (count == usedCount)
+                    if (!reinserting && count == usedCount)
                     {
                         try
                         {
@@ -722,7 +722,7 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
                 // A free range longer than the active range replaces it, so the longest run is
                 // always the one being carved. When the two are adjacent they merge instead, with
                 // no swap.
-                if (largestFree.end <= available) { break; }
+                if (largestFree.end <= available || largestFree.useCount == 0) { break; }
 
                 try
                 {
@@ -833,7 +833,7 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
         if (committed)
         {
             KernelNative.VirtualUnlockWithFallback(freeAddress, freeSize);
-            KernelNative.VirtualFreeWithFallback(freeAddress, freeSize, MemRelease);
+            KernelNative.VirtualFreeWithFallback(freeAddress, freeSize, MemDecommit);
             // The range that took these blocks was stored with useCount 0 so that no allocation or
             // merge touched it while its pages were still committed. Setting it to 1 only after
             // VirtualFree returns makes it reusable and mergeable.
