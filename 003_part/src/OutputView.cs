@@ -2425,7 +2425,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 					{
 						if (borderWidth > 0)
 						{
-							canvas.TryInvokeFourIntsUintRefBool(0, 0, Width(), Height(), group, borderWidth, ref changed);
+							canvas.TryInvokeFourIntsUintRefBool(0, 0, Width(), Height(), borderColor, borderWidth, ref changed);
 						}
 						canvas.ResizeFrom(scaledSecondary, false, group);
 					}
