@@ -23,6 +23,8 @@ internal class PeriodicTimer : IDisposable
 
 	private volatile bool inCallback;
 
+	private volatile int callbackThread;
+
 	private volatile int paused = 1;
 
 	private CriticalLock gate = new CriticalLock();
@@ -188,7 +190,6 @@ internal class PeriodicTimer : IDisposable
 		{
 			if (isDisposed)
 			{
-				inCallback = false;
 				return;
 			}
 			try
@@ -196,7 +197,6 @@ internal class PeriodicTimer : IDisposable
 				gate.Enter(ref lockToken);
 				if (isDisposed)
 				{
-					inCallback = false;
 					break;
 				}
 				if (paused != 0)
@@ -216,6 +216,7 @@ internal class PeriodicTimer : IDisposable
 				{
 					break;
 				}
+				callbackThread = Thread.CurrentThread.ManagedThreadId;
 				inCallback = true;
 			}
 			finally
@@ -295,7 +296,7 @@ internal class PeriodicTimer : IDisposable
 				}
 				// Waits for a running callback to return, so after Dispose the callback is not in
 				// progress.
-				while (inCallback)
+				while (inCallback && callbackThread != Thread.CurrentThread.ManagedThreadId)
 				{
 					if (spinner == null)
 					{
