@@ -112,9 +112,9 @@ internal sealed class PixelOps
         // the grey result is left in the work buffer.
         if (!toPixels)
         { // Into the work buffer.
-            // Make all pixels opaque first.
+            // Make all pixels opaque first, unless they are the work buffer, which ends opaque anyway.
             pD = pixels;
-            for (int i = 0; i < n; i++)
+            for (int i = 0; pixels != workBuffer && i < n; i++)
             {
                 b = *pD;
                 *(pB + 3) = (byte)255;
