@@ -85,7 +85,7 @@ internal sealed unsafe class PooledBlock : CriticalFinalizerObject, IDisposable 
     /// failure.
     /// </summary>
     internal bool TryBeginAccess() {
-        if (disposed || closed)
+        if ((disposed || closed) && !clearingForRelease)
             return false;
         if (kind != BlockAllocator.PoolKind.Guarded)
             return false;
@@ -93,7 +93,7 @@ internal sealed unsafe class PooledBlock : CriticalFinalizerObject, IDisposable 
     }
 
     internal void EndAccess() {
-        if (disposed || closed)
+        if ((disposed || closed) && !clearingForRelease)
             return;
         if (kind != BlockAllocator.PoolKind.Guarded)
             return;
