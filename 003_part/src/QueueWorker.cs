@@ -210,11 +210,11 @@ internal sealed class QueueWorker : FinalCleanup
 							}
 							popped = ManagedStateCleaner.IdleThreads1.Pop();
 							// Another thread changed the stack between Peek and Pop; the popped
-							// worker is not the one checked, so it is pushed back instead of
-							// stopped.
+							// worker, if any, is not the one checked, so it is pushed back instead
+							// of stopped.
 							if (worker != popped)
 							{
-								putBack = true;
+								putBack = popped != null;
 								break;
 							}
 							worker.RequestStop();
@@ -383,7 +383,7 @@ internal sealed class QueueWorker : FinalCleanup
 							popped = ManagedStateCleaner.IdleThreads2.Pop();
 							if (worker != popped)
 							{
-								putBack = true;
+								putBack = popped != null;
 								break;
 							}
 							worker.RequestStop();
@@ -548,7 +548,7 @@ internal sealed class QueueWorker : FinalCleanup
 							popped = ManagedStateCleaner.IdleThreads3.Pop();
 							if (worker != popped)
 							{
-								putBack = true;
+								putBack = popped != null;
 								break;
 							}
 							worker.RequestStop();
@@ -713,7 +713,7 @@ internal sealed class QueueWorker : FinalCleanup
 							popped = ManagedStateCleaner.IdleThreads4.Pop();
 							if (worker != popped)
 							{
-								putBack = true;
+								putBack = popped != null;
 								break;
 							}
 							worker.RequestStop();
@@ -878,7 +878,7 @@ internal sealed class QueueWorker : FinalCleanup
 							popped = ManagedStateCleaner.IdleThreads5.Pop();
 							if (worker != popped)
 							{
-								putBack = true;
+								putBack = popped != null;
 								break;
 							}
 							worker.RequestStop();
@@ -1043,7 +1043,7 @@ internal sealed class QueueWorker : FinalCleanup
 							popped = ManagedStateCleaner.IdleThreads6.Pop();
 							if (worker != popped)
 							{
-								putBack = true;
+								putBack = popped != null;
 								break;
 							}
 							worker.RequestStop();
