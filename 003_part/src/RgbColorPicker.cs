@@ -2024,12 +2024,18 @@ internal sealed class RgbColorPicker : IPointChecker, IPointerTarget, IControlEl
 		uint changed = 0;
 		if (source == null) throw new InvalidArgumentException();
 		Show();
-		// Loads the source's working tables, not its base ones, as this picker's base and working
-		// tables.
-		changed += (uint)(LoadTables(source.red, source.green, source.blue)?1:0);
-		// Then takes over the source's strip order.
-		changed += (uint)(this.AdoptChannel(source)?1:0);
-		Arrange();
+		try
+		{
+			// Loads the source's working tables, not its base ones, as this picker's base and working
+			// tables.
+			changed += (uint)(LoadTables(source.red, source.green, source.blue)?1:0);
+			// Then takes over the source's strip order.
+			changed += (uint)(this.AdoptChannel(source)?1:0);
+		}
+		finally
+		{
+			Arrange();
+		}
 		this.dirty = true;
 		if (this.suspendCount == 0 && changed > 0u)(this.client as IClickable).SetHitTarget(this, false);
 	}
