@@ -229,7 +229,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
 
     internal void SetSide (int side)
     {
-        if (side >= 0 || side <= 3) {
+        if (side >= 0 && side <= 3) {
             if (side != selectedSide) {
                 // Re-applying the highlight on the current side is the only step that removes it,
                 // so this must run before selectedSide changes.
@@ -663,6 +663,8 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
             && IsActive ()) {
             // dirty is cleared even when graphics is null.
             dirty = false;
+            if (canvas == null)
+                RebuildCanvas ();
             if (graphics != null)
                 canvas.PaintTo (graphics, this.Location ().X, this.Location ().Y);
         }
