@@ -717,6 +717,8 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
     this.dirty = false;
     if (graphics == null)
       return;
+    if (this.canvas == null)
+      this.RebuildCanvas();
     this.canvas.PaintTo(graphics, this.Location().X, this.Location().Y);
   }
 
