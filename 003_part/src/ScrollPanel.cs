@@ -569,10 +569,10 @@ internal sealed class ScrollPanel : Panel, IControlElement
                 }
                 else
                 {
-                    // The negative-only range maps onto 0..(max + span + 1), matching the offset
+                    // The negative-only range maps onto 0..(max - min), matching the offset
                     // that GetCurrentValue and SetValue use in the same branch. All three must
                     // change together.
-                    this.scrollBar.SetMaximum(maxOffset + (maxOffset - minOffset + 1), false);
+                    this.scrollBar.SetMaximum(maxOffset - minOffset, false);
 
                     step = (maxOffset - minOffset) / stepDivisor;
 
@@ -686,7 +686,7 @@ internal sealed class ScrollPanel : Panel, IControlElement
                 }
                 else
                 {
-                    this.scrollBar.SetMaximum(maxOffset + (maxOffset - minOffset + 1), false);
+                    this.scrollBar.SetMaximum(maxOffset - minOffset, false);
 
                     step = (maxOffset - minOffset) / stepDivisor;
 
@@ -766,7 +766,7 @@ internal sealed class ScrollPanel : Panel, IControlElement
         // This reverses the offset SetValue applies when both bounds are negative. The two
         // expressions must stay mirror images, or reading back a value just set returns a
         // different number.
-        return scrollBar.GetCurrentValue() - (maxOffset - minOffset + 1);
+        return scrollBar.GetCurrentValue() + minOffset;
     }
 
 	internal void SetValue(int value)
@@ -802,9 +802,9 @@ internal sealed class ScrollPanel : Panel, IControlElement
                     }
                     else
                     {
-                        if (scrollBar.GetCurrentValue() != maxOffset + (maxOffset - minOffset + 1))
+                        if (scrollBar.GetCurrentValue() != maxOffset - minOffset)
                         {
-                            scrollBar.ScrollToValue(maxOffset + (maxOffset - minOffset + 1));
+                            scrollBar.ScrollToValue(maxOffset - minOffset);
                         }
                     }
                 }
@@ -829,9 +829,9 @@ internal sealed class ScrollPanel : Panel, IControlElement
                     }
                     else
                     {
-                        if (scrollBar.GetCurrentValue() != value + (maxOffset - minOffset + 1))
+                        if (scrollBar.GetCurrentValue() != value - minOffset)
                         {
-                            scrollBar.ScrollToValue(value + (maxOffset - minOffset + 1));
+                            scrollBar.ScrollToValue(value - minOffset);
                         }
                     }
                 }
