@@ -415,7 +415,7 @@ using System.Drawing;
             }
             else
             {
-                length   = (this.maximum + (this.maximum - this.minimum + 1)) / this.largeStep;
+                length   = (this.maximum - this.minimum) / this.largeStep;
                 length   = length < this.smallStep ? this.smallStep : length;
                 new_step = length / this.repeatTime;
                 new_step = length - new_step * this.repeatTime > 0 ? new_step + 1 : new_step;
@@ -478,12 +478,12 @@ using System.Drawing;
                 }
                 else
                 {
-                    // When both bounds are negative, the offset used is the range size plus one.
-                    // Example: minimum -10, maximum -4 gives -4 + 7 = 3 as the scroll bar maximum.
+                    // When both bounds are negative, the scroll bar maximum is the range size.
+                    // Example: minimum -10, maximum -4 gives -4 - -10 = 6 as the scroll bar maximum.
                     // GetScrollPosition and SetScrollPosition use the same offset, so all three
                     // must change together.
-                    this.scrollBar.SetMaximum(this.maximum + (this.maximum - this.minimum + 1), false);
-                    length   = (this.maximum + (this.maximum - this.minimum + 1)) / this.largeStep;
+                    this.scrollBar.SetMaximum(this.maximum - this.minimum, false);
+                    length   = (this.maximum - this.minimum) / this.largeStep;
                     length   = length < this.smallStep ? this.smallStep : length;
                     new_step = length / this.repeatTime;
                     new_step = length - new_step * this.repeatTime > 0 ? new_step + 1 : new_step;
@@ -568,8 +568,8 @@ using System.Drawing;
                 }
                 else
                 {
-                    this.scrollBar.SetMaximum(this.maximum + (this.maximum - this.minimum + 1), false);
-                    length   = (this.maximum + (this.maximum - this.minimum + 1)) / this.largeStep;
+                    this.scrollBar.SetMaximum(this.maximum - this.minimum, false);
+                    length   = (this.maximum - this.minimum) / this.largeStep;
                     length   = length < this.smallStep ? this.smallStep : length;
                     new_step = length / this.repeatTime;
                     new_step = length - new_step * this.repeatTime > 0 ? new_step + 1 : new_step;
@@ -629,7 +629,7 @@ using System.Drawing;
             else if(this.maximum >= 0)
                 return this.scrollBar.GetLogicalValue() - -this.minimum;
             else
-                return this.scrollBar.GetLogicalValue() - (this.maximum - this.minimum + 1);
+                return this.scrollBar.GetLogicalValue() + this.minimum;
         }
 
         /// <summary>
@@ -659,8 +659,8 @@ using System.Drawing;
                 }
                 else
                 {
-                    if(this.scrollBar.GetLogicalValue() != this.maximum + (this.maximum - this.minimum + 1))
-                        this.scrollBar.ScrollTo(this.maximum + (this.maximum - this.minimum + 1));
+                    if(this.scrollBar.GetLogicalValue() != this.maximum - this.minimum)
+                        this.scrollBar.ScrollTo(this.maximum - this.minimum);
                 }
             }   
             else
@@ -677,8 +677,8 @@ using System.Drawing;
         }
                 else
                 {
-                    if(this.scrollBar.GetLogicalValue() != value + (this.maximum - this.minimum + 1))
-                        this.scrollBar.ScrollTo(value + (this.maximum - this.minimum + 1));
+                    if(this.scrollBar.GetLogicalValue() != value - this.minimum)
+                        this.scrollBar.ScrollTo(value - this.minimum);
                 }             
         }
         }
