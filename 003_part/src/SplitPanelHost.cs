@@ -1178,7 +1178,7 @@ else
 sideBar.SetLocation(new Point(Width()-sideBar.Width(),0));}}}
 else
 {
-secondaryPanel.SetSize(new Size(Width()-AppEnvironment.LayoutBandQ,Height()));}
+secondaryPanel.SetSize(new Size(Width(),Height()));}
 if(sideBar!=null)
 {
 sideBar.SetTop(base.Height);}}
