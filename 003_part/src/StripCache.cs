@@ -400,6 +400,7 @@ sealed class StripCache
 
             //領域操作にエラー発生
             barLock.Exit(handle);
+            handle = 0;
 
             //要求データのエラーを発生
             throw new InvalidStateException();
@@ -629,6 +630,7 @@ sealed class StripCache
 
             //領域操作にエラー発生
             verticalLock.Exit(handle);
+            handle = 0;
 
             //要求データのエラーを発生
             throw new InvalidStateException();
@@ -855,6 +857,7 @@ sealed class StripCache
 
             //領域操作にエラー発生
             horizontalLock.Exit(handle);
+            handle = 0;
 
             //要求データのエラーを発生
             throw new InvalidStateException();
