@@ -253,7 +253,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
     /// </summary>
     internal void SelectIndex(int index)
     {
-        if (index >= 0 || index <= 24)
+        if (index >= 0 && index <= 24)
         {
             if (index != selectedIndex)
             {
@@ -745,7 +745,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
         {
             // This is cleared even when graphics is null.
             needsRepaint = false;
-            if (graphics != null)
+            if (graphics != null && canvas != null)
             {
                 canvas.PaintTo(graphics, Location().X, Location().Y);
             }
