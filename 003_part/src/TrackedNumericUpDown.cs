@@ -11,7 +11,7 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 	private static CriticalLock registryLock = new CriticalLock();
 
 	/// <summary>
-	/// A shared registry that grows in steps of 1024 slots. No code here ever clears a slot.
+	/// A shared registry that grows in steps of 1024 slots. A slot is cleared when its spinner is disposed.
 	/// </summary>
 	private static TrackedNumericUpDown[] registry = new TrackedNumericUpDown[1024];
 
@@ -168,6 +168,34 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 				TrackedNumericUpDown.registryLock.Exit(token);
 			}
 		}
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		int token = 0;
+		try
+		{
+			do
+			{
+				TrackedNumericUpDown.registryLock.TryEnter(ref token);
+			}
+			while (token == 0);
+			for (int i = 0; i < TrackedNumericUpDown.registry.Length; i++)
+			{
+				if (TrackedNumericUpDown.registry[i] == this)
+				{
+					TrackedNumericUpDown.registry[i] = null;
+				}
+			}
+		}
+		finally
+		{
+			if (token != 0)
+			{
+				TrackedNumericUpDown.registryLock.Exit(token);
+			}
+		}
+		base.Dispose(disposing);
 	}
 
 	public new Point Location()
