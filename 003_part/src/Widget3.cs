@@ -1016,6 +1016,11 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			if ((object)aG != null)
 			{
+				if (composite == null)
+				{
+					EnsureComposite();
+				}
+
 				composite.PaintTo(aG, Location().X, Location().Y);
 			}
 		}
@@ -1225,7 +1230,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			frontSurface = image;
 
-			RebuildComposite(true, false, false, 0, 0);
+			RebuildComposite(true, false, false, backSurface.GetOriginX(), backSurface.GetOriginY());
 
 			return;
 		}
@@ -1561,7 +1566,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 		backSurface = image;
 
-		RebuildComposite(false, true, false, 0, 0);
+		RebuildComposite(false, true, false, backSurface.GetOriginX(), backSurface.GetOriginY());
 	}
 
 	/// <summary>
@@ -1807,6 +1812,19 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 			backChanged = true;
 			frontSurface = front;
 			backSurface = back;
+		}
+
+		if ((int)backWidth != backSurface.GetOriginX())
+		{
+			backWidth = (uint)backSurface.GetOriginX();
+			sourceOffset = (uint)(backSurface.GetOriginX() >> 1);
+		}
+
+		// With only one surface new, RebuildComposite takes the back's own size, not the clamped one.
+		if ((frontChanged == false) || (backChanged == false))
+		{
+			width = backSurface.GetOriginX();
+			height = backSurface.GetOriginY();
 		}
 
 		// A width of 0 means no old back was clamped. A full merge is then forced only when the
