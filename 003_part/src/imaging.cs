@@ -195,14 +195,14 @@ internal sealed class ImageLookupTables
         }
 
         // ClampTable is indexed by (a << 8) | b and holds that 16-bit value divided by 255
-        // (truncated); index 0 is written separately because the loop starts at 1.
+        // (truncated, capped at 255); index 0 is written separately because the loop starts at 1.
         ClampTable = (byte*) ((IntPtr) ScaleTable + 2099200);
         cursor = ClampTable;
         *cursor = 0;
         cursor++;
         for (int index = 1; index < 65536; index++)
         {
-            *cursor = (byte) (index / 255);
+            *cursor = (byte) Math.Min(index / 255, 255);
             cursor++;
         }
 
@@ -837,8 +837,8 @@ internal sealed class ImageFilters
                         result = median;
                         original = *src;
                         // Blending looks up (filtered << 8 | original) / 255 per channel; for
-                        // example, 255 and 255 give 65535 / 255, which is 257 and wraps to 1 as a
-                        // byte.
+                        // example, 255 and 255 give 65535 / 255, which is 257 and is capped at
+                        // 255.
                         index = ((uint) (*resultBytes) << 8) | *originalBytes;
                         *resultBytes = ImageLookupTables.ClampTable[(int) index];
                         index = ((uint) (*(resultBytes + 1)) << 8) | *(originalBytes + 1);
@@ -1066,8 +1066,8 @@ internal sealed class ImageFilters
                 if (blend)
                 {
                     result = picked;
-                    // This reads the same sampled pixel as picked, not the pixel at (x, y).
-                    original = *sample;
+                    // This reads the pixel at (x, y).
+                    original = *(source + width * y + x);
                     index = ((uint) (*resultBytes) << 8) | *originalBytes;
                     *resultBytes = ImageLookupTables.ClampTable[(int) index];
                     index = ((uint) (*(resultBytes + 1)) << 8) | *(originalBytes + 1);
