@@ -614,9 +614,9 @@ if (newWidth != size.Width)
 {
 Show();
 size = new Size(newWidth, size.Height);
-Arrange();
-
 needsRedraw = true;
+
+Arrange();
 
 if (layoutSuspendCount == 0)
 {
@@ -649,9 +649,9 @@ if (newHeight != size.Height)
 {
 Show();
 size = new Size(size.Width, newHeight);
-Arrange();
-
 needsRedraw = true;
+
+Arrange();
 
 if (layoutSuspendCount == 0)
 {
@@ -898,7 +898,7 @@ needsRedraw = true;
 
 if (layoutSuspendCount == 0)
 {
-if (visible && IsActive() && !initializing)
+if (IsActive() && !initializing)
 {
 ((IClickable)host).SetHitTarget(this, false);
 }

@@ -457,8 +457,8 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 		{
 			this.Show();
 			size = new System.Drawing.Size(width, size.Height);
-			this.Arrange();
 			dirty = true;
+			this.Arrange();
 			if (suspendCount == 0 && engaged && IsActive() && !constructing)
 			{
 				((IClickable)host).SetHitTarget(this, true);
@@ -475,8 +475,8 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 		{
 			this.Show();
 			size = new System.Drawing.Size(size.Width, height);
-			this.Arrange();
 			dirty = true;
+			this.Arrange();
 			if (suspendCount == 0 && engaged && IsActive() && !constructing)
 			{
 				((IClickable)host).SetHitTarget(this, true);
@@ -625,7 +625,7 @@ internal sealed class CarbonControl : ControlBase, IPointerTarget, IControlEleme
 		{
 			engaged = false;
 			dirty = true;
-			if (suspendCount == 0 && engaged && IsActive() && !constructing)
+			if (suspendCount == 0 && IsActive() && !constructing)
 			{
 				((IClickable)host).SetHitTarget(this, false);
 			}

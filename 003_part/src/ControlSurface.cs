@@ -322,8 +322,8 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
         if (width != this.size.Width) {
             this.Show();
             this.size = new System.Drawing.Size(width, this.size.Height);
-            this.Arrange();
             this.needs_redraw = true;
+            this.Arrange();
             if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, true); }
         }
     }
@@ -334,8 +334,8 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
         if (height != this.size.Height) {
             this.Show();
             this.size = new System.Drawing.Size(this.size.Width, height);
-            this.Arrange();
             this.needs_redraw = true;
+            this.Arrange();
             if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, true); }
         }
     }
@@ -449,7 +449,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
         if (this.visible) {
             this.visible = false;
             this.needs_redraw = true;
-            if (this.lock_count == 0 && this.visible && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
+            if (this.lock_count == 0 && this.IsActive() && !this.initializing) { ((IClickable)this.host).SetHitTarget(this, false); }
         }
     }
     /// <summary>Toggles MapArea visibility.</summary>
@@ -616,6 +616,7 @@ internal sealed class ControlSurface : ControlBase, IPointerTarget, IControlElem
             // sets it. rect only decides whether Draw paints at all; PaintTo receives just the
             // position.
             this.needs_redraw = false;
+            if (this.buffer == null) { this.RebuildBuffer(); }
             if (device != null) {
                 this.buffer.PaintTo(device, this.Location().X, this.Location().Y);
             }

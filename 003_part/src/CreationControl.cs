@@ -293,8 +293,8 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         {
             this.Show();
             this.size = new Size(width, this.size.Height);
-            this.Arrange();
             this.isDirty = true;
+            this.Arrange();
             if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)((object)this.host)).SetHitTarget(this, true);
@@ -312,8 +312,8 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         {
             this.Show();
             this.size = new Size(this.size.Width, height);
-            this.Arrange();
             this.isDirty = true;
+            this.Arrange();
             if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)((object)this.host)).SetHitTarget(this, true);

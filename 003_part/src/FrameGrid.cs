@@ -350,8 +350,8 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		{
 			Show();
 			size = new System.Drawing.Size(width, size.Height);
-			Arrange();
 			dirty = true;
+			Arrange();
 			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, true);
@@ -369,8 +369,8 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		{
 			Show();
 			size = new System.Drawing.Size(size.Width, height);
-			Arrange();
 			dirty = true;
+			Arrange();
 			if (suspendCount == 0 && pressed && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, true);
@@ -506,7 +506,7 @@ internal sealed class FrameGrid : ControlBase, IPointerTarget, IControlElement
 		{
 			pressed = false;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsActive() && !initializing)
+			if (suspendCount == 0 && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}

@@ -521,7 +521,7 @@ if(this.pressed==true)
 this.pressed=false;
 this.needsRedraw=true;
 
-if(this.updateDepth==0 && this.pressed && this.IsActive() && !this.initializing)
+if(this.updateDepth==0 && this.IsActive() && !this.initializing)
 ((IClickable)(this.host)).SetHitTarget(this,false);
 }
 

@@ -290,7 +290,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
 
     internal void SelectIndex(int index)
     {
-        if (index < 0 && index > 20)
+        if (index < 0 || index > 20)
         {
             if (!this.allowDeselect)
             {
@@ -547,7 +547,7 @@ internal sealed class GridPanel : ControlBase, IPointerTarget, IControlElement
         {
             this.isShown = false;
             this.isDirty = true;
-            if (this.updateDepth == 0 && this.isShown && this.IsActive() && !this.isInitializing)
+            if (this.updateDepth == 0 && this.IsActive() && !this.isInitializing)
             {
                 (this.host as IClickable).SetHitTarget(this, false);
             }

@@ -291,8 +291,8 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
         if (width != size.Width) {
             this.Show();
             size = new System.Drawing.Size(width, size.Height);
-            this.Arrange();
             needsRepaint = true;
+            this.Arrange();
             if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                 ((IClickable)host).SetHitTarget(this, true);
             }
@@ -308,8 +308,8 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
         if (height != size.Height) {
             this.Show();
             size = new System.Drawing.Size(size.Width, height);
-            this.Arrange();
             needsRepaint = true;
+            this.Arrange();
             if (updateDepth == 0 && enabled && IsActive() && !initializing) {
                 ((IClickable)host).SetHitTarget(this, true);
             }
@@ -419,7 +419,7 @@ internal sealed class MirrorControl : ControlBase, IPointerTarget, IControlEleme
         if (enabled) {
             enabled = false;
             needsRepaint = true;
-            if (updateDepth == 0 && enabled && IsActive() && !initializing) {
+            if (updateDepth == 0 && IsActive() && !initializing) {
                 ((IClickable)host).SetHitTarget(this, false);
             }
         }

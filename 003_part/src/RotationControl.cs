@@ -299,8 +299,8 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
         if (width != extent.Width) {
             this.Show ();
             extent = new Size (width, extent.Height);
-            this.Arrange ();
             dirty = true;
+            this.Arrange ();
             if (suspendCount == 0 && pressed && IsActive () && !initializing)
                 (host as IClickable).SetHitTarget (this, true);
         }
@@ -314,8 +314,8 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
         if (height != extent.Height) {
             this.Show ();
             extent = new Size (extent.Width, height);
-            this.Arrange ();
             dirty = true;
+            this.Arrange ();
             if (suspendCount == 0 && pressed && IsActive ()
                 && !initializing)
                 (host as IClickable).SetHitTarget (this, true);

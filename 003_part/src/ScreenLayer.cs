@@ -388,8 +388,8 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
       return;
     this.Show();
     this.size = new Size(width, this.size.Height);
-    this.Arrange();
     this.dirty = true;
+    this.Arrange();
     if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
       return;
     ((IClickable) this.host).SetHitTarget(this, true);
@@ -406,8 +406,8 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
       return;
     this.Show();
     this.size = new Size(this.size.Width, height);
-    this.Arrange();
     this.dirty = true;
+    this.Arrange();
     if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
       return;
     ((IClickable) this.host).SetHitTarget(this, true);
@@ -543,7 +543,7 @@ internal sealed class ScreenLayer : ControlBase, IPointerTarget, IControlElement
       return;
     this.pressed = false;
     this.dirty = true;
-    if (this.updateDepth != 0 || !this.pressed || !((IControlElement) this.host).IsActive() || this.constructing)
+    if (this.updateDepth != 0 || !((IControlElement) this.host).IsActive() || this.constructing)
       return;
     ((IClickable) this.host).SetHitTarget(this, false);
   }

@@ -561,7 +561,7 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 		{
 			pressed = false;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsActive() && !initializing)
+			if (suspendCount == 0 && IsActive() && !initializing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
@@ -887,6 +887,10 @@ internal sealed class ThemedButton : ControlBase, IPointerTarget, IControlElemen
 		{
 			// dirty is cleared even when graphics is null.
 			dirty = false;
+			if (surface == null)
+			{
+				RebuildSurface();
+			}
 			if (graphics != null)
 			{
 				surface.PaintTo(graphics, this.Location().X, this.Location().Y);

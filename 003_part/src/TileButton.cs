@@ -381,7 +381,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 	/// actually changes.
 	/// </summary>
 	internal void SetFrameIndex( int index ){
-		if ( index>=0 || index<=14 ) {
+		if ( index>=0 && index<=14 ) {
 			if ( index!=frameIndex ) {
 				if ( scaledFrames[0]!=null && frameIndex>=0 && frameIndex<=14 ) { 
 					this.HighlightCell( );
@@ -458,8 +458,8 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 		if ( value!=size.Width ) {
 			this.Show( );
 			size = new Size( value , size.Height );
-			this.Arrange( );
 			needsRepaint=true;
+			this.Arrange( );
 			if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 			IClickable target = ( IClickable )(host);
 
@@ -478,8 +478,8 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 		if ( value!=size.Height ) {
 			this.Show( );
 			size = new Size( size.Width , value );
-			this.Arrange( );
 			needsRepaint=true;
+			this.Arrange( );
 			if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
 			IClickable target = ( IClickable )(host);
 
@@ -632,7 +632,7 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 		if ( enabled ) {
 			enabled=false;
 			needsRepaint=true;
-			if ( suspendCount==0 && enabled && this.IsActive( ) && initializing==false ) {
+			if ( suspendCount==0 && this.IsActive( ) && initializing==false ) {
 			IClickable target = ( IClickable )(host);
 
 				target.SetHitTarget( this , false );
@@ -856,6 +856,8 @@ internal sealed class TileButton : ControlBase , IPointerTarget , IControlElemen
 	private void Render( Graphics graphics , Rectangle clip ) {
 		if ( suspendCount==0 && this.IsPressed( ) && this.IsActive( ) ) {
 			needsRepaint=false;
+			if ( canvas==null )
+			{ this.RebuildCanvas( ); }
 			if ( graphics != null )
 			{ canvas.PaintTo( graphics , ( int )this.Location( ).X , ( int )this.Location( ).Y); }
 		}

@@ -339,8 +339,8 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
         {
             Show();
             size = new Size(value, size.Height);
-            Arrange();
             needsRepaint = true;
+            Arrange();
             if (updateDepth == 0 && pressed && IsActive() && !initializing)
             {
                 (host as IClickable).SetHitTarget(this, true);
@@ -358,8 +358,8 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
         {
             Show();
             size = new Size(size.Width, value);
-            Arrange();
             needsRepaint = true;
+            Arrange();
             if (updateDepth == 0 && pressed && IsActive() && !initializing)
             {
                 (host as IClickable).SetHitTarget(this, true);
@@ -511,7 +511,7 @@ internal sealed class TileGridControl : ControlBase, IPointerTarget, IControlEle
         {
             pressed = false;
             needsRepaint = true;
-            if (updateDepth == 0 && pressed && IsActive() && !initializing)
+            if (updateDepth == 0 && IsActive() && !initializing)
             {
                 (host as IClickable).SetHitTarget(this, false);
             }

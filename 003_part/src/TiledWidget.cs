@@ -234,7 +234,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
     /// that moment.
     /// </summary>
     internal void SetSelectedIndex(int index) {
-        if (index >= 0 || index <= 2) {
+        if (index >= 0 && index <= 2) {
             if (index != selectedIndex) {
                 if (scaledTiles[0] != null && selectedIndex >= 0 && selectedIndex <= 2) {
                     DrawSelection();
@@ -303,8 +303,8 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
         if (width != size.Width) {
             Show();
             size = new Size(width, size.Height);
-            Arrange();
             dirty = true;
+            Arrange();
             if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                 (owner as IClickable).SetHitTarget(this, true);
             }
@@ -322,8 +322,8 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
         if (height != size.Height) {
             Show();
             size = new Size(size.Width, height);
-            Arrange();
             dirty = true;
+            Arrange();
             if (suspendCount == 0 && enabled && IsActive() && !constructing) {
                 (owner as IClickable).SetHitTarget(this, true);
             }
@@ -689,6 +689,9 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
         if (suspendCount == 0 && IsPressed() && IsActive()) {
             dirty = false;
             if (graphics != null) {
+                if (canvas == null) {
+                    Rebuild();
+                }
                 canvas.PaintTo(graphics, Location().X, Location().Y);
             }
         }

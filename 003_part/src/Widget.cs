@@ -923,9 +923,9 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 				 value,
 				 size.Height );
 			 
-			 Arrange();
-			 
 			 dirty = true;
+			 
+			 Arrange();
 			 
 			 if(updateDepth == 0 &&
 			    pressed == true &&
@@ -957,9 +957,9 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 				 size.Width,
 				 value );
 			 
-			 Arrange();
-			 
 			 dirty = true;
+			 
+			 Arrange();
 			 
 			 if(updateDepth == 0 &&
 			    pressed == true &&
@@ -1130,7 +1130,6 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			 dirty = true;
 			 
 			 if(updateDepth == 0 &&
-			    pressed == true &&
 			    IsActive() == true &&
 			    initializing == false) {
 				 ((IClickable)host).SetHitTarget(
@@ -1458,6 +1457,10 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			dirty = false;
 			
 			if(graphics != null) {
+				if(surface == null) {
+					RebuildSurface();
+				}
+				
 				surface.PaintTo(
 					graphics,
 					Location().X,
@@ -1469,17 +1472,11 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 
 	/// <summary>
 	/// Stores the result of Desaturate rather than the caller's buffer. A source compatible with
-	/// the current image changes nothing. The marked region is always cleared.
+	/// the current image changes nothing, not even the marked region.
 	/// </summary>
 	internal void SetImage(
 	PixelBuffer source	    )  
 	 {
-		 markedRegion = new Rectangle(
-			0,
-			0,
-			0,
-			0 );
-		 
 		 if(source == null) {
 			 if(image != null) {
 				 ApplyImage(
@@ -1494,6 +1491,12 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 			 if(image.IsCompatibleWith(source) == true) {
 				 return;
 			 }
+			 
+			 markedRegion = new Rectangle(
+				0,
+				0,
+				0,
+				0 );
 			 
 			 ApplyImage(
 				source.Desaturate(9u),
@@ -1550,6 +1553,8 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 					ref changed ) == false) {
 					 throw new InvalidStateException();
 				 }
+				 
+				 imageMode = mode;
 				 
 				 dirty = changed || dirty;
 				 
@@ -1635,6 +1640,8 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 					ref changed ) == false) {
 					 throw new InvalidStateException();
 				 }
+				 
+				 imageMode = mode;
 				 
 				 dirty = changed || dirty;
 				 

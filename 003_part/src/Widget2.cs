@@ -816,7 +816,7 @@ public void Reset ( )
 				shown = false;
 				dirty = true;
 
-				if ( suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
+				if ( suspendCount == 0 && this.IsActive ( ) == true && constructing == false )
 				{
 					( ( IClickable ) host ).SetHitTarget ( this, false );
 				}
@@ -1122,6 +1122,7 @@ private Widget2 ( IControlElement parentElement, uint key, uint backgroundKey, P
 			// Every instance is added to the shared registry once. Adding the same instance twice
 			// throws inside Register.
 			Register ( this );
+			this.RebuildSurface ( );
 
 			// constructing stays true until registration, so no setter notifies the host about a
 			// half-built element.
