@@ -120,7 +120,7 @@ internal sealed class SmartComboBox:ComboBox,IHostContainer
 		IntegralHeight=false;
 		DropDownStyle=ComboBoxStyle.DropDownList ;
 		//Calculate max items to show in drop down . Numbers here corresponds to "screen height/item height/2"
-		MaxDropDownItems=(Screen.PrimaryScreen.WorkingArea.Height>>1)/ItemHeight ;
+		MaxDropDownItems=Math.Min(100,(Screen.PrimaryScreen.WorkingArea.Height>>1)/ItemHeight) ;
 		DropDownWidth=GetWidth();
 		//setup extra state
 		SetEnabled(enabled);

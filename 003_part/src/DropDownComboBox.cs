@@ -113,7 +113,7 @@ internal sealed class DropDownComboBox : ComboBox, IControlElement {
     base.DropDownStyle = ComboBoxStyle.DropDownList;
     // Allows about half of the primary screen's working-area height in rows, so the open list can
     // still fit above or below the box.
-    base.MaxDropDownItems = Screen.PrimaryScreen.WorkingArea.Height / 2 / base.ItemHeight;
+    base.MaxDropDownItems = Math.Min(100, Screen.PrimaryScreen.WorkingArea.Height / 2 / base.ItemHeight);
     base.DropDownWidth = Width();
     // SetVisible drives the Enabled state and SetEnabled drives Visible, so here interactive sets
     // Enabled and shown sets Visible.
