@@ -294,6 +294,7 @@ sealed class FontCache
 
             //領域操作にエラー発生
             syncLock.Exit(handle);
+            handle = 0;
 
             //要求データのエラーを発生
             throw new InvalidStateException();

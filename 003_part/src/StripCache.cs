@@ -389,6 +389,7 @@ sealed class StripCache
                     {
                         //領域操作にエラー発生
                         barLock.Exit(handle);
+                        handle = 0;
                         throw new InvalidStateException();
                     }
 
@@ -619,6 +620,7 @@ sealed class StripCache
                     {
                         //領域操作にエラー発生
                         verticalLock.Exit(handle);
+                        handle = 0;
                         throw new InvalidStateException();
                     }
 
@@ -846,6 +848,7 @@ sealed class StripCache
                     {
                         //領域操作にエラー発生
                         horizontalLock.Exit(handle);
+                        handle = 0;
                         throw new InvalidStateException();
                     }
 
