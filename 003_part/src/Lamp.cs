@@ -176,9 +176,12 @@ internal sealed class Lamp : IPointProbe, IControlElement {
   public void SetSize(Size size) {
     if (size != this.size) {
       Show();
-      SetLeft(size.Width);
-      SetTop(size.Height);
-      Arrange();
+      try {
+        SetLeft(size.Width);
+        SetTop(size.Height);
+      } finally {
+        Arrange();
+      }
     }
   }
 

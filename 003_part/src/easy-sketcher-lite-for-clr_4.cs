@@ -825,9 +825,15 @@ public void SetSize(Size value)
 if(value!=size)
 {
 Show();
+try
+{
 SetLeft(value.Width);
 SetTop(value.Height);
+}
+finally
+{
 Arrange();
+}
 }
 }
 public void SetLeft(int width)
