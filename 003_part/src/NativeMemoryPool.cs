@@ -821,11 +821,11 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
         {
             if (NativeSegment.pageSize == 4096)
             {
-                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 33554432, MemRelease);
+                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 0, MemRelease);
             }
             else
             {
-                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, TotalBlocks * NativeSegment.pageSize, MemRelease);
+                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 0, MemRelease);
             }
             return;
         }
@@ -862,11 +862,11 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
         {
             if (NativeSegment.pageSize == 4096)
             {
-                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 33554432, MemRelease);
+                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 0, MemRelease);
             }
             else
             {
-                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, TotalBlocks * NativeSegment.pageSize, MemRelease);
+                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 0, MemRelease);
             }
 
             baseAddress = null;
