@@ -187,6 +187,7 @@ internal abstract partial class PixelBuffer : IDisposable {
     if (path.Length == 0)
       throw new IndexFault();
     dotIndex = path.LastIndexOf('.');
+    if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
     if (dotIndex > 0)
       path = path.Substring(0, dotIndex);
 

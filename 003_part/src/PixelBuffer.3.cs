@@ -102,6 +102,7 @@ internal abstract partial class PixelBuffer : IDisposable
         // Only the last dot counts, so "a.b.c" keeps "a.b" and swaps the ending. A dot at index 0
         // is taken as part of the name, not as an extension, so ".x" becomes ".x.jpeg".
         dotIndex = path.LastIndexOf('.');
+        if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
         if (dotIndex > 0)
         {
             // A 4-character tail (dot plus three letters, e.g. "pic.png") becomes ".jpg". A
@@ -257,6 +258,7 @@ internal abstract partial class PixelBuffer : IDisposable
             throw new InvalidArgumentException();
         }
         dotIndex = path.LastIndexOf('.');
+        if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
         if (dotIndex > 0)
         {
             // The same dot rule as SaveJpeg applies: a leading dot is not treated as an extension.
@@ -380,6 +382,7 @@ internal abstract partial class PixelBuffer : IDisposable
             throw new InvalidArgumentException();
         }
         dotIndex = path.LastIndexOf('.');
+        if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
         if (dotIndex > 0)
         {
             path = path.Substring(0, dotIndex);
@@ -534,6 +537,7 @@ internal abstract partial class PixelBuffer : IDisposable
             throw new InvalidArgumentException();
         }
         dotIndex = path.LastIndexOf('.');
+        if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
         if (dotIndex > 0)
         {
             path = path.Substring(0, dotIndex);
