@@ -857,12 +857,11 @@ internal sealed unsafe class PixelEffects
                     midRight = midCenter + 4;
                     bottomRight = bottomCenter + 4;
                 }
-                // The right-column pass writes to destination but reads its window from the source
-                // buffer. Source must have the same width and height as destination.
+                // The right-column pass reads its window from destination, like the other passes.
                 current = (destination + (width << 1)) - 1;
 
                 // RHS
-                topRight = (byte*)(source + (width)) - 4;
+                topRight = (byte*)(destination + (width)) - 4;
                 midRight = topRight + (width << 2);
                 bottomRight = midRight + (width << 2);
                 topCenter = topRight;
@@ -960,12 +959,12 @@ internal sealed unsafe class PixelEffects
                     bottomRight = bottomCenter + 4;
 
                 }
-                // Bottom row, columns 1..width-2. The window is read from source rows height-2 and
+                // Bottom row, columns 1..width-2. The window is read from destination rows height-2 and
                 // height-1, with the last row repeated.
                 current = (destination + (width * height) - width) + 1;
 
                 // initialize pointers
-                topLeft = (byte*)(source + (width * height) - (width << 1));
+                topLeft = (byte*)(destination + (width * height) - (width << 1));
                 midLeft = topLeft + (width << 2);
                 bottomLeft = midLeft;
                 topCenter = topLeft + 4;
@@ -1049,7 +1048,7 @@ internal sealed unsafe class PixelEffects
 
             // TR
             current = (destination + width) - 1;
-            topRight = (byte*)(source + (width)) - 4;
+            topRight = (byte*)(destination + (width)) - 4;
             midRight = topRight;
             bottomRight = midRight + (width << 2);
 
@@ -1066,7 +1065,7 @@ internal sealed unsafe class PixelEffects
 
             // Bottom-Left
             current = (destination + (width * height)) - width;
-            topLeft = (byte*)(source + (width * height) - (width << 1));
+            topLeft = (byte*)(destination + (width * height) - (width << 1));
             midLeft = topLeft + (width << 2);
             bottomLeft = midLeft;
 
@@ -1085,7 +1084,7 @@ internal sealed unsafe class PixelEffects
             current = (destination + (width * height)) - 1;
 
             // initialize pointers
-            topRight = (byte*)((source + (width * height) - (width)) - 1);
+            topRight = (byte*)((destination + (width * height) - (width)) - 1);
             midRight = topRight + (width << 2);
             bottomRight = midRight;
             topCenter = topRight;
@@ -1140,7 +1139,7 @@ internal sealed unsafe class PixelEffects
 
             // BL
             current = (destination + (width * height)) - width;
-            topLeft = (byte*)(source + (width * height) - (width << 1));
+            topLeft = (byte*)(destination + (width * height) - (width << 1));
             midLeft = topLeft + (1 << 2);
             bottomLeft = midLeft;
             topCenter = topLeft;
@@ -1176,7 +1175,7 @@ internal sealed unsafe class PixelEffects
             current = (destination + width) - 1;
 
             //initialize pointers
-            topRight = (byte*)((source + (width)) - 1);
+            topRight = (byte*)((destination + (width)) - 1);
             midRight = topRight;
             bottomRight = midRight;
             topCenter = topRight;
@@ -1361,12 +1360,11 @@ internal sealed unsafe class PixelEffects
                     midRight = midCenter + 4;
                     bottomRight = bottomCenter + 4;
                 }
-                // The right-column windows are read from source while writes go to destination.
-                // Both buffers must share the same dimensions.
+                // The right-column windows are read from destination, like the other passes.
                 current = (destination + (width << 1)) - 1;
 
                 // RHS
-                topRight = (byte*)(source + (width)) - 4;
+                topRight = (byte*)(destination + (width)) - 4;
                 midRight = topRight + (width << 2);
                 bottomRight = midRight + (width << 2);
                 topCenter = topRight;
@@ -1462,12 +1460,12 @@ internal sealed unsafe class PixelEffects
                     midRight = topRight;
                     bottomRight = bottomCenter + 4;
                 }
-                // Bottom-row windows are read from source rows height-2 and height-1, with the
+                // Bottom-row windows are read from destination rows height-2 and height-1, with the
                 // last row repeated.
                 current = (destination + (width * height) - width) + 1;
 
                 // initialize pointers
-                topLeft = (byte*)(source + (width * height) - (width << 1));
+                topLeft = (byte*)(destination + (width * height) - (width << 1));
                 midLeft = topLeft + (width << 2);
                 bottomLeft = midLeft;
                 topCenter = topLeft + 4;
@@ -1550,7 +1548,7 @@ internal sealed unsafe class PixelEffects
 
             // TR
             current = (destination + width) - 1;
-            topRight = (byte*)(source + (width)) - 4;
+            topRight = (byte*)(destination + (width)) - 4;
             midRight = topRight;
             bottomRight = midRight + (width << 2);
 
@@ -1567,7 +1565,7 @@ internal sealed unsafe class PixelEffects
 
             // Bottom-Left
             current = (destination + (width * height)) - width;
-            topLeft = (byte*)(source + (width * height) - (width << 1));
+            topLeft = (byte*)(destination + (width * height) - (width << 1));
             midLeft = topLeft + (width << 2);
             bottomLeft = midLeft;
 
@@ -1586,7 +1584,7 @@ internal sealed unsafe class PixelEffects
             current = (destination + (width * height)) - 1;
 
             // initialize pointers
-            topRight = (byte*)((source + (width * height) - (width)) - 1);
+            topRight = (byte*)((destination + (width * height) - (width)) - 1);
             midRight = topRight + (width << 2);
             bottomRight = midRight;
             topCenter = topRight;
@@ -1640,7 +1638,7 @@ internal sealed unsafe class PixelEffects
 
             // BL
             current = (destination + (width * height)) - width;
-            topLeft = (byte*)(source + (width * height) - (width << 1));
+            topLeft = (byte*)(destination + (width * height) - (width << 1));
             midLeft = topLeft + (1 << 2);
             bottomLeft = midLeft;
             topCenter = topLeft;
@@ -1676,7 +1674,7 @@ internal sealed unsafe class PixelEffects
             current = (destination + width) - 1;
 
             //initialize pointers
-            topRight = (byte*)((source + (width)) - 1);
+            topRight = (byte*)((destination + (width)) - 1);
             midRight = topRight;
             bottomRight = midRight;
             topCenter = topRight;
