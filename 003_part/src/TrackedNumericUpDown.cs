@@ -369,6 +369,7 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 	protected sealed override void OnMouseDown(MouseEventArgs e)
 	{
 		this.lastMouseDown = new MouseEventArgs(e.Button, e.Clicks, e.X, e.Y, e.Delta);
+		base.OnMouseDown(e);
 	}
 
 	/// <summary>
@@ -376,6 +377,7 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 	/// </summary>
 	protected sealed override void OnMouseUp(MouseEventArgs e)
 	{
+		base.OnMouseUp(e);
 		this.lastMouseDown = new MouseEventArgs(MouseButtons.Left, 1, -1, -1, 0);
 	}
 
