@@ -1325,6 +1325,7 @@ internal sealed partial class BitmapBlitter
             before = diff >> 1;
             after = diff - before;
             img += before + ((sourceHeight - destHeight) >> 1) * sourceWidth;
+            bg += before + ((sourceHeight - destHeight) >> 1) * sourceWidth;
             half = sourceWidth >> 1;
             for (int row = 0; row < destHeight; row++)
             {
@@ -1342,6 +1343,7 @@ internal sealed partial class BitmapBlitter
                     dst++;
                 }
                 img += after + before;
+                bg += after + before;
             }
             return;
         }
@@ -1360,6 +1362,7 @@ internal sealed partial class BitmapBlitter
                     bottom *= destWidth;
                     top *= destWidth;
                     img += before;
+                    bg += before;
                     half = sourceWidth >> 1;
                     for (int i = 0; i < top; i++)
                     {
@@ -1380,6 +1383,7 @@ internal sealed partial class BitmapBlitter
                             dst++;
                         }
                         img += after + before;
+                        bg += after + before;
                     }
                     for (int i = 0; i < bottom; i++)
                     {
@@ -1393,6 +1397,7 @@ internal sealed partial class BitmapBlitter
                 after = diff - before;
                 dst += ((destHeight - sourceHeight) >> 1) * destWidth;
                 img += before;
+                bg += before;
                 half = sourceWidth >> 1;
                 for (int row = 0; row < sourceHeight; row++)
                 {
@@ -1408,6 +1413,7 @@ internal sealed partial class BitmapBlitter
                         dst++;
                     }
                     img += after + before;
+                    bg += after + before;
                 }
                 return;
             }
@@ -1415,6 +1421,7 @@ internal sealed partial class BitmapBlitter
             before = diff >> 1;
             after = diff - before;
             img += before;
+            bg += before;
             half = sourceWidth >> 1;
             for (int row = 0; row < destHeight; row++)
             {
@@ -1430,6 +1437,7 @@ internal sealed partial class BitmapBlitter
                     dst++;
                 }
                 img += after + before;
+                bg += after + before;
             }
             return;
         }
@@ -1441,6 +1449,7 @@ internal sealed partial class BitmapBlitter
                 before = diff >> 1;
                 after = diff - before;
                 img += ((sourceHeight - destHeight) >> 1) * sourceWidth;
+                bg += ((sourceHeight - destHeight) >> 1) * sourceWidth;
                 half = sourceWidth >> 1;
                 for (int row = 0; row < destHeight; row++)
                 {
@@ -1473,6 +1482,7 @@ internal sealed partial class BitmapBlitter
             after = diff - before;
             dst += before;
             img += ((sourceHeight - destHeight) >> 1) * sourceWidth;
+            bg += ((sourceHeight - destHeight) >> 1) * sourceWidth;
             half = sourceWidth >> 1;
             for (int row = 0; row < destHeight; row++)
             {
@@ -1494,6 +1504,7 @@ internal sealed partial class BitmapBlitter
         // In this final case, column starts at 0 from its declaration and wraps each sourceWidth
         // pixels, just as in the equal-size loop.
         img += ((sourceHeight - destHeight) >> 1) * sourceWidth;
+        bg += ((sourceHeight - destHeight) >> 1) * sourceWidth;
         half = sourceWidth >> 1;
         for (int i = 0; i < destCount; i++)
         {
