@@ -233,14 +233,14 @@ internal sealed class ColorLookupTables
 			++blendCursor;
 		}
 		// Skips the 262,400 doubles of the blend table. Entry m holds m / 255 truncated, for m
-		// from 0 to 65535. For example, 510 gives 2 and 509 gives 1.
+		// from 0 to 65535, capped at 255. For example, 510 gives 2 and 509 gives 1.
 		ColorLookupTables.DivideBy255Table = (byte*)(ColorLookupTables.AlphaBlendTable + 262400);
 		cursor = ColorLookupTables.DivideBy255Table;
 		cursor[0] = 0;
 		++cursor;
 		for (int m = 1; m < 65536; m++)
 		{
-			cursor[0] = (byte)(m / 255);
+			cursor[0] = (byte)Math.Min(m / 255, 255);
 			++cursor;
 		}
 		ColorLookupTables.SquareTable = (uint*)(ColorLookupTables.DivideBy255Table + 65536);

@@ -1299,10 +1299,9 @@ internal sealed class SplitPanel:Panel,IVisualElement,IHoverHandler {
 	            }
 	        }
 	        else {
-	            // In fullscreen this sets the tool pane to W-Q, not to the full width that
-	            // ToggleFullscreen gives it. The value is kept as it stands.
+	            // In fullscreen the tool pane takes the full width, as ToggleFullscreen gives it.
 	            this.toolPane.SetSize(new
-	                       System.Drawing.Size(this.GetTabIndex()-CursorCatalog.Q,
+	                       System.Drawing.Size(this.GetTabIndex(),
 	                                     this.GetBorderWidth()));
 	        }
 	        if(this.collapseBar!=null) {
