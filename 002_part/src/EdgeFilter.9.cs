@@ -1,6 +1,6 @@
 using System;
 
-internal sealed class EdgeFilter
+internal sealed partial class EdgeFilter
 {
 	/// <summary>
 	/// Applies a 3×3 kernel with weight 12 at the centre and -1 at each of the eight neighbours to

@@ -708,7 +708,6 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
     /// </summary>
     internal void SetSurfaceWithColor(PixelBuffer buffer, uint color) {
         bool changed = false;
-        highlightRegion = new System.Drawing.Rectangle(0, 0, 0, 0);
         if (buffer == null) {
             if (source != null) {
                 ReplaceSurface(null, color);
@@ -754,7 +753,6 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
         int width = 0;
         int height = 0;
         bool changed = false;
-        highlightRegion = new System.Drawing.Rectangle(0, 0, 0, 0);
         if (canvas == null) {
             RebuildCanvas();
         }
@@ -779,6 +777,7 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
                     return;
                 }
             }
+            highlightRegion = new System.Drawing.Rectangle(0, 0, 0, 0);
             // Keep the old image size clipped to the canvas. DrawImagePartial uses it below when
             // the key colour is unchanged.
             width = source.GetWidth();
