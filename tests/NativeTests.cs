@@ -64,4 +64,19 @@ public class NativeTests
 		Assert.Equal(Environment.SystemPageSize, NativeSegment.pageSize);
 		Assert.Equal(Environment.ProcessorCount, SpinLimiter.ProcessorCount);
 	}
+
+	// A unique name in a folder that does not exist cannot be made: the call returns null
+	// instead of trying ever higher suffixes. It runs on a background thread, so a loop fails the
+	// Join rather than hanging the run.
+	[Fact]
+	public void UniqueFileStreamInAMissingFolderReturnsNull()
+	{
+		string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"), "report.txt");
+		System.IO.FileStream stream = null;
+		Thread worker = new Thread(() => stream = AppEnvironment.CreateUniqueFileStream(ref path, false, false, true));
+		worker.IsBackground = true;
+		worker.Start();
+		Assert.True(worker.Join(5000));
+		Assert.Null(stream);
+	}
 }
