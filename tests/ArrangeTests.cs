@@ -101,6 +101,30 @@ public sealed class ArrangeTests
 	}
 
 	/// <summary>
+	/// While F8 floats the output, a new size of the host is covered as well: the image spans the
+	/// whole new width (it fell 30 px short of the right edge). Then the size and F8 are undone.
+	/// </summary>
+	[Fact]
+	public void F8OutputCoversTheWholeWidthAfterAResize()
+	{
+		CollapsiblePanel output = Activate("Sketch - created image");
+		Size size = Ui(() => new Size(Host().Width(), Host().Height()));
+		Press(Keys.F8);
+		try
+		{
+			Ui(() => { Host().SetSize(new Size(1000, 900)); return true; });
+			Assert.Equal(new Rectangle(-3, -26, 1006, 952), Ui(() => output.Bounds));
+		}
+		finally
+		{
+			Ui(() => { Host().SetSize(size); return true; });
+			Press(Keys.F8);
+		}
+		Assert.False(Ui(() => Host().IsTransitioning()));
+		Assert.Equal(Ui(() => output.Parent.Width), Ui(() => output.Bounds.Width));
+	}
+
+	/// <summary>
 	/// Ctrl+N on an output takes its save as button: the save dialog comes up, here closed.
 	/// </summary>
 	[Fact]

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -171,11 +172,17 @@ public sealed class WindowTests
 	// An error box from the save is closed and fails the test.
 	private Bitmap SaveAndReadBack(int slot, string name)
 	{
-		string path = Path.Combine(fixture.Folder, name);
+		return SaveAndReadBack(slot, name, name);
+	}
+
+	// The same, for a name to which the save adds the extension: written is the file it writes.
+	private Bitmap SaveAndReadBack(int slot, string name, string written)
+	{
+		string path = Path.Combine(fixture.Folder, written);
 		Stopwatch watch = Stopwatch.StartNew();
 		Form error = null;
 		File.Delete(path);
-		WaitFor(() => fixture.Window.SaveSlot(slot, path));
+		WaitFor(() => fixture.Window.SaveSlot(slot, Path.Combine(fixture.Folder, name)));
 		while (true)
 		{
 			error = Ui(() => FindErrorBox());
@@ -345,5 +352,75 @@ public sealed class WindowTests
 		WaitFor(() => fixture.Window.CopySlot(5));
 		// Mono cannot read back an image its own process put on the clipboard, only see it there.
 		Assert.True(Ui(() => Clipboard.ContainsImage()));
+	}
+
+	/// <summary>
+	/// A name without extension, in a folder whose name has a dot, is saved in that folder with the
+	/// extension the save adds (the dot of the folder was taken for the name's extension: the save
+	/// failed, or went to the parent folder).
+	/// </summary>
+	[Fact]
+	public void SaveWithoutExtensionInADottedFolderWritesInThatFolder()
+	{
+		Directory.CreateDirectory(Path.Combine(fixture.Folder, "out.d"));
+		Open(MakePhoto(64, 48));
+		Apply("Sketch - creation options");
+		using (Bitmap saved = SaveAndReadBack(5, Path.Combine("out.d", "sketch"), Path.Combine("out.d", "sketch.jpeg")))
+		{
+			Assert.Equal(new Size(64, 48), saved.Size);
+		}
+		Assert.Empty(Directory.GetFiles(fixture.Folder, "out*"));
+	}
+
+	// The grid of pencil styles in the sketch's creation options
+	private GridCell Styles()
+	{
+		return (GridCell)typeof(LayerBuilder).GetField("m_setup_pane", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fixture.Window);
+	}
+
+	// A click on a cell of the grid (0 to 8, row by row), at a point inside the cell as the grid laid
+	// it out, given to the grid's panel as the mouse gives it
+	private void ClickStyle(int cell)
+	{
+		GridCell styles = Styles();
+		Ui(() =>
+		{
+			BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+			int x = styles.Location().X + (int)typeof(GridCell).GetField("columnLeft" + cell % 3, hidden).GetValue(styles) + 2;
+			int y = styles.Location().Y + (int)typeof(GridCell).GetField("rowTop" + cell / 3, hidden).GetValue(styles) + 2;
+			typeof(Control).GetMethod("OnClick", hidden).Invoke(styles.Host(), new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+			return true;
+		});
+	}
+
+	/// <summary>
+	/// Picking another pencil style rebuilds the sketch as a fresh run with that style does, not
+	/// with the overlay made for the style picked before. The click itself applies: the group
+	/// presses its apply button once the click is handled, so apply is not pressed again.
+	/// </summary>
+	[Fact]
+	public void AnotherPencilStyleGivesTheSketchOfAFreshRunWithIt()
+	{
+		string photo = MakePhoto(64, 48);
+		int other = Ui(() => Styles().SelectedIndex()) == 6 ? 0 : 6;
+		Open(photo);
+		Apply("Sketch - creation options");
+		using (Bitmap first = SaveAndReadBack(5, "style-first.bmp"))
+		{
+			// Copy answers once no run is in progress, as a user clicks in an idle window.
+			WaitFor(() => fixture.Window.CopySlot(5));
+			ClickStyle(other);
+			Assert.Equal(other, Ui(() => Styles().SelectedIndex()));
+			using (Bitmap changed = SaveAndReadBack(5, "style-changed.bmp"))
+			{
+				Open(photo);
+				Apply("Sketch - creation options");
+				using (Bitmap fresh = SaveAndReadBack(5, "style-fresh.bmp"))
+				{
+					Assert.True(SamePixels(fresh, changed));
+					Assert.False(SamePixels(fresh, first));
+				}
+			}
+		}
 	}
 }
