@@ -206,7 +206,7 @@ finally
 instanceLock.Exit(token);}
 }
 }
-internal void Resume()
+internal void Pause()
 {
 int token=0;if (disposed)
 {
@@ -227,7 +227,7 @@ finally
 {
 instanceLock.Exit(token);}
 }
-internal void Pause()
+internal void Resume()
 {
 int token=0;if (disposed)
 {

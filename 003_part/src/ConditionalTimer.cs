@@ -175,7 +175,7 @@ internal sealed class ConditionalTimer : IDisposable
 		{
 			return;
 		}
-		checkTimer.Resume();
+		checkTimer.Pause();
 		if (completionTimer != null)
 		{
 			completionTimer.Dispose();
@@ -191,7 +191,7 @@ internal sealed class ConditionalTimer : IDisposable
 		{
 			return;
 		}
-		completionTimer.Resume();
+		completionTimer.Pause();
 		try
 		{
 			completedCallback(this.state);

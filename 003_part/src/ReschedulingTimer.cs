@@ -112,7 +112,7 @@ internal sealed class ReschedulingTimer : IDisposable
 		{
 			return;
 		}
-		DueTimer.Resume();
+		DueTimer.Pause();
 		try
 		{
 			// State is the field set by Start, not the timer argument.

@@ -102,7 +102,7 @@ internal sealed class ScrollingBar : IStyledElement, IControlElement {
       {
         ((parent as IMenuHost)).AttachMenu(this, false);
       }
-      timer.Pause();
+      timer.Resume();
     }
   }
 
@@ -114,7 +114,7 @@ internal sealed class ScrollingBar : IStyledElement, IControlElement {
     if (0 != index)
     {
       index = 0;
-      timer.Resume();
+      timer.Pause();
       isNeedUpdate = true;
       if (0 == stateChanges)
       {

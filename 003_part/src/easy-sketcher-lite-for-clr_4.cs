@@ -768,7 +768,7 @@ if(suspendCount==0)
 {
 (host as IMenuHost).AttachMenu(this,false);
 }
-timer.Pause();
+timer.Resume();
 }
 }
 /// <summary>
@@ -780,7 +780,7 @@ public void HideBorder()
 if(position!=0)
 {
 position=0;
-timer.Resume();
+timer.Pause();
 needsRepaint=true;
 if(suspendCount==0)
 {
