@@ -143,8 +143,8 @@ internal sealed class FolderBrowser
         IntPtr owner = IntPtr.Zero;
         IntPtr resultList = IntPtr.Zero;
         f3.g3 allocator = null;
-        NativeMethods.n3 browseInfo;
-        browseInfo = default(NativeMethods.n3);
+        NativeMethods.BROWSEINFOW browseInfo;
+        browseInfo = default(NativeMethods.BROWSEINFOW);
         // All handles are cleared first because EnumChildCallback fills the OK and Cancel slots
         // only while they are zero; stale handles from an earlier show would leave the new buttons
         // unassigned.
@@ -180,13 +180,13 @@ internal sealed class FolderBrowser
         }
         try
         {
-            browseInfo.dlj = rootList;
-            browseInfo.dli = owner;
-            browseInfo.dlk = (IntPtr)((void*)this.pathBuffer.baseAddress);
-            browseInfo.dll = string.Empty;
-            browseInfo.dlm = this.browseFlags;
+            browseInfo.pidlRoot = rootList;
+            browseInfo.hwndOwner = owner;
+            browseInfo.pszDisplayName = (IntPtr)((void*)this.pathBuffer.baseAddress);
+            browseInfo.lpszTitle = string.Empty;
+            browseInfo.ulFlags = this.browseFlags;
             // The callback delegate is referenced from browseInfo only while the modal call runs.
-            browseInfo.dln = new NativeMethods.j3(this.BrowseCallback);
+            browseInfo.lpfn = new NativeMethods.BrowseCallbackProc(this.BrowseCallback);
             resultList = f3.dkf(ref browseInfo);
             if (resultList == IntPtr.Zero)
             {
@@ -260,10 +260,10 @@ internal sealed class FolderBrowser
         IntPtr firstVisible = IntPtr.Zero;
         IntPtr rootItem = IntPtr.Zero;
         IntPtr walkItem = IntPtr.Zero;
-        NativeMethods.m3 scrollInfo;
-        scrollInfo = default(NativeMethods.m3);
-        NativeMethods.l3 dialogRect;
-        dialogRect = default(NativeMethods.l3);
+        NativeMethods.SCROLLINFO scrollInfo;
+        scrollInfo = default(NativeMethods.SCROLLINFO);
+        NativeMethods.RECT dialogRect;
+        dialogRect = default(NativeMethods.RECT);
         int width = 0;
         int height = 0;
         int itemCount = 0;
@@ -291,27 +291,27 @@ internal sealed class FolderBrowser
             NativeMethods.dks(this.dialogHandle, out dialogRect);
             // Enumeration fills the control handles and the button rectangles that the following
             // layout reads; it must come before them.
-            NativeMethods.dko(this.dialogHandle, new NativeMethods.i3(this.EnumChildCallback), IntPtr.Zero);
+            NativeMethods.dko(this.dialogHandle, new NativeMethods.EnumChildProc(this.EnumChildCallback), IntPtr.Zero);
             // The original button size is kept; only its position moves to 10 pixels in from the
             // bottom-right corner.
-            width = this.cancelButtonRect.dkz - this.cancelButtonRect.dkx;
-            height = this.cancelButtonRect.dla - this.cancelButtonRect.dky;
-            this.cancelButtonRect.dkz = dialogRect.dkz - 10;
-            this.cancelButtonRect.dla = dialogRect.dla - 10;
-            this.cancelButtonRect.dkx = this.cancelButtonRect.dkz - width;
-            this.cancelButtonRect.dky = this.cancelButtonRect.dla - height;
-            NativeMethods.i(this.cancelButtonHandle, IntPtr.Zero, this.cancelButtonRect.dkx, this.cancelButtonRect.dky, width, height, 516u);
-            width = this.okButtonRect.dkz - this.okButtonRect.dkx;
-            height = this.okButtonRect.dla - this.okButtonRect.dky;
+            width = this.cancelButtonRect.right - this.cancelButtonRect.left;
+            height = this.cancelButtonRect.bottom - this.cancelButtonRect.top;
+            this.cancelButtonRect.right = dialogRect.right - 10;
+            this.cancelButtonRect.bottom = dialogRect.bottom - 10;
+            this.cancelButtonRect.left = this.cancelButtonRect.right - width;
+            this.cancelButtonRect.top = this.cancelButtonRect.bottom - height;
+            NativeMethods.i(this.cancelButtonHandle, IntPtr.Zero, this.cancelButtonRect.left, this.cancelButtonRect.top, width, height, 516u);
+            width = this.okButtonRect.right - this.okButtonRect.left;
+            height = this.okButtonRect.bottom - this.okButtonRect.top;
             // OK sits 10 pixels left of Cancel on the same bottom edge.
-            this.okButtonRect.dkz = this.cancelButtonRect.dkx - 10;
-            this.okButtonRect.dla = this.cancelButtonRect.dla;
-            this.okButtonRect.dkx = this.okButtonRect.dkz - width;
-            this.okButtonRect.dky = this.okButtonRect.dla - height;
-            NativeMethods.i(this.okButtonHandle, IntPtr.Zero, this.okButtonRect.dkx, this.okButtonRect.dky, width, height, 516u);
+            this.okButtonRect.right = this.cancelButtonRect.left - 10;
+            this.okButtonRect.bottom = this.cancelButtonRect.bottom;
+            this.okButtonRect.left = this.okButtonRect.right - width;
+            this.okButtonRect.top = this.okButtonRect.bottom - height;
+            NativeMethods.i(this.okButtonHandle, IntPtr.Zero, this.okButtonRect.left, this.okButtonRect.top, width, height, 516u);
             // The tree fills the dialog with 10-pixel margins and stops 10 pixels above the
             // buttons.
-            NativeMethods.i(this.treeHandle, IntPtr.Zero, dialogRect.dkx + 10, dialogRect.dky + 10, dialogRect.dkz - dialogRect.dkx - 20, this.okButtonRect.dky - dialogRect.dky - 20, 516u);
+            NativeMethods.i(this.treeHandle, IntPtr.Zero, dialogRect.left + 10, dialogRect.top + 10, dialogRect.right - dialogRect.left - 20, this.okButtonRect.top - dialogRect.top - 20, 516u);
             // Selection is set only if the folder still exists, because it may have been removed
             // since SetSelectedPath ran.
             if (this.selectedPath != string.Empty && AppEnvironment.DirectoryExistsSafe(this.selectedPath))
@@ -470,20 +470,20 @@ internal sealed class FolderBrowser
                     caretIndex = itemCount;
                 }
             }
-            scrollInfo = default(NativeMethods.m3);
+            scrollInfo = default(NativeMethods.SCROLLINFO);
             // 28 is the byte size of the scroll-info struct and 7 asks for range, page and
             // position.
-            scrollInfo.dlb = 28u;
-            scrollInfo.dlc = 7u;
+            scrollInfo.cbSize = 28u;
+            scrollInfo.fMask = 7u;
             NativeMethods.dkt(this.treeHandle, 1, ref scrollInfo);
             // Half a page is used as the margin that decides whether to scroll.
-            scrollInfo.dlf >>= 1;
-            if (caretIndex > (int)(scrollInfo.dld + (long)scrollInfo.dlf) && caretIndex <= (int)(scrollInfo.dle - scrollInfo.dld - (long)scrollInfo.dlf))
+            scrollInfo.nPage >>= 1;
+            if (caretIndex > (int)(scrollInfo.nMin + (long)scrollInfo.nPage) && caretIndex <= (int)(scrollInfo.nMax - scrollInfo.nMin - (long)scrollInfo.nPage))
             {
                 // The target index is derived from the scroll position and range plus half a page;
                 // the caret index is then stepped toward it one line per scroll message.
-                scrollInfo.dle = scrollInfo.dlg - scrollInfo.dld + (int)scrollInfo.dlf;
-                while (caretIndex < scrollInfo.dle)
+                scrollInfo.nMax = scrollInfo.nPos - scrollInfo.nMin + (int)scrollInfo.nPage;
+                while (caretIndex < scrollInfo.nMax)
                 {
                     // Each line message is resent, with 10 ms pauses, until the tree reports it
                     // handled; this waits without limit if it never does.
@@ -493,7 +493,7 @@ internal sealed class FolderBrowser
                     }
                     caretIndex++;
                 }
-                while (caretIndex > scrollInfo.dle)
+                while (caretIndex > scrollInfo.nMax)
                 {
                     while (IntPtr.Zero == NativeMethods.c(this.treeHandle, FolderBrowser.VerticalScrollMessage, (IntPtr)1, IntPtr.Zero))
                     {
@@ -644,7 +644,7 @@ internal sealed class FolderBrowser
     private IntPtr scrollBarHandle = IntPtr.Zero;
     private IntPtr okButtonHandle = IntPtr.Zero;
     private IntPtr cancelButtonHandle = IntPtr.Zero;
-    private NativeMethods.l3 scrollBarRect = default(NativeMethods.l3);
-    private NativeMethods.l3 okButtonRect = default(NativeMethods.l3);
-    private NativeMethods.l3 cancelButtonRect = default(NativeMethods.l3);
+    private NativeMethods.RECT scrollBarRect = default(NativeMethods.RECT);
+    private NativeMethods.RECT okButtonRect = default(NativeMethods.RECT);
+    private NativeMethods.RECT cancelButtonRect = default(NativeMethods.RECT);
 }

@@ -15,38 +15,38 @@ internal static class NativeMethods
 	/// <summary>
 	/// EnumChildWindows callback: return true to go on with the next child.
 	/// </summary>
-	internal delegate bool i3(IntPtr hwnd, IntPtr lParam);
+	internal delegate bool EnumChildProc(IntPtr hwnd, IntPtr lParam);
 
 	/// <summary>
 	/// SHBrowseForFolder callback.
 	/// </summary>
-	internal delegate int j3(IntPtr hwnd, uint msg, IntPtr lParam, IntPtr data);
+	internal delegate int BrowseCallbackProc(IntPtr hwnd, uint msg, IntPtr lParam, IntPtr data);
 
 	/// <summary>
 	/// RECT: left, top, right, bottom.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential)]
-	internal struct l3
+	internal struct RECT
 	{
-		internal int dkx;
-		internal int dky;
-		internal int dkz;
-		internal int dla;
+		internal int left;
+		internal int top;
+		internal int right;
+		internal int bottom;
 	}
 
 	/// <summary>
 	/// SCROLLINFO: size, mask, minimum, maximum, page, position, track position.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential)]
-	internal struct m3
+	internal struct SCROLLINFO
 	{
-		internal uint dlb;
-		internal uint dlc;
-		internal int dld;
-		internal int dle;
-		internal uint dlf;
-		internal int dlg;
-		internal int dlh;
+		internal uint cbSize;
+		internal uint fMask;
+		internal int nMin;
+		internal int nMax;
+		internal uint nPage;
+		internal int nPos;
+		internal int nTrackPos;
 	}
 
 	/// <summary>
@@ -54,14 +54,14 @@ internal static class NativeMethods
 	/// data, image index.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-	internal struct n3
+	internal struct BROWSEINFOW
 	{
-		internal IntPtr dli;
-		internal IntPtr dlj;
-		internal IntPtr dlk;
-		internal string dll;
-		internal int dlm;
-		internal j3 dln;
+		internal IntPtr hwndOwner;
+		internal IntPtr pidlRoot;
+		internal IntPtr pszDisplayName;
+		internal string lpszTitle;
+		internal int ulFlags;
+		internal BrowseCallbackProc lpfn;
 		internal IntPtr callbackData;
 		internal int imageIndex;
 	}
@@ -79,10 +79,10 @@ internal static class NativeMethods
 	private static extern int RegisterHotKey(IntPtr hWnd, int id, int modifiers, int virtualKey);
 
 	[DllImport("user32.dll", EntryPoint = "GetWindowRect", SetLastError = true)]
-	private static extern int GetWindowRect(IntPtr hWnd, out l3 rect);
+	private static extern int GetWindowRect(IntPtr hWnd, out RECT rect);
 
 	[DllImport("user32.dll", EntryPoint = "GetClientRect", SetLastError = true)]
-	private static extern int GetClientRect(IntPtr hWnd, out l3 rect);
+	private static extern int GetClientRect(IntPtr hWnd, out RECT rect);
 
 	[DllImport("user32.dll", EntryPoint = "GetActiveWindow")]
 	private static extern IntPtr GetActiveWindow();
@@ -91,7 +91,7 @@ internal static class NativeMethods
 	private static extern int GetClassName(IntPtr hWnd, StringBuilder className, int maxCount);
 
 	[DllImport("user32.dll", EntryPoint = "GetScrollInfo", SetLastError = true)]
-	private static extern int GetScrollInfo(IntPtr hWnd, int bar, ref m3 info);
+	private static extern int GetScrollInfo(IntPtr hWnd, int bar, ref SCROLLINFO info);
 
 	[DllImport("user32.dll", EntryPoint = "SetWindowPos", SetLastError = true)]
 	private static extern int SetWindowPos(IntPtr hWnd, IntPtr insertAfter, int x, int y, int width, int height, uint flags);
@@ -103,7 +103,7 @@ internal static class NativeMethods
 	private static extern int ShowWindow(IntPtr hWnd, int command);
 
 	[DllImport("user32.dll", EntryPoint = "EnumChildWindows")]
-	private static extern int EnumChildWindows(IntPtr parent, i3 callback, IntPtr lParam);
+	private static extern int EnumChildWindows(IntPtr parent, EnumChildProc callback, IntPtr lParam);
 
 	/// <summary>
 	/// SendMessage. Under Mono the message goes to the window's own WndProc on its thread, and the
@@ -224,9 +224,9 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void b(IntPtr hWnd, out l3 rect)
+	internal static void b(IntPtr hWnd, out RECT rect)
 	{
-		rect = default(l3);
+		rect = default(RECT);
 		try
 		{
 			GetWindowRect(hWnd, out rect);
@@ -236,9 +236,9 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void dks(IntPtr hWnd, out l3 rect)
+	internal static void dks(IntPtr hWnd, out RECT rect)
 	{
-		rect = default(l3);
+		rect = default(RECT);
 		try
 		{
 			GetClientRect(hWnd, out rect);
@@ -271,7 +271,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void dkt(IntPtr hWnd, int bar, ref m3 info)
+	internal static void dkt(IntPtr hWnd, int bar, ref SCROLLINFO info)
 	{
 		try
 		{
@@ -315,7 +315,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void dko(IntPtr parent, i3 callback, IntPtr lParam)
+	internal static void dko(IntPtr parent, EnumChildProc callback, IntPtr lParam)
 	{
 		try
 		{

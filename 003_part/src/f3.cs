@@ -36,7 +36,7 @@ internal static class f3
 	private static extern int SHGetSpecialFolderLocation(IntPtr owner, int folder, out IntPtr itemList);
 
 	[DllImport("shell32.dll", EntryPoint = "SHBrowseForFolderW", CharSet = CharSet.Unicode)]
-	private static extern IntPtr SHBrowseForFolder(ref NativeMethods.n3 browseInfo);
+	private static extern IntPtr SHBrowseForFolder(ref NativeMethods.BROWSEINFOW browseInfo);
 
 	[DllImport("shell32.dll", EntryPoint = "SHGetPathFromIDListW", CharSet = CharSet.Unicode)]
 	private static extern int SHGetPathFromIDList(IntPtr itemList, StringBuilder path);
@@ -77,7 +77,7 @@ internal static class f3
 	/// <summary>
 	/// SHBrowseForFolder: the chosen item list, or IntPtr.Zero when nothing was chosen.
 	/// </summary>
-	internal static IntPtr dkf(ref NativeMethods.n3 browseInfo)
+	internal static IntPtr dkf(ref NativeMethods.BROWSEINFOW browseInfo)
 	{
 		try
 		{
