@@ -81,10 +81,10 @@ internal sealed class FolderBrowser
     /// Returns null when the shell allocator cannot be obtained; callers then skip freeing the item
     /// lists.
     /// </summary>
-    private static f3.g3 GetShellAllocator()
+    private static ShellNative.IMalloc GetShellAllocator()
     {
-        f3.g3 allocator = null;
-        if (f3.dkg(out allocator) == 0)
+        ShellNative.IMalloc allocator = null;
+        if (ShellNative.dkg(out allocator) == 0)
         {
             return allocator;
         }
@@ -142,7 +142,7 @@ internal sealed class FolderBrowser
         IntPtr rootList = IntPtr.Zero;
         IntPtr owner = IntPtr.Zero;
         IntPtr resultList = IntPtr.Zero;
-        f3.g3 allocator = null;
+        ShellNative.IMalloc allocator = null;
         NativeMethods.BROWSEINFOW browseInfo;
         browseInfo = default(NativeMethods.BROWSEINFOW);
         // All handles are cleared first because EnumChildCallback fills the OK and Cancel slots
@@ -170,7 +170,7 @@ internal sealed class FolderBrowser
         }
         // A non-zero return or a null list both mean the root folder could not be resolved, so
         // nothing is shown and nothing needs freeing.
-        if (f3.dki(owner, (int)this.rootFolder, out rootList) != 0)
+        if (ShellNative.dki(owner, (int)this.rootFolder, out rootList) != 0)
         {
             return System.Windows.Forms.DialogResult.Cancel;
         }
@@ -187,7 +187,7 @@ internal sealed class FolderBrowser
             browseInfo.ulFlags = this.browseFlags;
             // The callback delegate is referenced from browseInfo only while the modal call runs.
             browseInfo.lpfn = new NativeMethods.BrowseCallbackProc(this.BrowseCallback);
-            resultList = f3.dkf(ref browseInfo);
+            resultList = ShellNative.dkf(ref browseInfo);
             if (resultList == IntPtr.Zero)
             {
                 return System.Windows.Forms.DialogResult.Cancel;
@@ -195,7 +195,7 @@ internal sealed class FolderBrowser
             // The builder is reused across calls, so it is cleared before the path is written into
             // it.
             this.pathBuilder.Length = 0;
-            if (f3.dkh(resultList, this.pathBuilder) == 0)
+            if (ShellNative.dkh(resultList, this.pathBuilder) == 0)
             {
                 return System.Windows.Forms.DialogResult.Cancel;
             }
@@ -217,10 +217,10 @@ internal sealed class FolderBrowser
             {
                 if (AppEnvironment.IsMonoRuntime)
                 {
-                    e3.dkd(rootList);
+                    ItemListMemory.Free(rootList);
                     if (resultList != IntPtr.Zero)
                     {
-                        e3.dkd(resultList);
+                        ItemListMemory.Free(resultList);
                     }
                 }
                 else
@@ -228,11 +228,11 @@ internal sealed class FolderBrowser
                     allocator = GetShellAllocator();
                     if (allocator != null)
                     {
-                        allocator.X1(rootList);
+                        allocator.Free(rootList);
                     }
                     if (resultList != IntPtr.Zero && allocator != null)
                     {
-                        allocator.X1(resultList);
+                        allocator.Free(resultList);
                     }
                 }
             }

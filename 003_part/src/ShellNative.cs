@@ -8,13 +8,13 @@ using System.Text;
 /// for the HRESULT calls, IntPtr.Zero or 0 for the others. Unix takes FolderBrowserDialog instead
 /// and never comes here.
 /// </summary>
-internal static class f3
+internal static class ShellNative
 {
 	/// <summary>
 	/// The shell's IMalloc. Alloc and Realloc are declared only to keep Free in its vtable slot.
 	/// </summary>
 	[ComImport, Guid("00000002-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-	internal interface g3
+	internal interface IMalloc
 	{
 		[PreserveSig]
 		IntPtr Alloc(int size);
@@ -24,13 +24,13 @@ internal static class f3
 		/// Free.
 		/// </summary>
 		[PreserveSig]
-		void X1(IntPtr block);
+		void Free(IntPtr block);
 	}
 
 	private const int Failed = unchecked((int)0x80004005);
 
 	[DllImport("shell32.dll", EntryPoint = "SHGetMalloc")]
-	private static extern int SHGetMalloc(out g3 allocator);
+	private static extern int SHGetMalloc(out IMalloc allocator);
 
 	[DllImport("shell32.dll", EntryPoint = "SHGetSpecialFolderLocation")]
 	private static extern int SHGetSpecialFolderLocation(IntPtr owner, int folder, out IntPtr itemList);
@@ -44,7 +44,7 @@ internal static class f3
 	/// <summary>
 	/// SHGetMalloc: 0 with the allocator, or an error code with null.
 	/// </summary>
-	internal static int dkg(out g3 allocator)
+	internal static int dkg(out IMalloc allocator)
 	{
 		allocator = null;
 		try
@@ -53,7 +53,7 @@ internal static class f3
 		}
 		catch
 		{
-			return f3.Failed;
+			return ShellNative.Failed;
 		}
 	}
 
@@ -70,7 +70,7 @@ internal static class f3
 		}
 		catch
 		{
-			return f3.Failed;
+			return ShellNative.Failed;
 		}
 	}
 
