@@ -245,7 +245,7 @@ internal abstract partial class PixelBuffer : IDisposable
 	{
 		PixelBuffer.DefaultWidth = ScreenFormBase.GetScreenWidth();
 		PixelBuffer.DefaultHeight = ScreenFormBase.GetScreenHeight();
-		L.LoaderState state = null;
+		PixelLayerAllocator.LoaderState state = null;
 		// These re-create the sets already built by the field initializers, so every set starts
 		// empty before its slots are filled below.
 		PixelBuffer.QualityParams2 = new EncoderParameters(2);
@@ -303,55 +303,55 @@ internal abstract partial class PixelBuffer : IDisposable
 			// The four allocations are identical. A null result at any point aborts the whole
 			// constructor. Layers reserved before the failure keep their values and are never
 			// released here.
-			state = L.aiv(PixelBuffer.DefaultWidth, PixelBuffer.DefaultHeight);
+			state = PixelLayerAllocator.Allocate(PixelBuffer.DefaultWidth, PixelBuffer.DefaultHeight);
 			if (state == null)
 			{
 				throw new AbortException();
 			}
-			PixelBuffer.Layer1Handle = state.aje;
-			PixelBuffer.Layer1Pointer = state.ajf;
-			PixelBuffer.Layer1Height = state.ajh;
-			PixelBuffer.Layer1Width = state.ajg;
-			PixelBuffer.Layer1Left = state.aji;
-			PixelBuffer.Layer1Top = state.ajj;
+			PixelBuffer.Layer1Handle = state.handle;
+			PixelBuffer.Layer1Pointer = state.pixels;
+			PixelBuffer.Layer1Height = state.height;
+			PixelBuffer.Layer1Width = state.width;
+			PixelBuffer.Layer1Left = state.left;
+			PixelBuffer.Layer1Top = state.top;
 			// The unsigned sum Top + Height wraps on overflow. A sum that wraps to exactly zero
 			// gives an extent equal to Left.
 			PixelBuffer.Layer1Extent = PixelBuffer.Layer1Left + ((PixelBuffer.Layer1Top + PixelBuffer.Layer1Height > 0u)?1u:0u);
-			state = L.aiv(PixelBuffer.DefaultWidth, PixelBuffer.DefaultHeight);
+			state = PixelLayerAllocator.Allocate(PixelBuffer.DefaultWidth, PixelBuffer.DefaultHeight);
 			if (state == null)
 			{
 				throw new AbortException();
 			}
-			PixelBuffer.Layer2Handle = state.aje;
-			PixelBuffer.Layer2Pointer = state.ajf;
-			PixelBuffer.Layer2Height = state.ajh;
-			PixelBuffer.Layer2Width = state.ajg;
-			PixelBuffer.Layer2Left = state.aji;
-			PixelBuffer.Layer2Top = state.ajj;
+			PixelBuffer.Layer2Handle = state.handle;
+			PixelBuffer.Layer2Pointer = state.pixels;
+			PixelBuffer.Layer2Height = state.height;
+			PixelBuffer.Layer2Width = state.width;
+			PixelBuffer.Layer2Left = state.left;
+			PixelBuffer.Layer2Top = state.top;
 			PixelBuffer.Layer2Extent = PixelBuffer.Layer2Left + ((PixelBuffer.Layer2Top + PixelBuffer.Layer2Height > 0u)?1u:0u);
-			state = L.aiv(PixelBuffer.DefaultWidth, PixelBuffer.DefaultHeight);
+			state = PixelLayerAllocator.Allocate(PixelBuffer.DefaultWidth, PixelBuffer.DefaultHeight);
 			if (state == null)
 			{
 				throw new AbortException();
 			}
-			PixelBuffer.Layer3Handle = state.aje;
-			PixelBuffer.Layer3Pointer = state.ajf;
-			PixelBuffer.Layer3Height = state.ajh;
-			PixelBuffer.Layer3Width = state.ajg;
-			PixelBuffer.Layer3Left = state.aji;
-			PixelBuffer.Layer3Top = state.ajj;
+			PixelBuffer.Layer3Handle = state.handle;
+			PixelBuffer.Layer3Pointer = state.pixels;
+			PixelBuffer.Layer3Height = state.height;
+			PixelBuffer.Layer3Width = state.width;
+			PixelBuffer.Layer3Left = state.left;
+			PixelBuffer.Layer3Top = state.top;
 			PixelBuffer.Layer3Extent = PixelBuffer.Layer3Left + ((PixelBuffer.Layer3Top + PixelBuffer.Layer3Height > 0u)?1u:0u);
-			state = L.aiv(PixelBuffer.DefaultWidth, PixelBuffer.DefaultHeight);
+			state = PixelLayerAllocator.Allocate(PixelBuffer.DefaultWidth, PixelBuffer.DefaultHeight);
 			if (state == null)
 			{
 				throw new AbortException();
 			}
-			PixelBuffer.Layer4Handle = state.aje;
-			PixelBuffer.Layer4Pointer = state.ajf;
-			PixelBuffer.Layer4Height = state.ajh;
-			PixelBuffer.Layer4Width = state.ajg;
-			PixelBuffer.Layer4Left = state.aji;
-			PixelBuffer.Layer4Top = state.ajj;
+			PixelBuffer.Layer4Handle = state.handle;
+			PixelBuffer.Layer4Pointer = state.pixels;
+			PixelBuffer.Layer4Height = state.height;
+			PixelBuffer.Layer4Width = state.width;
+			PixelBuffer.Layer4Left = state.left;
+			PixelBuffer.Layer4Top = state.top;
 			PixelBuffer.Layer4Extent = PixelBuffer.Layer4Left + ((PixelBuffer.Layer4Top + PixelBuffer.Layer4Height > 0u)?1u:0u);
 		}
 		catch (Exception inner)

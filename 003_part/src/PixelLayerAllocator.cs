@@ -6,28 +6,28 @@ using System.Runtime.InteropServices;
 /// width * height 32-bit pixels per call, zeroed, described by its handle, its pixel pointer, its
 /// size and its origin.
 /// </summary>
-internal static class L
+internal static class PixelLayerAllocator
 {
 	internal sealed unsafe class LoaderState
 	{
-		internal IntPtr aje = IntPtr.Zero;
+		internal IntPtr handle = IntPtr.Zero;
 
-		internal uint* ajf = null;
+		internal uint* pixels = null;
 
-		internal uint ajg = 0u;
+		internal uint width = 0u;
 
-		internal uint ajh = 0u;
+		internal uint height = 0u;
 
-		internal uint aji = 0u;
+		internal uint left = 0u;
 
-		internal uint ajj = 0u;
+		internal uint top = 0u;
 	}
 
 	/// <summary>
 	/// Returns null when the size is not positive or the memory cannot be had. The layer starts at
 	/// the origin (0, 0) and lives for the rest of the process.
 	/// </summary>
-	internal static unsafe LoaderState aiv(int width, int height)
+	internal static unsafe LoaderState Allocate(int width, int height)
 	{
 		LoaderState state = null;
 		IntPtr handle = IntPtr.Zero;
@@ -49,12 +49,12 @@ internal static class L
 			pixels[i] = 0u;
 		}
 		state = new LoaderState();
-		state.aje = handle;
-		state.ajf = pixels;
-		state.ajg = (uint)width;
-		state.ajh = (uint)height;
-		state.aji = 0u;
-		state.ajj = 0u;
+		state.handle = handle;
+		state.pixels = pixels;
+		state.width = (uint)width;
+		state.height = (uint)height;
+		state.left = 0u;
+		state.top = 0u;
 		return state;
 	}
 }
