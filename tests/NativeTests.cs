@@ -38,7 +38,7 @@ public class NativeTests
 		ReceivingForm form = new ReceivingForm();
 		IntPtr handle = form.Handle;
 		IntPtr posted = IntPtr.Zero;
-		Thread worker = new Thread(() => posted = NativeMethods.c(handle, 0x0803, (IntPtr)7, (IntPtr)7));
+		Thread worker = new Thread(() => posted = NativeMethods.PostMessageSafe(handle, 0x0803, (IntPtr)7, (IntPtr)7));
 		worker.Start();
 		worker.Join();
 		DateTime end = DateTime.Now.AddSeconds(10);
@@ -59,7 +59,7 @@ public class NativeTests
 		string entry = Assembly.GetEntryAssembly().Location.Replace('/', '\\');
 		Assert.True(AppEnvironment.IsMonoRuntime);
 		Assert.True(AppEnvironment.IsHostMismatch);
-		Assert.Equal(entry.Substring(0, entry.LastIndexOf('\\') + 1), AppEnvironment.AssemblyFolder.dnc());
+		Assert.Equal(entry.Substring(0, entry.LastIndexOf('\\') + 1), AppEnvironment.AssemblyFolder.get_real_contents_string());
 		// No kernel32: GetSystemInfo's fallback gives the runtime's page size and processor count.
 		Assert.Equal(Environment.SystemPageSize, NativeSegment.pageSize);
 		Assert.Equal(Environment.ProcessorCount, SpinLimiter.ProcessorCount);

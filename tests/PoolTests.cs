@@ -50,8 +50,8 @@ public class PoolTests
 		{
 			Thread.Sleep(10);
 		}
-		ManagedStateCleaner.duu();
-		FinalCleanup.dok();
+		ManagedStateCleaner.Shutdown();
+		FinalCleanup.SweepWorkers();
 		bool ended = started && worker.Join(5000);
 		bool ranAfter = false;
 		ManagedStateCleaner.Enqueue(s => ranAfter = true, null, ManagedStateCleaner.WorkItemFlags.dvb, ManagedStateCleaner.QueueLevel.Highest);

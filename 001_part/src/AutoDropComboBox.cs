@@ -557,18 +557,18 @@ internal sealed class AutoDropComboBox : ComboBox, IVisualElement
 		NativeMethods.NativeRect lParam = default(NativeMethods.NativeRect);
 		if (dropDownHandle != IntPtr.Zero)
 		{
-			NativeMethods.b(dropDownHandle, out lParam);
+			NativeMethods.GetWindowRectSafe(dropDownHandle, out lParam);
 			if (base.Items.Count > 0)
 			{
 				num = ((((base.Items.Count <= base.MaxDropDownItems) ? base.Items.Count : base.MaxDropDownItems) + 1) * base.ItemHeight);
 				if (lParam.dod - lParam.dob != num)
 				{
-					NativeMethods.i(dropDownHandle, IntPtr.Zero, lParam.doa, lParam.dob, lParam.doc - lParam.doa, num, 0x234u);
+					NativeMethods.SetWindowPosSafe(dropDownHandle, IntPtr.Zero, lParam.doa, lParam.dob, lParam.doc - lParam.doa, num, 0x234u);
 				}
 			}
 			else if (lParam.dod - lParam.dob != GetBorderWidth())
 			{
-				NativeMethods.i(dropDownHandle, IntPtr.Zero, lParam.doa, lParam.dob, lParam.doc - lParam.doa, GetBorderWidth(), 0x234u);
+				NativeMethods.SetWindowPosSafe(dropDownHandle, IntPtr.Zero, lParam.doa, lParam.dob, lParam.doc - lParam.doa, GetBorderWidth(), 0x234u);
 			}
 		}
 	}
@@ -596,15 +596,15 @@ internal sealed class AutoDropComboBox : ComboBox, IVisualElement
 			num2 = ((num + screen.Bottom < workingArea.Height) ? screen.Bottom : (screen.Top - num - 2));
 			if (base.DropDownWidth <= workingArea.Width - screen.X)
 			{
-				NativeMethods.i(dropDownHandle, IntPtr.Zero, screen.Left, num2, base.DropDownWidth, num, 1u);
+				NativeMethods.SetWindowPosSafe(dropDownHandle, IntPtr.Zero, screen.Left, num2, base.DropDownWidth, num, 1u);
 			}
 			else if (screen.X + screen.Width - 1 - base.DropDownWidth >= 0)
 			{
-				NativeMethods.i(dropDownHandle, IntPtr.Zero, screen.Right - base.DropDownWidth, num2, base.DropDownWidth, num, 1u);
+				NativeMethods.SetWindowPosSafe(dropDownHandle, IntPtr.Zero, screen.Right - base.DropDownWidth, num2, base.DropDownWidth, num, 1u);
 			}
 			else
 			{
-				NativeMethods.i(dropDownHandle, IntPtr.Zero, 0, num2, base.DropDownWidth, num, 1u);
+				NativeMethods.SetWindowPosSafe(dropDownHandle, IntPtr.Zero, 0, num2, base.DropDownWidth, num, 1u);
 			}
 		}
 	}
@@ -748,7 +748,7 @@ internal sealed class AutoDropComboBox : ComboBox, IVisualElement
 			activeCursor = CursorCatalog.eaw;
 			if (base.Handle != IntPtr.Zero)
 			{
-				NativeMethods.f(base.Handle, 32, base.Handle, (IntPtr)1L);
+				NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, (IntPtr)1L);
 			}
 		}
 	}
@@ -765,7 +765,7 @@ internal sealed class AutoDropComboBox : ComboBox, IVisualElement
 			activeCursor = storedCursor;
 			if (base.Handle != IntPtr.Zero)
 			{
-				NativeMethods.f(base.Handle, 32, base.Handle, (IntPtr)1L);
+				NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, (IntPtr)1L);
 			}
 		}
 	}
@@ -805,7 +805,7 @@ internal sealed class AutoDropComboBox : ComboBox, IVisualElement
 		activeCursor = cursor;
 		if (base.Handle != IntPtr.Zero)
 		{
-			NativeMethods.f(base.Handle, 32, base.Handle, (IntPtr)1L);
+			NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, (IntPtr)1L);
 		}
 	}
 

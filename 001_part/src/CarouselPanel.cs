@@ -1196,7 +1196,7 @@ internal sealed class CarouselPanel : System.Windows.Forms.Panel, IPointerHandle
 			savedCursor=currentCursor;
 			currentCursor=CursorCatalog.eaw;
 			if(base.Handle!=System.IntPtr.Zero) {
-				NativeMethods.f(
+				NativeMethods.SendMessageSafe(
 					base.Handle,
 					32,
 					(System.IntPtr)base.Handle,
@@ -1225,7 +1225,7 @@ internal sealed class CarouselPanel : System.Windows.Forms.Panel, IPointerHandle
 		if(busyDepth==0) {
 			currentCursor=savedCursor;
 			if(base.Handle!=System.IntPtr.Zero) {
-				NativeMethods.f(
+				NativeMethods.SendMessageSafe(
 					base.Handle,
 					32,
 					(System.IntPtr)base.Handle,
@@ -1257,7 +1257,7 @@ internal sealed class CarouselPanel : System.Windows.Forms.Panel, IPointerHandle
 		} else {
 			currentCursor=cursor;
 			if(base.Handle!=System.IntPtr.Zero) {
-				NativeMethods.f(
+				NativeMethods.SendMessageSafe(
 					base.Handle,
 					32,
 					(System.IntPtr)base.Handle,

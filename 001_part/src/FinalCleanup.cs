@@ -219,7 +219,7 @@ internal abstract class FinalCleanup
     /// releasing each parked worker and unlinking those marked not alive, and stops only when the
     /// list is empty.
     /// </summary>
-    internal static void dok()
+    internal static void SweepWorkers()
     {
         Int32 lockToken = 0;
         Int32 rounds = 0;

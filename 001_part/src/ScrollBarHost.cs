@@ -1472,7 +1472,7 @@ internal sealed class ScrollBarHost : HScrollBar, IVisualElement
             this.currentCursor = CursorCatalog.eaw;
             if (base.Handle != IntPtr.Zero)
             {
-                NativeMethods.f(base.Handle, SetCursorMessage, base.Handle, new IntPtr(1));
+                NativeMethods.SendMessageSafe(base.Handle, SetCursorMessage, base.Handle, new IntPtr(1));
             }
         }
     }
@@ -1491,7 +1491,7 @@ internal sealed class ScrollBarHost : HScrollBar, IVisualElement
             this.currentCursor = this.savedCursor;
             if (base.Handle != IntPtr.Zero)
             {
-                NativeMethods.f(base.Handle, SetCursorMessage, base.Handle, new IntPtr(1));
+                NativeMethods.SendMessageSafe(base.Handle, SetCursorMessage, base.Handle, new IntPtr(1));
             }
         }
     }
@@ -1524,7 +1524,7 @@ internal sealed class ScrollBarHost : HScrollBar, IVisualElement
         this.currentCursor = cursor;
         if (base.Handle != IntPtr.Zero)
         {
-            NativeMethods.f(base.Handle, SetCursorMessage, base.Handle, new IntPtr(1));
+            NativeMethods.SendMessageSafe(base.Handle, SetCursorMessage, base.Handle, new IntPtr(1));
         }
     }
 

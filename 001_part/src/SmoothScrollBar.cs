@@ -943,7 +943,7 @@ internal sealed class SmoothScrollBar : VScrollBar , IVisualElement {
       // If control window exists
       if ( Handle != System.IntPtr.Zero )
         // Redraw mouse pointer
-        NativeMethods.f ( Handle , 32 , Handle , System.IntPtr.Zero + 1 ) ;
+        NativeMethods.SendMessageSafe ( Handle , 32 , Handle , System.IntPtr.Zero + 1 ) ;
     }
   }
 
@@ -960,7 +960,7 @@ internal sealed class SmoothScrollBar : VScrollBar , IVisualElement {
       // If control has window
       if ( Handle != System.IntPtr.Zero )
         // Redraw mouse pointer
-        NativeMethods.f ( Handle , 32 , Handle , System.IntPtr.Zero + 1 ) ;
+        NativeMethods.SendMessageSafe ( Handle , 32 , Handle , System.IntPtr.Zero + 1 ) ;
     }
   }
 
@@ -997,7 +997,7 @@ internal sealed class SmoothScrollBar : VScrollBar , IVisualElement {
     // If control has window
     if ( Handle != System.IntPtr.Zero )
       // Redraw mouse pointer
-      NativeMethods.f ( Handle , 32 , Handle , System.IntPtr.Zero + 1 ) ;
+      NativeMethods.SendMessageSafe ( Handle , 32 , Handle , System.IntPtr.Zero + 1 ) ;
   }
 
   /// <summary>Get cursor enter-leave lock level</summary>

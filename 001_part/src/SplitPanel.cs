@@ -2172,7 +2172,7 @@ internal sealed class SplitPanel:Panel,IVisualElement,IHoverHandler {
 	            // currentCursor at once, without waiting for the mouse to move. Handle creates the
 	            // window if it does not exist yet.
 	            if(this.Handle!=System.IntPtr.Zero) {
-	                NativeMethods.f(this.Handle,
+	                NativeMethods.SendMessageSafe(this.Handle,
 	                       32,
 	                       this.Handle,
 	                       new System.IntPtr(1));
@@ -2217,7 +2217,7 @@ internal sealed class SplitPanel:Panel,IVisualElement,IHoverHandler {
 	        if(this.depth==0) {
 	            this.currentCursor=this.savedCursor;
 	            if(this.Handle!=System.IntPtr.Zero) {
-	                NativeMethods.f(this.Handle,
+	                NativeMethods.SendMessageSafe(this.Handle,
 	                       32,
 	                       this.Handle,
 	                       new System.IntPtr(1));
@@ -2252,7 +2252,7 @@ internal sealed class SplitPanel:Panel,IVisualElement,IHoverHandler {
 	        }
 	        this.currentCursor=cursor;
 	        if(this.Handle!=System.IntPtr.Zero) {
-	            NativeMethods.f(this.Handle,
+	            NativeMethods.SendMessageSafe(this.Handle,
 	                   32,
 	                   this.Handle,
 	                   new System.IntPtr(1));

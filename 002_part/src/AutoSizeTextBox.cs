@@ -1133,7 +1133,7 @@ internal sealed class AutoSizeTextBox : TextBox, IHostContainer
             if (Handle != IntPtr.Zero)
             {
                 // Passes message number 32, the same one handled in WndProc.
-                NativeMethods.f(Handle, 32, Handle, (IntPtr)1);
+                NativeMethods.SendMessageSafe(Handle, 32, Handle, (IntPtr)1);
             }
         }
     }
@@ -1156,7 +1156,7 @@ internal sealed class AutoSizeTextBox : TextBox, IHostContainer
 
             if (Handle != IntPtr.Zero)
             {
-                NativeMethods.f(Handle, 32, Handle, (IntPtr)1);
+                NativeMethods.SendMessageSafe(Handle, 32, Handle, (IntPtr)1);
             }
         }
     }
@@ -1202,7 +1202,7 @@ internal sealed class AutoSizeTextBox : TextBox, IHostContainer
 
             if (Handle != IntPtr.Zero)
             {
-                NativeMethods.f(Handle, 32, Handle, (IntPtr)1);
+                NativeMethods.SendMessageSafe(Handle, 32, Handle, (IntPtr)1);
             }
         }
     }

@@ -1699,7 +1699,7 @@ internal sealed class AutoStackPanel : System.Windows.Forms.Panel, IPinnable, ID
             clHoverCursor = clActiveCursor;
             clActiveCursor = ProgramHost.BlankCursor;
             if( this.Handle != System.IntPtr.Zero )
-                NativeMethods.f(this.Handle, WM_SETCURSOR, this.Handle, new System.IntPtr(HTCLIENT));
+                NativeMethods.SendMessageSafe(this.Handle, WM_SETCURSOR, this.Handle, new System.IntPtr(HTCLIENT));
         }
 
         if( BotPaArray != null )
@@ -1726,7 +1726,7 @@ internal sealed class AutoStackPanel : System.Windows.Forms.Panel, IPinnable, ID
             clActiveCursor = clHoverCursor;
 
             if( this.Handle != System.IntPtr.Zero )
-                NativeMethods.f(this.Handle, WM_SETCURSOR, this.Handle, new System.IntPtr(HTCLIENT));
+                NativeMethods.SendMessageSafe(this.Handle, WM_SETCURSOR, this.Handle, new System.IntPtr(HTCLIENT));
         }
     }
 
@@ -1757,7 +1757,7 @@ internal sealed class AutoStackPanel : System.Windows.Forms.Panel, IPinnable, ID
             clActiveCursor = newCursor;
 
             if( this.Handle != System.IntPtr.Zero )
-                NativeMethods.f(this.Handle, WM_SETCURSOR, this.Handle, new System.IntPtr(HTCLIENT));
+                NativeMethods.SendMessageSafe(this.Handle, WM_SETCURSOR, this.Handle, new System.IntPtr(HTCLIENT));
         }
     }
 

@@ -756,7 +756,7 @@ internal sealed class FixedNumericUpDown : NumericUpDown, IHostContainer
             // matches the one handled in WndProc.
             if (Handle != IntPtr.Zero)
             {
-                NativeMethods.f(Handle, 32, Handle, (IntPtr)1);
+                NativeMethods.SendMessageSafe(Handle, 32, Handle, (IntPtr)1);
             }
         }
     }
@@ -779,7 +779,7 @@ internal sealed class FixedNumericUpDown : NumericUpDown, IHostContainer
 
             if (Handle != IntPtr.Zero)
             {
-                NativeMethods.f(Handle, 32, Handle, (IntPtr)1);
+                NativeMethods.SendMessageSafe(Handle, 32, Handle, (IntPtr)1);
             }
         }
     }
@@ -825,7 +825,7 @@ internal sealed class FixedNumericUpDown : NumericUpDown, IHostContainer
 
             if (Handle != IntPtr.Zero)
             {
-                NativeMethods.f(Handle, 32, Handle, (IntPtr)1);
+                NativeMethods.SendMessageSafe(Handle, 32, Handle, (IntPtr)1);
             }
         }
     }

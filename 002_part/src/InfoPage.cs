@@ -1751,7 +1751,7 @@ internal sealed class InfoPage : System.Windows.Forms.Panel, IPinnable, IDisplay
 			// Reading Handle here can create the window handle if it does not exist yet. The call
 			// then raises message 0x20 so that WndProc applies the new cursor right away.
 			if (this.Handle != System.IntPtr.Zero)	
-				NativeMethods.f(this.Handle, 0x20, this.Handle, (IntPtr)1);
+				NativeMethods.SendMessageSafe(this.Handle, 0x20, this.Handle, (IntPtr)1);
 		}
 				
 		if (this.children != null)
@@ -1784,7 +1784,7 @@ internal sealed class InfoPage : System.Windows.Forms.Panel, IPinnable, IDisplay
 			this.currentCursor = this.savedCursor;
 			
 			if (this.Handle != System.IntPtr.Zero)
-				NativeMethods.f(this.Handle, 0x20, this.Handle, (IntPtr)1);
+				NativeMethods.SendMessageSafe(this.Handle, 0x20, this.Handle, (IntPtr)1);
 		}
 	}
 	
@@ -1820,7 +1820,7 @@ internal sealed class InfoPage : System.Windows.Forms.Panel, IPinnable, IDisplay
 			this.currentCursor = c;
 			
 			if (this.Handle != System.IntPtr.Zero)		
-				NativeMethods.f(this.Handle, 0x20, this.Handle, (IntPtr)1);
+				NativeMethods.SendMessageSafe(this.Handle, 0x20, this.Handle, (IntPtr)1);
 		}
 	}
 	

@@ -631,11 +631,11 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 			{	// if (hotKeysEnabled)
 				// Print Screen is registered alone and with Alt, Ctrl, Shift and Win, using ids
 				// 0x2710 to 0x2714. WndProc recognizes these same ids.
-				NativeMethods.d(Handle, HotKeyId0, ModNone, Keys.Snapshot);
-				NativeMethods.d(Handle, HotKeyId1, ModAlt, Keys.Snapshot);
-				NativeMethods.d(Handle, HotKeyId2, ModControl, Keys.Snapshot);
-				NativeMethods.d(Handle, HotKeyId3, ModShift, Keys.Snapshot);
-				NativeMethods.d(Handle, HotKeyId4, ModWin, Keys.Snapshot);
+				NativeMethods.RegisterHotKeySafe(Handle, HotKeyId0, ModNone, Keys.Snapshot);
+				NativeMethods.RegisterHotKeySafe(Handle, HotKeyId1, ModAlt, Keys.Snapshot);
+				NativeMethods.RegisterHotKeySafe(Handle, HotKeyId2, ModControl, Keys.Snapshot);
+				NativeMethods.RegisterHotKeySafe(Handle, HotKeyId3, ModShift, Keys.Snapshot);
+				NativeMethods.RegisterHotKeySafe(Handle, HotKeyId4, ModWin, Keys.Snapshot);
 			}	// chiudi blocco if (hotKeysEnabled)
 			// Spins until the loop lock is obtained, then starts the first cycle with no attached
 			// state. All of this happens only on the first load.
@@ -665,11 +665,11 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 				Icon = icon;
 
 				// Cambio l'icona sulla finestra
-				while(System.IntPtr.Zero == NativeMethods.c(Handle, 0x0080, (System.IntPtr) (0x0000), source))
+				while(System.IntPtr.Zero == NativeMethods.PostMessageSafe(Handle, 0x0080, (System.IntPtr) (0x0000), source))
 				{
 					ThreadYielder.Wait(10);
 				}
-				while(System.IntPtr.Zero == NativeMethods.c(Handle, 0x0080, (System.IntPtr) (0x0000), source))
+				while(System.IntPtr.Zero == NativeMethods.PostMessageSafe(Handle, 0x0080, (System.IntPtr) (0x0000), source))
 				{
 					ThreadYielder.Wait(10);
 				}
@@ -1613,7 +1613,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 			{	// start blocco if (Handle != System.IntPtr.Zero)
 				// Message 32 (0x0020) is sent to this same window, so WndProc applies
 				// currentCursor immediately instead of waiting for the mouse to move.
-				NativeMethods.f(Handle, 32, Handle, (System.IntPtr) (0x0001));
+				NativeMethods.SendMessageSafe(Handle, 32, Handle, (System.IntPtr) (0x0001));
 			}	// chiudi blocco if (Handle != System.IntPtr.Zero)
 		}
 		dispatcher.Update();
@@ -1632,7 +1632,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 			currentCursor = savedCursor;
 			if(Handle != System.IntPtr.Zero)
 			{	// start blocco if (Handle != System.IntPtr.Zero)
-				NativeMethods.f(Handle, 32, Handle, (System.IntPtr) (0x0001));
+				NativeMethods.SendMessageSafe(Handle, 32, Handle, (System.IntPtr) (0x0001));
 			}	// chiudi blocco if (Handle != System.IntPtr.Zero)
 		}	// chiudi blocco if (cursorHideCount == 0)
 	}	// chiudi blocco public void ShowCursor()
@@ -1672,7 +1672,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 		currentCursor = cursor;
 		if(Handle != System.IntPtr.Zero)
 		{	// start blocco if (Handle != System.IntPtr.Zero)
-			NativeMethods.f(Handle, 32, Handle, (System.IntPtr) (0x0001));
+			NativeMethods.SendMessageSafe(Handle, 32, Handle, (System.IntPtr) (0x0001));
 		}	// chiudi blocco if (Handle != System.IntPtr.Zero)
 	}	// chiudi blocco public void SetCursor  (cursor Cursor)
 	/// <summary>
@@ -1848,7 +1848,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 		// The command goes to the handle stored in slot 0, with id 0x0800 plus the index and the
 		// value in both parameters. The send is retried every 10 ms until the call returns
 		// non-zero, so this blocks for as long as the target keeps returning zero.
-		while(System.IntPtr.Zero == NativeMethods.c(formHandles[0], 0x0800 + index, (System.IntPtr) (long) (value), (System.IntPtr) (long) (value)))
+		while(System.IntPtr.Zero == NativeMethods.PostMessageSafe(formHandles[0], 0x0800 + index, (System.IntPtr) (long) (value), (System.IntPtr) (long) (value)))
 		{	// while
 			ThreadYielder.Wait(10);
 		}	// chiudi blocco while

@@ -480,7 +480,7 @@ internal sealed class ManagedTextBox : TextBox, IHostContainer
 			crrCursorByUserHash = crrCursorHash;
 			crrCursorHash = ProgramHost.BlankCursor;
 			if (Handle != System.IntPtr.Zero) {
-				NativeMethods.f(base.Handle, 32, base.Handle, new System.IntPtr(1));
+				NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new System.IntPtr(1));
 			}
 		}
 	}
@@ -494,7 +494,7 @@ internal sealed class ManagedTextBox : TextBox, IHostContainer
 		else if (intDisableCursorHashStack == 0) {
 			crrCursorHash = crrCursorByUserHash;
 			if (Handle != System.IntPtr.Zero) {
-				NativeMethods.f(base.Handle, 32, base.Handle, new System.IntPtr(1));
+				NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new System.IntPtr(1));
 			}
 		}
 	}
@@ -528,7 +528,7 @@ internal sealed class ManagedTextBox : TextBox, IHostContainer
 		}
 		crrCursorHash = point;
 		if (Handle != System.IntPtr.Zero) {
-			NativeMethods.f(base.Handle, 32, base.Handle, new System.IntPtr(1));
+			NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new System.IntPtr(1));
 		}
 	}
 

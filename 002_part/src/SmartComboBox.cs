@@ -614,7 +614,7 @@ internal sealed class SmartComboBox:ComboBox,IHostContainer
 				left = 0;
 			}
 
-			NativeMethods.i(dropDownHandle, IntPtr.Zero, left, top, DropDownWidth, listHeight, 1u);
+			NativeMethods.SetWindowPosSafe(dropDownHandle, IntPtr.Zero, left, top, DropDownWidth, listHeight, 1u);
 		}
 	}
 
@@ -736,7 +736,7 @@ internal sealed class SmartComboBox:ComboBox,IHostContainer
 			activeCursor = ProgramHost.BlankCursor;
 			if (Handle != System.IntPtr.Zero)
 			{
-				NativeMethods.f(Handle, 0x0020, Handle, (System.IntPtr)1);
+				NativeMethods.SendMessageSafe(Handle, 0x0020, Handle, (System.IntPtr)1);
 			}
 		}
 	}
@@ -756,7 +756,7 @@ internal sealed class SmartComboBox:ComboBox,IHostContainer
 			activeCursor = fallbackCursor;
 			if (Handle != System.IntPtr.Zero)
 			{
-				NativeMethods.f(Handle, 0x0020, Handle, (System.IntPtr)1);
+				NativeMethods.SendMessageSafe(Handle, 0x0020, Handle, (System.IntPtr)1);
 			}
 		}
 	}
@@ -795,7 +795,7 @@ internal sealed class SmartComboBox:ComboBox,IHostContainer
 		activeCursor = cursor;
 		if (Handle != System.IntPtr.Zero)
 		{
-			NativeMethods.f(Handle, 0x0020, Handle, (System.IntPtr)1);
+			NativeMethods.SendMessageSafe(Handle, 0x0020, Handle, (System.IntPtr)1);
 		}
 	}
 

@@ -1803,7 +1803,7 @@ internal sealed class SyncedScrollBar :HScrollBar, IHostContainer
         	    {
 	            // Sending WM_SETCURSOR with HTCLIENT makes the new cursor take effect without
 	            // waiting for the mouse to move.
-	            NativeMethods.f
+	            NativeMethods.SendMessageSafe
     	            (
         	        Handle,
             	    SetCursorMessage,
@@ -1830,7 +1830,7 @@ internal sealed class SyncedScrollBar :HScrollBar, IHostContainer
 	        // Force an update of the cursors
             if (Handle != IntPtr.Zero)
     	        {
-	            NativeMethods.f
+	            NativeMethods.SendMessageSafe
     	            (
     	            Handle,
     	            SetCursorMessage,
@@ -1881,7 +1881,7 @@ internal sealed class SyncedScrollBar :HScrollBar, IHostContainer
 	    // Force an update of the cursors
         if (Handle != IntPtr.Zero)
 	        {
-    	    NativeMethods.f
+    	    NativeMethods.SendMessageSafe
         	    (
             	Handle,
 	            SetCursorMessage,

@@ -182,7 +182,7 @@ internal sealed class AppEnvironment
 		}
 		// Both folder values keep their trailing backslash, because the cut is made after the last
 		// separator.
-		folder = AppEnvironment.ModuleFilePath.dnc().Replace('/', '\\');
+		folder = AppEnvironment.ModuleFilePath.get_real_contents_string().Replace('/', '\\');
 		folder = folder.Substring(0, folder.LastIndexOf('\\') + 1);
 		AppEnvironment.ProcessFolder.add_output(folder);
 		folder = System.Reflection.Assembly.GetEntryAssembly().Location;
@@ -2205,8 +2205,8 @@ internal sealed class AppEnvironment
 		if (Interlocked.CompareExchange(ref AppEnvironment.ShutdownState, 1, 0) == 0)
 		{
 			BackgroundLoop.SignalShutdown();
-			ManagedStateCleaner.duu();
-			FinalCleanup.dok();
+			ManagedStateCleaner.Shutdown();
+			FinalCleanup.SweepWorkers();
 		}
 	}
 

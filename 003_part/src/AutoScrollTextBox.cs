@@ -659,7 +659,7 @@ internal sealed class AutoScrollTextBox : TextBox, IControlElement {
             // The handle, the message 0x0020 and the value 1 are passed to f. For message 0x0020,
             // WndProc applies currentCursor to the control.
             if (IntPtr.Zero != this.Handle) {
-                NativeMethods.f(this.Handle, 0x0020, this.Handle, (System.IntPtr)0x0001);
+                NativeMethods.SendMessageSafe(this.Handle, 0x0020, this.Handle, (System.IntPtr)0x0001);
             }
         }
     }
@@ -671,7 +671,7 @@ internal sealed class AutoScrollTextBox : TextBox, IControlElement {
         else if (0 == this.cmdsOpenedCnt) {
             this.currentCursor = this.noSetCursor;
             if (IntPtr.Zero != this.Handle) {
-                NativeMethods.f(this.Handle, 0x0020, this.Handle, (System.IntPtr)0x0001);
+                NativeMethods.SendMessageSafe(this.Handle, 0x0020, this.Handle, (System.IntPtr)0x0001);
             }
         }
     }
@@ -702,7 +702,7 @@ internal sealed class AutoScrollTextBox : TextBox, IControlElement {
         }
         this.currentCursor = c;
         if (IntPtr.Zero != this.Handle) {
-            NativeMethods.f(this.Handle, 0x0020, this.Handle, (System.IntPtr)0x0001);
+            NativeMethods.SendMessageSafe(this.Handle, 0x0020, this.Handle, (System.IntPtr)0x0001);
         }
     }
     public int GetLayer() {

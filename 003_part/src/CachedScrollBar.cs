@@ -1169,7 +1169,7 @@ internal sealed class CachedScrollBar : System.Windows.Forms.VScrollBar, IContro
       savedCursor = activeCursor;
       activeCursor = AppEnvironment.WaitCursor;
       if (base.Handle != System.IntPtr.Zero) {
-        NativeMethods.f(base.Handle, 32, base.Handle, new System.IntPtr(1));
+        NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new System.IntPtr(1));
       }
     }
   }
@@ -1180,7 +1180,7 @@ internal sealed class CachedScrollBar : System.Windows.Forms.VScrollBar, IContro
     if (updateDepth == 0) {
       activeCursor = savedCursor;
       if (base.Handle != System.IntPtr.Zero) {
-        NativeMethods.f(base.Handle, 32, base.Handle, new System.IntPtr(1));
+        NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new System.IntPtr(1));
       }
     }
   }
@@ -1210,7 +1210,7 @@ internal sealed class CachedScrollBar : System.Windows.Forms.VScrollBar, IContro
     else {
       activeCursor = cursor;
       if (base.Handle != System.IntPtr.Zero) {
-        NativeMethods.f(base.Handle, 32, base.Handle, new System.IntPtr(1));
+        NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new System.IntPtr(1));
       }
     }
   }

@@ -3818,7 +3818,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 			// The cursor message is only sent once the window handle exists. Before that, the
 			// WndProc below applies currentCursor when the first cursor message arrives.
 			if(base.Handle!=IntPtr.Zero)
-				global::NativeMethods.f(base.Handle,32,base.Handle,(IntPtr)1);
+				global::NativeMethods.SendMessageSafe(base.Handle,32,base.Handle,(IntPtr)1);
 		}
 
 		content.Update();
@@ -3848,7 +3848,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 			currentCursor=savedCursor;
 
 			if(base.Handle!=IntPtr.Zero)
-				global::NativeMethods.f(base.Handle,32,base.Handle,(IntPtr)1);
+				global::NativeMethods.SendMessageSafe(base.Handle,32,base.Handle,(IntPtr)1);
 		}
 	}
 
@@ -3879,7 +3879,7 @@ internal sealed class CollapsiblePanel : Panel, IControlElement
 			currentCursor=cursor;
 
 			if(base.Handle!=IntPtr.Zero)
-				global::NativeMethods.f(base.Handle,32,base.Handle,(IntPtr)1);
+				global::NativeMethods.SendMessageSafe(base.Handle,32,base.Handle,(IntPtr)1);
 		}
 	}
 

@@ -12,23 +12,24 @@ using System.Windows.Forms;
 internal abstract class ComparisonFormBase : ScreenFormBase
 {
 	/// <summary>
-	/// One run. h, g and i mark the runs that leave the derived widgets alone: h opens the photo
-	/// from a file, g takes it from the clipboard, i saves slot q to a file. The others build slots
-	/// p to q.
+	/// One run. OpenFromFile, OpenFromClipboard and SaveToFile mark the runs that leave the derived
+	/// widgets alone: OpenFromFile opens the photo from a file, OpenFromClipboard takes it from the
+	/// clipboard, SaveToFile saves slot LastSlot to a file. The others build slots FirstSlot to
+	/// LastSlot.
 	/// </summary>
 	internal class ProcessingRequest
 	{
 		// State made by CreateOutput when the request was created
-		internal object K;
-		internal bool h;
-		internal bool g;
-		internal bool i;
+		internal object Options;
+		internal bool OpenFromFile;
+		internal bool OpenFromClipboard;
+		internal bool SaveToFile;
 		// Set by the pool when the run succeeded
-		internal bool s;
+		internal bool Succeeded;
 		// First slot the run builds
-		internal int p;
+		internal int FirstSlot;
 		// Last slot the run builds, or the slot to save
-		internal int q;
+		internal int LastSlot;
 		// File to open or to save to
 		internal string Path = string.Empty;
 		// Picture taken from the clipboard
@@ -489,18 +490,18 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 	}
 
 	/// <summary>
-	/// Makes a request: K from CreateOutput, the kind from skip (open), cancelled (clipboard) and
-	/// abort (save), q from toSlot.
+	/// Makes a request: Options from CreateOutput, the kind from skip (open), cancelled (clipboard)
+	/// and abort (save), LastSlot from toSlot.
 	/// </summary>
 	protected sealed override object CreateFrameState(bool flag, int toSlot, bool preview, int width, int height, bool cancelled, bool skip, bool refresh, bool abort, bool reserved)
 	{
 		ProcessingRequest request = new ProcessingRequest();
 
-		request.K = this.CreateOutput(width, height, flag, toSlot, preview, cancelled, skip, refresh, abort);
-		request.h = skip;
-		request.g = cancelled;
-		request.i = abort;
-		request.q = toSlot;
+		request.Options = this.CreateOutput(width, height, flag, toSlot, preview, cancelled, skip, refresh, abort);
+		request.OpenFromFile = skip;
+		request.OpenFromClipboard = cancelled;
+		request.SaveToFile = abort;
+		request.LastSlot = toSlot;
 		return request;
 	}
 
@@ -515,7 +516,7 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 		{
 			return false;
 		}
-		request.p = first;
+		request.FirstSlot = first;
 		completedSlot = -1;
 		CurrentRequest = request;
 		this.StartLoop(request, token);
@@ -650,17 +651,17 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 		{
 			return;
 		}
-		if (request.h || request.g)
+		if (request.OpenFromFile || request.OpenFromClipboard)
 		{
-			request.s = LoadPhoto(request);
+			request.Succeeded = LoadPhoto(request);
 			return;
 		}
-		if (request.i)
+		if (request.SaveToFile)
 		{
-			request.s = WritePhoto(request);
+			request.Succeeded = WritePhoto(request);
 			return;
 		}
-		request.s = this.ProcessPipeline(request.K, SlotImages, request.q, request.p, slotViews, slotPreviews, AppEnvironment.LayoutMarginF, AppEnvironment.LayoutMarginG, AppEnvironment.LayoutMarginF, AppEnvironment.LayoutMarginG, 0, 0, 0, 0, false, 0, 0);
+		request.Succeeded = this.ProcessPipeline(request.Options, SlotImages, request.LastSlot, request.FirstSlot, slotViews, slotPreviews, AppEnvironment.LayoutMarginF, AppEnvironment.LayoutMarginG, AppEnvironment.LayoutMarginF, AppEnvironment.LayoutMarginG, 0, 0, 0, 0, false, 0, 0);
 	}
 
 	/// <summary>
@@ -702,7 +703,7 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 	}
 
 	/// <summary>
-	/// Writes the image of slot q to the request's path.
+	/// Writes the image of slot LastSlot to the request's path.
 	/// </summary>
 	private bool WritePhoto(ProcessingRequest request)
 	{
@@ -712,13 +713,13 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 
 		if (name.EndsWith(".png"))
 		{
-			return SlotImages[request.q].SavePng(ref path, true, false, ref length);
+			return SlotImages[request.LastSlot].SavePng(ref path, true, false, ref length);
 		}
 		if (name.EndsWith(".bmp"))
 		{
-			return SlotImages[request.q].SaveBmp(ref path, true, false, ref length);
+			return SlotImages[request.LastSlot].SaveBmp(ref path, true, false, ref length);
 		}
-		return SlotImages[request.q].SaveJpeg(ref path, true, false, ref length);
+		return SlotImages[request.LastSlot].SaveJpeg(ref path, true, false, ref length);
 	}
 
 	/// <summary>
@@ -755,9 +756,9 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 		{
 			CurrentRequest = null;
 		}
-		if (request.h || request.g)
+		if (request.OpenFromFile || request.OpenFromClipboard)
 		{
-			if (request.s)
+			if (request.Succeeded)
 			{
 				FirstDirtySlot = 0;
 				RefreshSlotsFrom(FirstBuiltSlot);
@@ -772,23 +773,23 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 				MessageBox.Show("There was a problem opening the image, as the chosen file or picture could not be read as one!", "Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
-		else if (request.i)
+		else if (request.SaveToFile)
 		{
-			if (!request.s)
+			if (!request.Succeeded)
 			{
 				MessageBox.Show("There was a problem saving the image to the chosen file!", "Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 		else
 		{
-			for (int n = request.p; n <= completedSlot; n++)
+			for (int n = request.FirstSlot; n <= completedSlot; n++)
 			{
 				if (SlotContainers[n] != null && SlotContainers[n].IsInteractive() && SlotImages[n] != null)
 				{
 					SlotContainers[n].CloseCapture();
 				}
 			}
-			if (request.s)
+			if (request.Succeeded)
 			{
 				FirstDirtySlot = -1;
 			}

@@ -439,11 +439,11 @@ internal sealed class DropDownComboBox : ComboBox, IControlElement {
       // Use the box's left edge while the list fits to the right of it; otherwise right-align the
       // list to the box; if it is still too wide, pin it to x = 0.
       if (base.DropDownWidth <= primaryScreen.Width - rectangle1.X) {
-        NativeMethods.i(this.dropDownHandle, IntPtr.Zero, rectangle1.Left, num2, base.DropDownWidth, num1, 1U);
+        NativeMethods.SetWindowPosSafe(this.dropDownHandle, IntPtr.Zero, rectangle1.Left, num2, base.DropDownWidth, num1, 1U);
       } else if (rectangle1.X + rectangle1.Width - 1 - base.DropDownWidth >= 0) {
-        NativeMethods.i(this.dropDownHandle, IntPtr.Zero, rectangle1.Right - base.DropDownWidth, num2, base.DropDownWidth, num1, 1U);
+        NativeMethods.SetWindowPosSafe(this.dropDownHandle, IntPtr.Zero, rectangle1.Right - base.DropDownWidth, num2, base.DropDownWidth, num1, 1U);
       } else {
-        NativeMethods.i(this.dropDownHandle, IntPtr.Zero, 0, num2, base.DropDownWidth, num1, 1U);
+        NativeMethods.SetWindowPosSafe(this.dropDownHandle, IntPtr.Zero, 0, num2, base.DropDownWidth, num1, 1U);
       }
     }
   }
@@ -550,7 +550,7 @@ internal sealed class DropDownComboBox : ComboBox, IControlElement {
       this.savedCursor = this.currentCursor;
       this.currentCursor = AppEnvironment.WaitCursor;
       if (base.Handle != IntPtr.Zero)
-        NativeMethods.f(base.Handle, 32, base.Handle, (IntPtr)1);
+        NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, (IntPtr)1);
     }
   }
 
@@ -561,7 +561,7 @@ internal sealed class DropDownComboBox : ComboBox, IControlElement {
     if (this.waitDepth == 0) {
       this.currentCursor = this.savedCursor;
       if (base.Handle != IntPtr.Zero)
-        NativeMethods.f(base.Handle, 32, base.Handle, (IntPtr)1);
+        NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, (IntPtr)1);
     }
   }
 
@@ -589,7 +589,7 @@ internal sealed class DropDownComboBox : ComboBox, IControlElement {
     } else {
       this.currentCursor = cursor;
       if (base.Handle != IntPtr.Zero)
-        NativeMethods.f(base.Handle, 32, base.Handle, (IntPtr)1);
+        NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, (IntPtr)1);
     }
   }
 

@@ -84,7 +84,7 @@ internal sealed class FolderBrowser
     private static ShellNative.IMalloc GetShellAllocator()
     {
         ShellNative.IMalloc allocator = null;
-        if (ShellNative.dkg(out allocator) == 0)
+        if (ShellNative.SHGetMallocSafe(out allocator) == 0)
         {
             return allocator;
         }
@@ -162,7 +162,7 @@ internal sealed class FolderBrowser
         {
             // With no owner window supplied, a fallback owner is fetched; without one the dialog
             // is not shown.
-            owner = NativeMethods.dkq();
+            owner = NativeMethods.GetActiveWindowSafe();
             if (owner == IntPtr.Zero)
             {
                 return System.Windows.Forms.DialogResult.Cancel;
@@ -170,7 +170,7 @@ internal sealed class FolderBrowser
         }
         // A non-zero return or a null list both mean the root folder could not be resolved, so
         // nothing is shown and nothing needs freeing.
-        if (ShellNative.dki(owner, (int)this.rootFolder, out rootList) != 0)
+        if (ShellNative.SHGetSpecialFolderLocationSafe(owner, (int)this.rootFolder, out rootList) != 0)
         {
             return System.Windows.Forms.DialogResult.Cancel;
         }
@@ -187,7 +187,7 @@ internal sealed class FolderBrowser
             browseInfo.ulFlags = this.browseFlags;
             // The callback delegate is referenced from browseInfo only while the modal call runs.
             browseInfo.lpfn = new NativeMethods.BrowseCallbackProc(this.BrowseCallback);
-            resultList = ShellNative.dkf(ref browseInfo);
+            resultList = ShellNative.SHBrowseForFolderSafe(ref browseInfo);
             if (resultList == IntPtr.Zero)
             {
                 return System.Windows.Forms.DialogResult.Cancel;
@@ -195,7 +195,7 @@ internal sealed class FolderBrowser
             // The builder is reused across calls, so it is cleared before the path is written into
             // it.
             this.pathBuilder.Length = 0;
-            if (ShellNative.dkh(resultList, this.pathBuilder) == 0)
+            if (ShellNative.SHGetPathFromIDListSafe(resultList, this.pathBuilder) == 0)
             {
                 return System.Windows.Forms.DialogResult.Cancel;
             }
@@ -275,7 +275,7 @@ internal sealed class FolderBrowser
         if (message == 1u)
         {
             this.dialogHandle = hwnd;
-            NativeMethods.j(this.dialogHandle, this.title);
+            NativeMethods.SetWindowTextSafe(this.dialogHandle, this.title);
             Rectangle areaForWidth = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
             // Example: a 1920x1040 working area gives a 1056x780 dialog at left 432, top 130.
             dialogWidth = (int)((float)areaForWidth.Width * 0.55f);
@@ -285,13 +285,13 @@ internal sealed class FolderBrowser
             // The shift binds after the subtraction, so this is (width - dialogWidth) / 2.
             dialogLeft = areaForLeft.Width - dialogWidth >> 1;
             dialogTop = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - dialogHeight >> 1;
-            NativeMethods.i(this.dialogHandle, IntPtr.Zero, dialogLeft, dialogTop, dialogWidth, dialogHeight, 516u);
+            NativeMethods.SetWindowPosSafe(this.dialogHandle, IntPtr.Zero, dialogLeft, dialogTop, dialogWidth, dialogHeight, 516u);
             // The dialog rectangle must be read after the resize so the buttons and tree are
             // placed against the new size.
-            NativeMethods.dks(this.dialogHandle, out dialogRect);
+            NativeMethods.GetClientRectSafe(this.dialogHandle, out dialogRect);
             // Enumeration fills the control handles and the button rectangles that the following
             // layout reads; it must come before them.
-            NativeMethods.dko(this.dialogHandle, new NativeMethods.EnumChildProc(this.EnumChildCallback), IntPtr.Zero);
+            NativeMethods.EnumChildWindowsSafe(this.dialogHandle, new NativeMethods.EnumChildProc(this.EnumChildCallback), IntPtr.Zero);
             // The original button size is kept; only its position moves to 10 pixels in from the
             // bottom-right corner.
             width = this.cancelButtonRect.right - this.cancelButtonRect.left;
@@ -300,7 +300,7 @@ internal sealed class FolderBrowser
             this.cancelButtonRect.bottom = dialogRect.bottom - 10;
             this.cancelButtonRect.left = this.cancelButtonRect.right - width;
             this.cancelButtonRect.top = this.cancelButtonRect.bottom - height;
-            NativeMethods.i(this.cancelButtonHandle, IntPtr.Zero, this.cancelButtonRect.left, this.cancelButtonRect.top, width, height, 516u);
+            NativeMethods.SetWindowPosSafe(this.cancelButtonHandle, IntPtr.Zero, this.cancelButtonRect.left, this.cancelButtonRect.top, width, height, 516u);
             width = this.okButtonRect.right - this.okButtonRect.left;
             height = this.okButtonRect.bottom - this.okButtonRect.top;
             // OK sits 10 pixels left of Cancel on the same bottom edge.
@@ -308,43 +308,43 @@ internal sealed class FolderBrowser
             this.okButtonRect.bottom = this.cancelButtonRect.bottom;
             this.okButtonRect.left = this.okButtonRect.right - width;
             this.okButtonRect.top = this.okButtonRect.bottom - height;
-            NativeMethods.i(this.okButtonHandle, IntPtr.Zero, this.okButtonRect.left, this.okButtonRect.top, width, height, 516u);
+            NativeMethods.SetWindowPosSafe(this.okButtonHandle, IntPtr.Zero, this.okButtonRect.left, this.okButtonRect.top, width, height, 516u);
             // The tree fills the dialog with 10-pixel margins and stops 10 pixels above the
             // buttons.
-            NativeMethods.i(this.treeHandle, IntPtr.Zero, dialogRect.left + 10, dialogRect.top + 10, dialogRect.right - dialogRect.left - 20, this.okButtonRect.top - dialogRect.top - 20, 516u);
+            NativeMethods.SetWindowPosSafe(this.treeHandle, IntPtr.Zero, dialogRect.left + 10, dialogRect.top + 10, dialogRect.right - dialogRect.left - 20, this.okButtonRect.top - dialogRect.top - 20, 516u);
             // Selection is set only if the folder still exists, because it may have been removed
             // since SetSelectedPath ran.
             if (this.selectedPath != string.Empty && AppEnvironment.DirectoryExistsSafe(this.selectedPath))
             {
-                NativeMethods.g(this.dialogHandle, FolderBrowser.MessageSetSelection, (IntPtr)1, this.selectedPath);
-                NativeMethods.g(this.dialogHandle, FolderBrowser.MessageSetExpanded, (IntPtr)1, this.selectedPath);
+                NativeMethods.SendMessageTextSafe(this.dialogHandle, FolderBrowser.MessageSetSelection, (IntPtr)1, this.selectedPath);
+                NativeMethods.SendMessageTextSafe(this.dialogHandle, FolderBrowser.MessageSetExpanded, (IntPtr)1, this.selectedPath);
             }
             return 0;
         }
         if (message == 2u)
         {
             // Keeps the newly selected item expanded.
-            NativeMethods.f(this.dialogHandle, FolderBrowser.MessageSetExpanded, (IntPtr)0, lParam);
+            NativeMethods.SendMessageSafe(this.dialogHandle, FolderBrowser.MessageSetExpanded, (IntPtr)0, lParam);
             // The chain below compares the caret with its neighbours and first visible item; most
             // layouts either return or just bring the caret into view, and only the remaining
             // cases fall through to manual scrolling.
-            caretItem = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)9, IntPtr.Zero);
+            caretItem = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)9, IntPtr.Zero);
             if (caretItem == IntPtr.Zero)
             {
                 return 0;
             }
-            childItem = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)4, caretItem);
-            nextItem = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)1, caretItem);
+            childItem = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)4, caretItem);
+            nextItem = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)1, caretItem);
             if (nextItem != IntPtr.Zero)
             {
-                previousVisible = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)7, nextItem);
+                previousVisible = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)7, nextItem);
                 if (previousVisible != IntPtr.Zero)
                 {
                     if (caretItem == previousVisible)
                     {
                         if (childItem != IntPtr.Zero)
                         {
-                            firstVisible = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)5, IntPtr.Zero);
+                            firstVisible = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)5, IntPtr.Zero);
                             if (firstVisible == caretItem)
                             {
                                 return 0;
@@ -357,18 +357,18 @@ internal sealed class FolderBrowser
                     }
                     else
                     {
-                        parentOfPrevious = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)3, previousVisible);
+                        parentOfPrevious = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)3, previousVisible);
                         if (parentOfPrevious == caretItem)
                         {
                             if (childItem != IntPtr.Zero)
                             {
-                                childPrevious = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)7, childItem);
+                                childPrevious = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)7, childItem);
                                 if (childPrevious != IntPtr.Zero)
                                 {
-                                    adjacentItem = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)1, previousVisible);
+                                    adjacentItem = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)1, previousVisible);
                                     if (adjacentItem != IntPtr.Zero)
                                     {
-                                        firstVisible = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)5, IntPtr.Zero);
+                                        firstVisible = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)5, IntPtr.Zero);
                                         if (firstVisible == caretItem)
                                         {
                                             return 0;
@@ -376,10 +376,10 @@ internal sealed class FolderBrowser
                                     }
                                     else
                                     {
-                                        childOfPrevious = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)4, previousVisible);
+                                        childOfPrevious = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)4, previousVisible);
                                         if (childOfPrevious != IntPtr.Zero)
                                         {
-                                            firstVisible = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)5, IntPtr.Zero);
+                                            firstVisible = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)5, IntPtr.Zero);
                                             if (firstVisible == caretItem)
                                             {
                                                 return 0;
@@ -393,7 +393,7 @@ internal sealed class FolderBrowser
                                 }
                                 else
                                 {
-                                    NativeMethods.f(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
+                                    NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
                                     return 0;
                                 }
                             }
@@ -404,25 +404,25 @@ internal sealed class FolderBrowser
                         }
                         else
                         {
-                            NativeMethods.f(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
+                            NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
                             return 0;
                         }
                     }
                 }
                 else
                 {
-                    NativeMethods.f(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
+                    NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
                     return 0;
                 }
             }
             else if (childItem != IntPtr.Zero)
             {
-                childPrevious = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)7, childItem);
+                childPrevious = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)7, childItem);
                 if (childPrevious != IntPtr.Zero)
                 {
                     if (caretItem == childPrevious)
                     {
-                        firstVisible = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)5, IntPtr.Zero);
+                        firstVisible = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)5, IntPtr.Zero);
                         if (firstVisible == caretItem)
                         {
                             return 0;
@@ -430,40 +430,40 @@ internal sealed class FolderBrowser
                     }
                     else
                     {
-                        NativeMethods.f(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
+                        NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
                         return 0;
                     }
                 }
                 else
                 {
-                    NativeMethods.f(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
+                    NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
                     return 0;
                 }
             }
             else
             {
-                itemPrevious = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)7, caretItem);
+                itemPrevious = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)7, caretItem);
                 if (itemPrevious != IntPtr.Zero)
                 {
-                    adjacentItem = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)6, itemPrevious);
+                    adjacentItem = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)6, itemPrevious);
                     if (adjacentItem != IntPtr.Zero)
                     {
                         return 0;
                     }
-                    NativeMethods.f(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
+                    NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeEnsureVisible, (IntPtr)0, caretItem);
                     return 0;
                 }
                 return 0;
             }
             // Counts the top-level items after the root's first child and records the caret's
             // 1-based position among them; it stays 0 if the caret is not one of them.
-            rootItem = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)0, IntPtr.Zero);
-            walkItem = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)4, rootItem);
+            rootItem = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)0, IntPtr.Zero);
+            walkItem = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)4, rootItem);
             itemCount = 0;
             caretIndex = 0;
             while (walkItem != IntPtr.Zero)
             {
-                walkItem = NativeMethods.f(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)6, walkItem);
+                walkItem = NativeMethods.SendMessageSafe(this.treeHandle, FolderBrowser.TreeGetNextItem, (IntPtr)6, walkItem);
                 itemCount++;
                 if (caretItem == walkItem)
                 {
@@ -475,7 +475,7 @@ internal sealed class FolderBrowser
             // position.
             scrollInfo.cbSize = 28u;
             scrollInfo.fMask = 7u;
-            NativeMethods.dkt(this.treeHandle, 1, ref scrollInfo);
+            NativeMethods.GetScrollInfoSafe(this.treeHandle, 1, ref scrollInfo);
             // Half a page is used as the margin that decides whether to scroll.
             scrollInfo.nPage >>= 1;
             if (caretIndex > (int)(scrollInfo.nMin + (long)scrollInfo.nPage) && caretIndex <= (int)(scrollInfo.nMax - scrollInfo.nMin - (long)scrollInfo.nPage))
@@ -487,7 +487,7 @@ internal sealed class FolderBrowser
                 {
                     // Each line message is resent, with 10 ms pauses, until the tree reports it
                     // handled; this waits without limit if it never does.
-                    while (IntPtr.Zero == NativeMethods.c(this.treeHandle, FolderBrowser.VerticalScrollMessage, (IntPtr)0, IntPtr.Zero))
+                    while (IntPtr.Zero == NativeMethods.PostMessageSafe(this.treeHandle, FolderBrowser.VerticalScrollMessage, (IntPtr)0, IntPtr.Zero))
                     {
                         ThreadYielder.Wait(10);
                     }
@@ -495,7 +495,7 @@ internal sealed class FolderBrowser
                 }
                 while (caretIndex > scrollInfo.nMax)
                 {
-                    while (IntPtr.Zero == NativeMethods.c(this.treeHandle, FolderBrowser.VerticalScrollMessage, (IntPtr)1, IntPtr.Zero))
+                    while (IntPtr.Zero == NativeMethods.PostMessageSafe(this.treeHandle, FolderBrowser.VerticalScrollMessage, (IntPtr)1, IntPtr.Zero))
                     {
                         ThreadYielder.Wait(10);
                     }
@@ -514,21 +514,21 @@ internal sealed class FolderBrowser
     private bool EnumChildCallback(IntPtr childHandle, IntPtr data)
     {
         this.classNameBuilder.Length = 0;
-        NativeMethods.dkr(childHandle, this.classNameBuilder, FolderBrowser.MaxPathLength);
+        NativeMethods.GetClassNameSafe(childHandle, this.classNameBuilder, FolderBrowser.MaxPathLength);
         if (this.classNameBuilder.ToString().CompareTo("Button") == 0)
         {
             if (this.okButtonHandle == IntPtr.Zero)
             {
                 this.okButtonHandle = childHandle;
-                NativeMethods.b(this.okButtonHandle, out this.okButtonRect);
-                NativeMethods.j(this.okButtonHandle, "ok");
+                NativeMethods.GetWindowRectSafe(this.okButtonHandle, out this.okButtonRect);
+                NativeMethods.SetWindowTextSafe(this.okButtonHandle, "ok");
                 return true;
             }
             if (this.cancelButtonHandle == IntPtr.Zero)
             {
                 this.cancelButtonHandle = childHandle;
-                NativeMethods.j(this.cancelButtonHandle, "cancel");
-                NativeMethods.b(this.cancelButtonHandle, out this.cancelButtonRect);
+                NativeMethods.SetWindowTextSafe(this.cancelButtonHandle, "cancel");
+                NativeMethods.GetWindowRectSafe(this.cancelButtonHandle, out this.cancelButtonRect);
                 return true;
             }
             // A third button breaks the two-button assumption the layout relies on, so it is
@@ -539,7 +539,7 @@ internal sealed class FolderBrowser
         {
             if (this.classNameBuilder.ToString().CompareTo("Static") == 0)
             {
-                NativeMethods.k(childHandle, 0);
+                NativeMethods.ShowWindowSafe(childHandle, 0);
                 return true;
             }
             if (this.classNameBuilder.ToString().CompareTo("SHBrowseForFolder ShellNameSpace Control") == 0)
@@ -554,13 +554,13 @@ internal sealed class FolderBrowser
             }
             if (this.classNameBuilder.ToString().CompareTo("Edit") == 0)
             {
-                NativeMethods.k(childHandle, 0);
+                NativeMethods.ShowWindowSafe(childHandle, 0);
                 return true;
             }
             if (this.classNameBuilder.ToString().CompareTo("ScrollBar") == 0)
             {
                 this.scrollBarHandle = childHandle;
-                NativeMethods.b(this.scrollBarHandle, out this.scrollBarRect);
+                NativeMethods.GetWindowRectSafe(this.scrollBarHandle, out this.scrollBarRect);
                 return true;
             }
             return true;

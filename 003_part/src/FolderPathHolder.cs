@@ -60,7 +60,7 @@ internal sealed class FolderPathHolder
 		return result;
 	}
 
-	internal string dnc()
+	internal string get_real_contents_string()
 	{
 		return new string(contents, 0, length);
 	}

@@ -1382,7 +1382,7 @@ public new void Update() {
         currentCursor = AppEnvironment.WaitCursor;
         // Reading Handle forces the window handle to be created, so the zero check is only a
         // guard.
-        if(base.Handle!=IntPtr.Zero) NativeMethods.f(base.Handle,WM_SETCURSOR,base.Handle,(IntPtr)1);
+        if(base.Handle!=IntPtr.Zero) NativeMethods.SendMessageSafe(base.Handle,WM_SETCURSOR,base.Handle,(IntPtr)1);
     }
     if(children != null) for(int i=0;i<children.Length;i++) children[i].Update();
 }
@@ -1397,7 +1397,7 @@ public void Repaint() {
     if(children != null) for(int i=0;i<children.Length;i++) children[i].Repaint();
     if(cursorLayer == 0) {
         currentCursor = savedCursor;
-        if(base.Handle!=IntPtr.Zero) NativeMethods.f(base.Handle,WM_SETCURSOR,base.Handle,(IntPtr)1);
+        if(base.Handle!=IntPtr.Zero) NativeMethods.SendMessageSafe(base.Handle,WM_SETCURSOR,base.Handle,(IntPtr)1);
     }
 }
 
@@ -1424,7 +1424,7 @@ public void SetCursor(System.Windows.Forms.Cursor cursor) {
         return;
     }
     currentCursor = cursor;
-    if(base.Handle!=IntPtr.Zero) NativeMethods.f(base.Handle,WM_SETCURSOR,base.Handle,(IntPtr)1);
+    if(base.Handle!=IntPtr.Zero) NativeMethods.SendMessageSafe(base.Handle,WM_SETCURSOR,base.Handle,(IntPtr)1);
 }
 
 public int GetLayer() {

@@ -330,47 +330,48 @@ internal abstract partial class LayerBuilder : ComparisonFormBase
 
     protected sealed override void ReleaseRequest(ComparisonFormBase.ProcessingRequest e)
     {
-        // The request must carry an OperationState in K; anything else is rejected before any
-        // state changes.
+        // The request must carry an OperationState in Options; anything else is rejected before
+        // any state changes.
         if (e == null)
         {
             throw new InvalidArgumentException();
         }
-        if (e.K == null)
+        if (e.Options == null)
         {
             throw new InvalidArgumentException();
         }
-        if (!(e.K is LayerBuilder.OperationState))
+        if (!(e.Options is LayerBuilder.OperationState))
         {
             throw new InvalidArgumentException();
         }
-        // When h, g or i is set, the request is applied without touching the setup pane's cells.
-        if (e.h)
+        // When OpenFromFile, OpenFromClipboard or SaveToFile is set, the request is applied without
+        // touching the setup pane's cells.
+        if (e.OpenFromFile)
         {
             this.ApplyRequest(e);
             return;
         }
-        if (e.g)
+        if (e.OpenFromClipboard)
         {
             this.ApplyRequest(e);
             return;
         }
-        if (e.i)
+        if (e.SaveToFile)
         {
             this.ApplyRequest(e);
             return;
         }
-        if (e.s)
+        if (e.Succeeded)
         {
-            // The grid is refilled only when the affected range p..q includes slot 5.
-            if (e.p <= 5 && e.q >= 5)
+            // The grid is refilled only when the affected range FirstSlot..LastSlot includes slot 5.
+            if (e.FirstSlot <= 5 && e.LastSlot >= 5)
             {
                 this.m_setup_pane.SetCells(m_sample_positions);
             }
             this.ApplyRequest(e);
             return;
         }
-        if (e.p <= 5 && e.q >= 5)
+        if (e.FirstSlot <= 5 && e.LastSlot >= 5)
         {
             // With no image in slot 5 the grid is emptied instead of showing stale sample tiles.
             if (SlotImages[5] == null)

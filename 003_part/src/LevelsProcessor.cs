@@ -422,8 +422,8 @@ internal sealed class LevelsProcessor
     internal static unsafe void ApplyIterativeTables(int width, int height, uint* pixels, bool repeat, uint tolerance)
     {
         uint pixel = 0u;
-        // Seeded at 0 and passed by reference, so each round hands PixelOps2.f the values left by
-        // the previous round.
+        // Seeded at 0 and passed by reference, so each round hands PixelOps2.FindColorAutoLevels the
+        // values left by the previous round.
         uint redLow = 0u;
         uint redHigh = 0u;
         uint greenLow = 0u;
@@ -446,7 +446,7 @@ internal sealed class LevelsProcessor
         // high is 4095. Without repeat, at most one adjustment is made.
         while (true)
         {
-            PixelOps2.f(width, height, pixels, null, ref redLow, ref redHigh, null, ref greenLow, ref greenHigh, null, ref blueLow, ref blueHigh, tolerance);
+            PixelOps2.FindColorAutoLevels(width, height, pixels, null, ref redLow, ref redHigh, null, ref greenLow, ref greenHigh, null, ref blueLow, ref blueHigh, tolerance);
             bool lowsUnchanged = redLow == 0u && greenLow == 0u && blueLow == 0u;
             bool highsUnchanged = blueHigh == 4095u && greenHigh == 4095u && redHigh == 4095u;
             if (lowsUnchanged && highsUnchanged)
@@ -544,7 +544,7 @@ internal sealed class LevelsProcessor
         }
         while (true)
         {
-            PixelOps2.e(width, height, pixels, null, ref low, ref high);
+            PixelOps2.FindGrayAutoLevels(width, height, pixels, null, ref low, ref high);
             if (low == 0u && high == 4095u)
             {
                 return;

@@ -72,12 +72,13 @@ internal sealed class ManagedStateCleaner
 	}
 
 	/// <summary>
-	/// Set once by duu; the supervisor and the timer thread stop and no new worker is started.
+	/// Set once by Shutdown; the supervisor and the timer thread stop and no new worker is started.
 	/// </summary>
 	internal static volatile int ShutdownState;
 
 	/// <summary>
-	/// Set by duu: workers still take queued jobs off the queues but no longer run their callbacks.
+	/// Set by Shutdown: workers still take queued jobs off the queues but no longer run their
+	/// callbacks.
 	/// </summary>
 	internal static volatile int is_gui_thread;
 
@@ -249,9 +250,10 @@ internal sealed class ManagedStateCleaner
 	/// <summary>
 	/// Shuts the pool down: callbacks stop running, idle workers are stopped, and the supervisor and
 	/// the timer thread are woken to see ShutdownState and end. Each is given a second to end before
-	/// FinalCleanup.dok sweeps the worker registry, so none is caught leaving as the sweep starts.
+	/// FinalCleanup.SweepWorkers sweeps the worker registry, so none is caught leaving as the sweep
+	/// starts.
 	/// </summary>
-	internal static void duu()
+	internal static void Shutdown()
 	{
 		is_gui_thread = 1;
 		ShutdownState = 1;

@@ -110,7 +110,7 @@ internal static class NativeMethods
 	/// caller waits for it as SendMessage waits; a handle that is not one of the program's windows
 	/// goes to user32.
 	/// </summary>
-	internal static IntPtr f(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
+	internal static IntPtr SendMessageSafe(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
 	{
 		Control control;
 		Message message;
@@ -147,14 +147,14 @@ internal static class NativeMethods
 	/// </summary>
 	internal static IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
 	{
-		return NativeMethods.f(hWnd, msg, wParam, lParam);
+		return NativeMethods.SendMessageSafe(hWnd, msg, wParam, lParam);
 	}
 
 	/// <summary>
 	/// PostMessage: nonzero when the message was queued. Under Mono it is queued on the window's
 	/// thread with BeginInvoke and then handed to the window's WndProc.
 	/// </summary>
-	internal static IntPtr c(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
+	internal static IntPtr PostMessageSafe(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
 	{
 		Control control;
 
@@ -202,7 +202,7 @@ internal static class NativeMethods
 	/// The calls below are made for their effect only; when one cannot be made, nothing is done
 	/// (the structures passed out are left empty).
 	/// </summary>
-	internal static void g(IntPtr hWnd, int msg, IntPtr wParam, string lParam)
+	internal static void SendMessageTextSafe(IntPtr hWnd, int msg, IntPtr wParam, string lParam)
 	{
 		try
 		{
@@ -213,7 +213,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void d(IntPtr hWnd, int id, int modifiers, Keys key)
+	internal static void RegisterHotKeySafe(IntPtr hWnd, int id, int modifiers, Keys key)
 	{
 		try
 		{
@@ -224,7 +224,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void b(IntPtr hWnd, out RECT rect)
+	internal static void GetWindowRectSafe(IntPtr hWnd, out RECT rect)
 	{
 		rect = default(RECT);
 		try
@@ -236,7 +236,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void dks(IntPtr hWnd, out RECT rect)
+	internal static void GetClientRectSafe(IntPtr hWnd, out RECT rect)
 	{
 		rect = default(RECT);
 		try
@@ -248,7 +248,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static IntPtr dkq()
+	internal static IntPtr GetActiveWindowSafe()
 	{
 		try
 		{
@@ -260,7 +260,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void dkr(IntPtr hWnd, StringBuilder className, int maxCount)
+	internal static void GetClassNameSafe(IntPtr hWnd, StringBuilder className, int maxCount)
 	{
 		try
 		{
@@ -271,7 +271,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void dkt(IntPtr hWnd, int bar, ref SCROLLINFO info)
+	internal static void GetScrollInfoSafe(IntPtr hWnd, int bar, ref SCROLLINFO info)
 	{
 		try
 		{
@@ -282,7 +282,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void i(IntPtr hWnd, IntPtr insertAfter, int x, int y, int width, int height, uint flags)
+	internal static void SetWindowPosSafe(IntPtr hWnd, IntPtr insertAfter, int x, int y, int width, int height, uint flags)
 	{
 		try
 		{
@@ -293,7 +293,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void j(IntPtr hWnd, string text)
+	internal static void SetWindowTextSafe(IntPtr hWnd, string text)
 	{
 		try
 		{
@@ -304,7 +304,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void k(IntPtr hWnd, int command)
+	internal static void ShowWindowSafe(IntPtr hWnd, int command)
 	{
 		try
 		{
@@ -315,7 +315,7 @@ internal static class NativeMethods
 		}
 	}
 
-	internal static void dko(IntPtr parent, EnumChildProc callback, IntPtr lParam)
+	internal static void EnumChildWindowsSafe(IntPtr parent, EnumChildProc callback, IntPtr lParam)
 	{
 		try
 		{

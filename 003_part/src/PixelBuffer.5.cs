@@ -293,7 +293,7 @@ internal abstract partial class PixelBuffer : IDisposable
 		}
 		try
 		{
-			PixelOps2.d(this.Width, this.Height, this.Pixels, histogram);
+			PixelOps2.CountGrayHistogram(this.Width, this.Height, this.Pixels, histogram);
 			return true;
 		}
 		catch (Exception)

@@ -1493,8 +1493,8 @@ internal abstract partial class PixelBuffer : IDisposable
 					throw new AbortException();
 				}
 				dgi = (uint*)bo.baseAddress;
-				PixelOps2.d(this.Width, this.Height, this.Pixels, dgi);
-				PixelOps2.h(p, dgi, ref num);
+				PixelOps2.CountGrayHistogram(this.Width, this.Height, this.Pixels, dgi);
+				PixelOps2.FindMatchingLevel(p, dgi, ref num);
 				ImageLookupTables.Return1KBuffer(bo);
 				bo = null;
 				SpriteOps.ApplyRanged(2, this.Width, this.Height, this.Pixels, (int)num, (int)num, (int)num);
@@ -1558,14 +1558,14 @@ internal abstract partial class PixelBuffer : IDisposable
 					throw new AbortException();
 				}
 				dgi3 = (uint*)bo3.baseAddress;
-				PixelOps2.c(this.Width, this.Height, this.Pixels, dgi, dgi2, dgi3);
-				PixelOps2.h(red, dgi, ref num);
+				PixelOps2.CountRgbHistograms(this.Width, this.Height, this.Pixels, dgi, dgi2, dgi3);
+				PixelOps2.FindMatchingLevel(red, dgi, ref num);
 				ImageLookupTables.Return1KBuffer(bo);
 				bo = null;
-				PixelOps2.h(green, dgi2, ref num2);
+				PixelOps2.FindMatchingLevel(green, dgi2, ref num2);
 				ImageLookupTables.Return1KBuffer(bo2);
 				bo2 = null;
-				PixelOps2.h(blue, dgi3, ref num3);
+				PixelOps2.FindMatchingLevel(blue, dgi3, ref num3);
 				ImageLookupTables.Return1KBuffer(bo3);
 				bo3 = null;
 				// Mode 0 with three separate channel values, where SaveTo uses mode 2 with one

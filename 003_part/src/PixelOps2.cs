@@ -11,7 +11,7 @@ internal static class PixelOps2
 	/// <summary>
 	/// Counts byte 0 (the grey level of a grey picture) of every pixel into histogram.
 	/// </summary>
-	internal static unsafe void d(int width, int height, uint* pixels, uint* histogram)
+	internal static unsafe void CountGrayHistogram(int width, int height, uint* pixels, uint* histogram)
 	{
 		if (pixels == null || histogram == null)
 		{
@@ -35,7 +35,7 @@ internal static class PixelOps2
 	/// <summary>
 	/// Counts red (byte 2), green (byte 1) and blue (byte 0) into three histograms.
 	/// </summary>
-	internal static unsafe void c(int width, int height, uint* pixels, uint* red, uint* green, uint* blue)
+	internal static unsafe void CountRgbHistograms(int width, int height, uint* pixels, uint* red, uint* green, uint* blue)
 	{
 		if (pixels == null || red == null || green == null || blue == null)
 		{
@@ -66,7 +66,7 @@ internal static class PixelOps2
 	/// Finds the ranged level (0 to 8190) whose curve brings the mean of histogram closest to the
 	/// mean of target. An empty histogram or target gives the neutral 4095.
 	/// </summary>
-	internal static unsafe void h(uint* target, uint* histogram, ref uint level)
+	internal static unsafe void FindMatchingLevel(uint* target, uint* histogram, ref uint level)
 	{
 		if (target == null || histogram == null)
 		{
@@ -85,10 +85,10 @@ internal static class PixelOps2
 	/// Grey form of the auto-level bounds: byte 0 of each pixel is measured, with no share of the
 	/// pixels ignored at the ends.
 	/// </summary>
-	internal static unsafe void e(int width, int height, uint* pixels, object scratch, ref uint low, ref uint high)
+	internal static unsafe void FindGrayAutoLevels(int width, int height, uint* pixels, object scratch, ref uint low, ref uint high)
 	{
 		uint* histogram = stackalloc uint[256];
-		PixelOps2.d(width, height, pixels, histogram);
+		PixelOps2.CountGrayHistogram(width, height, pixels, histogram);
 		Bounds(histogram, (uint)(width * height), 0u, ref low, ref high);
 	}
 
@@ -96,12 +96,12 @@ internal static class PixelOps2
 	/// Colour form: each channel gets its own bounds. tolerance is the share of the pixels, in
 	/// thousandths, that may be cut off at each end of a channel before its range is measured.
 	/// </summary>
-	internal static unsafe void f(int width, int height, uint* pixels, object redScratch, ref uint redLow, ref uint redHigh, object greenScratch, ref uint greenLow, ref uint greenHigh, object blueScratch, ref uint blueLow, ref uint blueHigh, uint tolerance)
+	internal static unsafe void FindColorAutoLevels(int width, int height, uint* pixels, object redScratch, ref uint redLow, ref uint redHigh, object greenScratch, ref uint greenLow, ref uint greenHigh, object blueScratch, ref uint blueLow, ref uint blueHigh, uint tolerance)
 	{
 		uint* red = stackalloc uint[256];
 		uint* green = stackalloc uint[256];
 		uint* blue = stackalloc uint[256];
-		PixelOps2.c(width, height, pixels, red, green, blue);
+		PixelOps2.CountRgbHistograms(width, height, pixels, red, green, blue);
 		uint total = (uint)(width * height);
 		Bounds(red, total, tolerance, ref redLow, ref redHigh);
 		Bounds(green, total, tolerance, ref greenLow, ref greenHigh);

@@ -44,7 +44,7 @@ internal static class ShellNative
 	/// <summary>
 	/// SHGetMalloc: 0 with the allocator, or an error code with null.
 	/// </summary>
-	internal static int dkg(out IMalloc allocator)
+	internal static int SHGetMallocSafe(out IMalloc allocator)
 	{
 		allocator = null;
 		try
@@ -61,7 +61,7 @@ internal static class ShellNative
 	/// SHGetSpecialFolderLocation: 0 with the folder's item list, or an error code with
 	/// IntPtr.Zero.
 	/// </summary>
-	internal static int dki(IntPtr owner, int folder, out IntPtr itemList)
+	internal static int SHGetSpecialFolderLocationSafe(IntPtr owner, int folder, out IntPtr itemList)
 	{
 		itemList = IntPtr.Zero;
 		try
@@ -77,7 +77,7 @@ internal static class ShellNative
 	/// <summary>
 	/// SHBrowseForFolder: the chosen item list, or IntPtr.Zero when nothing was chosen.
 	/// </summary>
-	internal static IntPtr dkf(ref NativeMethods.BROWSEINFOW browseInfo)
+	internal static IntPtr SHBrowseForFolderSafe(ref NativeMethods.BROWSEINFOW browseInfo)
 	{
 		try
 		{
@@ -92,7 +92,7 @@ internal static class ShellNative
 	/// <summary>
 	/// SHGetPathFromIDList: nonzero when the path was written, 0 otherwise.
 	/// </summary>
-	internal static int dkh(IntPtr itemList, StringBuilder path)
+	internal static int SHGetPathFromIDListSafe(IntPtr itemList, StringBuilder path)
 	{
 		try
 		{

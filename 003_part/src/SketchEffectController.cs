@@ -981,42 +981,43 @@ internal sealed class SketchEffectController : LayerBuilder
     // throws before any widget is touched.
     if (request == null)
         throw new InvalidArgumentException();
-    if (request.K == null)
+    if (request.Options == null)
         throw new InvalidArgumentException();
-    if (!(request.K is LayerBuilder.OperationState))
+    if (!(request.Options is LayerBuilder.OperationState))
         throw new InvalidArgumentException();
-    if ((request.K as LayerBuilder.OperationState).Payload == null)
+    if ((request.Options as LayerBuilder.OperationState).Payload == null)
         throw new InvalidArgumentException();
-    if (!((request.K as LayerBuilder.OperationState).Payload is SketchEffectController.SketchEffectState))
+    if (!((request.Options as LayerBuilder.OperationState).Payload is SketchEffectController.SketchEffectState))
         throw new InvalidArgumentException();
 
-            // Any of h, g or i set means the widgets are left as they are.
-            if (request.h == true)
+            // Any of OpenFromFile, OpenFromClipboard or SaveToFile set means the widgets are left as
+            // they are.
+            if (request.OpenFromFile == true)
                 return;
-            if (request.g == true)
+            if (request.OpenFromClipboard == true)
                 return;
-            if (request.i == true)
+            if (request.SaveToFile == true)
                 return;
 
-    // With s set, previews of slots within p..q are refreshed directly without checking whether
-    // the slot image exists.
-    if (request.s == true) {
-        if (request.p <= 7)
-            if (request.q >= 7) {
+    // With Succeeded set, previews of slots within FirstSlot..LastSlot are refreshed directly
+    // without checking whether the slot image exists.
+    if (request.Succeeded == true) {
+        if (request.FirstSlot <= 7)
+            if (request.LastSlot >= 7) {
                 creationControl.SetImages(creationPreviews); }
 
-        if (request.p <= 8)
-                    if (request.q >= 8) {
+        if (request.FirstSlot <= 8)
+                    if (request.LastSlot >= 8) {
                     this.grayCorrection.LoadLevels(this.profileData);
 
                 this.UpdateGrayCorrection(); }
 
-        if (request.p <= 8)
-            if (request.q >= 8) {
+        if (request.FirstSlot <= 8)
+            if (request.LastSlot >= 8) {
                 enhancementControl.SetTiles(enhancementPreviews); }
 
-        if (request.p <= 9)
-                    if (request.q >= 9) {
+        if (request.FirstSlot <= 9)
+                    if (request.LastSlot >= 9) {
                     // The preview bitmap passes to the comparator widget and the field is cleared.
                     // The next run then builds a fresh one.
                     comparatorPreview.SetImageInternal(previewImage, (uint)SlotImages[9].GetOriginX(), columnsSlider.GetCurrentValue());
@@ -1025,17 +1026,17 @@ internal sealed class SketchEffectController : LayerBuilder
 
         return; }
 
-    // Otherwise each slot in p..q either shows its previews or clears its widget when the slot is
-    // empty.
-    if (request.p <= 7) {
-        if (request.q >= 7) {
+    // Otherwise each slot in FirstSlot..LastSlot either shows its previews or clears its widget
+    // when the slot is empty.
+    if (request.FirstSlot <= 7) {
+        if (request.LastSlot >= 7) {
             if (SlotImages[7] == null) {
                 creationControl.ApplyImages(null); }
             else {
                 creationControl.SetImages(creationPreviews); } } }
 
-    if (request.p <= 8) {
-        if (request.q >= 8) {
+    if (request.FirstSlot <= 8) {
+        if (request.LastSlot >= 8) {
             if (SlotImages[8] == null) {
                 grayCorrection.ChannelMath(); }
             else {
@@ -1043,15 +1044,15 @@ internal sealed class SketchEffectController : LayerBuilder
 
                 this.UpdateGrayCorrection(); } } }
 
-    if (request.p <= 8) {
-        if (request.q >= 8) {
+    if (request.FirstSlot <= 8) {
+        if (request.LastSlot >= 8) {
             if (SlotImages[8] == null) {
                 enhancementControl.ReplaceTiles(null); }
             else {
                 enhancementControl.SetTiles(enhancementPreviews); } } }
 
-    if (request.p <= 9) {
-        if (request.q >= 9) {
+    if (request.FirstSlot <= 9) {
+        if (request.LastSlot >= 9) {
             if (SlotImages[9] == null) {
                 comparatorPreview.SetImage(null, (uint)0, 0); }
             else {

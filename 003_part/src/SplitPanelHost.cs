@@ -2004,7 +2004,7 @@ savedCursor=currentCursor;
 currentCursor=AppEnvironment.WaitCursor;
 if(Handle!=IntPtr.Zero)
 {
-NativeMethods.f(Handle,32,Handle,(IntPtr)1);}}
+NativeMethods.SendMessageSafe(Handle,32,Handle,(IntPtr)1);}}
 if(primaryPanel!=null)
 {
 primaryPanel.Update();}
@@ -2047,7 +2047,7 @@ if(waitDepth==0)
 currentCursor=savedCursor;
 if(Handle!=IntPtr.Zero)
 {
-NativeMethods.f(Handle,32,Handle,(IntPtr)1);}}}
+NativeMethods.SendMessageSafe(Handle,32,Handle,(IntPtr)1);}}}
 //====================
 
 public Cursor GetCursor()
@@ -2077,7 +2077,7 @@ else
 currentCursor=cursor;}
 if(Handle!=IntPtr.Zero)
 {
-NativeMethods.f(Handle,32,Handle,(IntPtr)1);}}
+NativeMethods.SendMessageSafe(Handle,32,Handle,(IntPtr)1);}}
 //====================
 
 public int GetLayer()

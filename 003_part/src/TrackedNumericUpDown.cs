@@ -530,7 +530,7 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 			this.currentCursor = AppEnvironment.WaitCursor;
 			if (base.Handle != IntPtr.Zero)
 			{
-				NativeMethods.f(base.Handle, 32, base.Handle, new IntPtr(1L));
+				NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new IntPtr(1L));
 			}
 		}
 	}
@@ -550,7 +550,7 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 			this.currentCursor = this.savedCursor;
 			if (base.Handle != IntPtr.Zero)
 			{
-				NativeMethods.f(base.Handle, 32, base.Handle, new IntPtr(1L));
+				NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new IntPtr(1L));
 			}
 		}
 	}
@@ -583,7 +583,7 @@ internal sealed class TrackedNumericUpDown : NumericUpDown, IControlElement
 		this.currentCursor = cursor;
 		if (base.Handle != IntPtr.Zero)
 		{
-			NativeMethods.f(base.Handle, 32, base.Handle, new IntPtr(1L));
+			NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new IntPtr(1L));
 		}
 	}
 

@@ -732,7 +732,7 @@ internal sealed class TrackedTextBox : TextBox, IControlElement
 			this.currentCursor = AppEnvironment.WaitCursor;
 			if (base.Handle != IntPtr.Zero)
 			{
-				NativeMethods.f(base.Handle, 32, base.Handle, new IntPtr(1L));
+				NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new IntPtr(1L));
 			}
 		}
 	}
@@ -750,7 +750,7 @@ internal sealed class TrackedTextBox : TextBox, IControlElement
 			this.currentCursor = this.savedCursor;
 			if (base.Handle != IntPtr.Zero)
 			{
-				NativeMethods.f(base.Handle, 32, base.Handle, new IntPtr(1L));
+				NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new IntPtr(1L));
 			}
 		}
 	}
@@ -786,7 +786,7 @@ internal sealed class TrackedTextBox : TextBox, IControlElement
 		this.currentCursor = cursor;
 		if (base.Handle != IntPtr.Zero)
 		{
-			NativeMethods.f(base.Handle, 32, base.Handle, new IntPtr(1L));
+			NativeMethods.SendMessageSafe(base.Handle, 32, base.Handle, new IntPtr(1L));
 		}
 	}
 
