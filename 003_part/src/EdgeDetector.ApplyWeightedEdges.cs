@@ -7,7 +7,7 @@ internal sealed unsafe partial class EdgeDetector
 	// alone or on all four bytes, and with or without the diagonal pair (the larger magnitude
 	// wins). The routines below are the members of the family that had no piece.
 
-	/// <summary>Weights 3, 20, 3 on byte 3 (partner of Apply, EdgeDetector.8.cs).</summary>
+	/// <summary>Weights 3, 20, 3 on byte 3 (partner of Apply, EdgeDetector.Apply.cs).</summary>
 	private static void ComputeEdges2(int width, int height, uint* source, uint* destination)
 	{
 		ApplyWeightedEdges(width, height, source, destination, 3, 20, 3, false);

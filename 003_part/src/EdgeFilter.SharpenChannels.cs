@@ -3,7 +3,7 @@ using System;
 internal sealed unsafe partial class EdgeFilter
 {
 	/// <summary>
-	/// Colour partner of FilterPixels (EdgeFilter.2.cs): the same 3x3 kernel, centre 19 and each of
+	/// Colour partner of FilterPixels (EdgeFilter.FilterPixels.cs): the same 3x3 kernel, centre 19 and each of
 	/// the eight neighbours -1, run on bytes 0-2 of every pixel separately, with byte 3 set to 255.
 	/// A flat area gives 19v - 8v = 11v, which Step11Table maps back to about v.
 	/// </summary>
@@ -13,7 +13,7 @@ internal sealed unsafe partial class EdgeFilter
 	}
 
 	/// <summary>
-	/// Colour partner of ProcessImage (EdgeFilter.19.cs): centre 10, neighbours -1, so a flat area
+	/// Colour partner of ProcessImage (EdgeFilter.ProcessImage.cs): centre 10, neighbours -1, so a flat area
 	/// gives 2v, which Step2Table maps back to about v.
 	/// </summary>
 	private static void ApplyEdgeFilter3(int width, int height, uint* source, uint* target, bool copyBack)
