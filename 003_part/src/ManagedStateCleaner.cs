@@ -80,7 +80,7 @@ internal sealed class ManagedStateCleaner
 	/// Set by Shutdown: workers still take queued jobs off the queues but no longer run their
 	/// callbacks.
 	/// </summary>
-	internal static volatile int is_gui_thread;
+	internal static volatile int CallbacksStopped;
 
 	internal static readonly CriticalLock TimerLock = new CriticalLock();
 
@@ -255,7 +255,7 @@ internal sealed class ManagedStateCleaner
 	/// </summary>
 	internal static void Shutdown()
 	{
-		is_gui_thread = 1;
+		CallbacksStopped = 1;
 		ShutdownState = 1;
 		StopIdle(IdleThreads1);
 		StopIdle(IdleThreads2);

@@ -129,9 +129,9 @@ internal sealed class WorkerThread:FinalCleanup
 				System.Threading.Interlocked.Decrement( ref jobsCount );
 				try
 				{
-					// When is_gui_thread is nonzero the job is still dequeued and counted as done,
+					// When CallbacksStopped is nonzero the job is still dequeued and counted as done,
 					// but its callback is not invoked.
-					if ( ManagedStateCleaner.is_gui_thread == 0 ) job.Callback.Invoke( job.State );
+					if ( ManagedStateCleaner.CallbacksStopped == 0 ) job.Callback.Invoke( job.State );
 				}
 				catch ( System.Exception ee )
 				{
