@@ -119,7 +119,7 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 
 	abstract protected string[] EndTransition();
 
-	abstract protected object CreateOutput(int width, int height, bool flag, int toSlot, bool preview, bool cancelled, bool skip, bool refresh, bool abort);
+	abstract protected object CreateOutput(int width, int height, bool flag, int toSlot, bool preview, bool fromClipboard, bool fromFile, bool refresh, bool save);
 
 	abstract protected bool ProcessPipeline(object options, PixelBuffer[] images, int target, int firstRebuilt, PixelBuffer[] views, PixelBuffer[] previews, int viewWidth, int viewHeight, int previewWidth, int previewHeight, int areaLeft, int areaTop, int areaRight, int areaBottom, bool flag, int originX, int originY);
 
@@ -490,17 +490,17 @@ internal abstract class ComparisonFormBase : ScreenFormBase
 	}
 
 	/// <summary>
-	/// Makes a request: Options from CreateOutput, the kind from skip (open), cancelled (clipboard)
-	/// and abort (save), LastSlot from toSlot.
+	/// Makes a request: Options from CreateOutput, the kind from fromFile (open), fromClipboard
+	/// and save, LastSlot from toSlot.
 	/// </summary>
-	protected sealed override object CreateFrameState(bool flag, int toSlot, bool preview, int width, int height, bool cancelled, bool skip, bool refresh, bool abort, bool reserved)
+	protected sealed override object CreateFrameState(bool flag, int toSlot, bool preview, int width, int height, bool fromClipboard, bool fromFile, bool refresh, bool save, bool reserved)
 	{
 		ProcessingRequest request = new ProcessingRequest();
 
-		request.Options = this.CreateOutput(width, height, flag, toSlot, preview, cancelled, skip, refresh, abort);
-		request.OpenFromFile = skip;
-		request.OpenFromClipboard = cancelled;
-		request.SaveToFile = abort;
+		request.Options = this.CreateOutput(width, height, flag, toSlot, preview, fromClipboard, fromFile, refresh, save);
+		request.OpenFromFile = fromFile;
+		request.OpenFromClipboard = fromClipboard;
+		request.SaveToFile = save;
 		request.LastSlot = toSlot;
 		return request;
 	}
