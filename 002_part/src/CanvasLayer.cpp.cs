@@ -229,7 +229,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
             {
                 if (!constructing)
                 {
-                    ((object)host as IClickable).SetHitTarget(this, true);
+                    (host as IClickable).SetHitTarget(this, true);
                 }
             }
         }
@@ -271,7 +271,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                 {
                     if (!constructing)
                     {
-                        ((object)host as IClickable).SetHitTarget(this, true);
+                        (host as IClickable).SetHitTarget(this, true);
                     }
                 }
             }
@@ -296,7 +296,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                 {
                     if (!constructing)
                     {
-                        ((object)host as IClickable).SetHitTarget(this, true);
+                        (host as IClickable).SetHitTarget(this, true);
                     }
                 }
             }
@@ -381,7 +381,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
             {
                 if (!constructing)
                 {
-                    ((object)host as IClickable).SetHitTarget(this, false);
+                    (host as IClickable).SetHitTarget(this, false);
                 }
             }
         }
@@ -494,7 +494,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                     {
                         if (!constructing)
                         {
-                            ((object)host as IClickable).SetHitTarget(this, false);
+                            (host as IClickable).SetHitTarget(this, false);
                         }
                     }
                 }
@@ -529,7 +529,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                 {
                     if (!constructing)
                     {
-                        ((object)host as IClickable).SetHitTarget(this, false);
+                        (host as IClickable).SetHitTarget(this, false);
                     }
                 }
             }
@@ -548,7 +548,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                 {
                     if (!constructing)
                     {
-                        ((object)host as IClickable).SetHitTarget(this, false);
+                        (host as IClickable).SetHitTarget(this, false);
                     }
                 }
             }
@@ -581,12 +581,12 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
 
     public bool IsEnabled()
     {
-        return ((object)host as IControlElement).IsEnabled();
+        return (host as IControlElement).IsEnabled();
     }
 
     public bool IsActive()
     {
-        return ((object)host as IControlElement).IsActive();
+        return (host as IControlElement).IsActive();
     }
 
     public bool IsDragging()
@@ -606,7 +606,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                 {
                     if (!constructing)
                     {
-                        ((object)host as IClickable).SetHitTarget(this, false);
+                        (host as IClickable).SetHitTarget(this, false);
                     }
                 }
             }
@@ -625,7 +625,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                 {
                     if (!constructing)
                     {
-                        ((object)host as IClickable).SetHitTarget(this, false);
+                        (host as IClickable).SetHitTarget(this, false);
                     }
                 }
             }
@@ -979,7 +979,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                 {
                     if (!constructing)
                     {
-                        ((object)host as IClickable).SetHitTarget(this, false);
+                        (host as IClickable).SetHitTarget(this, false);
                     }
                 }
             }
@@ -1028,7 +1028,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                 {
                     if (IsActive())
                     {
-                        ((object)host as IClickable).SetHitTarget(this, false);
+                        (host as IClickable).SetHitTarget(this, false);
                     }
                 }
             }

@@ -381,30 +381,29 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 		base.OnControlAdded(e);
 		if(e.Control != null)
 		{	// if (e.Control != null)
-			if((object)e.Control is SplitPanelHost)
-			{	// if ((object)e.Control is SplitPanelHost)
+			if(e.Control is SplitPanelHost)
+			{	// if (e.Control is SplitPanelHost)
 				if(this.Controls.Count > 1)
 				{	// if (this.Controls.Count > 1)
 					throw new InvalidStateException();
 				}	// chiudi blocco if (this.Controls.Count > 1)
-				if(layoutDepth != ((object)e.Control as IControlElement).GetKind() && !((object)e.Control is IDisplayable))
+				if(layoutDepth != (e.Control as IControlElement).GetKind() && !(e.Control is IDisplayable))
 				{
 					throw new InvalidArgumentException();
 				}
-				if(layoutDepth != ((object)e.Control as IControlElement).GetKind() - 1 && (object)e.Control is IDisplayable && ((object)e.Control as IDisplayable).CanRender())
+				if(layoutDepth != (e.Control as IControlElement).GetKind() - 1 && e.Control is IDisplayable && (e.Control as IDisplayable).CanRender())
 				{
 					throw new InvalidArgumentException();
 				}
-				if(layoutDepth != ((object)e.Control as IControlElement).GetKind() && (object)e.Control is IDisplayable && !((object)e.Control
-						as IDisplayable).CanRender())
+				if(layoutDepth != (e.Control as IControlElement).GetKind() && e.Control is IDisplayable && !(e.Control as IDisplayable).CanRender())
 				{
 					throw new InvalidArgumentException();
 				}
-			}	// chiudi blocco if ((object)e.Control is SplitPanelHost)
+			}	// chiudi blocco if (e.Control is SplitPanelHost)
 			else
-			{	// if ((object)e.Control is SplitPanelHost)  else
+			{	// if (e.Control is SplitPanelHost)  else
 				throw new InvalidStateException();
-			}	// chiudi blocco if ((object)e.Control is SplitPanelHost)  else
+			}	// chiudi blocco if (e.Control is SplitPanelHost)  else
 		}	// chiudi blocco if (e.Control != null)
 		else
 		{	// if (e.Control != null)  else
@@ -1333,7 +1332,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 		{	// start blocco if (child == null)
 			throw new InvalidArgumentException();
 		}	// chiudi blocco if (child == null)
-		if((object)child is IDisplayable && ((object)child as IDisplayable).CanRender())
+		if(child is IDisplayable && (child as IDisplayable).CanRender())
 		{	// if (child is IDisplayable && (child as IDisplayable).CanRender())
 			pinned = 1;
 		}	// chiudi blocco if (child is IDisplayable && (child as IDisplayable).CanRender())
@@ -1356,10 +1355,10 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 			}	// chiudi blocco if (missing > 0)  else
 		}	// chiudi blocco if (layoutDepth + pinned != child.GetKind())
 		// Aggiungo il controllo alla collezione dei controlli
-		if((object)child is System.Windows.Forms.Control)
+		if(child is System.Windows.Forms.Control)
 		{	// if child is control
 			// Adding the control triggers OnControlAdded, which checks the same depth rule again.
-			this.Controls.Add((object)child as System.Windows.Forms.Control);
+			this.Controls.Add(child as System.Windows.Forms.Control);
 		}	// chiudi blocco if child is control
 		else
 		{	// if child is control else
@@ -1541,19 +1540,19 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 		}	// chiudi blocco if (item == null)
 		// The known wrapper types each expose their own host control. Any other item must be a
 		// Control, or the cast throws InvalidCastException.
-		if((object)item is TextButton)
+		if(item is TextButton)
 		{	// if (item is TextButton)
 			control = ((TextButton)(object)item).GetHostControl();
 		}
-		else if((object)item is TextLabel)
+		else if(item is TextLabel)
 		{	// if (item is TextLabel)
 			control = ((TextLabel)(object)item).GetOwner();
 		}
-		else if((object)item is Widget2)
+		else if(item is Widget2)
 		{	// if (item is Widget2)
 			control = ((Widget2)(object)item).GetHost();
 		}
-		else if((object)item is OutputView)
+		else if(item is OutputView)
 		{	// if (item is OutputView)
 			control = ((OutputView)(object)item).GetHostControl();
 		}
@@ -1565,7 +1564,7 @@ abstract internal class ScreenFormBase :	Form,	IControlElement,
 		while(control.Parent != null)
 		{	// start blocco while (control.Parent != null)
 			control = control.Parent;
-			if((object)control is System.Windows.Forms.IContainerControl)
+			if(control is System.Windows.Forms.IContainerControl)
 			{
 				source = (object)control as System.Windows.Forms.IContainerControl;
 				break;

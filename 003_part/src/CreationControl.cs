@@ -230,7 +230,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
                     this.isDirty = true;
                     if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
                     {
-                        ((IClickable)((object)this.host)).SetHitTarget(this, false);
+                        ((IClickable)this.host).SetHitTarget(this, false);
                     }
                 }
                 this.NotifySlotChanged();
@@ -245,7 +245,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
                 this.isDirty = true;
                 if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
                 {
-                    ((IClickable)((object)this.host)).SetHitTarget(this, false);
+                    ((IClickable)this.host).SetHitTarget(this, false);
                 }
             }
             this.activeSlot = -1;
@@ -263,7 +263,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         // requests the redraw once the depth returns to zero.
         if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
         {
-            ((IClickable)((object)this.host)).SetHitTarget(this, true);
+            ((IClickable)this.host).SetHitTarget(this, true);
         }
     }
 
@@ -297,7 +297,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.Arrange();
             if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
-                ((IClickable)((object)this.host)).SetHitTarget(this, true);
+                ((IClickable)this.host).SetHitTarget(this, true);
             }
         }
     }
@@ -316,7 +316,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.Arrange();
             if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
-                ((IClickable)((object)this.host)).SetHitTarget(this, true);
+                ((IClickable)this.host).SetHitTarget(this, true);
             }
         }
     }
@@ -349,7 +349,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.isDirty = true;
             if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
-                ((IClickable)((object)this.host)).SetHitTarget(this, false);
+                ((IClickable)this.host).SetHitTarget(this, false);
             }
             return;
         }
@@ -421,7 +421,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         this.isDirty = true;
         if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
         {
-            ((IClickable)((object)this.host)).SetHitTarget(this, false);
+            ((IClickable)this.host).SetHitTarget(this, false);
         }
     }
 
@@ -448,7 +448,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.isDirty = true;
             if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
-                ((IClickable)((object)this.host)).SetHitTarget(this, false);
+                ((IClickable)this.host).SetHitTarget(this, false);
             }
         }
     }
@@ -461,7 +461,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.isDirty = true;
             if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
-                ((IClickable)((object)this.host)).SetHitTarget(this, false);
+                ((IClickable)this.host).SetHitTarget(this, false);
             }
         }
     }
@@ -492,12 +492,12 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
 
     public bool IsEnabled()
     {
-        return ((IControlElement)((object)this.host)).IsEnabled();
+        return ((IControlElement)this.host).IsEnabled();
     }
 
     public bool IsActive()
     {
-        return ((IControlElement)((object)this.host)).IsActive();
+        return ((IControlElement)this.host).IsActive();
     }
 
     public bool IsDragging()
@@ -513,7 +513,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.isDirty = true;
             if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
-                ((IClickable)((object)this.host)).SetHitTarget(this, false);
+                ((IClickable)this.host).SetHitTarget(this, false);
             }
         }
     }
@@ -526,7 +526,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.isDirty = true;
             if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
-                ((IClickable)((object)this.host)).SetHitTarget(this, false);
+                ((IClickable)this.host).SetHitTarget(this, false);
             }
         }
     }
@@ -1032,7 +1032,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             this.isDirty = true;
             if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
             {
-                ((IClickable)((object)this.host)).SetHitTarget(this, false);
+                ((IClickable)this.host).SetHitTarget(this, false);
             }
             return;
         }
@@ -1041,7 +1041,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         this.isDirty = true;
         if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
         {
-            ((IClickable)((object)this.host)).SetHitTarget(this, false);
+            ((IClickable)this.host).SetHitTarget(this, false);
         }
     }
 
@@ -1076,7 +1076,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
             }
             if (this.isPressed && this.IsActive())
             {
-                ((IClickable)((object)this.host)).SetHitTarget(this, false);
+                ((IClickable)this.host).SetHitTarget(this, false);
             }
         }
     }
