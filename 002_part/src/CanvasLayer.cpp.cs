@@ -263,8 +263,8 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
         {
             Show();
             size = new System.Drawing.Size(width, size.Height);
-            Arrange();
             dirty = true;
+            Arrange();
             if (suspendCount == 0 && visible)
             {
                 if (IsActive())
@@ -288,8 +288,8 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
         {
             Show();
             size = new System.Drawing.Size(size.Width, height);
-            Arrange();
             dirty = true;
+            Arrange();
             if (suspendCount == 0 && visible)
             {
                 if (IsActive())
@@ -542,7 +542,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
         {
             visible = false;
             dirty = true;
-            if (suspendCount == 0 && visible)
+            if (suspendCount == 0)
             {
                 if (IsActive())
                 {

@@ -400,8 +400,8 @@ internal sealed class ControlWidget : ControlBase, IRenderable, IHostContainer
         {
             BeginUpdate();
             currentSize = new Size(width, currentSize.Height);
-            EndUpdate();
             isDirty = true;
+            EndUpdate();
 
             if (updateDepth == 0 && isEnabled && IsHostShown())
             {
@@ -424,8 +424,8 @@ internal sealed class ControlWidget : ControlBase, IRenderable, IHostContainer
         {
             BeginUpdate();
             currentSize = new Size(currentSize.Width, height);
-            EndUpdate();
             isDirty = true;
+            EndUpdate();
 
             if (updateDepth == 0 && isEnabled && IsHostShown())
             {

@@ -524,8 +524,8 @@ internal sealed class GridView : ControlBase, IPointerTarget, IControlElement
         {
             this.Show();
             this.size = new Size(width, this.size.Height);
-            this.Arrange();
             this.needsRedraw = true;
+            this.Arrange();
             if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)this.host).SetHitTarget(this, true);
@@ -544,8 +544,8 @@ internal sealed class GridView : ControlBase, IPointerTarget, IControlElement
         {
             this.Show();
             this.size = new Size(this.size.Width, height);
-            this.Arrange();
             this.needsRedraw = true;
+            this.Arrange();
             if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)this.host).SetHitTarget(this, true);
@@ -711,7 +711,7 @@ internal sealed class GridView : ControlBase, IPointerTarget, IControlElement
         {
             this.shown = false;
             this.needsRedraw = true;
-            if (this.suspendDepth == 0 && this.shown && this.IsActive() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)this.host).SetHitTarget(this, false);
             }

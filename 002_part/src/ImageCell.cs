@@ -577,8 +577,8 @@ internal sealed class ImageCell: ControlBase, IRenderable, IHostContainer
    {
       if ( visible )
       {
-         visible = false;
          RequestRedraw( false );
+         visible = false;
       } // if
    } // Hide
 

@@ -343,8 +343,8 @@ internal sealed class SurfaceHost : ControlBase, IRenderable, IHostContainer
 
 		this.BeginSuspend();
 		size = new Size(width, size.Height);
-		this.EndSuspend();
 		dirty = true;
+		this.EndSuspend();
 		if (suspendCount == 0 && visible && this.IsHostShown() && !initializing) {
 			((ControlHost)host).L1(this, true);
 		}
@@ -362,8 +362,8 @@ internal sealed class SurfaceHost : ControlBase, IRenderable, IHostContainer
 
 		this.BeginSuspend();
 		size = new Size(size.Width, height);
-		this.EndSuspend();
 		dirty = true;
+		this.EndSuspend();
 		if (suspendCount == 0 && visible && this.IsHostShown() && !initializing) {
 			((ControlHost)host).L1(this, true);
 		}

@@ -366,8 +366,8 @@ internal sealed class ViewportSurface : ControlBase, IRenderable, IHostContainer
         if (width != this.size.Width) {
             this.BeginUpdate();
             this.size = new System.Drawing.Size(width, this.size.Height);
-            this.EndUpdate();
             this.needsRedraw = true;
+            this.EndUpdate();
             if (this.suspendCount == 0 && this.visible && this.IsOwnerShown() && !this.constructing) {
                 ((ControlHost)this.owner).L1(this, true);
             }
@@ -382,8 +382,8 @@ internal sealed class ViewportSurface : ControlBase, IRenderable, IHostContainer
         if (height != this.size.Height) {
             this.BeginUpdate();
             this.size = new System.Drawing.Size(this.size.Width, height);
-            this.EndUpdate();
             this.needsRedraw = true;
+            this.EndUpdate();
             if (this.suspendCount == 0 && this.visible && this.IsOwnerShown() && !this.constructing) {
                 ((ControlHost)this.owner).L1(this, true);
             }

@@ -397,6 +397,7 @@ internal sealed class Widget : ControlBase, IRenderable, IHostContainer {
 		if (width != size.Width) {
 			BeginUpdate();
 			size = new Size(width, size.Height);
+			dirty = true;
 			EndUpdate();
 			MarkDirty(true);
 		}
@@ -411,6 +412,7 @@ internal sealed class Widget : ControlBase, IRenderable, IHostContainer {
 		if (height != size.Height) {
 			BeginUpdate();
 			size = new Size(size.Width, height);
+			dirty = true;
 			EndUpdate();
 			MarkDirty(true);
 		}
