@@ -43,6 +43,16 @@ internal abstract partial class PixelBuffer : IDisposable
     }
 
     /// <summary>
+    /// Index of the dot that starts the file name's extension, or -1 when the last dot lies in a
+    /// folder name (so "/a/x.d/pic" has none).
+    /// </summary>
+    private static int ExtensionDotIndex(string path)
+    {
+        int dotIndex = path.LastIndexOf('.');
+        return dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }) ? -1 : dotIndex;
+    }
+
+    /// <summary>
     /// The source must be at least as large as this buffer in both dimensions. dx and dy are not
     /// checked here; an out-of-range offset surfaces only as a caught exception and a false result.
     /// </summary>
@@ -101,8 +111,7 @@ internal abstract partial class PixelBuffer : IDisposable
         }
         // Only the last dot counts, so "a.b.c" keeps "a.b" and swaps the ending. A dot at index 0
         // is taken as part of the name, not as an extension, so ".x" becomes ".x.jpeg".
-        dotIndex = path.LastIndexOf('.');
-        if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
+        dotIndex = ExtensionDotIndex(path);
         if (dotIndex > 0)
         {
             // A 4-character tail (dot plus three letters, e.g. "pic.png") becomes ".jpg". A
@@ -257,8 +266,7 @@ internal abstract partial class PixelBuffer : IDisposable
         {
             throw new InvalidArgumentException();
         }
-        dotIndex = path.LastIndexOf('.');
-        if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
+        dotIndex = ExtensionDotIndex(path);
         if (dotIndex > 0)
         {
             // The same dot rule as SaveJpeg applies: a leading dot is not treated as an extension.
@@ -381,8 +389,7 @@ internal abstract partial class PixelBuffer : IDisposable
         {
             throw new InvalidArgumentException();
         }
-        dotIndex = path.LastIndexOf('.');
-        if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
+        dotIndex = ExtensionDotIndex(path);
         if (dotIndex > 0)
         {
             path = path.Substring(0, dotIndex);
@@ -536,8 +543,7 @@ internal abstract partial class PixelBuffer : IDisposable
         {
             throw new InvalidArgumentException();
         }
-        dotIndex = path.LastIndexOf('.');
-        if (dotIndex < path.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })) dotIndex = -1;
+        dotIndex = ExtensionDotIndex(path);
         if (dotIndex > 0)
         {
             path = path.Substring(0, dotIndex);
