@@ -819,14 +819,7 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
         // calls return at once.
         if (releaseAll)
         {
-            if (NativeSegment.pageSize == 4096)
-            {
-                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 0, MemRelease);
-            }
-            else
-            {
-                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 0, MemRelease);
-            }
+            KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 0, MemRelease);
             return;
         }
 
@@ -860,14 +853,7 @@ sealed class NativeMemoryPool : CriticalFinalizerObject, IDisposable
         disposed = true;
         if (baseAddress != null)
         {
-            if (NativeSegment.pageSize == 4096)
-            {
-                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 0, MemRelease);
-            }
-            else
-            {
-                KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 0, MemRelease);
-            }
+            KernelNative.VirtualFreeWithFallback((IntPtr)baseAddress, 0, MemRelease);
 
             baseAddress = null;
         }
