@@ -879,7 +879,7 @@ internal sealed partial class BitmapBlitter
                 return;
             }
             visibleX = 0;
-            visibleWidth = x + rectWidth;
+            visibleWidth = x + rectWidth > width ? width : x + rectWidth;
         }
         else if (x + rectWidth >= width)
         {
@@ -900,7 +900,7 @@ internal sealed partial class BitmapBlitter
                 return;
             }
             visibleY = 0;
-            visibleHeight = y + rectHeight;
+            visibleHeight = y + rectHeight > height ? height : y + rectHeight;
         }
         else if (y + rectHeight >= height)
         {
