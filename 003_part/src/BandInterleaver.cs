@@ -712,6 +712,7 @@ internal sealed partial class BandInterleaver {
         if ((left + regionWidth) <= 0) return;
         startX = 0;
         clippedWidth = left + regionWidth;
+        if (clippedWidth > width) clippedWidth = width;
        }
        else if ((left + regionWidth) >= width) {
         startX = left;
@@ -724,6 +725,7 @@ internal sealed partial class BandInterleaver {
         if ((top + regionHeight) <= 0) return;
         startY = 0;
         clippedHeight = top + regionHeight;
+        if (clippedHeight > height) clippedHeight = height;
        }
        else if ((top + regionHeight) >= height) {
         startY = top;
