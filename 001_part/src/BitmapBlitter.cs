@@ -1020,8 +1020,9 @@ internal sealed partial class BitmapBlitter
     }
 
     /// <summary>
-    /// Uses the same edge layout and overlap rule as FillOutline, but each strip is handed to
-    /// FillClippedArea, which takes no colour.
+    /// Uses the same overlap rule as FillOutline, but each strip is handed to FillClippedArea, which
+    /// takes no colour. The left and right edges span only the rows between the top and bottom
+    /// edges, so no corner is handed over twice.
     /// </summary>
     internal static unsafe void FillBorderRegion(int width, int height, uint* pixels, int x, int y, int rectWidth, int rectHeight, int thickness, ref bool changed)
     {
@@ -1051,9 +1052,9 @@ internal sealed partial class BitmapBlitter
         }
         FillClippedArea(width, height, pixels, x, y, rectWidth, thickness, false, ref drawn);
         changed = drawn ? true : changed;
-        FillClippedArea(width, height, pixels, x, y, thickness, rectHeight, false, ref drawn);
+        FillClippedArea(width, height, pixels, x, y + thickness, thickness, rectHeight - (thickness << 1), false, ref drawn);
         changed = drawn ? true : changed;
-        FillClippedArea(width, height, pixels, x + rectWidth - thickness, y, thickness, rectHeight, false, ref drawn);
+        FillClippedArea(width, height, pixels, x + rectWidth - thickness, y + thickness, thickness, rectHeight - (thickness << 1), false, ref drawn);
         changed = drawn ? true : changed;
         FillClippedArea(width, height, pixels, x, y + rectHeight - thickness, rectWidth, thickness, false, ref drawn);
         changed = drawn ? true : changed;

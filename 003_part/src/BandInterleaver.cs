@@ -841,7 +841,9 @@ internal sealed partial class BandInterleaver {
   }
 
   /// <summary>
-  /// Inverts the outline of a frame using the same edge layout and thin-frame rule as FillFrame.
+  /// Inverts the outline of a frame using the same thin-frame rule as FillFrame. Unlike FillFrame,
+  /// the left and right edges span only the rows between the top and bottom edges, so no corner is
+  /// inverted twice.
   /// </summary>
   internal static unsafe void InvertFrame(int width, int height, uint* pixels, int left, int top, int frameWidth, int frameHeight, int thickness, ref bool inverted) {
        bool edgeInverted = false;
@@ -858,9 +860,9 @@ internal sealed partial class BandInterleaver {
        }
        InvertRegion(width, height, pixels, left, top, frameWidth, thickness, false, ref edgeInverted);
        inverted = edgeInverted ? true : inverted;
-       InvertRegion(width, height, pixels, left, top, thickness, frameHeight, false, ref edgeInverted);
+       InvertRegion(width, height, pixels, left, top + thickness, thickness, frameHeight - (thickness << 1), false, ref edgeInverted);
        inverted = edgeInverted ? true : inverted;
-       InvertRegion(width, height, pixels, left + frameWidth - thickness, top, thickness, frameHeight, false, ref edgeInverted);
+       InvertRegion(width, height, pixels, left + frameWidth - thickness, top + thickness, thickness, frameHeight - (thickness << 1), false, ref edgeInverted);
        inverted = edgeInverted ? true : inverted;
        InvertRegion(width, height, pixels, left, top + frameHeight - thickness, frameWidth, thickness, false, ref edgeInverted);
        inverted = edgeInverted ? true : inverted;
