@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
 using Xunit;
 
 public class Part002Tests
@@ -17,5 +20,96 @@ public class Part002Tests
 		Assert.Equal(0x00B46413u, PixelBuffer.PixelsOf(target)[1]);
 		Assert.True(target.Blend(foreground, background, 1024));
 		Assert.Equal(0xFF0064C8u, PixelBuffer.PixelsOf(target)[1]);
+	}
+
+	// A stand-in for GridView's container: GridView casts it to Control and IClickable.
+	private sealed class TileHost : Control, IClickable
+	{
+		void IClickable.SetHitTarget(IPointerTarget target, bool set) { }
+		int IControlElement.GetKind() => 0;
+		void IControlElement.SetParent(IControlElement parent) { }
+		void IControlElement.Draw(Graphics graphics, Rectangle bounds) { }
+		bool IControlElement.IsActive() => true;
+		bool IControlElement.IsPressed() => true;
+		void IControlElement.Deactivate() { }
+		void IControlElement.Reset() { }
+		void IControlElement.Activate() { }
+		void IControlElement.SetEnabled(bool enabled) { }
+		bool IControlElement.IsEnabled() => true;
+		bool IControlElement.IsDragging() => true;
+		void IControlElement.BeginDrag() { }
+		void IControlElement.EndDrag() { }
+		void IControlElement.Collapse() { }
+		void IControlElement.SetVisible(bool visible) { }
+		Point IControlElement.Location() => Point.Empty;
+		Size IControlElement.ElementSize() => Size;
+		void IControlElement.SetLocation(Point location) { }
+		void IControlElement.SetSize(Size size) { }
+		void IControlElement.SetLeft(int left) { }
+		void IControlElement.SetTop(int top) { }
+		int IControlElement.Width() => Width;
+		int IControlElement.Height() => Height;
+		void IControlElement.Show() { }
+		void IControlElement.Arrange() { }
+		void IControlElement.Update() { }
+		void IControlElement.Repaint() { }
+		Cursor IControlElement.GetCursor() => Cursors.Default;
+		void IControlElement.SetCursor(Cursor cursor) { }
+		int IControlElement.GetLayer() => 0;
+		void IControlElement.SetBackColor(Color color) { }
+		bool IControlElement.IsLocked() => false;
+		bool IControlElement.IsReadOnly() => false;
+	}
+
+	// The colours GridView draws, alpha left out
+	private static HashSet<int> Drawn(GridView view)
+	{
+		HashSet<int> colours = new HashSet<int>();
+		using (Bitmap picture = new Bitmap(view.Width(), view.Height()))
+		{
+			using (Graphics graphics = Graphics.FromImage(picture))
+			{
+				view.Draw(graphics, new Rectangle(0, 0, view.Width(), view.Height()));
+			}
+			for (int y = 0; y < picture.Height; y++)
+			{
+				for (int x = 0; x < picture.Width; x++)
+				{
+					colours.Add(picture.GetPixel(x, y).ToArgb() & 0xFFFFFF);
+				}
+			}
+		}
+		return colours;
+	}
+
+	private static PixelBuffer[] Tiles(int size)
+	{
+		PixelBuffer[] tiles = new PixelBuffer[18];
+		for (int i = 0; i < 18; i++)
+		{
+			tiles[i] = PooledBitmap.CreateWithFormat(0u, size, size, 0xFF000000u | (uint)(i + 1) * 0x0D0B09u);
+		}
+		return tiles;
+	}
+
+	// GridView draws its eighteen tiles three to a row, cell i with tile i: the last two cells (16
+	// and 17) showed tiles 13 and 14, after SetTiles, after a resize and after a new set of
+	// another size.
+	[Fact]
+	public void GridViewDrawsEachTileInItsOwnCell()
+	{
+		GridView view = GridView.Create(new TileHost(), 0u, Point.Empty, new Size(200, 400));
+		view.SetTiles(Tiles(40));
+		Assert.Contains(17 * 0x0D0B09, Drawn(view));
+		Assert.Contains(18 * 0x0D0B09, Drawn(view));
+		view.SetSize(new Size(120, 240));
+		Assert.Contains(17 * 0x0D0B09, Drawn(view));
+		Assert.Contains(18 * 0x0D0B09, Drawn(view));
+		view.SetSize(new Size(200, 400));
+		Assert.Contains(17 * 0x0D0B09, Drawn(view));
+		Assert.Contains(18 * 0x0D0B09, Drawn(view));
+		view.SetTiles(Tiles(30));
+		Assert.Contains(17 * 0x0D0B09, Drawn(view));
+		Assert.Contains(18 * 0x0D0B09, Drawn(view));
 	}
 }

@@ -595,7 +595,7 @@ ControlBase, IHitTestable, IVisualElement
 					}
 				}
 			}
-			this.surface.adv(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.fillColor);
+			this.surface.adv(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[16], this.scaledTiles[17], true, this.fillColor);
 			if (this.state >= 0 && this.state <= 17)
 			{
 				this.DrawState();
@@ -632,7 +632,7 @@ ControlBase, IHitTestable, IVisualElement
 				}
 			}
 		}
-		this.surface.adv(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.fillColor);
+		this.surface.adv(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[16], this.scaledTiles[17], true, this.fillColor);
 		if (this.state >= 0 && this.state <= 17)
 		{
 			this.DrawState();
@@ -1365,11 +1365,11 @@ ControlBase, IHitTestable, IVisualElement
 			}
 			if (!hadTiles || reused)
 			{
-				this.surface.adv(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], false, this.fillColor);
+				this.surface.adv(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[16], this.scaledTiles[17], false, this.fillColor);
 			}
 			else
 			{
-				this.surface.adv(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.fillColor);
+				this.surface.adv(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[16], this.scaledTiles[17], true, this.fillColor);
 			}
 			if (this.state >= 0 && this.state <= 17)
 			{

@@ -613,7 +613,7 @@ internal sealed class GridView : ControlBase, IPointerTarget, IControlElement
                             }
                         }
                     }
-                    this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.flags);
+                    this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[16], this.scaledTiles[17], true, this.flags);
                     if (this.activeIndex >= 0 && this.activeIndex <= 17)
                     {
                         this.DrawHighlight();
@@ -650,7 +650,7 @@ internal sealed class GridView : ControlBase, IPointerTarget, IControlElement
                         }
                     }
                 }
-                this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.flags);
+                this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[16], this.scaledTiles[17], true, this.flags);
                 if (this.activeIndex >= 0 && this.activeIndex <= 17)
                 {
                     this.DrawHighlight();
@@ -1251,11 +1251,11 @@ internal sealed class GridView : ControlBase, IPointerTarget, IControlElement
             // The boolean passed to adi is true only when a previous tile set was fully replaced.
             if (hadTiles && !keepLayout)
             {
-                this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], true, this.flags);
+                this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[16], this.scaledTiles[17], true, this.flags);
             }
             else
             {
-                this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[13], this.scaledTiles[14], false, this.flags);
+                this.surface.TryInvokeWithEighteenObjects(this.scaledTiles[0], this.scaledTiles[1], this.scaledTiles[2], this.scaledTiles[3], this.scaledTiles[4], this.scaledTiles[5], this.scaledTiles[6], this.scaledTiles[7], this.scaledTiles[8], this.scaledTiles[9], this.scaledTiles[10], this.scaledTiles[11], this.scaledTiles[12], this.scaledTiles[13], this.scaledTiles[14], this.scaledTiles[15], this.scaledTiles[16], this.scaledTiles[17], false, this.flags);
             }
             if (this.activeIndex >= 0 && this.activeIndex <= 17)
             {
