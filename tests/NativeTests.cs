@@ -80,3 +80,20 @@ public class NativeTests
 		Assert.Null(stream);
 	}
 }
+
+/// <summary>
+/// ButtonBar and Widget2 on plain input, outside the window.
+/// </summary>
+public class ControlMendTests
+{
+	// A disposed bar leaves the static registry, so it can be collected.
+	[Fact]
+	public void DisposedButtonBarLeavesTheRegistry()
+	{
+		ButtonBar bar = new ButtonBar(System.Drawing.Point.Empty, AppEnvironment.LayoutMetric01, 0, new TextButton.SimpleClickHandler[0]);
+		ButtonBar[] registry = (ButtonBar[])typeof(ButtonBar).GetField("instances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Assert.Contains(bar, registry);
+		bar.Dispose();
+		Assert.DoesNotContain(bar, registry);
+	}
+}

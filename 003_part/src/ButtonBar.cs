@@ -802,6 +802,38 @@ internal sealed class ButtonBar : Panel, IControlElement, IKeyHandler
       }
    }
 
+   /// <summary>
+   /// A disposed bar leaves the static registry, so that it can be collected.
+   /// </summary>
+   protected override void Dispose(bool disposing)
+   {
+      int lockToken = 0;
+      try
+      {
+         do
+         {
+            registryLock.TryEnter(ref lockToken);
+         }
+         while (lockToken == 0);
+         for (int i = 0; i < instances.Length; i++)
+         {
+            if (instances[i] == this)
+            {
+               instances[i] = null;
+            }
+         }
+      }
+      finally
+      {
+         if (lockToken != 0)
+         {
+            registryLock.Exit(lockToken);
+         }
+      }
+
+      base.Dispose(disposing);
+   }
+
    public new Point Location()
    {
       return base.Location;
