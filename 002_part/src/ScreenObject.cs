@@ -1040,7 +1040,7 @@ internal sealed class ScreenObject : ControlBase, IRenderable, IHostContainer {
                transparentPixel = transparentpixel;
                if ( fillPixel == transparentPixel ) {
                   if ( borderSize > 0 ) {
-                     surface.b3( 0, 0, this.GetWidth(), this.GetHeight(), transparentPixel, borderSize, ref graphicschanged1 );
+                     surface.b3( 0, 0, this.GetWidth(), this.GetHeight(), borderColor, borderSize, ref graphicschanged1 );
                   }
                   surface.P2( scaledBuffer, false, transparentPixel );
                }

@@ -564,7 +564,7 @@ internal void ApplyLayer ( PixelBuffer buffer, uint key )
 						if ( borderWidth > 0 )
 						{
 
-							surface.TryInvokeFourIntsUintRefBool ( 0, 0, this.Width ( ), this.Height ( ), layerKey, borderWidth, ref changed );
+							surface.TryInvokeFourIntsUintRefBool ( 0, 0, this.Width ( ), this.Height ( ), borderColor, borderWidth, ref changed );
 						}
 						surface.ResizeFrom ( scaledLayer, false, layerKey );
 					}
