@@ -120,4 +120,20 @@ public class ControlMendTests
 		Assert.Equal((uint)System.Drawing.Color.Red.ToArgb(), Pixel(widget, 0));
 		Assert.Equal(0xFFFFFFFFu, Pixel(widget, 11));
 	}
+
+	// The same picture with a new key (ApplyLayer, SetLayerWithKey) recolours the margin and stores
+	// the key, so going back to the first key recolours it again.
+	[Fact]
+	public void SamePictureWithAnotherKeyStoresTheKey()
+	{
+		Widget2 widget = MakeWidget();
+		widget.ApplyLayer(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFFFFFFFFu);
+		widget.ApplyLayer(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFF00FF00u);
+		Assert.Equal(0xFF00FF00u, Pixel(widget, 11));
+		widget.ApplyLayer(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFFFFFFFFu);
+		Assert.Equal(0xFFFFFFFFu, Pixel(widget, 11));
+		widget.SetLayerWithKey(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFF00FF00u);
+		widget.SetLayerWithKey(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFFFFFFFFu);
+		Assert.Equal(0xFFFFFFFFu, Pixel(widget, 11));
+	}
 }

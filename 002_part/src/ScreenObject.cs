@@ -906,6 +906,8 @@ internal sealed class ScreenObject : ControlBase, IRenderable, IHostContainer {
                throw new LimitFault();
             }
 
+            transparentPixel = transparentpixel;
+
             needsRedraw = graphicschanged1 || needsRedraw;
 
             if ( needsRedraw && ( this.updateDepth == 0 ) && isVisible && this.IsHostVisible() && !isConstructing ) {
@@ -955,6 +957,8 @@ internal sealed class ScreenObject : ControlBase, IRenderable, IHostContainer {
             if ( !surface.ado( scaledBuffer.acl(), scaledBuffer.acm(), transparentpixel, ref graphicschanged1 ) ) {
                throw new LimitFault();
             }
+
+            transparentPixel = transparentpixel;
 
             needsRedraw = graphicschanged1 || needsRedraw;
 

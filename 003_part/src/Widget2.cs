@@ -371,6 +371,8 @@ internal void SetLayerWithKey ( PixelBuffer buffer, uint key )
 						if ( surface.TryInvokeWithIntsAndOutFlag ( scaledLayer.GetOriginX ( ), scaledLayer.GetOriginY ( ), key, ref changed ) == false )
 							throw new InvalidStateException ( );
 
+						layerKey = key;
+
 						dirty = changed || dirty;
 
 						if ( dirty == true && suspendCount == 0 && shown == true && this.IsActive ( ) == true && constructing == false )
@@ -436,6 +438,8 @@ internal void ApplyLayer ( PixelBuffer buffer, uint key )
 
 							if ( surface.TryInvokeWithIntsAndOutFlag ( scaledLayer.GetOriginX ( ), scaledLayer.GetOriginY ( ), key, ref changed ) == false )
 								throw new InvalidStateException ( );
+
+							layerKey = key;
 
 							dirty = changed || dirty;
 
