@@ -20,12 +20,9 @@ internal abstract class EmbeddedImageSet {
 				return null;
 			}
 
-			// GDI+ may keep reading the stream after construction, so closing it right after could
-			// break later use of the bitmap.
+			// GDI+ may keep reading the stream after construction, so it stays open for the
+			// bitmap's lifetime; it holds no handle and goes with the bitmap.
 			bitmap = new System.Drawing.Bitmap (stream);
-			stream.Close ();
-			stream.Dispose ();
-			stream = null;
 
 			return bitmap;
 		} catch (Exception) {
