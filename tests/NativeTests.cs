@@ -80,3 +80,60 @@ public class NativeTests
 		Assert.Null(stream);
 	}
 }
+
+/// <summary>
+/// ButtonBar and Widget2 on plain input, outside the window.
+/// </summary>
+public class ControlMendTests
+{
+	// A disposed bar leaves the static registry, so it can be collected.
+	[Fact]
+	public void DisposedButtonBarLeavesTheRegistry()
+	{
+		ButtonBar bar = new ButtonBar(System.Drawing.Point.Empty, AppEnvironment.LayoutMetric01, 0, new TextButton.SimpleClickHandler[0]);
+		ButtonBar[] registry = (ButtonBar[])typeof(ButtonBar).GetField("instances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Assert.Contains(bar, registry);
+		bar.Dispose();
+		Assert.DoesNotContain(bar, registry);
+	}
+
+	// A 10x10 element with a 1-pixel red border, key and background white, hidden (so no host call);
+	// its host is an empty bar.
+	private static Widget2 MakeWidget()
+	{
+		object[] args = { new ButtonBar(System.Drawing.Point.Empty, AppEnvironment.LayoutMetric01, 0, new TextButton.SimpleClickHandler[0]), 0xFFFFFFFFu, 0xFFFFFFFFu, System.Drawing.Point.Empty, new System.Drawing.Size(10, 10), null, null, null, null, false, false, string.Empty, 1, System.Drawing.Color.Red, true, true };
+		return (Widget2)Activator.CreateInstance(typeof(Widget2), BindingFlags.NonPublic | BindingFlags.Instance, null, args, null);
+	}
+
+	private static unsafe uint Pixel(Widget2 widget, int index)
+	{
+		return PixelBuffer.PixelsOf((PixelBuffer)typeof(Widget2).GetField("surface", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(widget))[index];
+	}
+
+	// The first picture, smaller than the element, with the key equal to the background: the margin
+	// keeps the background and the border is drawn in the border colour.
+	[Fact]
+	public void FirstPictureKeepsTheBorderColour()
+	{
+		Widget2 widget = MakeWidget();
+		widget.ApplyLayer(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFFFFFFFFu);
+		Assert.Equal((uint)System.Drawing.Color.Red.ToArgb(), Pixel(widget, 0));
+		Assert.Equal(0xFFFFFFFFu, Pixel(widget, 11));
+	}
+
+	// The same picture with a new key (ApplyLayer, SetLayerWithKey) recolours the margin and stores
+	// the key, so going back to the first key recolours it again.
+	[Fact]
+	public void SamePictureWithAnotherKeyStoresTheKey()
+	{
+		Widget2 widget = MakeWidget();
+		widget.ApplyLayer(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFFFFFFFFu);
+		widget.ApplyLayer(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFF00FF00u);
+		Assert.Equal(0xFF00FF00u, Pixel(widget, 11));
+		widget.ApplyLayer(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFFFFFFFFu);
+		Assert.Equal(0xFFFFFFFFu, Pixel(widget, 11));
+		widget.SetLayerWithKey(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFF00FF00u);
+		widget.SetLayerWithKey(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFFFFFFFFu);
+		Assert.Equal(0xFFFFFFFFu, Pixel(widget, 11));
+	}
+}

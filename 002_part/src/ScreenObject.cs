@@ -906,6 +906,8 @@ internal sealed class ScreenObject : ControlBase, IRenderable, IHostContainer {
                throw new LimitFault();
             }
 
+            transparentPixel = transparentpixel;
+
             needsRedraw = graphicschanged1 || needsRedraw;
 
             if ( needsRedraw && ( this.updateDepth == 0 ) && isVisible && this.IsHostVisible() && !isConstructing ) {
@@ -955,6 +957,8 @@ internal sealed class ScreenObject : ControlBase, IRenderable, IHostContainer {
             if ( !surface.ado( scaledBuffer.acl(), scaledBuffer.acm(), transparentpixel, ref graphicschanged1 ) ) {
                throw new LimitFault();
             }
+
+            transparentPixel = transparentpixel;
 
             needsRedraw = graphicschanged1 || needsRedraw;
 
@@ -1040,7 +1044,7 @@ internal sealed class ScreenObject : ControlBase, IRenderable, IHostContainer {
                transparentPixel = transparentpixel;
                if ( fillPixel == transparentPixel ) {
                   if ( borderSize > 0 ) {
-                     surface.b3( 0, 0, this.GetWidth(), this.GetHeight(), transparentPixel, borderSize, ref graphicschanged1 );
+                     surface.b3( 0, 0, this.GetWidth(), this.GetHeight(), borderColor, borderSize, ref graphicschanged1 );
                   }
                   surface.P2( scaledBuffer, false, transparentPixel );
                }
