@@ -99,19 +99,23 @@ public class ControlMendTests
 
 	// A 10x10 element with a 1-pixel red border, key and background white, hidden (so no host call);
 	// its host is an empty bar.
-	private static Widget2 MakeWidget()
+	private static object[] Args()
 	{
-		object[] args = { new ButtonBar(System.Drawing.Point.Empty, AppEnvironment.LayoutMetric01, 0, new TextButton.SimpleClickHandler[0]), 0xFFFFFFFFu, 0xFFFFFFFFu, System.Drawing.Point.Empty, new System.Drawing.Size(10, 10), null, null, null, null, false, false, string.Empty, 1, System.Drawing.Color.Red, true, true };
-		return (Widget2)Activator.CreateInstance(typeof(Widget2), BindingFlags.NonPublic | BindingFlags.Instance, null, args, null);
+		return new object[] { new ButtonBar(System.Drawing.Point.Empty, AppEnvironment.LayoutMetric01, 0, new TextButton.SimpleClickHandler[0]), 0xFFFFFFFFu, 0xFFFFFFFFu, System.Drawing.Point.Empty, new System.Drawing.Size(10, 10), null, null, null, null, false, false, string.Empty, 1, System.Drawing.Color.Red, true, true };
 	}
 
-	private static unsafe uint Pixel(Widget2 widget, int index)
+	private static Widget2 MakeWidget()
 	{
-		return PixelBuffer.PixelsOf((PixelBuffer)typeof(Widget2).GetField("surface", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(widget))[index];
+		return (Widget2)Activator.CreateInstance(typeof(Widget2), BindingFlags.NonPublic | BindingFlags.Instance, null, Args(), null);
+	}
+
+	private static unsafe uint Pixel(object widget, int index)
+	{
+		return PixelBuffer.PixelsOf((PixelBuffer)widget.GetType().GetField("surface", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(widget))[index];
 	}
 
 	// The first picture, smaller than the element, with the key equal to the background: the margin
-	// keeps the background and the border is drawn in the border colour.
+	// keeps the background and the border is drawn in the border colour (Widget2, and Widget alike).
 	[Fact]
 	public void FirstPictureKeepsTheBorderColour()
 	{
@@ -119,6 +123,12 @@ public class ControlMendTests
 		widget.ApplyLayer(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFFFFFFFFu);
 		Assert.Equal((uint)System.Drawing.Color.Red.ToArgb(), Pixel(widget, 0));
 		Assert.Equal(0xFFFFFFFFu, Pixel(widget, 11));
+		object[] args = Args();
+		Array.Resize(ref args, 15);
+		Widget sibling = (Widget)Activator.CreateInstance(typeof(Widget), BindingFlags.NonPublic | BindingFlags.Instance, null, args, null);
+		sibling.ApplyImage(PooledBitmap.CreateWithFormat(0u, 4, 4, 0xFF000000u), 0xFFFFFFFFu);
+		Assert.Equal((uint)System.Drawing.Color.Red.ToArgb(), Pixel(sibling, 0));
+		Assert.Equal(0xFFFFFFFFu, Pixel(sibling, 11));
 	}
 
 	// The same picture with a new key (ApplyLayer, SetLayerWithKey) recolours the margin and stores

@@ -822,7 +822,7 @@ internal sealed class Element : ControlBase, IRenderable, IHostContainer {
                 keyColor = color;
                 if (keyColor == backgroundColor) {
                     if (borderWidth > 0) {
-                        canvas.DrawBorder(0, 0, this.GetWidth(), this.GetHeight(), keyColor, borderWidth, ref changed);
+                        canvas.DrawBorder(0, 0, this.GetWidth(), this.GetHeight(), borderColor, borderWidth, ref changed);
                     }
                     canvas.DrawImage(source, false, keyColor);
                 } else {

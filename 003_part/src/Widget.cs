@@ -1745,7 +1745,7 @@ internal sealed class Widget : ControlBase, IPointerTarget, IControlElement
 							    0,
 							    this.Width(),
 							    this.Height(),
-							    imageMode,
+							    frameColor,
 							    frameWidth,
 							    ref changed );
 						 }
