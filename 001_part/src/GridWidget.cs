@@ -832,7 +832,7 @@ internal sealed partial class GridWidget : ControlBase, IHitTestable, IVisualEle
 
     /// <summary>
     /// Press and UpdateState set the pressed flag directly. Paint, hit testing and repaint requests
-    /// all require it to be set.
+    /// require it to be set, except the repaint UpdateState asks for when it clears the flag.
     /// </summary>
     public void Press()
     {
@@ -853,7 +853,7 @@ internal sealed partial class GridWidget : ControlBase, IHitTestable, IVisualEle
         {
             this.pressed = false;
             this.needsRepaint = true;
-            if (this.requestedUpdates == 0 && this.pressed && IsAvailable() && !this.disposed)
+            if (this.requestedUpdates == 0 && IsAvailable() && !this.disposed)
             {
                 (this.owner as IPointerHandler).HandlePointer(this, false);
             }
