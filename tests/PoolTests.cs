@@ -106,3 +106,23 @@ public class ConditionalTimerTests
 		Assert.Equal("work,check,done", string.Join(",", order.ToArray()));
 	}
 }
+
+/// <summary>
+/// CallbackTimer runs are posted to the main window, so these tests share the Window collection's
+/// main window.
+/// </summary>
+[Collection("Window")]
+public class CallbackTimerTests
+{
+	[Fact]
+	public void FireDueTimersLeavesATimerThatIsNotDue()
+	{
+		ManualResetEvent ran = new ManualResetEvent(false);
+		CallbackTimer timer = new CallbackTimer(s => ran.Set(), null, 60000, true);
+		CallbackTimer.FireDueTimers();
+		// A run would be posted to the window at once; none comes before the minute is up.
+		bool early = ran.WaitOne(2000);
+		timer.Dispose();
+		Assert.False(early);
+	}
+}

@@ -841,6 +841,7 @@ internal sealed class RegisteredTimer : System.IDisposable
     private volatile bool paused = true;
     private SpinLock stateLock = new SpinLock();
     private int version = 0;
+    private volatile int dueTime = 0;
     private CallbackRegistration registration = null;
 
 #pragma warning disable 1591
@@ -864,6 +865,7 @@ internal sealed class RegisteredTimer : System.IDisposable
         if (start)
         {
             paused = false;
+            dueTime = System.Environment.TickCount + this.period;
             X3.dyh(workCallback, (object)(uint)version, this.period, X3.ThreadOptions.Timer);
         }
         else
@@ -957,8 +959,9 @@ internal sealed class RegisteredTimer : System.IDisposable
 
 
     /// <summary>
-    /// Signals every registered timer that is not paused. A timer that throws is skipped so the
-    /// others still tick. It returns true if at least one was signalled.
+    /// Signals every registered timer that is not paused and whose tick is due (the int difference
+    /// stays right across a TickCount wraparound). A timer that throws is skipped so the others still
+    /// tick. It returns true if at least one was signalled.
     /// </summary>
     internal static bool TickAll()
     {
@@ -976,7 +979,7 @@ internal sealed class RegisteredTimer : System.IDisposable
                 {
                     try
                     {
-                        if (registry[index].TryTick())
+                        if (System.Environment.TickCount - registry[index].dueTime >= 0 && registry[index].TryTick())
                         {
                             ticked = true;
                         }
@@ -1042,6 +1045,7 @@ internal sealed class RegisteredTimer : System.IDisposable
                 newVersion = System.Threading.Interlocked.Increment(ref version);
                 if (!paused)
                 {
+                    dueTime = System.Environment.TickCount + period;
                     X3.dyh(workCallback, (object)(uint)newVersion, period, X3.ThreadOptions.Timer);
                 }
             }
@@ -1109,6 +1113,7 @@ internal sealed class RegisteredTimer : System.IDisposable
                 return;
             }
             paused = false;
+            dueTime = System.Environment.TickCount + period;
             X3.dyh(workCallback, (object)(uint)version, period, X3.ThreadOptions.Timer);
         }
         finally
@@ -1259,6 +1264,7 @@ internal sealed class RegisteredTimer : System.IDisposable
                 // The next tick gets a new version so that the one just served cannot repeat.
                 // running is cleared before rescheduling so that the next OnWork is accepted.
                 currentVersion = System.Threading.Interlocked.Increment(ref version);
+                dueTime = System.Environment.TickCount + period;
                 X3.dyh(workCallback, (object)(uint)currentVersion, period, X3.ThreadOptions.Timer);
                 return;
             }

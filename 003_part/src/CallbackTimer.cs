@@ -6,7 +6,7 @@ using System.Threading;
 /// </summary>
 internal sealed class CallbackTimer:IDisposable{
 const ManagedStateCleaner.QueueLevel ScheduleLevel=ManagedStateCleaner.QueueLevel.Normal;
-volatile bool disposed;private object state;private volatile int period;private              TimerCallback callback;private WaitCallback waitCallback;private volatile bool             firing;volatile bool paused=true;volatile int generation;CriticalLock instanceLock=new CriticalLock();ValueSlot valueSlot;private static CriticalLock registryLock;private static CallbackTimer[] timers;static CallbackTimer ()
+volatile bool disposed;private object state;private volatile int period;private              TimerCallback callback;private WaitCallback waitCallback;private volatile bool             firing;volatile bool paused=true;volatile int generation;volatile int dueTime;CriticalLock instanceLock=new CriticalLock();ValueSlot valueSlot;private static CriticalLock registryLock;private static CallbackTimer[] timers;static CallbackTimer ()
 {
 registryLock=new CriticalLock();timers=new CallbackTimer[1024];for (int i=0;i<timers.Length;i++)
 {
@@ -24,7 +24,7 @@ valueSlot=new ValueSlot(new ValueSlot.ValueCallback(RunCallback));period=timerPe
 {
 // The generation is boxed as uint and travels with the work item, so OnScheduled can tell whether
 // it is still current.
-paused=false;ManagedStateCleaner.Enqueue(waitCallback,(object)(uint)generation,period,ScheduleLevel);}
+paused=false;dueTime=Environment.TickCount+period;ManagedStateCleaner.Enqueue(waitCallback,(object)(uint)generation,period,ScheduleLevel);}
 else
 {
 paused=true;}
@@ -125,7 +125,7 @@ if (!paused)
 {
 // The generation is bumped before enqueueing, so only this new item can match later; firing is
 // cleared under the lock.
-firing=false;current=Interlocked.Increment(ref generation);ManagedStateCleaner.Enqueue(waitCallback,(object)(uint)current,period,ScheduleLevel);return;}
+firing=false;current=Interlocked.Increment(ref generation);dueTime=Environment.TickCount+period;ManagedStateCleaner.Enqueue(waitCallback,(object)(uint)current,period,ScheduleLevel);return;}
 firing=false;}
 finally
 {
@@ -144,8 +144,9 @@ if (timers[i]!=null)
 {
 try
 {
-// An exception from one timer does not stop the remaining timers from being tried.
-if (timers[i].TryFire())
+// An exception from one timer does not stop the remaining timers from being tried. Only a timer
+// whose run is due is fired; the int difference stays right across a TickCount wraparound.
+if (Environment.TickCount-timers[i].dueTime>=0&&timers[i].TryFire())
 {
 fired=true;}
 }
@@ -199,7 +200,7 @@ return;}
 // queued only while running.
 period=value;current=Interlocked.Increment(ref generation);if(!paused)
 {
-ManagedStateCleaner.Enqueue(waitCallback,(object)(uint)current,period,ScheduleLevel);}
+dueTime=Environment.TickCount+period;ManagedStateCleaner.Enqueue(waitCallback,(object)(uint)current,period,ScheduleLevel);}
 }
 finally
 {
@@ -243,7 +244,7 @@ throw   new EmptyStateException();}
 if (!paused)
 {
 return;}
-paused=false;ManagedStateCleaner.Enqueue(waitCallback,(object)(uint)generation,period,ScheduleLevel);}
+paused=false;dueTime=Environment.TickCount+period;ManagedStateCleaner.Enqueue(waitCallback,(object)(uint)generation,period,ScheduleLevel);}
 finally
 {
 instanceLock.Exit(token);}
