@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Drawing;
-using System.Windows.Forms;
 using Xunit;
 
 public class Part002Tests
@@ -20,45 +19,6 @@ public class Part002Tests
 		Assert.Equal(0x00B46413u, PixelBuffer.PixelsOf(target)[1]);
 		Assert.True(target.Blend(foreground, background, 1024));
 		Assert.Equal(0xFF0064C8u, PixelBuffer.PixelsOf(target)[1]);
-	}
-
-	// A stand-in for GridView's container: GridView casts it to Control and IClickable.
-	private sealed class TileHost : Control, IClickable
-	{
-		void IClickable.SetHitTarget(IPointerTarget target, bool set) { }
-		int IControlElement.GetKind() => 0;
-		void IControlElement.SetParent(IControlElement parent) { }
-		void IControlElement.Draw(Graphics graphics, Rectangle bounds) { }
-		bool IControlElement.IsActive() => true;
-		bool IControlElement.IsPressed() => true;
-		void IControlElement.Deactivate() { }
-		void IControlElement.Reset() { }
-		void IControlElement.Activate() { }
-		void IControlElement.SetEnabled(bool enabled) { }
-		bool IControlElement.IsEnabled() => true;
-		bool IControlElement.IsDragging() => true;
-		void IControlElement.BeginDrag() { }
-		void IControlElement.EndDrag() { }
-		void IControlElement.Collapse() { }
-		void IControlElement.SetVisible(bool visible) { }
-		Point IControlElement.Location() => Point.Empty;
-		Size IControlElement.ElementSize() => Size;
-		void IControlElement.SetLocation(Point location) { }
-		void IControlElement.SetSize(Size size) { }
-		void IControlElement.SetLeft(int left) { }
-		void IControlElement.SetTop(int top) { }
-		int IControlElement.Width() => Width;
-		int IControlElement.Height() => Height;
-		void IControlElement.Show() { }
-		void IControlElement.Arrange() { }
-		void IControlElement.Update() { }
-		void IControlElement.Repaint() { }
-		Cursor IControlElement.GetCursor() => Cursors.Default;
-		void IControlElement.SetCursor(Cursor cursor) { }
-		int IControlElement.GetLayer() => 0;
-		void IControlElement.SetBackColor(Color color) { }
-		bool IControlElement.IsLocked() => false;
-		bool IControlElement.IsReadOnly() => false;
 	}
 
 	// The colours GridView draws, alpha left out
@@ -98,7 +58,9 @@ public class Part002Tests
 	[Fact]
 	public void GridViewDrawsEachTileInItsOwnCell()
 	{
-		GridView view = GridView.Create(new TileHost(), 0u, Point.Empty, new Size(200, 400));
+		InfoPanel host = new InfoPanel("tiles", 0u, new TextButton.SimpleClickHandler[0], false, false, false, 1, true);
+		GridView view = GridView.Create(host, 0u, Point.Empty, new Size(200, 400));
+		host.Render();
 		view.SetTiles(Tiles(40));
 		Assert.Contains(17 * 0x0D0B09, Drawn(view));
 		Assert.Contains(18 * 0x0D0B09, Drawn(view));
