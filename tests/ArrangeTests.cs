@@ -101,23 +101,28 @@ public sealed class ArrangeTests
 	}
 
 	/// <summary>
-	/// While F8 floats the output, a new size of the host is covered as well: the image spans the
-	/// whole new width (it fell 30 px short of the right edge). Then the size and F8 are undone.
+	/// While F8 floats the output, a new width of the host is covered as well: the image spans the
+	/// whole new width (it fell 30 px short of the right edge). Then the width and F8 are undone.
+	/// Only the width changes, and the X server's size events are let in before it is undone:
+	/// under Mono an event for an older size that comes in late is taken as the window's size, and
+	/// a window that goes back to that size in the meantime keeps its stale bounds.
 	/// </summary>
 	[Fact]
 	public void F8OutputCoversTheWholeWidthAfterAResize()
 	{
 		CollapsiblePanel output = Activate("Sketch - created image");
-		Size size = Ui(() => new Size(Host().Width(), Host().Height()));
+		int width = Ui(() => Host().Width());
+		int height = Ui(() => Host().Height());
 		Press(Keys.F8);
 		try
 		{
-			Ui(() => { Host().SetSize(new Size(1000, 900)); return true; });
-			Assert.Equal(new Rectangle(-3, -26, 1006, 952), Ui(() => output.Bounds));
+			Ui(() => { Host().SetLeft(1000); return true; });
+			Assert.Equal(new Rectangle(-3, -26, 1006, height + 52), Ui(() => output.Bounds));
 		}
 		finally
 		{
-			Ui(() => { Host().SetSize(size); return true; });
+			Thread.Sleep(500);
+			Ui(() => { Host().SetLeft(width); return true; });
 			Press(Keys.F8);
 		}
 		Assert.False(Ui(() => Host().IsTransitioning()));
