@@ -11,6 +11,10 @@ dotnet build tests/Tests.csproj -nologo -v:q || { echo "0 passed, 1 failed"; exi
 MONO_IOMAP=all MONO_REGISTRY_PATH=$PWD/stubs/registry xvfb-run -a -s "-screen 0 1280x1024x24" \
 	mono out/runner/xunit.console.exe out/tests/Tests.dll -noappdomain -parallel none -xml out/results.xml &
 runner=$!
+# Ends the runner, its xvfb-run wrapper and the test process.
+end_runner() {
+	pkill -KILL -P $runner 2>/dev/null; pkill -KILL -f "xunit.console.exe out/tests/Tests.dll"; kill -KILL $runner 2>/dev/null
+}
 waited=0
 elapsed=0
 while kill -0 $runner 2>/dev/null; do
@@ -19,14 +23,14 @@ while kill -0 $runner 2>/dev/null; do
 	if [ $elapsed -ge 1200 ]; then
 		echo "the tests did not end within 1200 s: their threads follow, and the process is ended"
 		pkill -QUIT -f "xunit.console.exe out/tests/Tests.dll"; sleep 5
-		pkill -KILL -P $runner 2>/dev/null; pkill -KILL -f "xunit.console.exe out/tests/Tests.dll"; kill -KILL $runner 2>/dev/null
+		end_runner
 		break
 	fi
 	if [ -s out/results.xml ]; then
 		waited=$((waited + 1))
 		if [ $waited -ge 60 ]; then
 			echo "the test process did not end 60 s after writing its results: ended"
-			pkill -KILL -P $runner 2>/dev/null; pkill -KILL -f "xunit.console.exe out/tests/Tests.dll"; kill -KILL $runner 2>/dev/null
+			end_runner
 			break
 		fi
 	fi
