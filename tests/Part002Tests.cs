@@ -74,4 +74,38 @@ public class Part002Tests
 		Assert.Contains(17 * 0x0D0B09, Drawn(view));
 		Assert.Contains(18 * 0x0D0B09, Drawn(view));
 	}
+
+	// The colour CheckControl draws at (x, 5), alpha left out
+	private static int DrawnAt(CheckControl preview, int x)
+	{
+		using (Bitmap picture = new Bitmap(preview.Width(), preview.Height()))
+		{
+			using (Graphics graphics = Graphics.FromImage(picture))
+			{
+				preview.Draw(graphics, new Rectangle(0, 0, preview.Width(), preview.Height()));
+			}
+			return picture.GetPixel(x, 5).ToArgb() & 0xFFFFFF;
+		}
+	}
+
+	// The comparator's preview marks the step's column (5 of 20 on a 20-pixel picture) by inverting
+	// it, and no other column. A new picture at the same step, and a wider preview that centres the
+	// picture, each show the mark once: the redraws left the old column recorded, so column 0 was
+	// inverted with the first picture and no mark was drawn after the others.
+	[Fact]
+	public void CheckControlMarksTheStepAfterANewPictureAndAResize()
+	{
+		InfoPanel host = new InfoPanel("preview", 0u, new TextButton.SimpleClickHandler[0], false, false, false, 1, true);
+		CheckControl preview = CheckControl.CreateWithVisibility(host, 0u, Point.Empty, new Size(20, 10), null, true, true);
+		host.Render();
+		preview.SetImageInternal(PooledBitmap.CreateWithFormat(0u, 20, 10, 0xFF102030u), 20u, 5);
+		Assert.Equal(0xEFDFCF, DrawnAt(preview, 5));
+		Assert.Equal(0x102030, DrawnAt(preview, 0));
+		preview.SetImageInternal(PooledBitmap.CreateWithFormat(0u, 20, 10, 0xFF405060u), 20u, 5);
+		Assert.Equal(0x405060, DrawnAt(preview, 4));
+		Assert.Equal(0xBFAF9F, DrawnAt(preview, 5));
+		preview.SetLeft(40);
+		Assert.Equal(0x405060, DrawnAt(preview, 14));
+		Assert.Equal(0xBFAF9F, DrawnAt(preview, 15));
+	}
 }

@@ -264,7 +264,7 @@ internal sealed partial class SliderControl : ControlBase, IHitTestable, IVisual
 		}
 
 		// Returns early when the index is unchanged. Callers that need a forced redraw set
-		// currentMember to -1 first.
+		// currentMember and markerOffset to -1 first.
 		if (sheetMemberID == currentMember)
 		{
 			return;
@@ -385,6 +385,7 @@ internal sealed partial class SliderControl : ControlBase, IHitTestable, IVisual
 					// Resetting to -1 bypasses the early return in SetPosition, so the marker is
 					// redrawn on the rebuilt surface.
 					currentMember = -1;
+					markerOffset = -1;
 					SetPosition(position);
 				}
 				else
@@ -424,6 +425,7 @@ internal sealed partial class SliderControl : ControlBase, IHitTestable, IVisual
 					needsRedraw = true;
 					position = currentMember;
 					currentMember = -1;
+					markerOffset = -1;
 					SetPosition(position);
 				}
 			}
@@ -469,8 +471,7 @@ internal sealed partial class SliderControl : ControlBase, IHitTestable, IVisual
 			pressed = true;
 			needsRedraw = true;
 			// The redraw request is only sent while the control is pressed and its host is
-			// displayed. Releasing therefore never asks the host for a redraw here, because
-			// pressed is already false at the check.
+			// displayed. Releasing (UpdateState) asks for it without the pressed check.
 			if (suspendCount == 0 && pressed && IsDisplayed() && !isDisposed)
 			{
 				((IPointerHandler)host).HandlePointer(this, false);
@@ -484,7 +485,7 @@ internal sealed partial class SliderControl : ControlBase, IHitTestable, IVisual
 		{
 			pressed = false;
 			needsRedraw = true;
-			if (suspendCount == 0 && pressed && IsDisplayed() && !isDisposed)
+			if (suspendCount == 0 && IsDisplayed() && !isDisposed)
 			{
 				((IPointerHandler)host).HandlePointer(this, false);
 			}
@@ -880,6 +881,7 @@ internal sealed partial class SliderControl : ControlBase, IHitTestable, IVisual
 
 				needsRedraw = true;
 				currentMember = -1;
+				markerOffset = -1;
 				memberCount = sheetWidth;
 				SetPosition(sheetMemberID);
 			}
@@ -893,6 +895,7 @@ internal sealed partial class SliderControl : ControlBase, IHitTestable, IVisual
 				surface.P2(scaledImage, false, fillColor);
 				needsRedraw = true;
 				currentMember = -1;
+				markerOffset = -1;
 				memberCount = sheetWidth;
 				SetPosition(sheetMemberID);
 			}

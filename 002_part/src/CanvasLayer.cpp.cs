@@ -439,9 +439,10 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                     dirty = true;
                     // Resetting positionIndex to -1 forces the marker to be redrawn on the resized
                     // surface. Without it, SetCurrentUnit would return early because the index is
-                    // unchanged.
+                    // unchanged. markerX is -1 too, since the redraw wiped the old marker.
                     index = positionIndex;
                     positionIndex = -1;
+                    markerX = -1;
                     SetCurrentUnit(index);
                 }
                 else
@@ -477,6 +478,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                     dirty = true;
                     index = positionIndex;
                     positionIndex = -1;
+                    markerX = -1;
                     SetCurrentUnit(index);
                 }
             }
@@ -942,9 +944,10 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                     surface.TryInvokeWithOptionalTarget(scaled, layerId, oldWidth, oldHeight);
                 }
                 dirty = true;
-                // positionIndex is set to -1 so that SetCurrentUnit never takes its early return for
-                // an unchanged index and always redraws the marker for the new picture.
+                // positionIndex and markerX are set to -1 so that SetCurrentUnit takes neither early
+                // return and draws the marker for the new picture without inverting the old column.
                 positionIndex = -1;
+                markerX = -1;
                 positionCount = count;
                 SetCurrentUnit(index);
             }
@@ -957,6 +960,7 @@ internal sealed class CheckControl : ControlBase, IPointerTarget, IControlElemen
                 surface.ResizeFrom(scaled, false, layerId);
                 dirty = true;
                 positionIndex = -1;
+                markerX = -1;
                 positionCount = count;
                 SetCurrentUnit(index);
             }
