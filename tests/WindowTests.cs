@@ -372,6 +372,29 @@ public sealed class WindowTests
 		Assert.Empty(Directory.GetFiles(fixture.Folder, "out*"));
 	}
 
+	// Hiding the carbon sketch's options grid, in its open bubble, asks its panel to repaint the
+	// grid's place, so the grid does not stay on screen; the request was made only when the flag
+	// just cleared was still set.
+	[Fact]
+	public void HidingTheCarbonOptionsGridRepaintsItsPlace()
+	{
+		CollapsiblePanel bubble = Bubble("Carbon-sketch - creation options");
+		CreationControl grid = (CreationControl)typeof(SketchEffectController).GetField("creationControl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fixture.Window);
+		Rectangle repainted = Rectangle.Empty;
+		InvalidateEventHandler record = (sender, e) => repainted = e.InvalidRect;
+		Ui(() =>
+		{
+			bubble.Collapse2();
+			grid.GetHostControl().Invalidated += record;
+			grid.Reset();
+			grid.GetHostControl().Invalidated -= record;
+			grid.Deactivate();
+			bubble.Expand();
+			return true;
+		});
+		Assert.Equal(new Rectangle(grid.Location(), grid.ElementSize()), repainted);
+	}
+
 	// The grid of pencil styles in the sketch's creation options
 	private GridCell Styles()
 	{

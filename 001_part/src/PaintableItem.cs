@@ -537,7 +537,7 @@ internal sealed partial class PaintableItem : ControlBase, IHitTestable, IVisual
         {
             this.pressed = false;
             this.invalidated = true;
-            if (this.suspendCount == 0 && this.pressed && this.IsDisplayed() && !this.suppressNotify)
+            if (this.suspendCount == 0 && this.IsDisplayed() && !this.suppressNotify)
             {
                 ((IPointerHandler)this.owner).HandlePointer(this, false);
             }

@@ -480,7 +480,7 @@ internal sealed partial class SpriteItem : ControlBase, IHitTestable, IVisualEle
         {
             this.active = false;
             this.needsRedraw = true;
-            if (this.updateDepth == 0 && (this.active && this.IsDisplayed() && !this.suppressRedraw))
+            if (this.updateDepth == 0 && (this.IsDisplayed() && !this.suppressRedraw))
             {
                 (this.host as IPointerHandler).HandlePointer(this, false);
             }

@@ -691,7 +691,7 @@ ControlBase, IHitTestable, IVisualElement
 		}
 		this.isActive = false;
 		this.isDirty = true;
-		if (this.updateDepth == 0 && this.isActive && this.IsDisplayed() && !this.suppressRedraw)
+		if (this.updateDepth == 0 && this.IsDisplayed() && !this.suppressRedraw)
 		{
 			((IPointerHandler)this.host).HandlePointer(this, false);
 		}

@@ -611,9 +611,7 @@ internal sealed class ControlWidget : ControlBase, IRenderable, IHostContainer
             isEnabled = false;
             isDirty = true;
 
-            // Because isEnabled was just cleared, this condition is false, so disabling never asks
-            // the host to redraw from here.
-            if (updateDepth == 0 && isEnabled && IsHostShown())
+            if (updateDepth == 0 && IsHostShown())
             {
                 if (!isInitializing)
                 {

@@ -560,9 +560,7 @@ internal sealed class PageCache : ControlBase, IRenderable, IHostContainer
 		{
 			this.enabled = false;
 			this.isDirty = true;
-			// The repaint condition requires enabled, so disabling never asks the host to repaint
-			// on its own. isDirty remains set for the next flush.
-			if (this.suspendCount == 0 && this.enabled && this.IsHostShown() && !this.isConstructing)
+			if (this.suspendCount == 0 && this.IsHostShown() && !this.isConstructing)
 			{
 				(this.host as ControlHost).L1(this, false);
 			}

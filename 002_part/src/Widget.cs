@@ -564,8 +564,8 @@ internal sealed class Widget : ControlBase, IRenderable, IHostContainer {
 	/// </summary>
 	public void Hide() {
 		if (visible) {
-			visible = false;
 			MarkDirty(false);
+			visible = false;
 		}
 	}
 	/// <summary>

@@ -459,7 +459,7 @@ internal sealed class CreationControl : ControlBase, IPointerTarget, IControlEle
         {
             this.isPressed = false;
             this.isDirty = true;
-            if (this.suspendDepth == 0 && this.isPressed && this.IsActive() && !this.isConstructing)
+            if (this.suspendDepth == 0 && this.IsActive() && !this.isConstructing)
             {
                 ((IClickable)this.host).SetHitTarget(this, false);
             }

@@ -1497,7 +1497,7 @@ internal sealed class OutputView : ControlBase, IPointerTarget, IControlElement
 		{
 			pressed = false;
 			dirty = true;
-			if (suspendCount == 0 && pressed && IsActive() && !constructing)
+			if (suspendCount == 0 && IsActive() && !constructing)
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}

@@ -438,7 +438,7 @@ internal sealed class RotationControl : ControlBase, IPointerTarget, IControlEle
         if (pressed) {
             pressed = false;
             dirty = true;
-            if (suspendCount == 0 && pressed && IsActive ()
+            if (suspendCount == 0 && IsActive ()
                 && !initializing)
                 (host as IClickable).SetHitTarget (this, false);
         }

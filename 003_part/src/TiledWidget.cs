@@ -458,7 +458,7 @@ internal sealed class TiledWidget : ControlBase, IPointerTarget, IControlElement
         if (enabled) {
             enabled = false;
             dirty = true;
-            if (suspendCount == 0 && enabled && IsActive() && !constructing) {
+            if (suspendCount == 0 && IsActive() && !constructing) {
                 (owner as IClickable).SetHitTarget(this, false);
             }
         }

@@ -728,7 +728,7 @@ internal sealed class Widget3 : ControlBase, IPointerTarget, IControlElement
 
 			needsRepaint = true;
 
-			if ((updateDepth == 0) && (pressed == true) && (IsActive() == true) && (constructing == false))
+			if ((updateDepth == 0) && (IsActive() == true) && (constructing == false))
 			{
 				(host as IClickable).SetHitTarget(this, false);
 			}
