@@ -21,16 +21,23 @@ public class Part002Tests
 		Assert.Equal(0xFF0064C8u, PixelBuffer.PixelsOf(target)[1]);
 	}
 
+	// What a control draws over its whole size
+	private static Bitmap Picture(IControlElement control)
+	{
+		Bitmap picture = new Bitmap(control.Width(), control.Height());
+		using (Graphics graphics = Graphics.FromImage(picture))
+		{
+			control.Draw(graphics, new Rectangle(0, 0, control.Width(), control.Height()));
+		}
+		return picture;
+	}
+
 	// The colours GridView draws, alpha left out
 	private static HashSet<int> Drawn(GridView view)
 	{
 		HashSet<int> colours = new HashSet<int>();
-		using (Bitmap picture = new Bitmap(view.Width(), view.Height()))
+		using (Bitmap picture = Picture(view))
 		{
-			using (Graphics graphics = Graphics.FromImage(picture))
-			{
-				view.Draw(graphics, new Rectangle(0, 0, view.Width(), view.Height()));
-			}
 			for (int y = 0; y < picture.Height; y++)
 			{
 				for (int x = 0; x < picture.Width; x++)
@@ -78,12 +85,8 @@ public class Part002Tests
 	// The colour CheckControl draws at (x, 5), alpha left out
 	private static int DrawnAt(CheckControl preview, int x)
 	{
-		using (Bitmap picture = new Bitmap(preview.Width(), preview.Height()))
+		using (Bitmap picture = Picture(preview))
 		{
-			using (Graphics graphics = Graphics.FromImage(picture))
-			{
-				preview.Draw(graphics, new Rectangle(0, 0, preview.Width(), preview.Height()));
-			}
 			return picture.GetPixel(x, 5).ToArgb() & 0xFFFFFF;
 		}
 	}
